@@ -1,7 +1,6 @@
 using Flight.API;
 using Flight.Base;
 using Flight.FutureTrader.Controls;
-using Flight.FutureTrader.Funds;
 using Flight.Sdk;
 using Flight.Sdk.Business;
 using Flight.Sdk.Basic;

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
 using Flight.CommonLibrary.AccountCenter;
-using Flight.FutureTrader.PositionCustomWindowControls.DataGrids;
 using Flight.FutureTrader.CustomControls;
 using Flight.TradeCenter.DataCenter;
 using Hevo.Sdk.ModuleModel;
@@ -9,7 +8,6 @@ using Hevo.Sdk.Utilities;
 using Flight.FutureTrader.Controls;
 using Hevo.Sdk.UserWidgetSystem;
 using Asr.Sdk;
-using Flight.FutureTrader.OtherControls.DockWindowLayout;
 using Flight.Sdk;
 using Flight.TradeCenter;
 using Flight.Base;

@@ -1,8 +1,6 @@
 using Flight.Base;
 using Flight.FutureTrader.Controls;
 using Flight.FutureTrader.CustomControls;
-using Flight.FutureTrader.TradeOrder.KeyBoardOrder;
-using Flight.FutureTrader.UseControl;
 using Flight.Quote;
 using Flight.Sdk;
 using Flight.Sdk.Business.QuickOrder;

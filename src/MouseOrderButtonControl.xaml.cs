@@ -1,6 +1,5 @@
 using Flight.Base;
 using Flight.CompositeControl.Controls;
-using Flight.Enum;
 using Flight.FundManager;
 using Flight.Sdk.Business;
 using Flight.Sdk.Business.CommissionManager;

@@ -1,8 +1,6 @@
 using Flight.Base;
 using Flight.FutureTrader.Controls;
 using Flight.FutureTrader.MultiTrade;
-using Flight.FutureTrader.TradeActionLimit;
-using Flight.FutureTrader.TradeProvider;
 using Flight.Quote;
 using Flight.Sdk;
 using Flight.Sdk.CbasUsed;
@@ -25,9 +23,7 @@ using System.Windows.Controls.Primitives;
 using Privotec.Interface;
 using System.Windows.Input;
 using Flight.API;
-using Flight.FutureTrader.TradeProvider.TradeBase;
 using System.Threading.Tasks;
-using Flight.FutureTrader.TradeAction;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Privotec.UI;

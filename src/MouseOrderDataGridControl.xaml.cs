@@ -33,11 +33,11 @@ namespace Flight.FutureTrader
 
         #region 行情参数
 
-        private RenneTro.Code_F _code;
+        private Code_F _code;
 
         public bool IsFirstLoad => _isFirstLoad;
 
-        public RenneTro.Code_F Code
+        public Code_F Code
         {
             get => _code;
             set
@@ -47,12 +47,12 @@ namespace Flight.FutureTrader
                     _code = value;
                     if (_volumnPriceDataFeed != null)
                     {
-                        _volumnPriceDataFeed.security = RenneTro.QuerySupport.ConvertSymbolToSecurity(_code.InstrumentId);
+                        _volumnPriceDataFeed.security = QuerySupport.ConvertSymbolToSecurity(_code.InstrumentId);
                     }
 
                     if (_lastDealDataFeed != null)
                     {
-                        _lastDealDataFeed.security = RenneTro.QuerySupport.ConvertSymbolToSecurity(_code.InstrumentId);
+                        _lastDealDataFeed.security = QuerySupport.ConvertSymbolToSecurity(_code.InstrumentId);
                         _lastDealDataFeed.StartSubLastDealData();
                     }
 
@@ -589,7 +589,7 @@ namespace Flight.FutureTrader
         /// </summary>
         private void InitBaseData()
         {
-            RenneTro.QuerySupport.VarietyInfos.TryGetValue(_code.GetVarietyCode(), out _varietyInfo);
+            QuerySupport.VarietyInfos.TryGetValue(_code.GetVarietyCode(), out _varietyInfo);
             if (_varietyInfo != null)
             {
                 // The ladder step is the instrument tick multiplied by the configured skip.

@@ -6,7 +6,6 @@ using System.Windows.Shapes;
 using Flight.Base;
 using Flight.CommonControls;
 using Flight.FutureTrader.Controls;
-using Flight.FutureTrader.Resource;
 using Flight.TradeCenter;
 using Privotec.UI;
 using Privotec.UI.Controls;

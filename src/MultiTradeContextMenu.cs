@@ -9,7 +9,6 @@ using Flight.Base;
 using Flight.CommonControls;
 using Flight.FutureTrader.Controls;
 using Flight.FutureTrader.MultiTrade;
-using Flight.FutureTrader.Resource;
 using Flight.Sdk;
 using Flight.TradeCenter;
 using Privotec.UI;

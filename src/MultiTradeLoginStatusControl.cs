@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Flight.CommonControls;
-using Flight.FutureTrader.Resource;
 using Privotec.UI;
 using Privotec.UI.Controls;
 

@@ -12,7 +12,6 @@ using System.Windows.Input;
 
 using Flight.Base;
 using Flight.FutureTrader.Controls;
-using Flight.FutureTrader.Controls.Condition;
 using Flight.FutureTrader.MultiTrade;
 using Flight.FutureTrader.Query;
 using Flight.Quote;

@@ -1,9 +1,6 @@
 using Flight.Base;
 using Flight.FutureTrader;
 using Flight.FutureTrader.Controls;
-using Flight.FutureTrader.Dialog;
-using Flight.FutureTrader.Errors;
-using Flight.FutureTrader.TradeOperate;
 using Flight.Quote;
 using Flight.Sdk;
 using Flight.Sdk.Business;

@@ -1,5 +1,4 @@
 using Flight.Base;
-using Flight.FutureTrader.DataModel.Ctp;
 using Hevo.Interface.DataModel;
 using Hevo.Interface.EnumType;
 using Hevo.Sdk;

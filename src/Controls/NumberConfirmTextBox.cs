@@ -1,4 +1,3 @@
-using Flight.FutureTrader.Positions;
 using System;
 using System.Windows.Controls;
 

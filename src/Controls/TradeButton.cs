@@ -113,7 +113,7 @@ namespace Flight.FutureTrader.Controls
             set { _isShowPopup = value; }
         }
 
-        public void UpdateStopMark(BrokerAccount account, Jalsavan.Sdk.Code_F code)
+        public void UpdateStopMark(BrokerAccount account, Code_F code)
         {
             _stopMark?.UpdateStatus(account, code);
         }

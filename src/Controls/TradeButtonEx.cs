@@ -156,7 +156,7 @@ namespace Flight.FutureTrader.Controls
             VerticalAlignment = System.Windows.VerticalAlignment.Stretch
         };
 
-        public void UpdateStopMark(BrokerAccount account, Jalsavan.Sdk.Code_F code)
+        public void UpdateStopMark(BrokerAccount account, Code_F code)
         {
             _stopMark?.UpdateStatus(account, code);
         }

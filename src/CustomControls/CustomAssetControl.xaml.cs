@@ -1,5 +1,4 @@
 using Flight.Base;
-using Flight.FutureTrader.LoginWindows;
 using Flight.FutureTrader.MultiTrade;
 using Flight.Sdk.Business;
 using Flight.TradeCenter;

@@ -73,8 +73,8 @@ namespace Flight.FutureTrader.CustomControls
             CurrentCode = code;
         }
 
-        private Jalsavan.Sdk.Code_F _currentCode = Jalsavan.Sdk.Code_F._badValue;
-        public Jalsavan.Sdk.Code_F CurrentCode
+        private Code_F _currentCode = Code_F._badValue;
+        public Code_F CurrentCode
         {
             get { return _currentCode; }
             set
@@ -122,7 +122,7 @@ namespace Flight.FutureTrader.CustomControls
 
         #region UI操作.
 
-        private void SubQuote(Jalsavan.Sdk.Code_F code)
+        private void SubQuote(Code_F code)
         {
             // The previous subscription is always dropped first, so a bad code leaves the board
             // with no quotes.
@@ -130,16 +130,16 @@ namespace Flight.FutureTrader.CustomControls
             if (code.IsBad)
                 return;
 
-            var codeList = new List<Jalsavan.Sdk.Code_F> { code };
+            var codeList = new List<Code_F> { code };
             // Options also subscribe to their underlying contract.
             if (code.ProductClass == ProductClass.Option)
-                codeList.Add((Jalsavan.Sdk.Code_F)code.TargetContract);
+                codeList.Add((Code_F)code.TargetContract);
             // TAS现货合约需要额外获取TAS对应期货合约的行情.
             if (code.IsTAS())
             {
                 // The underlying future for a TAS contract comes from its display code with "TAS"
                 // removed.
-                codeList.Add((Jalsavan.Sdk.Code_F)code.DisplayCode.Replace("TAS", ""));
+                codeList.Add((Code_F)code.DisplayCode.Replace("TAS", ""));
             }
             QuoteManager.Instance.QuoteRequestSub(_quoteSubId, codeList, QuoteManger_ReadyDataed);
         }

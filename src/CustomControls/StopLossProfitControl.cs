@@ -15,8 +15,6 @@ using Privotec.CompositeControl.Trade;
 using Flight.TradeCenter;
 using Privotec.UI;
 using Privotec.UI.Controls;
-using Flight.FutureTrader.FastOrder;
-using Flight.FutureTrader.PageStocks;
 
 namespace Flight.FutureTrader.CustomControls
 {

@@ -15,7 +15,6 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using Hevo.Interface;
 using System.Threading.Tasks;
-using Flight.FutureTrader.Properties;
 
 namespace Flight.FutureTrader.CustomControls
 {

@@ -15,7 +15,6 @@ using Flight.Sdk.Business;
 using Flight.Sdk.Condition;
 using Flight.TradeCenter;
 using Flight.TradeCenter.DataCenter;
-using Flight.FutureTrader.ViewModels;
 using Jalsavan.Sdk;
 using Flight.Sdk.DataCenter;
 

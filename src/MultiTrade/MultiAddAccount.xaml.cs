@@ -1,6 +1,5 @@
 using Flight.Base;
 using Flight.FutureTrader.CustomControls;
-using Flight.FutureTrader.Trade;
 using Flight.TradeCenter;
 using Hevo.CompositeControl;
 using Hevo.UI.Controls;

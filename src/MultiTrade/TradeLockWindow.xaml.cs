@@ -1,5 +1,4 @@
 using Flight.FutureTrader.Controls;
-using Flight.FutureTrader.Helpers;
 using Flight.Sdk;
 using Flight.Sdk.Business;
 using Hevo.CompositeControl;

@@ -400,7 +400,7 @@ namespace Flight.FutureTrader.TradeToolBar
             {
                 // code is set only when a position exists. The over-price calculations below are
                 // reached only for row actions, which always pass a position.
-                code = new Jalsavan.Sdk.Code_F(position.Symbol);
+                code = new Code_F(position.Symbol);
             }
             switch (rightType)
             {

@@ -17,7 +17,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Ths.Sdk;
-using static Flight.FutureTrader.Controls.TradeEnum;
 
 namespace Flight.FutureTrader.CustomControls.Strategy
 {

@@ -1,0 +1,253 @@
+// Stand-in for the absent host platform: the host's composite controls (Hevo.CompositeControl),
+// chiefly TradeWindow, the window every dialog of the module derives from. It is a plain WPF
+// window with the host's caption bar (title and system buttons) above the content.
+using System;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using Flight.Base;
+using Hevo.Sdk;
+using Hevo.Interface;
+using Hevo.Sdk.WebIntegration;
+
+namespace Hevo.CompositeControl
+{
+    public class TradeWindow : Window
+    {
+        private CefWinformBrowser _browser;
+        private bool _escapeQuit;
+
+        public TradeWindow() : this(true) { }
+
+        public TradeWindow(bool showInTaskbar)
+        {
+            ShowInTaskbar = showInTaskbar;
+            CaptionBar = new FlightWindowCaptionBar();
+            var root = new FrameworkElementFactory(typeof(DockPanel));
+            var caption = new FrameworkElementFactory(typeof(ContentControl));
+            caption.SetValue(DockPanel.DockProperty, Dock.Top);
+            caption.SetValue(ContentControl.ContentProperty, CaptionBar);
+            root.AppendChild(caption);
+            root.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+            root.SetValue(Panel.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
+            Template = new ControlTemplate(typeof(Window)) { VisualTree = root };
+            CaptionBar.MouseLeftButtonDown += (s, e) => { if (e.ButtonState == MouseButtonState.Pressed) DragMove(); };
+        }
+
+        public FlightWindowCaptionBar CaptionBar { get; }
+
+        public FlightSystemButton MaximizeButton => CaptionBar.SystemButtons.MaximizeButton;
+
+        public FlightSystemButton MinimizeButton => CaptionBar.SystemButtons.MinimizeButton;
+
+        public bool IsCloseButtonOver => CaptionBar.SystemButtons.CloseButton.IsMouseOver;
+
+        /// <summary>Host hot keys pressed in this window, with the key event.</summary>
+        public Action<HotkeyEnum, object, KeyEventArgs> PreviewKeyDownAction { get; set; }
+
+        public event EventHandler EscCloseWindowEvent;
+
+        public event CancelEventHandler WindowBeforeClosing;
+
+        protected override void OnPreviewKeyDown(KeyEventArgs e)
+        {
+            base.OnPreviewKeyDown(e);
+            PreviewKeyDownAction?.Invoke(HotKeyManager.Find(e), this, e);
+            if (!e.Handled && _escapeQuit && e.Key == Key.Escape)
+            {
+                EscCloseWindowEvent?.Invoke(this, EventArgs.Empty);
+                Close();
+            }
+        }
+
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            WindowBeforeClosing?.Invoke(this, e);
+            base.OnClosing(e);
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            _browser?.CefDisposed();
+            base.OnClosed(e);
+        }
+
+        public void HideCaptionBar() => CaptionBar.Visibility = Visibility.Collapsed;
+
+        public void EnableDragging()
+        {
+            MouseLeftButtonDown += (s, e) => { if (e.ButtonState == MouseButtonState.Pressed) DragMove(); };
+        }
+
+        public void EnableEscapeQuit() => _escapeQuit = true;
+
+        public void HideMaxAndMinBtn()
+        {
+            HideMaxBtn();
+            MinimizeButton.Visibility = Visibility.Collapsed;
+        }
+
+        public void HideMaxBtn() => MaximizeButton.Visibility = Visibility.Collapsed;
+
+        public void SetTitleContent(object content)
+        {
+            CaptionBar.Title.Content = content;
+            if (content is string text) Title = text;
+        }
+
+        public void SetShowInTaskbar(bool show) => ShowInTaskbar = show;
+
+        public void SetBackgroundKey(string key) => SetResourceReference(BackgroundProperty, key);
+
+        public void SetBorderBrushKey(string key) => SetResourceReference(BorderBrushProperty, key);
+
+        public void SetFontSizeKey(string key) => SetResourceReference(FontSizeProperty, key);
+
+        /// <summary>Keeps the window inside the working area of the screen.</summary>
+        public void LimitWindowSize()
+        {
+            MaxWidth = SystemParameters.WorkArea.Width;
+            MaxHeight = SystemParameters.WorkArea.Height;
+        }
+
+        public ImageSource CreateIconImageSource() => FlightWindowCaptionBar.CreateIconImageSource();
+
+        /// <summary>Shows the window modally over its owner.</summary>
+        public bool? ShowDialogWithMatte() => ShowDialog();
+
+        public bool? ShowDialogWithLayer() => ShowDialog();
+
+        /// <summary>The embedded browser of this window, created on first use.</summary>
+        public CefWinformBrowser GetWinformBrowser() => _browser ?? (_browser = new CefWinformBrowser());
+    }
+
+    /// <summary>Minimise, maximise and close buttons of a caption bar.</summary>
+    public class FlightSystemButtonGroup : StackPanel
+    {
+        public FlightSystemButtonGroup()
+        {
+            Orientation = Orientation.Horizontal;
+            MinimizeButton = new FlightSystemButton { ButtonType = FlightSystemButtonType.Minimize };
+            MaximizeButton = new FlightSystemButton { ButtonType = FlightSystemButtonType.Maximize };
+            CloseButton = new FlightSystemButton { ButtonType = FlightSystemButtonType.Close };
+            Children.Add(MinimizeButton);
+            Children.Add(MaximizeButton);
+            Children.Add(CloseButton);
+        }
+
+        public FlightSystemButton MinimizeButton { get; }
+
+        public FlightSystemButton MaximizeButton { get; }
+
+        public FlightSystemButton CloseButton { get; }
+
+        /// <summary>When set, the buttons act on the module's own window even while it is embedded.</summary>
+        public bool CloseModule { get; set; }
+    }
+
+    /// <summary>A caption-bar button that minimises, maximises or closes its window.</summary>
+    public class FlightSystemButton : Button
+    {
+        public const string MinimizeIconKey = "DrawingGroup.Minimize";
+        public const string RestoreIconKey = "DrawingGroup.Restore";
+        public const string MaximizeIconKey = "DrawingGroup.Maximize";
+        public const string CloseIconKey = "DrawingGroup.CloseBtn";
+
+        private FlightSystemButtonType _buttonType;
+
+        public FlightSystemButtonType ButtonType
+        {
+            get => _buttonType;
+            set
+            {
+                _buttonType = value;
+                SetContentIcon(value == FlightSystemButtonType.Minimize ? MinimizeIconKey
+                    : value == FlightSystemButtonType.Maximize ? MaximizeIconKey : CloseIconKey);
+            }
+        }
+
+        public void SetContentIcon(string iconKey) => Content = new Hevo.UI.Controls.HevoIcon(iconKey) { Width = 12, Height = 12 };
+
+        protected override void OnClick()
+        {
+            base.OnClick();
+            var window = Window.GetWindow(this);
+            if (window == null) return;
+            switch (ButtonType)
+            {
+                case FlightSystemButtonType.Minimize: window.WindowState = WindowState.Minimized; break;
+                case FlightSystemButtonType.Maximize:
+                    window.WindowState = window.WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized; break;
+                default: window.Close(); break;
+            }
+        }
+    }
+
+    public class TimeSpanPicker : UserControl
+    {
+        private readonly TextBox _text = new TextBox();
+
+        public TimeSpanPicker()
+        {
+            Content = _text;
+        }
+
+        public TimeSpan TimeSpan
+        {
+            get => TimeSpan.TryParse(_text.Text, out var t) ? t : TimeSpan.Zero;
+            set => _text.Text = value.ToString(@"hh\:mm\:ss");
+        }
+    }
+
+    /// <summary>A numeric text box limited to a range.</summary>
+    public class NumberTextBoxSpin : TextBox
+    {
+        private int _max = int.MaxValue, _min = int.MinValue;
+
+        public TextBox TextBox => this;
+
+        public void SetMaxAndMin(int max, int min)
+        {
+            _max = max;
+            _min = min;
+        }
+
+        protected override void OnLostFocus(RoutedEventArgs e)
+        {
+            if (int.TryParse(Text, out int v)) Text = Math.Max(_min, Math.Min(_max, v)).ToString();
+            base.OnLostFocus(e);
+        }
+    }
+
+    public enum TradeStatus { Loging, LoginSuccess, LoginFailure }
+
+    /// <summary>The caption bar of a TradeWindow: the title on the left, the system buttons on the right.</summary>
+    public class FlightWindowCaptionBar : DockPanel
+    {
+        public FlightWindowCaptionBar()
+        {
+            LastChildFill = true;
+            SystemButtons = new FlightSystemButtonGroup();
+            SetDock(SystemButtons, Dock.Right);
+            Children.Add(SystemButtons);
+            Title = new ContentControl { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 0, 0) };
+            Children.Add(Title);
+            Height = 30;
+        }
+
+        public FlightSystemButtonGroup SystemButtons { get; }
+
+        public ContentControl Title { get; }
+
+        /// <summary>The application's icon, as shown in a caption bar.</summary>
+        public static ImageSource CreateIconImageSource() => Application.Current?.MainWindow?.Icon;
+    }
+
+    public static class WindowCaptionBar
+    {
+        public static ImageSource CreateIconImageSource() => FlightWindowCaptionBar.CreateIconImageSource();
+    }
+}
