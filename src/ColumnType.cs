@@ -26,5 +26,10 @@ namespace Flight.FutureTrader
         /// 正负数字加百分比
         /// </summary>
         Percentage = 3,
+
+        /// <summary>
+        /// 时间
+        /// </summary>
+        Time = 4,
     }
 }

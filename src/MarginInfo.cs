@@ -9,5 +9,9 @@ namespace Flight.FutureTrader
     {
         public Double MarginLong { get; set; }
         public Double MarginShort { get; set; }
+
+        /// <summary>The counter reports margins as its own rate pair.</summary>
+        public static implicit operator MarginInfo(Flight.TradeCore.MarginRate rate)
+            => new MarginInfo { MarginLong = rate.MarginLong, MarginShort = rate.MarginShort };
     }
 }

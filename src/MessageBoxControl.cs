@@ -38,12 +38,12 @@ namespace Flight.FutureTrader
 
             // The refuse button is created before the branch because every layout below uses it;
             // only KeepGoWithNoTipImage swaps it for a DialogButton.
-            refuse_button = new OkButton() { IsDefault = false, VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center };
+            refuse_button = new Controls.OkButton() { IsDefault = false, VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center };
 
             if (type == MessageBoxButtonType.KeepGoWithTipImage)
                 accept_button = new DialogButton() { VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center };
             else
-                accept_button = new OkButton() { IsDefault = false, VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center };
+                accept_button = new Controls.OkButton() { IsDefault = false, VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center };
 
             // Both image variants go through the image layout with the icon shown, whatever type
             // was passed.

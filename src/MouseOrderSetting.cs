@@ -441,7 +441,7 @@ namespace Flight.FutureTrader
             button.SetValue(Button.CursorProperty, Cursors.SizeAll);
             button.SetBinding(FrameworkElement.WidthProperty, new System.Windows.Data.Binding("ButtonWidth"));
             button.SetValue(Button.PaddingProperty, new Thickness(0, 0, 0, 0));
-            button.SetValue(FrameworkElement.FontSizeProperty, 12.0);
+            button.SetValue(Control.FontSizeProperty, 12.0);
             button.SetValue(HeightProperty, 25.0);
             fac.AppendChild(button);
 

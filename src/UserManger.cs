@@ -383,8 +383,11 @@ namespace Flight.FutureTrader
                 if (_flightState == value) return;
                 _flightState = value;
                 ApiController.Instance.SendAsync(MsgType.FlightState, ((int)_flightState).ToString());
+                FlightStateChanged?.Invoke(_flightState);
             }
         }
+
+        public event System.Action<FlightState> FlightStateChanged;
 
         private FlightState _flightState;
         public ProductClass ProductClass { get; set; } = ProductClass.Future;

@@ -99,9 +99,9 @@ namespace Flight.FutureTrader.MultiTrade
             _loggingPop.Child = tipPopupChild;
             _loggingPop.PlacementTarget = _waterMarkPassword;
 
-            if (!string.IsNullOrWhiteSpace(Ths.Sdk.NewProtocol.UserName))
+            if (!string.IsNullOrWhiteSpace(Hevo.Util.NewProtocol.UserName))
             {
-                waterMarkTextBoxAccout.Text = Ths.Sdk.NewProtocol.UserName;
+                waterMarkTextBoxAccout.Text = Hevo.Util.NewProtocol.UserName;
             }
             // Focus goes to the password box, since the account box is read-only.
             _waterMarkPassword.tb_main.Focus();
@@ -114,8 +114,8 @@ namespace Flight.FutureTrader.MultiTrade
             // record history before it is passed to AuthAsync. The name sent to AuthAsync comes
             // from NewProtocol.UserName, not from the text box.
             string tradePwd = _waterMarkPassword.Password.ConvertInPutPasswordToMd5Encry(waterMarkTextBoxAccout.Text,
-                Ths.Sdk.NewProtocol.UserRecordHistory);
-            var r = await AuthAsync.Invoke(Ths.Sdk.NewProtocol.UserName, tradePwd);
+                Hevo.Util.NewProtocol.UserRecordHistory);
+            var r = await AuthAsync.Invoke(Hevo.Util.NewProtocol.UserName, tradePwd);
             // A null result, or any one of the public key, info or passport marked bad, counts as
             // a failed check.
             if (r == null || r.AuthPublicKey.IsBad || r.Info.IsBad || r.AuthPassport.IsBad)

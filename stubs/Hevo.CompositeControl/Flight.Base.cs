@@ -26,6 +26,14 @@ namespace Flight
     }
 }
 
+namespace Flight
+{
+    public enum FlightSystemButtonType
+    {
+        Minimize, Maximize, Close, CloseButton = Close,
+    }
+}
+
 namespace Flight.Company
 {
     public enum CompanyType { Normal, TradeCompany, SimulatedTradeCompany }
@@ -183,11 +191,6 @@ namespace Flight.Base
         Condition, StopOrder, 专业版配置上传开关, 国信ApiConfig,
     }
 
-    public enum FlightSystemButtonType
-    {
-        Minimize, Maximize, Close, CloseButton = Close,
-    }
-
     public class OrderInfo
     {
         public BrokerAccount BrokerAccount { get; set; }
@@ -300,11 +303,102 @@ namespace Flight.Base
         public string PriceUnit { get; set; }
     }
 
-    /// <summary>The host's reference data: the variety table and the contract lists.</summary>
+    /// <summary>An option as the quote side names it and as the exchange names it.</summary>
+    public class OptionCodeInfo
+    {
+        public string THSCode { get; set; }
+        public string ExchangeCode { get; set; }
+    }
+
+    /// <summary>
+    /// The host's reference data: the variety table, the contracts the quote side lists and the
+    /// market codes of the exchanges. The tables hold what the host's reference data puts in;
+    /// nothing is loaded from a server here.
+    /// </summary>
     public class QuerySupport
     {
+        static QuerySupport()
+        {
+            foreach (Exchange_F exchange in Enum.GetValues(typeof(Exchange_F)))
+            {
+                string code = exchange.ToString();
+                if (MarketFutDic.ContainsKey(exchange)) continue;
+                MarketFutDic[exchange] = code;
+                Hevo.Core.Market.Register(code, Hevo.Core.MarketKind.HomeFutures);
+                Hevo.Core.Market.Register(code + OptionSuffix, Hevo.Core.MarketKind.HomeOption);
+                Hevo.Core.Market.Register(code + SpreadSuffix, Hevo.Core.MarketKind.Arbitrage);
+            }
+        }
+
+        private const string OptionSuffix = "-OPT", SpreadSuffix = "-SP";
+
         /// <summary>Varieties by variety code, filled by the host's reference data.</summary>
         public static Dictionary<string, VarietyInfo> VarietyInfos { get; } = new Dictionary<string, VarietyInfo>();
+
+        /// <summary>Contracts listed by the quote side.</summary>
+        public static List<Flight.Sdk.ContractInfo> ContractInfosFromQuotes { get; } = new List<Flight.Sdk.ContractInfo>();
+
+        public static List<OptionCodeInfo> OptionCodes { get; } = new List<OptionCodeInfo>();
+
+        /// <summary>The quote side's futures market code of each exchange.</summary>
+        public static Dictionary<Exchange_F, string> MarketFutDic { get; } = new Dictionary<Exchange_F, string>();
+
+        private static string MarketOf(Ths.Sdk.Code_F code)
+        {
+            string market = MarketFutDic.TryGetValue(code.Exchange, out var m) ? m : code.Exchange.ToString();
+            if (code.ProductClass == ProductClass.Option) return market + OptionSuffix;
+            return code.ProductClass == ProductClass.Arbitrage ? market + SpreadSuffix : market;
+        }
+
+        /// <summary>The quote-side security of a contract symbol.</summary>
+        public static Hevo.Core.Security ConvertSymbolToSecurity(string symbol)
+        {
+            var code = new Ths.Sdk.Code_F(symbol);
+            return code.IsBad ? Hevo.Core.Security.BadSecurity : new Hevo.Core.Security(MarketOf(code), code.InstrumentId);
+        }
+
+        /// <summary>The quote side's code and market of a contract.</summary>
+        public static bool GetTHSMarketCode(Ths.Sdk.Code_F code, out string thsCode, out string market)
+        {
+            thsCode = code?.InstrumentId;
+            market = code == null || code.IsBad ? null : MarketOf(code);
+            return market != null;
+        }
+
+        public static string GetJALSAVANCode(Ths.Sdk.Code_F code) => code?.InstrumentId;
+
+        public static string GetJALSAVANMarket(Ths.Sdk.Code_F code) => code == null || code.IsBad ? null : MarketOf(code);
+
+        public static bool GetJALSAVANMarketCode(Ths.Sdk.Code_F code, out string varietyCode, out string market)
+        {
+            varietyCode = code?.GetVarietyCode();
+            market = GetJALSAVANMarket(code);
+            return !string.IsNullOrEmpty(varietyCode) && market != null;
+        }
+
+        /// <summary>Loads the variety table; what the host's reference data put in stays.</summary>
+        public static Task InitVariety(bool supportOption, bool supportArbitrage) => Task.CompletedTask;
+
+        /// <summary>Builds the tradable contract list from the quote side's contracts; true when any is known.</summary>
+        public static Task<bool> InitTradeContractInfosByQuotesAsync(bool supportOption, bool supportArbitrage)
+            => Task.FromResult(ContractInfosFromQuotes.Count > 0 || VarietyInfos.Count > 0);
+
+        /// <summary>Loads the company list; the host stand-in keeps CompanyCollection as it was given.</summary>
+        public static Task InitCompany() => Task.CompletedTask;
+
+        /// <summary>The maker's company list server is not available: no companies.</summary>
+        public static Task<List<Ths.Sdk.FuturePro.ServerCompany>> GetCompanies() => Task.FromResult(new List<Ths.Sdk.FuturePro.ServerCompany>());
+
+        /// <summary>Shows a company's notice to the user; the maker's notice server is not available.</summary>
+        public static Task HandleCompanyNotice(string companyName, string userAccount) => Task.CompletedTask;
+
+        /// <summary>Checks a counter authentication file: an empty name needs none; a named file must exist.</summary>
+        public static Task<bool> LoadAuthFile(string authFile)
+            => Task.FromResult(string.IsNullOrWhiteSpace(authFile) || File.Exists(Path.Combine(ApplicationHelper.BaseDirectory, authFile)));
+
+        /// <summary>Checks a counter root certificate file the same way.</summary>
+        public static Task<bool> LoadCertFile(string certFile, string companyID, string address)
+            => Task.FromResult(string.IsNullOrWhiteSpace(certFile) || File.Exists(Path.Combine(ApplicationHelper.BaseDirectory, certFile)));
     }
 
     public class TradeGroup
@@ -319,7 +413,7 @@ namespace Flight.Base
         public BrokerAccount BrokerAccount { get; set; }
         public string GroupID { get; set; }
         public string UserName { get; set; }
-        public int OrderMultiple { get; set; } = 1;
+        public decimal OrderMultiple { get; set; } = 1;
         public int OrderShare { get; set; } = 1;
         public int Sequence { get; set; }
         public bool IsAvailable { get; set; } = true;
@@ -332,22 +426,6 @@ namespace Flight.Base
         public string TradeIP { get; set; }
         public string QuoteIP { get; set; }
         public bool IsFens { get; set; }
-    }
-
-    /// <summary>Counter-specific connection settings.</summary>
-    public class CounterExtension
-    {
-        public string SafeMode { get; set; }
-        public string Password { get; set; }
-        public string ConnectUser { get; set; }
-        public string ConnectPassword { get; set; }
-        public string PszAppName { get; set; }
-        public string PszVersion { get; set; }
-        public string PszUser { get; set; }
-        public string PszWTFS { get; set; }
-        public string SourceFBDM { get; set; }
-        public string DestFBDM { get; set; }
-        public bool IsQuoteNeedSafeMode { get; set; }
     }
 
     /// <summary>One trading counter (front system) of a company.</summary>
@@ -364,7 +442,7 @@ namespace Flight.Base
         public string OutCompanyID { get; set; }
         public string OutCounterID { get; set; }
         public List<ApiInfo> ApiInfos { get; set; } = new List<ApiInfo>();
-        public CounterExtension Extension { get; set; }
+        public Flight.TradeCore.CounterEx Extension { get; set; }
     }
 
 
@@ -474,7 +552,7 @@ namespace Flight.Base
                 return await Client.SendAsync(request, cts.Token).ConfigureAwait(false);
         }
 
-        public static async Task<string> FlightHttpGetStringAsync(string url, string contentType, int timeoutMs, string body)
+        public static async Task<string> FlightHttpGetStringAsync(string url, string contentType, int timeoutMs, string body = null)
         {
             try
             {
@@ -504,4 +582,10 @@ namespace Flight.Base
             catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException || ex is InvalidOperationException) { return null; }
         }
     }
+}
+
+namespace Jalsavan.Sdk
+{
+    /// <summary>The later generation's name for the host's reference data.</summary>
+    public class QuerySupport : Flight.Base.QuerySupport { }
 }

@@ -48,7 +48,7 @@ namespace Flight
         public double Latest { get; set; }
         public double LatestTransactionVolume { get; set; }
         public double PositionIncrease { get; set; }
-        public string Volclass { get; set; }
+        public double Volclass { get; set; }
         public double TasAllVolume { get; set; }
         public double TasNowVolume { get; set; }
     }
@@ -57,10 +57,10 @@ namespace Flight
     public class PriceVolumeDetail
     {
         public double TransactionVolume { get; set; }
-        public int TransactionTimes { get; set; }
+        public double TransactionTimes { get; set; }
         public double MoreSideTransactionVolumeCount { get; set; }
-        public int MoreSideTransationTimes { get; set; }
+        public double MoreSideTransationTimes { get; set; }
         public double LessSideTransactionVolumeCount { get; set; }
-        public int LessSideTransactionTimes { get; set; }
+        public double LessSideTransactionTimes { get; set; }
     }
 }

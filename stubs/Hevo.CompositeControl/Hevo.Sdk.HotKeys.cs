@@ -1,6 +1,8 @@
-// Stand-in for the absent host platform: the host's global hot-key table. Each entry binds a
+// Stand-in for the absent host platform: the host's global hot-key tables, one per host
+// generation (Hevo.Sdk and Privotec.Sdk, each with its own HotkeyEnum). Each entry binds a
 // HotkeyEnum to a key text such as "Ctrl+K"; Find maps a key press to the enabled entry that
-// names it, and SendAction passes a hot-key action on to whoever listens for it.
+// names it (for the windows of the earlier generation), and SendAction passes a hot-key action
+// on to whoever listens for it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,6 +43,26 @@ namespace Hevo.Sdk
             string text = KeyText(Keyboard.Modifiers, e.Key == Key.System ? e.SystemKey : e.Key);
             return HotKeyGlobalValueList.FirstOrDefault(h => h.GlobalEnable && h.GlobalHotKeyValue == text)?.GlobalHotkeyEnum ?? HotkeyEnum.None;
         }
+    }
+}
+
+namespace Privotec.Sdk
+{
+    public class HotKeyGlobalValue
+    {
+        public Privotec.Interface.HotkeyEnum GlobalHotkeyEnum { get; set; }
+        public string GlobalHotKeyValue { get; set; } = "无";
+        public bool GlobalEnable { get; set; } = true;
+    }
+
+    public static class HotKeyManager
+    {
+        public static List<HotKeyGlobalValue> HotKeyGlobalValueList { get; } = new List<HotKeyGlobalValue>();
+
+        /// <summary>Raised for each hot-key action the module sends to the host.</summary>
+        public static event Action<Privotec.Interface.HotkeyEnum> ActionSent;
+
+        public static void SendAction(Privotec.Interface.HotkeyEnum hotkey) => ActionSent?.Invoke(hotkey);
     }
 }
 

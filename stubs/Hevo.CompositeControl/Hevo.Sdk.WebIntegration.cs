@@ -56,7 +56,14 @@ namespace Hevo.Sdk.WebIntegration
             }
         }
 
-        public string Url { get; private set; }
+        /// <summary>The page shown; setting it navigates there.</summary>
+        public string Url
+        {
+            get => _url;
+            set => nagevite(value);
+        }
+
+        private string _url;
 
         public IWebBrowser webBrowser => this;
 
@@ -66,7 +73,7 @@ namespace Hevo.Sdk.WebIntegration
 
         public void nagevite(string url)
         {
-            Url = url;
+            _url = url;
             if (_browser != null && Uri.TryCreate(url, UriKind.Absolute, out var uri)) _browser.Navigate(uri);
         }
 

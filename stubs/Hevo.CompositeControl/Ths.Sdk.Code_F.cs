@@ -97,6 +97,9 @@ namespace Ths.Sdk
 
         public override int GetHashCode() => InstrumentId.GetHashCode();
 
+        /// <summary>A symbol stands for its contract code wherever a code is expected.</summary>
+        public static implicit operator Code_F(string symbol) => new Code_F(symbol);
+
         public static bool operator ==(Code_F a, Code_F b) => ReferenceEquals(a, b) || (a is object && a.Equals(b));
 
         public static bool operator !=(Code_F a, Code_F b) => !(a == b);

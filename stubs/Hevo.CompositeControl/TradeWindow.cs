@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Flight.Base;
+using Flight;
 using Hevo.Sdk;
 using Hevo.Interface;
 using Hevo.Sdk.WebIntegration;
@@ -205,11 +205,15 @@ namespace Hevo.CompositeControl
     /// <summary>A numeric text box limited to a range.</summary>
     public class NumberTextBoxSpin : TextBox
     {
-        private int _max = int.MaxValue, _min = int.MinValue;
+        private double _max = int.MaxValue, _min = int.MinValue;
 
-        public TextBox TextBox => this;
+        /// <summary>The text box itself, as the host's spin exposes its inner box.</summary>
+        public NumberTextBoxSpin TextBox => this;
 
-        public void SetMaxAndMin(int max, int min)
+        /// <summary>Whether decimals are accepted; otherwise the value is rounded to a whole number.</summary>
+        public bool IsDecimal { get; set; }
+
+        public void SetMaxAndMin(double max, double min)
         {
             _max = max;
             _min = min;
@@ -217,7 +221,11 @@ namespace Hevo.CompositeControl
 
         protected override void OnLostFocus(RoutedEventArgs e)
         {
-            if (int.TryParse(Text, out int v)) Text = Math.Max(_min, Math.Min(_max, v)).ToString();
+            if (double.TryParse(Text, out double v))
+            {
+                v = Math.Max(_min, Math.Min(_max, IsDecimal ? v : Math.Round(v)));
+                Text = v.ToString();
+            }
             base.OnLostFocus(e);
         }
     }

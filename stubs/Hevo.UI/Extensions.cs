@@ -15,14 +15,16 @@ namespace Flight
 {
     public static class UIElementExtensions
     {
-        public static void SetForegroundKey(this FrameworkElement element, string key)
+        /// <summary>Binds the element's foreground to the theme resource; returns the element.</summary>
+        public static T SetForegroundKey<T>(this T element, string key) where T : FrameworkElement
         {
             if (element is Control) element.SetResourceReference(Control.ForegroundProperty, key);
             else if (element is TextBlock) element.SetResourceReference(TextBlock.ForegroundProperty, key);
             else element.SetResourceReference(TextElement.ForegroundProperty, key);
+            return element;
         }
 
-        public static void SetBackgroundKey(this FrameworkElement element, string key)
+        public static T SetBackgroundKey<T>(this T element, string key) where T : FrameworkElement
         {
             switch (element)
             {
@@ -31,18 +33,21 @@ namespace Flight
                 case Border _: element.SetResourceReference(Border.BackgroundProperty, key); break;
                 case TextBlock _: element.SetResourceReference(TextBlock.BackgroundProperty, key); break;
             }
+            return element;
         }
 
-        public static void SetBorderBrushKey(this FrameworkElement element, string key)
+        public static T SetBorderBrushKey<T>(this T element, string key) where T : FrameworkElement
         {
             if (element is Border) element.SetResourceReference(Border.BorderBrushProperty, key);
             else if (element is Control) element.SetResourceReference(Control.BorderBrushProperty, key);
+            return element;
         }
 
-        public static void SetFontSizeKey(this FrameworkElement element, string key)
+        public static T SetFontSizeKey<T>(this T element, string key) where T : FrameworkElement
         {
             if (element is TextBlock) element.SetResourceReference(TextBlock.FontSizeProperty, key);
             else element.SetResourceReference(TextElement.FontSizeProperty, key);
+            return element;
         }
 
         /// <summary>Adds a child to a panel, docked where a dock side is given.</summary>

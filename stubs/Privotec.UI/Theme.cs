@@ -19,6 +19,9 @@ namespace Privotec.UI
     public static class GridExtension
     {
         public static void SetBackgroundKey(this Panel panel, string key) => Flight.UIElementExtensions.SetBackgroundKey(panel, key);
+
+        public static void AddElement(this Grid grid, UIElement child, int column, int row, int columnSpan, int rowSpan)
+            => Flight.UIElementExtensions.AddChildFLight(grid, child, column, row, columnSpan, rowSpan);
     }
 
     public static class ContentControlExtension

@@ -1,0 +1,613 @@
+// Stand-in for the absent host platform: the host's condition-order and stop-order service
+// (Flight.Sdk.Condition), a server in the real client. The stand-in keeps each account's
+// conditional orders and stop orders in memory once the account's condition service is
+// initialised, applies the module's create, modify, start, pause, cancel and delete requests to
+// them, answers queries by status, and reports every change through the change events. It does
+// not evaluate conditions: an order changes state only on a request.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using Flight.Base;
+using Flight.Sdk.CapturePackage;
+using Hevo.Core;
+using Ths.Sdk.NewProtocol;
+
+namespace Flight.Sdk.Condition
+{
+    /// <summary>Status of a conditional or stop order; the query tabs pass the first status of their group.</summary>
+    public enum ConditionStatus
+    {
+        [Description("运行中")] Init = 0,
+        [Description("已暂停")] Paused = 1,
+        [Description("待确认")] WaitTouch = 2,
+        [Description("已触发")] Executed = 3,
+        [Description("触发失败")] CONDITION_NOTIFY_FAIL = 4,
+        [Description("已修改")] LocalModified = 5,
+        [Description("撤销中")] Canceling = 6,
+        [Description("已撤销")] Canceled = 7,
+        [Description("已删除")] Deleted = 8,
+        [Description("已过期")] CONDITION_EXPIRED = 9,
+        [Description("资金不足")] CONDITION_FIND_CASH_FAILED = 10,
+        Valid = Init, CONDITION_INIT = Init, CONDITION_WAIT_PROCESS = Init,
+        Triggered = Executed, CONDITION_TRIGGERED = Executed, CONDITION_NOTIFY_SUCCESS = Executed,
+        LocalCanceling = Canceling, CONDITION_CANCELING = Canceling,
+        Cancelled = Canceled, CONDITION_CANCELED = Canceled, CONDITION_CANCEL = Canceled,
+        CONDITION_DEL = Deleted,
+    }
+
+    public enum StopType
+    {
+        [Description("止损")] StopLoss = 0,
+        [Description("止盈")] StopProfit = 1,
+        [Description("止盈止损")] ProfitLoss = 2,
+        [Description("保本")] Guarantee = 3,
+        [Description("跟踪止损")] Track = 4,
+        [Description("开仓止损")] OpenLoss = 5,
+        [Description("平仓止盈")] CloseProfit = 6,
+        [Description("动态权益")] DynamicBalance = 7,
+        [Description("风险止盈")] ProfitRisk = 8,
+        Stop = StopLoss, Loss = StopLoss, StopLossStop = StopLoss,
+        TakeProfit = StopProfit, Stop_Profit = StopProfit, TakeProftStop = StopProfit, Win = StopProfit,
+        BreakEven = Guarantee,
+    }
+
+    /// <summary>How a stop order's trigger price is given.</summary>
+    public enum TriggerPriceType
+    {
+        ByPrice, PriceDifference, DynamicTrack, PointType, ConditionType,
+    }
+
+    public enum ConditionType
+    {
+        [Description("价格条件")] PriceCondition,
+        [Description("时间条件")] DelayType,
+        [Description("价格+时间")] PriceAndTimeAddCondition,
+        [Description("触发价类型")] TriggerType,
+        [Description("期权条件")] OptionType,
+        [Description("手动")] Manual,
+    }
+
+    /// <summary>Kinds of condition-order entry a counter offers.</summary>
+    public enum ConditionEntry
+    {
+        BaseLimitStopOrder, SpreadStopOrder, OliveLosscut, OliveTakeProfit,
+    }
+
+    public enum CondiRequestType
+    {
+        Http, OESSocket,
+    }
+
+    public class SymbolInfo
+    {
+        public string Symbol { get; set; }
+        public Exchange_F Exchange { get; set; }
+    }
+
+    public class ConditionServerInfo
+    {
+        public List<string> AddressList { get; set; } = new List<string>();
+    }
+
+    public class StopOrderInfo
+    {
+        public BrokerAccount BrokerAccount { get; set; }
+        public string StopID { get; set; }
+        public string ParentOrderID { get; set; }
+        public string Symbol { get; set; }
+        public Exchange_F Exchange { get; set; }
+        public StopType StopType { get; set; }
+        public OrderSide OrderSide { get; set; }
+        public Offset Offset { get; set; }
+        public OrderType OrderType { get; set; }
+        public int Volume { get; set; }
+        public double TriggerPx { get; set; }
+        public TriggerPriceType StopTriggerPriceType { get; set; }
+        public double PriceDifference { get; set; }
+        public double DynamicTrackUnit { get; set; }
+        public double StopBasePrice { get; set; }
+        public int ValidDays { get; set; }
+        public ConditionStatus StopOrderStatus { get; set; }
+        public DateTime ModifyTime { get; set; }
+        public string TriggerTime { get; set; }
+        public string ExpireDate { get; set; }
+        /// <summary>Sequence number of the order sent on trigger; 0 until then.</summary>
+        public int OrderNo { get; set; }
+        public string ErrorMsg { get; set; }
+
+        public StopOrderInfo DeepCopy() => (StopOrderInfo)MemberwiseClone();
+
+        public T DeepCopy<T>() where T : StopOrderInfo => (T)MemberwiseClone();
+    }
+
+    public class CondiOrderInfo
+    {
+        public BrokerAccount BrokerAccount { get; set; }
+        public string ConditionID { get; set; }
+        public string ParentOrderID { get; set; }
+        public string Symbol { get; set; }
+        public Exchange_F Exchange { get; set; }
+        public ConditionType ConditionType { get; set; }
+        /// <summary>The condition as the order window wrote it.</summary>
+        public string Condition { get; set; }
+        /// <summary>The second condition of a price-and-time order.</summary>
+        public string ConditionAdded { get; set; }
+        public OrderSide OrderSide { get; set; }
+        public Offset Offset { get; set; }
+        public OrderType OrderType { get; set; }
+        public double OrderPrice { get; set; }
+        public int Volume { get; set; }
+        public bool IsReverse { get; set; }
+        public double PriceLimitUnit { get; set; }
+        public int ValidDays { get; set; }
+        public ConditionStatus CondiOrderStatus { get; set; }
+        public List<StopOrderInfo> StopOrders { get; set; }
+        public bool HasStopOrder => StopOrders != null && StopOrders.Count > 0;
+        public DateTime ModifyTime { get; set; }
+        public string TriggerTime { get; set; }
+        public string ExpireDate { get; set; }
+        public int OrderNo { get; set; }
+        public string ErrorMsg { get; set; }
+
+        public CondiOrderInfo DeepCopy()
+        {
+            var copy = (CondiOrderInfo)MemberwiseClone();
+            copy.StopOrders = StopOrders?.Select(s => s.DeepCopy()).ToList();
+            return copy;
+        }
+    }
+
+    /// <summary>An order and the stop orders attached to it.</summary>
+    public class CondiRelativeOrderInfo
+    {
+        public string OrderSysID { get; set; }
+        public List<StopOrderInfo> StopOrderList { get; set; } = new List<StopOrderInfo>();
+    }
+
+    /// <summary>Whether the signed-in user is one of the maker's own users; no one is here.</summary>
+    public static class InnerUser
+    {
+        public static bool IsInner() => false;
+    }
+
+    public static class ConditionHelper
+    {
+        /// <summary>The condition-order entries each account's counter offers.</summary>
+        public static ConcurrentDictionary<BrokerAccount, List<ConditionEntry>> CondiOrderEntryList { get; } = new ConcurrentDictionary<BrokerAccount, List<ConditionEntry>>();
+    }
+
+    /// <summary>A key press reported with a usage statistic.</summary>
+    public class CbasKeyInput
+    {
+        public static CbasKeyInput NoneKey => new CbasKeyInput();
+        public int Key_value { get; set; }
+        public bool Shift_press { get; set; }
+    }
+
+    public enum CbasBurying
+    {
+        None, Default,
+    }
+
+    public static class ChartHelpers
+    {
+        public static FormattedText GetFormattedText(string text, Brush brush, double size)
+            => new FormattedText(text ?? string.Empty, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface("Microsoft YaHei"), size, brush, 1.0);
+    }
+
+    public class ConfirmButton : Button { }
+
+    public class CancelButton : Button { }
+
+    /// <summary>The connection to the condition service: which accounts it serves.</summary>
+    public static class CondiRequest
+    {
+        private static readonly List<BrokerAccount> InitedList = new List<BrokerAccount>();
+
+        public static CondiRequestType CondiRequestType { get; private set; } = CondiRequestType.Http;
+
+        /// <summary>Accounts whose condition service is initialised.</summary>
+        public static List<BrokerAccount> InitedAccounts { get { lock (InitedList) return InitedList.ToList(); } }
+
+        /// <summary>An account's condition service finished initialising, successfully or not.</summary>
+        public static event Action<BrokerAccount, bool> Inited;
+
+        public static event Action<RequestArg> Requested;
+
+        public static event Action<ResponseArg> Responsed;
+
+        /// <summary>Registers the account with the service; returns an error text, empty on success.</summary>
+        public static Task<string> Init(CondiLoginReq loginInfo, List<string> addressList, bool isSDK, BrokerAccount account)
+        {
+            Requested?.Invoke(new RequestArg { ID = 0, BrokerAccount = account?.AccountID, Type = BusinessType.CondiLogin, Args = new List<object> { loginInfo?.client_id } });
+            string error = account == null ? "账户为空"
+                : string.IsNullOrWhiteSpace(loginInfo?.client_id) ? "资金账号为空" : string.Empty;
+            if (string.IsNullOrEmpty(error))
+            {
+                lock (InitedList) if (!InitedList.Contains(account)) InitedList.Add(account);
+                CondiRequestType = isSDK ? CondiRequestType.Http : CondiRequestType.OESSocket;
+            }
+            Responsed?.Invoke(new ResponseArg { Result = new ResultInfo(string.IsNullOrEmpty(error) ? 0 : -1, error) });
+            Inited?.Invoke(account, string.IsNullOrEmpty(error));
+            return Task.FromResult(error);
+        }
+
+        internal static bool IsInited(BrokerAccount account) { lock (InitedList) return account != null && InitedList.Contains(account); }
+
+        /// <summary>Errors a batch operation may pass over: the order already being in the requested state.</summary>
+        public static bool CanSkipError(int errorNo) => errorNo == ConditionStore.AlreadyInState;
+    }
+
+    /// <summary>The service's order book: conditional and stop orders by account.</summary>
+    internal static class ConditionStore
+    {
+        internal const int AlreadyInState = 1001;
+        internal static readonly object Sync = new object();
+        private static int _seq;
+
+        internal static string NextID(string prefix) => prefix + System.Threading.Interlocked.Increment(ref _seq).ToString(CultureInfo.InvariantCulture);
+
+        /// <summary>The statuses a query tab covers; the tab passes the first status of its group.</summary>
+        internal static bool InGroup(ConditionStatus status, ConditionStatus tab)
+        {
+            switch (tab)
+            {
+                case ConditionStatus.Init:
+                case ConditionStatus.Paused:
+                case ConditionStatus.WaitTouch:
+                    return status == ConditionStatus.Init || status == ConditionStatus.Paused || status == ConditionStatus.WaitTouch;
+                case ConditionStatus.Executed:
+                case ConditionStatus.CONDITION_NOTIFY_FAIL:
+                case ConditionStatus.LocalModified:
+                    return status == ConditionStatus.Executed || status == ConditionStatus.CONDITION_NOTIFY_FAIL || status == ConditionStatus.LocalModified;
+                default:
+                    return status == ConditionStatus.Canceling || status == ConditionStatus.Canceled
+                        || status == ConditionStatus.CONDITION_EXPIRED || status == ConditionStatus.CONDITION_FIND_CASH_FAILED;
+            }
+        }
+
+        /// <summary>Orders of a finished group are listed only while younger than the given days; 0 lists them all.</summary>
+        internal static bool InWindow(DateTime modified, int days) => days <= 0 || modified >= DateTime.Now.AddDays(-days);
+
+        internal static ResultInfo NotInited() => new ResultInfo(-1, "条件单服务未初始化");
+
+        /// <summary>Checks and applies a state change: start, pause, cancel or delete.</summary>
+        internal static ResultInfo Change(ConditionStatus current, ConditionStatus target, Action<ConditionStatus> apply)
+        {
+            if (current == target) return new ResultInfo(AlreadyInState, "状态未改变");
+            bool running = current == ConditionStatus.Init || current == ConditionStatus.Paused || current == ConditionStatus.WaitTouch;
+            if (target == ConditionStatus.Deleted)
+            {
+                if (running) return new ResultInfo(-1, "运行中的单子不能删除，请先撤销");
+            }
+            else if (!running)
+            {
+                return new ResultInfo(-1, "单子已结束，不能修改状态");
+            }
+            apply(target);
+            return new ResultInfo(0, "操作成功");
+        }
+    }
+
+    /// <summary>Conditional orders: an order sent when its condition is met.</summary>
+    public static class CondiOrderOp
+    {
+        private static readonly Dictionary<BrokerAccount, List<CondiOrderInfo>> Orders = new Dictionary<BrokerAccount, List<CondiOrderInfo>>();
+        private static readonly Dictionary<BrokerAccount, List<CondiRelativeOrderInfo>> Relative = new Dictionary<BrokerAccount, List<CondiRelativeOrderInfo>>();
+
+        public static event Action<BrokerAccount, CondiOrderInfo> CondiOrderChanged;
+
+        /// <summary>Stop orders were attached to a sent order.</summary>
+        public static event Action<BrokerAccount, CondiRelativeOrderInfo> OrderRelativeConditionCreated;
+
+        private static List<CondiOrderInfo> Of(BrokerAccount account)
+        {
+            if (!Orders.TryGetValue(account, out var list)) Orders[account] = list = new List<CondiOrderInfo>();
+            return list;
+        }
+
+        private static void Raise(BrokerAccount account, CondiOrderInfo order) => CondiOrderChanged?.Invoke(account, order.DeepCopy());
+
+        private static ResultInfo Add(BrokerAccount account, CondiOrderInfo info, List<StopOrderInfo> stopOrders, CondiParentOrder parentOrder, bool reverse)
+        {
+            if (!CondiRequest.IsInited(account)) return ConditionStore.NotInited();
+            if (info == null || string.IsNullOrWhiteSpace(info.Symbol)) return new ResultInfo(-1, "合约代码不能为空");
+            if (info.Volume <= 0 && !reverse) return new ResultInfo(-1, "委托数量必须大于0");
+            var order = info.DeepCopy();
+            lock (ConditionStore.Sync)
+            {
+                order.BrokerAccount = account;
+                order.ConditionID = ConditionStore.NextID("C");
+                order.ParentOrderID = parentOrder?.ParentOrderID ?? order.ParentOrderID;
+                order.IsReverse = order.IsReverse || reverse;
+                order.CondiOrderStatus = order.ConditionType == ConditionType.Manual ? ConditionStatus.WaitTouch : ConditionStatus.Init;
+                order.ModifyTime = DateTime.Now;
+                order.ExpireDate = order.ValidDays > 0 ? DateTime.Today.AddDays(order.ValidDays).ToString("yyyyMMdd") : string.Empty;
+                if (stopOrders != null) order.StopOrders = stopOrders.Select(s => s.DeepCopy()).ToList();
+                Of(account).Add(order);
+                parentOrder?.ConditionIDs.Add(order.ConditionID);
+            }
+            info.ConditionID = order.ConditionID;
+            Raise(account, order);
+            return new ResultInfo(0, "条件单创建成功");
+        }
+
+        public static Task<ResultInfo> CreatePlus(BrokerAccount account, CondiOrderInfo info, List<StopOrderInfo> stopOrders, CondiParentOrder parentOrder)
+            => Task.FromResult(Add(account, info, stopOrders, parentOrder, false));
+
+        /// <summary>A conditional order that reverses the position when triggered.</summary>
+        public static Task<ResultInfo> CreateReversingTrade(BrokerAccount account, CondiOrderInfo info)
+            => Task.FromResult(Add(account, info, null, null, true));
+
+        public static Task<ResultInfo> Modify(BrokerAccount account, CondiOrderInfo info) => ModifyPlus(account, info, info?.StopOrders);
+
+        public static Task<ResultInfo> ModifyPlus(BrokerAccount account, CondiOrderInfo info, List<StopOrderInfo> stopOrders)
+        {
+            if (!CondiRequest.IsInited(account)) return Task.FromResult(ConditionStore.NotInited());
+            CondiOrderInfo order;
+            lock (ConditionStore.Sync)
+            {
+                int i = Of(account).FindIndex(o => o.ConditionID == info?.ConditionID);
+                if (i < 0) return Task.FromResult(new ResultInfo(-1, "条件单不存在"));
+                var old = Of(account)[i];
+                if (!ConditionStore.InGroup(old.CondiOrderStatus, ConditionStatus.Init)) return Task.FromResult(new ResultInfo(-1, "条件单已结束，不能修改"));
+                order = info.DeepCopy();
+                order.BrokerAccount = account;
+                order.CondiOrderStatus = old.CondiOrderStatus;
+                order.ModifyTime = DateTime.Now;
+                order.StopOrders = stopOrders?.Select(s => s.DeepCopy()).ToList();
+                Of(account)[i] = order;
+            }
+            Raise(account, order);
+            return Task.FromResult(new ResultInfo(0, "条件单修改成功"));
+        }
+
+        private static Task<ResultInfo> SetStatus(BrokerAccount account, string conditionID, ConditionStatus target)
+        {
+            if (!CondiRequest.IsInited(account)) return Task.FromResult(ConditionStore.NotInited());
+            CondiOrderInfo order;
+            ResultInfo result;
+            lock (ConditionStore.Sync)
+            {
+                order = Of(account).Find(o => o.ConditionID == conditionID);
+                if (order == null) return Task.FromResult(new ResultInfo(-1, "条件单不存在"));
+                var current = order.CondiOrderStatus == ConditionStatus.WaitTouch && target == ConditionStatus.Init ? ConditionStatus.Paused : order.CondiOrderStatus;
+                result = ConditionStore.Change(current, target, s => { order.CondiOrderStatus = s; order.ModifyTime = DateTime.Now; });
+                if (result.ErrorNo == 0 && target == ConditionStatus.Deleted) Of(account).Remove(order);
+            }
+            if (result.ErrorNo == 0) Raise(account, order);
+            return Task.FromResult(result);
+        }
+
+        public static Task<ResultInfo> Start(BrokerAccount account, string conditionID, CondiParentOrder parentOrder = null) => SetStatus(account, conditionID, ConditionStatus.Init);
+
+        public static Task<ResultInfo> Pause(BrokerAccount account, string conditionID, CondiParentOrder parentOrder = null) => SetStatus(account, conditionID, ConditionStatus.Paused);
+
+        public static Task<ResultInfo> Cancel(BrokerAccount account, string conditionID, CondiParentOrder parentOrder = null) => SetStatus(account, conditionID, ConditionStatus.Canceled);
+
+        public static Task<ResultInfo> Remove(BrokerAccount account, string conditionID, CondiParentOrder parentOrder = null) => SetStatus(account, conditionID, ConditionStatus.Deleted);
+
+        /// <summary>The account's orders in the status group, finished ones only within the given days.</summary>
+        public static Task<ResultInfo<List<CondiOrderInfo>>> Get(BrokerAccount account, ConditionStatus status, int days)
+        {
+            if (!CondiRequest.IsInited(account)) return Task.FromResult(new ResultInfo<List<CondiOrderInfo>>(-1, "条件单服务未初始化", null));
+            lock (ConditionStore.Sync)
+                return Task.FromResult(new ResultInfo<List<CondiOrderInfo>>(0, "", Of(account)
+                    .Where(o => ConditionStore.InGroup(o.CondiOrderStatus, status) && ConditionStore.InWindow(o.ModifyTime, days))
+                    .Select(o => o.DeepCopy()).ToList()));
+        }
+
+        /// <summary>The account's running conditional orders.</summary>
+        public static List<CondiOrderInfo> GetValidOrder(BrokerAccount account)
+        {
+            if (account == null) return new List<CondiOrderInfo>();
+            lock (ConditionStore.Sync)
+                return Of(account).Where(o => ConditionStore.InGroup(o.CondiOrderStatus, ConditionStatus.Init)).Select(o => o.DeepCopy()).ToList();
+        }
+
+        /// <summary>Orders with stop orders attached, optionally of one order.</summary>
+        public static Task<ResultInfo<List<CondiRelativeOrderInfo>>> GetNestRelativeOrders(BrokerAccount account, string orderSysID)
+        {
+            lock (ConditionStore.Sync)
+            {
+                var list = Relative.TryGetValue(account, out var l) ? l : new List<CondiRelativeOrderInfo>();
+                return Task.FromResult(new ResultInfo<List<CondiRelativeOrderInfo>>(0, "", list.Where(r => orderSysID == null || r.OrderSysID == orderSysID).ToList()));
+            }
+        }
+
+        /// <summary>Moves the attached stop orders of a working order when its price changes.</summary>
+        public static Task<ResultInfo> NestRelativeOrderAlterPrice(BrokerAccount account, OrderInfo order, CondiRelativeOrderInfo relative, double price)
+        {
+            if (order == null || relative == null) return Task.FromResult(new ResultInfo(-1, "委托不存在"));
+            lock (ConditionStore.Sync)
+            {
+                double shift = price - order.Price;
+                foreach (var stop in relative.StopOrderList) stop.TriggerPx += shift;
+            }
+            return Task.FromResult(new ResultInfo(0, "改价成功"));
+        }
+
+        /// <summary>Records stop orders attached to a sent order (the counter side of a stop-loss open).</summary>
+        internal static void AttachRelative(BrokerAccount account, CondiRelativeOrderInfo relative)
+        {
+            lock (ConditionStore.Sync)
+            {
+                if (!Relative.TryGetValue(account, out var list)) Relative[account] = list = new List<CondiRelativeOrderInfo>();
+                list.Add(relative);
+            }
+            OrderRelativeConditionCreated?.Invoke(account, relative);
+        }
+    }
+
+    /// <summary>Stop orders: stop-loss, take-profit and their kinds on positions.</summary>
+    public static class StopOrderOp
+    {
+        private static readonly Dictionary<BrokerAccount, List<StopOrderInfo>> Orders = new Dictionary<BrokerAccount, List<StopOrderInfo>>();
+
+        public static event Action<BrokerAccount, StopOrderInfo> StopOrderChanged;
+
+        /// <summary>A stop order's trigger price moved: account, stop id, new price.</summary>
+        public static event Action<BrokerAccount, string, double> TriggerPriceChanged;
+
+        private static List<StopOrderInfo> Of(BrokerAccount account)
+        {
+            if (!Orders.TryGetValue(account, out var list)) Orders[account] = list = new List<StopOrderInfo>();
+            return list;
+        }
+
+        private static void Raise(BrokerAccount account, StopOrderInfo order) => StopOrderChanged?.Invoke(account, order.DeepCopy());
+
+        public static Task<ResultInfo> Create(BrokerAccount account, StopOrderInfo info, CondiParentOrder parentOrder = null)
+        {
+            if (!CondiRequest.IsInited(account)) return Task.FromResult(ConditionStore.NotInited());
+            if (info == null || string.IsNullOrWhiteSpace(info.Symbol)) return Task.FromResult(new ResultInfo(-1, "合约代码不能为空"));
+            if (info.Volume <= 0) return Task.FromResult(new ResultInfo(-1, "委托数量必须大于0"));
+            if (info.TriggerPx <= 0 && info.StopTriggerPriceType == TriggerPriceType.ByPrice) return Task.FromResult(new ResultInfo(-1, "触发价必须大于0"));
+            var order = info.DeepCopy();
+            lock (ConditionStore.Sync)
+            {
+                order.BrokerAccount = account;
+                order.StopID = ConditionStore.NextID("S");
+                order.ParentOrderID = parentOrder?.ParentOrderID ?? order.ParentOrderID;
+                order.StopOrderStatus = ConditionStatus.Init;
+                order.ModifyTime = DateTime.Now;
+                order.ExpireDate = order.ValidDays > 0 ? DateTime.Today.AddDays(order.ValidDays).ToString("yyyyMMdd") : string.Empty;
+                Of(account).Add(order);
+                parentOrder?.ConditionIDs.Add(order.StopID);
+            }
+            info.StopID = order.StopID;
+            Raise(account, order);
+            return Task.FromResult(new ResultInfo(0, "止损止盈单创建成功"));
+        }
+
+        /// <summary>Creates an open order's stop orders together with it.</summary>
+        public static async Task<ResultInfo> CreateMultiple(BrokerAccount account, object openOrder, List<StopOrderInfo> stopOrders)
+        {
+            if (!CondiRequest.IsInited(account)) return ConditionStore.NotInited();
+            var relative = new CondiRelativeOrderInfo { OrderSysID = (openOrder as OrderInfo)?.OrderID ?? (openOrder as CondiOrderInfo)?.ConditionID };
+            foreach (var stop in stopOrders ?? new List<StopOrderInfo>())
+            {
+                var result = await Create(account, stop);
+                if (result.IsError) return result;
+                relative.StopOrderList.Add(stop);
+            }
+            CondiOrderOp.AttachRelative(account, relative);
+            return new ResultInfo(0, "止损止盈单创建成功");
+        }
+
+        public static Task<ResultInfo> Modify(BrokerAccount account, StopOrderInfo info, CondiParentOrder parentOrder = null)
+        {
+            if (!CondiRequest.IsInited(account)) return Task.FromResult(ConditionStore.NotInited());
+            StopOrderInfo order;
+            bool moved;
+            lock (ConditionStore.Sync)
+            {
+                int i = Of(account).FindIndex(o => o.StopID == info?.StopID);
+                if (i < 0) return Task.FromResult(new ResultInfo(-1, "止损止盈单不存在"));
+                var old = Of(account)[i];
+                if (!ConditionStore.InGroup(old.StopOrderStatus, ConditionStatus.Init)) return Task.FromResult(new ResultInfo(-1, "止损止盈单已结束，不能修改"));
+                order = info.DeepCopy();
+                order.BrokerAccount = account;
+                order.StopOrderStatus = old.StopOrderStatus;
+                order.ModifyTime = DateTime.Now;
+                moved = old.TriggerPx != order.TriggerPx;
+                Of(account)[i] = order;
+            }
+            Raise(account, order);
+            if (moved) TriggerPriceChanged?.Invoke(account, order.StopID, order.TriggerPx);
+            return Task.FromResult(new ResultInfo(0, "止损止盈单修改成功"));
+        }
+
+        private static Task<ResultInfo> SetStatus(BrokerAccount account, string stopID, ConditionStatus target)
+        {
+            if (!CondiRequest.IsInited(account)) return Task.FromResult(ConditionStore.NotInited());
+            StopOrderInfo order;
+            ResultInfo result;
+            lock (ConditionStore.Sync)
+            {
+                order = Of(account).Find(o => o.StopID == stopID);
+                if (order == null) return Task.FromResult(new ResultInfo(-1, "止损止盈单不存在"));
+                result = ConditionStore.Change(order.StopOrderStatus, target, s => { order.StopOrderStatus = s; order.ModifyTime = DateTime.Now; });
+                if (result.ErrorNo == 0 && target == ConditionStatus.Deleted) Of(account).Remove(order);
+            }
+            if (result.ErrorNo == 0) Raise(account, order);
+            return Task.FromResult(result);
+        }
+
+        public static Task<ResultInfo> Start(BrokerAccount account, string stopID, CondiParentOrder parentOrder = null) => SetStatus(account, stopID, ConditionStatus.Init);
+
+        public static Task<ResultInfo> Pause(BrokerAccount account, string stopID, CondiParentOrder parentOrder = null) => SetStatus(account, stopID, ConditionStatus.Paused);
+
+        public static Task<ResultInfo> Cancel(BrokerAccount account, string stopID, CondiParentOrder parentOrder = null) => SetStatus(account, stopID, ConditionStatus.Canceled);
+
+        public static Task<ResultInfo> Remove(BrokerAccount account, string stopID, CondiParentOrder parentOrder = null) => SetStatus(account, stopID, ConditionStatus.Deleted);
+
+        /// <summary>The account's stop orders in the status group, finished ones only within the given days, optionally of one contract.</summary>
+        public static Task<ResultInfo<List<StopOrderInfo>>> Get(BrokerAccount account, ConditionStatus status, int days, string symbol)
+        {
+            if (!CondiRequest.IsInited(account)) return Task.FromResult(new ResultInfo<List<StopOrderInfo>>(-1, "条件单服务未初始化", null));
+            lock (ConditionStore.Sync)
+                return Task.FromResult(new ResultInfo<List<StopOrderInfo>>(0, "", Of(account)
+                    .Where(o => ConditionStore.InGroup(o.StopOrderStatus, status) && ConditionStore.InWindow(o.ModifyTime, days)
+                        && (string.IsNullOrEmpty(symbol) || o.Symbol == symbol))
+                    .Select(o => o.DeepCopy()).ToList()));
+        }
+
+        /// <summary>The account's running stop orders.</summary>
+        public static List<StopOrderInfo> GetValidOrder(BrokerAccount account)
+        {
+            if (account == null) return new List<StopOrderInfo>();
+            lock (ConditionStore.Sync)
+                return Of(account).Where(o => ConditionStore.InGroup(o.StopOrderStatus, ConditionStatus.Init)).Select(o => o.DeepCopy()).ToList();
+        }
+
+        /// <summary>The running stop order with the id, of any account.</summary>
+        public static StopOrderInfo GetValidOrder(string stopID)
+        {
+            lock (ConditionStore.Sync)
+                return Orders.Values.SelectMany(l => l).FirstOrDefault(o => o.StopID == stopID && ConditionStore.InGroup(o.StopOrderStatus, ConditionStatus.Init))?.DeepCopy();
+        }
+    }
+
+    /// <summary>Group conditional and stop orders: the legs created for each account of a trade group.</summary>
+    public static class MultiCondiOrderManager
+    {
+        private static readonly ConcurrentDictionary<string, CondiParentOrder> Parents = new ConcurrentDictionary<string, CondiParentOrder>();
+
+        internal static void Register(CondiParentOrder parent) => Parents[parent.ParentOrderID] = parent;
+
+        public static CondiParentOrder GetParentOrderByID(string parentOrderID)
+            => parentOrderID != null && Parents.TryGetValue(parentOrderID, out var p) ? p : null;
+
+        public static CondiParentOrder GetParentOrder(string conditionID, string groupID)
+            => Parents.Values.FirstOrDefault(p => p.GroupID == groupID && p.ConditionIDs.Contains(conditionID));
+    }
+}
+
+namespace Hevo.Core
+{
+    /// <summary>A group conditional or stop order: the legs created for the accounts of a trade group.</summary>
+    public class CondiParentOrder
+    {
+        private static int _seq;
+
+        public CondiParentOrder()
+        {
+            ParentOrderID = "CP" + System.Threading.Interlocked.Increment(ref _seq);
+            Flight.Sdk.Condition.MultiCondiOrderManager.Register(this);
+        }
+
+        public string ParentOrderID { get; set; }
+
+        public string GroupID { get; set; }
+
+        public List<string> ConditionIDs { get; } = new List<string>();
+    }
+}
