@@ -85,9 +85,9 @@ namespace Flight.FutureTrader
 
 			if (IsShowContest)
 			{
-				_historyCompanys.Insert(0, new SettingAccount() { CompanyID = "MoNiContest", CounterID = "1" });
+				_historyCompanys.Insert(0, new SettingAccount() { CompanyID = "MoNiContest", CounterID = 1 });
 			}
-			_historyCompanys.Insert(0, new SettingAccount() { CompanyID = "MoNiSDK", CounterID = "1" });
+			_historyCompanys.Insert(0, new SettingAccount() { CompanyID = "MoNiSDK", CounterID = 1 });
 
 			// Entries are grouped by company and counter and only the first of each group is used,
 			// so duplicates in the history show as one row.

@@ -16,18 +16,6 @@ using Newtonsoft.Json.Linq;
 
 namespace Flight
 {
-    public interface ICompany
-    {
-        string CompanyID { get; }
-        string CompanyName { get; }
-        string AppID { get; }
-        Company.CompanyType CompanyType { get; }
-        List<Base.Counter> CounterList { get; }
-    }
-}
-
-namespace Flight
-{
     public enum FlightSystemButtonType
     {
         Minimize, Maximize, Close, CloseButton = Close,
@@ -44,9 +32,21 @@ namespace Flight.Base
     /// <summary>A futures account at one company and counter. Equal when the ids are equal.</summary>
     public class BrokerAccount
     {
+        public BrokerAccount() { }
+
+        /// <summary>An account from its unique id, as GetUniqueAccountID writes it.</summary>
+        public BrokerAccount(string uniqueAccountID)
+        {
+            var parts = (uniqueAccountID ?? string.Empty).Split(new[] { '_' }, 3);
+            if (parts.Length < 3) return;
+            CompanyID = parts[0];
+            CounterID = int.TryParse(parts[1], out int counter) ? counter : 0;
+            AccountID = parts[2];
+        }
+
         public string AccountID { get; set; }
         public string CompanyID { get; set; }
-        public string CounterID { get; set; }
+        public int CounterID { get; set; }
         public string Password { get; set; }
         public string PIN { get; set; }
         public int ApiID { get; set; }
@@ -200,7 +200,7 @@ namespace Flight.Base
         public string ReportID { get; set; }
         public string OrderRef { get; set; }
         public int FrontID { get; set; }
-        public int SessionID { get; set; }
+        public string SessionID { get; set; }
         public string Symbol { get; set; }
         public Exchange_F Exchange { get; set; }
         public ProductClass ProductClass { get; set; } = ProductClass.Future;
@@ -266,7 +266,7 @@ namespace Flight.Base
     public class AssetInfo
     {
         public BrokerAccount BrokerAccount { get; set; }
-        public string Currency { get; set; } = "CNY";
+        public Currency Currency { get; set; } = Currency.CNY;
         public double PreBalance { get; set; }
         public double CurrentBalance { get; set; }
         public double Available { get; set; }
@@ -297,7 +297,7 @@ namespace Flight.Base
         public Exchange_F Market { get; set; }
         public ProductClass ProductClass { get; set; } = ProductClass.Future;
         public double PriceStep { get; set; }
-        public double TradeUnit { get; set; }
+        public int TradeUnit { get; set; }
         public double BidUnit { get; set; } = 1;
         public string UnitName { get; set; }
         public string PriceUnit { get; set; }
@@ -333,7 +333,7 @@ namespace Flight.Base
         private const string OptionSuffix = "-OPT", SpreadSuffix = "-SP";
 
         /// <summary>Varieties by variety code, filled by the host's reference data.</summary>
-        public static Dictionary<string, VarietyInfo> VarietyInfos { get; } = new Dictionary<string, VarietyInfo>();
+        public static System.Collections.Concurrent.ConcurrentDictionary<string, VarietyInfo> VarietyInfos { get; } = new System.Collections.Concurrent.ConcurrentDictionary<string, VarietyInfo>();
 
         /// <summary>Contracts listed by the quote side.</summary>
         public static List<Flight.Sdk.ContractInfo> ContractInfosFromQuotes { get; } = new List<Flight.Sdk.ContractInfo>();
@@ -431,7 +431,7 @@ namespace Flight.Base
     /// <summary>One trading counter (front system) of a company.</summary>
     public class Counter
     {
-        public string CounterID { get; set; }
+        public int CounterID { get; set; }
         public string CounterName { get; set; }
         public CounterType CounterType { get; set; }
         public string BrokerID { get; set; }
@@ -446,12 +446,24 @@ namespace Flight.Base
     }
 
 
+    public interface ICompany
+    {
+        string CompanyID { get; }
+        string CompanyName { get; }
+        string AppID { get; }
+        /// <summary>The group the company is listed under in the company picker.</summary>
+        string Category { get; }
+        Company.CompanyType CompanyType { get; }
+        List<Counter> CounterList { get; }
+    }
+
     /// <summary>A futures company as listed in the host's company list.</summary>
     public class CompanyItem : ICompany
     {
         public string CompanyID { get; set; }
         public string CompanyName { get; set; }
         public string AppID { get; set; }
+        public string Category { get; set; }
         public Flight.Company.CompanyType CompanyType { get; set; }
         public List<Counter> CounterList { get; set; } = new List<Counter>();
     }

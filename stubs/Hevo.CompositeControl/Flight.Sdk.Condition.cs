@@ -112,7 +112,7 @@ namespace Flight.Sdk.Condition
         public TriggerPriceType StopTriggerPriceType { get; set; }
         public double PriceDifference { get; set; }
         public double DynamicTrackUnit { get; set; }
-        public double StopBasePrice { get; set; }
+        public Hevo.Cbas.LimitStopBasePrice StopBasePrice { get; set; }
         public int ValidDays { get; set; }
         public ConditionStatus StopOrderStatus { get; set; }
         public DateTime ModifyTime { get; set; }
@@ -332,7 +332,7 @@ namespace Flight.Sdk.Condition
                 order.ExpireDate = order.ValidDays > 0 ? DateTime.Today.AddDays(order.ValidDays).ToString("yyyyMMdd") : string.Empty;
                 if (stopOrders != null) order.StopOrders = stopOrders.Select(s => s.DeepCopy()).ToList();
                 Of(account).Add(order);
-                parentOrder?.ConditionIDs.Add(order.ConditionID);
+                if (parentOrder != null) parentOrder.ChildOrderIDs[account.AccountID] = order.ConditionID;
             }
             info.ConditionID = order.ConditionID;
             Raise(account, order);
@@ -464,13 +464,15 @@ namespace Flight.Sdk.Condition
 
         private static void Raise(BrokerAccount account, StopOrderInfo order) => StopOrderChanged?.Invoke(account, order.DeepCopy());
 
-        public static Task<ResultInfo> Create(BrokerAccount account, StopOrderInfo info, CondiParentOrder parentOrder = null)
+        /// <summary>Creates a stop order; a group order's legs share the parent order's id.</summary>
+        public static Task<ResultInfo> Create(BrokerAccount account, StopOrderInfo info, Flight.TradeCenter.DataCenter.ParentOrder groupOrder = null)
         {
             if (!CondiRequest.IsInited(account)) return Task.FromResult(ConditionStore.NotInited());
             if (info == null || string.IsNullOrWhiteSpace(info.Symbol)) return Task.FromResult(new ResultInfo(-1, "合约代码不能为空"));
             if (info.Volume <= 0) return Task.FromResult(new ResultInfo(-1, "委托数量必须大于0"));
             if (info.TriggerPx <= 0 && info.StopTriggerPriceType == TriggerPriceType.ByPrice) return Task.FromResult(new ResultInfo(-1, "触发价必须大于0"));
             var order = info.DeepCopy();
+            var parentOrder = groupOrder == null ? null : MultiCondiOrderManager.ForGroupOrder(groupOrder);
             lock (ConditionStore.Sync)
             {
                 order.BrokerAccount = account;
@@ -480,7 +482,7 @@ namespace Flight.Sdk.Condition
                 order.ModifyTime = DateTime.Now;
                 order.ExpireDate = order.ValidDays > 0 ? DateTime.Today.AddDays(order.ValidDays).ToString("yyyyMMdd") : string.Empty;
                 Of(account).Add(order);
-                parentOrder?.ConditionIDs.Add(order.StopID);
+                if (parentOrder != null) parentOrder.ChildOrderIDs[account.AccountID] = order.StopID;
             }
             info.StopID = order.StopID;
             Raise(account, order);
@@ -583,11 +585,15 @@ namespace Flight.Sdk.Condition
 
         internal static void Register(CondiParentOrder parent) => Parents[parent.ParentOrderID] = parent;
 
+        /// <summary>The condition-side parent of a group order, under the same id.</summary>
+        internal static CondiParentOrder ForGroupOrder(Flight.TradeCenter.DataCenter.ParentOrder groupOrder)
+            => Parents.GetOrAdd(groupOrder.ParentOrderID, id => new CondiParentOrder(id) { GroupID = groupOrder.GroupID });
+
         public static CondiParentOrder GetParentOrderByID(string parentOrderID)
             => parentOrderID != null && Parents.TryGetValue(parentOrderID, out var p) ? p : null;
 
         public static CondiParentOrder GetParentOrder(string conditionID, string groupID)
-            => Parents.Values.FirstOrDefault(p => p.GroupID == groupID && p.ConditionIDs.Contains(conditionID));
+            => Parents.Values.FirstOrDefault(p => p.GroupID == groupID && p.ChildOrderIDs.ContainsValue(conditionID));
     }
 }
 
@@ -604,10 +610,16 @@ namespace Hevo.Core
             Flight.Sdk.Condition.MultiCondiOrderManager.Register(this);
         }
 
+        internal CondiParentOrder(string parentOrderID)
+        {
+            ParentOrderID = parentOrderID;
+        }
+
         public string ParentOrderID { get; set; }
 
         public string GroupID { get; set; }
 
-        public List<string> ConditionIDs { get; } = new List<string>();
+        /// <summary>The leg of each account: account id to the leg's condition or stop id.</summary>
+        public Dictionary<string, string> ChildOrderIDs { get; } = new Dictionary<string, string>();
     }
 }

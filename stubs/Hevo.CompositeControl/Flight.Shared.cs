@@ -28,12 +28,12 @@ namespace Flight
             {
                 if (_isSelected == value) return;
                 _isSelected = value;
-                if (value) Selected?.Invoke(this, EventArgs.Empty);
+                if (value) Selected?.Invoke(this);
             }
         }
 
         /// <summary>Raised when the button becomes the selected one.</summary>
-        public event EventHandler Selected;
+        public event Action<object> Selected;
 
         protected override void OnClick()
         {

@@ -447,7 +447,7 @@ namespace Flight.TradeCenter
                 {
                     PlateSerialID = ++_serialSeq,
                     TradeTime = DateTime.Now,
-                    TransferType = bankToFutures ? "1" : "2",
+                    TransferType = bankToFutures ? TransferType.BankToFuture : TransferType.FutureToBank,
                     BankID = bank.BankID,
                     BankName = bank.BankName,
                     BankAccount = bank.BankAccount,

@@ -110,14 +110,18 @@ namespace Flight.TradeCenter.DataCenter
             => (accounts == null ? Enumerable.Empty<BrokerAccount>() : accounts).SelectMany(a => Get(a)).ToList();
 
         /// <summary>Reloads the account's data from the counter; source names the caller for the log.</summary>
-        public void Request(BrokerAccount account, string source, bool option = false)
+        public System.Threading.Tasks.Task Request(BrokerAccount account, string source, bool option = false)
         {
             var caller = account == null ? null : Ensure(account);
-            if (caller == null) return;
+            if (caller == null) return System.Threading.Tasks.Task.CompletedTask;
             Hevo.Util.LogHelper.Trade.LogInfo($"{GetType().Name} request {account} from {source}");
             Load(caller);
             OnReloaded(account);
+            return System.Threading.Tasks.Task.CompletedTask;
         }
+
+        /// <summary>The main account's data.</summary>
+        public List<T> Get() => Get(TradeCallerManager.Main?.BrokerAccount);
 
         protected virtual void OnReloaded(BrokerAccount account) { }
     }

@@ -87,6 +87,8 @@ namespace Flight.TradeCenter
     {
         private bool _loggedIn, _disposed;
 
+        public TradeCaller() : this(UseTraderMember.Unknown) { }
+
         public TradeCaller(UseTraderMember member)
         {
             UseMembers.Add(member);
@@ -228,11 +230,18 @@ namespace Flight.TradeCenter
             => Task.FromResult(IsValid ? new ResultInfo<AssetInfo>(0, "", CounterServer.AssetOf(BrokerAccount)) : new ResultInfo<AssetInfo>(-1, "交易账号未登录", null));
 
         /// <summary>Margin for the lots at the price, from the counter's margin ratio of the variety.</summary>
-        public Task<MarginRate> GetMargin(string symbol, double price, int volume, OrderSide side = OrderSide.Buy)
+        public Task<MarginRate> GetMargin(string symbol, double price, int volume)
         {
             if (BrokerAccount == null) return Task.FromResult(new MarginRate());
             double margin = CounterServer.MarginFor(CounterServer.GetAccount(BrokerAccount), symbol, price, volume);
             return Task.FromResult(new MarginRate { MarginLong = margin, MarginShort = margin });
+        }
+
+        /// <summary>Margin an order of the side needs.</summary>
+        public async Task<double> GetMargin(string symbol, double price, int volume, OrderSide side)
+        {
+            var rate = await GetMargin(symbol, price, volume);
+            return side == OrderSide.Buy ? rate.MarginLong : rate.MarginShort;
         }
 
         public Task<MarginRate> GetMargin(Ths.Sdk.Code_F code, double price, int volume) => GetMargin(code?.InstrumentId, price, volume);
@@ -576,17 +585,20 @@ namespace Flight.TradeCenter
             return new ResultInfo(0, "添加成功");
         }
 
-        public static void Remove(BrokerAccount account)
+        public static ResultInfo Remove(BrokerAccount account)
         {
             TradeAccount removed;
             lock (Sync)
             {
                 removed = Accounts.Find(a => a.BrokerAccount == account);
-                if (removed == null) return;
+                if (removed == null) return new ResultInfo(-1, "账户不存在");
                 Accounts.Remove(removed);
             }
             AccountChanged?.Invoke(removed, MutliTradeAccountOperate.Delete);
+            return new ResultInfo(0, "");
         }
+
+        public static ResultInfo Remove(TradeAccount account) => Remove(account?.BrokerAccount);
 
         private static void Edit(BrokerAccount account, Action<TradeAccount> change, MutliTradeAccountOperate op = MutliTradeAccountOperate.Edit)
         {
@@ -600,11 +612,14 @@ namespace Flight.TradeCenter
             AccountChanged?.Invoke(trade, op);
         }
 
-        public static void SetAccountGroup(BrokerAccount account, string groupID)
+        public static ResultInfo SetAccountGroup(BrokerAccount account, string groupID)
         {
             string old = GetAccount(account)?.GroupID;
+            if (old == null) return new ResultInfo(-1, "账户不存在");
+            if (!string.IsNullOrEmpty(groupID) && !TradeGroupManager.Groups.Exists(g => g.GroupID == groupID)) return new ResultInfo(-1, "交易组不存在");
             Edit(account, a => a.GroupID = groupID ?? string.Empty, MutliTradeAccountOperate.AdjustGroup);
-            if (old != null) AccountGroupChanged?.Invoke(account, groupID ?? string.Empty, old);
+            AccountGroupChanged?.Invoke(account, groupID ?? string.Empty, old);
+            return new ResultInfo(0, "");
         }
 
         public static void SetAccountUserName(BrokerAccount account, string name) => Edit(account, a => a.UserName = name);
@@ -639,7 +654,7 @@ namespace Flight.TradeCenter
             return new ResultInfo(0, "");
         }
 
-        public static ResultInfo SetAccountCounter(BrokerAccount account, string counterID, int apiID)
+        public static ResultInfo SetAccountCounter(BrokerAccount account, int counterID, int apiID)
         {
             if (GetAccount(account) == null) return new ResultInfo(-1, "账户不存在");
             Edit(account, a => { a.BrokerAccount.CounterID = counterID; a.BrokerAccount.ApiID = apiID; });
@@ -675,14 +690,15 @@ namespace Flight.TradeCenter
         }
 
         /// <summary>Removes the group; its accounts move out of any group.</summary>
-        public static void RemoveGroup(string groupID)
+        public static ResultInfo RemoveGroup(string groupID)
         {
             var group = Groups.Find(g => g.GroupID == groupID);
-            if (group == null) return;
+            if (group == null) return new ResultInfo(-1, "交易组不存在");
             foreach (var account in TradeAccountManager.GetAccounts(groupID, null, true))
                 TradeAccountManager.SetAccountGroup(account.BrokerAccount, string.Empty);
             Groups.Remove(group);
             RemoveTradeGroupEvent?.Invoke(group);
+            return new ResultInfo(0, "");
         }
 
         public static void UpdateGroupStrategy(string groupID, TradeGroupStrategy strategy)
@@ -777,11 +793,11 @@ namespace Flight.TradeCenter
         public static TradeDayAnswer IsTradeDay(DateTime date) => new TradeDayAnswer(date.DayOfWeek != DayOfWeek.Saturday && date.DayOfWeek != DayOfWeek.Sunday);
 
         /// <summary>The last trading day before the date.</summary>
-        public static Task<DateTime> GetLastTradeDay(DateTime date)
+        public static Task<ResultInfo<DateTime>> GetLastTradeDay(DateTime date)
         {
             var day = date.Date.AddDays(-1);
             while (day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday) day = day.AddDays(-1);
-            return Task.FromResult(day);
+            return Task.FromResult(new ResultInfo<DateTime>(0, "", day));
         }
 
         /// <summary>The calendar date a trading-session time falls on: night-session times belong to the evening before.</summary>

@@ -3,6 +3,7 @@
 // the counter reports back; the counter itself is in Flight.TradeCenter.Counter.cs.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
 using Flight.Base;
@@ -63,6 +64,12 @@ namespace Flight.TradeCore
         public string FundPassword { get; set; }
     }
 
+    public enum TransferType
+    {
+        [Description("银行转期货")] BankToFuture = 1,
+        [Description("期货转银行")] FutureToBank = 2,
+    }
+
     public class GetTransferSerialArg
     {
         public string BankID { get; set; }
@@ -73,8 +80,7 @@ namespace Flight.TradeCore
     {
         public int PlateSerialID { get; set; }
         public DateTime TradeTime { get; set; }
-        /// <summary>"1" bank to futures, "2" futures to bank.</summary>
-        public string TransferType { get; set; }
+        public TransferType TransferType { get; set; }
         public string BankID { get; set; }
         public string BankName { get; set; }
         public string BankAccount { get; set; }
@@ -189,22 +195,5 @@ namespace Flight.TradeCore
         public string SourceFBDM { get; set; }
         public string DestFBDM { get; set; }
         public bool IsQuoteNeedSafeMode { get; set; }
-    }
-
-    public static class Helpers
-    {
-        public static string BaseDirectory => AppDomain.CurrentDomain.BaseDirectory;
-
-        public static T GetFirstVisualChild<T>(DependencyObject parent) where T : DependencyObject
-        {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
-            {
-                var child = VisualTreeHelper.GetChild(parent, i);
-                if (child is T found) return found;
-                var nested = GetFirstVisualChild<T>(child);
-                if (nested != null) return nested;
-            }
-            return null;
-        }
     }
 }

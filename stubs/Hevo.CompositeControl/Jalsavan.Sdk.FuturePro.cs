@@ -49,7 +49,7 @@ namespace Jalsavan.Sdk.FuturePro
     {
         public string CompanyID { get; set; }
 
-        public string CounterId { get; set; }
+        public int CounterId { get; set; }
 
         /// <summary>1: supported for everyone; 2: supported for inner users only.</summary>
         public int CanStop { get; set; }

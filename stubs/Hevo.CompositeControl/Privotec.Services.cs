@@ -44,6 +44,11 @@ namespace Privotec.Common
     {
         public static string GetMacAddress() => Ths.Sdk.NewProtocol.Utility.GetMacAddress();
     }
+
+    public static class TextBlockExtension
+    {
+        public static void SetForegroundKey(this System.Windows.Controls.TextBlock text, string key) => Flight.UIElementExtensions.SetForegroundKey(text, key);
+    }
 }
 
 namespace Privotec.Cbas

@@ -73,7 +73,7 @@ namespace Ths.Sdk.NewProtocol
         public static void TradeLoginSuccess(string userId, string companyName, string counterName)
             => LogHelper.Trade.LogInfo($"[APM] trade login ok: user {userId}, {companyName}/{counterName}");
 
-        public static void TradeLoginFailed(string userId, string step, string errorNo, string errorMsg, Flight.ICompany company, Counter counter, string address)
+        public static void TradeLoginFailed(string userId, string step, string errorNo, string errorMsg, Flight.Base.ICompany company, Counter counter, string address)
             => LogHelper.Trade.LogWarn($"[APM] trade login failed at {step}: user {userId}, {company?.CompanyName}/{counter?.CounterName} {address}: {errorNo} {errorMsg}");
     }
 

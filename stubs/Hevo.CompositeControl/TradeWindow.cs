@@ -15,7 +15,7 @@ using Hevo.Sdk.WebIntegration;
 
 namespace Hevo.CompositeControl
 {
-    public class TradeWindow : Window
+    public class TradeWindow : Flight.TradeCore.Base.BaseWindow
     {
         private CefWinformBrowser _browser;
         private bool _escapeQuit;
@@ -233,16 +233,17 @@ namespace Hevo.CompositeControl
     public enum TradeStatus { Loging, LoginSuccess, LoginFailure }
 
     /// <summary>The caption bar of a TradeWindow: the title on the left, the system buttons on the right.</summary>
-    public class FlightWindowCaptionBar : DockPanel
+    public class FlightWindowCaptionBar : ContentControl
     {
         public FlightWindowCaptionBar()
         {
-            LastChildFill = true;
+            var panel = new DockPanel { LastChildFill = true };
             SystemButtons = new FlightSystemButtonGroup();
-            SetDock(SystemButtons, Dock.Right);
-            Children.Add(SystemButtons);
+            DockPanel.SetDock(SystemButtons, Dock.Right);
+            panel.Children.Add(SystemButtons);
             Title = new ContentControl { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 0, 0) };
-            Children.Add(Title);
+            panel.Children.Add(Title);
+            Content = panel;
             Height = 30;
         }
 

@@ -171,6 +171,4 @@ namespace Hevo.UI.Theme
         public static SolidColorBrush MakeOpacityBrush(string key, double opacity) => Flight.Theme.SolidColorBrushes.MakeOpacityBrush(key, opacity);
         public static string MakeOpacityBrushKey(string key, double opacity) => Flight.Theme.SolidColorBrushes.MakeOpacityBrushKey(key, opacity);
     }
-
-    public static class Brushes { }
 }

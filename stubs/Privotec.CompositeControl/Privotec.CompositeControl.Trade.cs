@@ -14,7 +14,7 @@ namespace Privotec.CompositeControl.Trade
     {
         public string Account { get; set; }
         public string CompanyID { get; set; }
-        public string CounterID { get; set; }
+        public int CounterID { get; set; }
     }
 
     /// <summary>The inner text box of a WaterMarkTextBox; it reports each key press with the host hot key it is bound to.</summary>

@@ -91,3 +91,14 @@ namespace Privotec.UI.Controls
 
     public class RedPointExpander : Expander { }
 }
+
+namespace Flight.TradeCore.Base
+{
+    /// <summary>The icon under the name the trade core's pages use.</summary>
+    public class PrivotecIcon : Privotec.UI.Controls.PrivotecIcon
+    {
+        public PrivotecIcon(string geometryKey) : base(geometryKey) { }
+
+        public PrivotecIcon(string geometryKey, string fillBrushKey, string hoverBrushKey) : base(geometryKey, fillBrushKey, hoverBrushKey) { }
+    }
+}

@@ -39,18 +39,4 @@ namespace Privotec.Util
 
         public CefWinformBrowser Browser { get; }
     }
-
-    /// <summary>Aligns a long/short cell: text with 多 (long) to the left, with 空 (short) to the right, other text centred.</summary>
-    public class TextAlignmentConvert : IValueConverter
-    {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            var text = value?.ToString() ?? string.Empty;
-            if (text.Contains("多")) return TextAlignment.Left;
-            if (text.Contains("空")) return TextAlignment.Right;
-            return TextAlignment.Center;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => Binding.DoNothing;
-    }
 }
