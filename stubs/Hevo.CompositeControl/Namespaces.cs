@@ -48,7 +48,6 @@ namespace Flight.TradeOrders.TradeSetting { internal sealed class NamespaceMarke
 namespace Flight.UI.WindowManagement { internal sealed class NamespaceMarker { } }
 namespace Flight.UIControl.Controls { internal sealed class NamespaceMarker { } }
 namespace Flight.UIEx { internal sealed class NamespaceMarker { } }
-namespace FlightFT { internal sealed class NamespaceMarker { } }
 namespace FlightFT.Controls { internal sealed class NamespaceMarker { } }
 namespace Hevo { internal sealed class NamespaceMarker { } }
 namespace Hevo.Api.Orders { internal sealed class NamespaceMarker { } }
@@ -76,12 +75,10 @@ namespace Hevo.Sdk.UserWidgetSystem { internal sealed class NamespaceMarker { } 
 namespace Hevo.Sdk.Utilities { internal sealed class NamespaceMarker { } }
 namespace Hevo.UI.Common { internal sealed class NamespaceMarker { } }
 namespace Hevo.UI.TradeViewModel { internal sealed class NamespaceMarker { } }
-namespace Jalsavan.Sdk { internal sealed class NamespaceMarker { } }
 namespace Jalsavan.Sdk.HQ { internal sealed class NamespaceMarker { } }
 namespace MulitegroupControl { internal sealed class NamespaceMarker { } }
 namespace Privotec.Api.Quotes { internal sealed class NamespaceMarker { } }
 namespace Privotec.Core.DataModel { internal sealed class NamespaceMarker { } }
-namespace Privotec.Sdk.ModuleModel { internal sealed class NamespaceMarker { } }
 namespace Privotec.Sdk.WidgetMgmt.Command { internal sealed class NamespaceMarker { } }
 namespace Privotec.Sdk.WidgetMgmt.Infrastructure { internal sealed class NamespaceMarker { } }
 namespace Privotec.UI.CustomControl { internal sealed class NamespaceMarker { } }

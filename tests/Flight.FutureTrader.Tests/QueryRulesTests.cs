@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Flight.Base;
+using Flight.FutureTrader.Query;
+using Flight.FutureTrader.SettingPage;
+using Flight.TradeCore;
+using Xunit;
+
+namespace Flight.FutureTrader.Tests
+{
+    /// <summary>Rules the query panels rest on: merging positions, ordering by trading time, sorting cells.</summary>
+    public class QueryRulesTests
+    {
+        private static PositionInfo Position(string account, PosSide side, int lots, int tasLots, double openAvg, double margin, double floating)
+            => new PositionInfo
+            {
+                BrokerAccount = new BrokerAccount { AccountID = account, CompanyID = "c", CounterID = 1 },
+                Symbol = "rb2405",
+                PosSide = side,
+                Position = lots,
+                TasPosition = tasLots,
+                OpenAvgPrice = openAvg,
+                HoldAvgPrice = openAvg,
+                Margin = margin,
+                DropIncomeFloat = floating,
+            };
+
+        [Fact]
+        public void Positions_of_one_contract_and_side_merge_into_one_row_weighted_by_their_non_TAS_lots()
+        {
+            var merged = QryPositionHelper.GetPositionCollection(new List<PositionInfo>
+            {
+                Position("a1", PosSide.Long, 2, 0, 100, 1000, 50),
+                Position("a2", PosSide.Long, 4, 1, 110, 3000, 150),
+                Position("a2", PosSide.Short, 1, 0, 120, 500, -10),
+            });
+
+            Assert.Equal(2, merged.Count);
+            var longRow = merged.Single(p => p.PosSide == PosSide.Long);
+            Assert.Equal(6, longRow.Position);
+            Assert.Equal(1, longRow.TasPosition);
+            Assert.Equal((2 * 100 + 3 * 110) / 5d, longRow.OpenAvgPrice, 6);
+            Assert.Equal(4000, longRow.Margin);
+            Assert.Equal(200d / 4000d, longRow.PositionInfoEx.ProfitRatio, 6);
+            Assert.Null(longRow.BrokerAccount.AccountID);
+            Assert.Equal("a2", merged.Single(p => p.PosSide == PosSide.Short).BrokerAccount.AccountID);
+        }
+
+        [Fact]
+        public void Merging_leaves_the_caller_positions_unchanged()
+        {
+            var first = Position("a1", PosSide.Long, 2, 0, 100, 1000, 50);
+            QryPositionHelper.GetPositionCollection(new List<PositionInfo> { first, Position("a2", PosSide.Long, 1, 0, 90, 1, 1) });
+
+            Assert.Equal(2, first.Position);
+            Assert.Equal("a1", first.BrokerAccount.AccountID);
+        }
+
+        [Fact]
+        public void Orders_are_listed_by_trading_day_with_the_night_session_opening_it()
+        {
+            var orders = new[] { "14:30", "21:00", "09:05", "22:10" }
+                .Select(t => new ExecOrderInfo { Symbol = t, OrderTime = DateTime.Today + TimeSpan.Parse(t) }).ToList();
+
+            Assert.Equal(new[] { "14:30", "09:05", "22:10", "21:00" }, orders.OrderByTimeDesc().Select(o => o.Symbol));
+            Assert.Equal(new[] { "21:00", "22:10", "09:05", "14:30" }, orders.OrderByTime().Select(o => o.Symbol));
+        }
+
+        private static DataRow[] Cells(params string[] values)
+        {
+            var table = new DataTable();
+            table.Columns.Add("v");
+            return values.Select(v => { var r = table.NewRow(); r["v"] = v; return r; }).ToArray();
+        }
+
+        [Fact]
+        public void Number_cells_sort_blanks_first_and_unreadable_text_as_zero()
+        {
+            var rows = Cells("5", "", "abc", "-3").ToList();
+            rows.Sort(new TableColumnCompare("v", ColumnType.Number));
+            Assert.Equal(new[] { "", "-3", "abc", "5" }, rows.Select(r => (string)r["v"]));
+        }
+
+        [Fact]
+        public void Percentage_cells_sort_by_their_value()
+        {
+            var rows = Cells("12.5%", "3%", "", "-1%").ToList();
+            rows.Sort(new TableColumnCompare("v", ColumnType.Percentage));
+            Assert.Equal(new[] { "", "-1%", "3%", "12.5%" }, rows.Select(r => (string)r["v"]));
+        }
+
+        [Fact]
+        public void Setting_keys_take_the_product_segment_of_the_page_product()
+        {
+            Assert.Equal("Stop-Future-Point", "Stop-Option-Point".SetProductKey(ProductClass.Future));
+            Assert.Equal("Stop-Option-Point", "Stop-Future-Point".SetProductKey(ProductClass.Option));
+            Assert.Equal("Stop-Future-Point", "Stop-Future-Point".SetProductKey(ProductClass.Arbitrage));
+        }
+    }
+}
