@@ -78,7 +78,7 @@ namespace Flight.FutureTrader
         }
 
         /// <summary>
-        /// 可"不再提示"的询问框。configKey 的设置为"false"时不弹出，返回true；否则返回对话框结果
+        /// 可"不再提示"的询问框，返回对话框结果（是否已选"不再提示"由调用者先查）
         /// </summary>
         /// <param name="message">询问内容</param>
         /// <param name="title">标题</param>
@@ -88,10 +88,6 @@ namespace Flight.FutureTrader
         /// <param name="owner">所属窗体</param>
         public static bool? ShowPrompt(string message, string title, string okText, string cancelText, string configKey, Window owner)
         {
-            if (IsNoMoreShow(configKey))
-            {
-                return true;
-            }
             return ShowPrompt(new MessagePromptControl(message, okText, cancelText, configKey), title, owner);
         }
 
@@ -104,15 +100,11 @@ namespace Flight.FutureTrader
         }
 
         /// <summary>
-        /// 风险提示框。configKey 的设置为"false"时不弹出，返回true；否则返回对话框结果。
+        /// 风险提示框，返回对话框结果。
         /// 勾选"不再提示"并确定时，保存设置后以 configKey 调用 noMoreShow
         /// </summary>
         public static bool? ShowRisk(string message, string title, string configKey, Window owner, Action<string> noMoreShow)
         {
-            if (IsNoMoreShow(configKey))
-            {
-                return true;
-            }
             MessagePromptControl prompt = new MessagePromptControl(message, "", "", configKey, () => noMoreShow?.Invoke(configKey));
             return ShowDialog(new TradeWindow(false), prompt, title, owner, null);
         }
