@@ -63,6 +63,8 @@ public class AppManager
 
 	public AppManager()
 	{
+		// The module's own styles are looked up in the application's resources.
+		Application.Current?.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new System.Uri("/Flight.FutureTrader;component/Themes/TradeStyles.xaml", System.UriKind.Relative) });
 		hevoMessageProcess = new HevoMessageProcess();
 	}
 

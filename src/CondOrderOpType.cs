@@ -8,6 +8,11 @@ namespace Flight.FutureTrader
     public enum CondOrderOpType
     {
         /// <summary>
+        /// Every operation button at once; not an operation of its own, so it has no menu item.
+        /// </summary>
+        All = 0,
+
+        /// <summary>
         /// Values have gaps, so they cannot be used as contiguous indexes.
         /// </summary>
         [Description("暂停")]

@@ -52,7 +52,7 @@ namespace Flight.FutureTrader
 
             // The pre-operation check runs before the window opens; an error shows its message and
             // nothing opens.
-            ResultInfo result = await StopOrderSign.Process(StopOrderLocation.CondiOperate);
+            ResultInfo result = await StopOrderSign.Process(2);
             if (result.IsError)
             {
                 MessageShow.ShowTip(result.ErrorMsg, null, null, "确定");

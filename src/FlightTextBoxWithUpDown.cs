@@ -2,6 +2,7 @@ using Flight.Base;
 using Flight.FutureTrader.CustomControls;
 using Flight.TradeCenter;
 using Hevo.Interface;
+using Hevo.Sdk;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -146,6 +147,31 @@ namespace Flight.FutureTrader
         /// that treats Space, Up and Down.
         /// </summary>
         public Dictionary<HotkeyEnum, Action<object, System.Windows.Input.KeyEventArgs>> HotKeyGlobalHandleDic { get; set; } = new Dictionary<HotkeyEnum, Action<object, System.Windows.Input.KeyEventArgs>>();
+
+        public static readonly DependencyProperty EnableValidateRuleProperty =
+            DependencyProperty.Register("EnableValidateRule", typeof(bool), typeof(FlightTextBoxWithUpDown),
+            new PropertyMetadata(true));
+
+        /// <summary>
+        /// 是否启用校验规则；关闭时文本不再校验
+        /// </summary>
+        public bool EnableValidateRule
+        {
+            get { return (bool)GetValue(EnableValidateRuleProperty); }
+            set { SetValue(EnableValidateRuleProperty, value); }
+        }
+
+        /// <summary>
+        /// Host hot keys pressed in this box, with the key event; raised before the box handles
+        /// the key.
+        /// </summary>
+        public Action<HotkeyEnum, object, KeyEventArgs> PreviewKeyDownAction { get; set; }
+
+        protected override void OnPreviewKeyDown(KeyEventArgs e)
+        {
+            PreviewKeyDownAction?.Invoke(HotKeyManager.Find(e), this, e);
+            base.OnPreviewKeyDown(e);
+        }
 
         public FlightTextBoxWithUpDown()
         {
@@ -371,11 +397,11 @@ namespace Flight.FutureTrader
         }
         /// <summary>
         /// A rule returning IsError sets the warning and its message; otherwise both are cleared.
-        /// With no rule nothing changes.
+        /// With no rule, or with EnableValidateRule off, nothing changes.
         /// </summary>
         public void InvokeValidateRule()
         {
-            if (ValidateRule == null)
+            if (ValidateRule == null || !EnableValidateRule)
             {
                 return;
             }

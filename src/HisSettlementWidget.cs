@@ -1,4 +1,5 @@
 using Flight.Base;
+using Flight.FutureTrader.AccountAnalyze;
 using Flight.Sdk.Business.AccountAnalyze;
 using Flight.TradeCenter;
 using Flight.TradeCore;

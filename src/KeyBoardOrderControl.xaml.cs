@@ -39,7 +39,7 @@ namespace Flight.FutureTrader
         public KeyBoardOrderControl(int volumn = 1)
         {
             InitializeComponent();
-            _searchBox = new FlightSecuritySearch(selectedFrist: true)
+            _searchBox = new FlightSecuritySearch(true)
             {
                 FontSize = 12,
                 Width = 90,

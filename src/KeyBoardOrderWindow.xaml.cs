@@ -157,7 +157,7 @@ namespace Flight.FutureTrader
             switch (hotkeyEnum)
             {
                 case HotkeyEnum.KeyBoardOrder:
-                    CustomHelper.OpenKeyBoardOrderWindow();
+                    CustomHelper.OpenKeyBoardOrderWindow(1);
                     e.Handled = true;
                     break;
             }
@@ -1383,7 +1383,7 @@ namespace Flight.FutureTrader
             }
             // Repeated key events too close together, judged by the event timestamp, are
             // swallowed, so a held or bounced key does not send duplicate orders.
-            if (_keyBoardOrderExecute.LimitClick(e.Timestamp))
+            if (_keyBoardOrderExecute.LimitClick(e.Timestamp, 100))
             {
                 e.Handled = true;
                 return;

@@ -59,24 +59,24 @@ namespace Flight.FutureTrader
         //列定义
         private readonly ColumnConfig[] columnConfigs = new ColumnConfig[] {
             new ColumnConfig { ID=0,Name="编号",Width=50,Visibility=Visibility.Collapsed },
-            new ColumnConfig { ID=1,Name="设置时间",Width=135,ColumnType=Flight.ColumnType.String,Horizontal=HorizontalAlignment.Left},
-            new ColumnConfig { ID=2,Name="状态",Width=60,ColumnType=Flight.ColumnType.String,Horizontal=HorizontalAlignment.Left},
+            new ColumnConfig { ID=1,Name="设置时间",Width=135,ColumnType=ColumnType.String,Horizontal=HorizontalAlignment.Left},
+            new ColumnConfig { ID=2,Name="状态",Width=60,ColumnType=ColumnType.String,Horizontal=HorizontalAlignment.Left},
             new ColumnConfig { ID=3,Name="合约",Width=60,ColumnType= ColumnType.String, Horizontal=HorizontalAlignment.Left ,ColumnStyle=ColumnStyleType.TextLink},
-            new ColumnConfig { ID=4,Name="类型",Width=90,ColumnType=Flight.ColumnType.String,Horizontal=HorizontalAlignment.Left},
+            new ColumnConfig { ID=4,Name="类型",Width=90,ColumnType=ColumnType.String,Horizontal=HorizontalAlignment.Left},
             new ColumnConfig { ID=5,Name="时间条件",Width=80,ColumnType= ColumnType.String ,Horizontal=HorizontalAlignment.Left},
-            new ColumnConfig { ID=6,Name="价格条件",Width=80,ColumnType=Flight.ColumnType.String ,Horizontal=HorizontalAlignment.Left},
+            new ColumnConfig { ID=6,Name="价格条件",Width=80,ColumnType=ColumnType.String ,Horizontal=HorizontalAlignment.Left},
             new ColumnConfig { ID=7,Name="价格保护",Width=60,ColumnType= ColumnType.Number},
-            new ColumnConfig { ID=8,Name="买卖",Width=40,ColumnType=Flight.ColumnType.String},
+            new ColumnConfig { ID=8,Name="买卖",Width=40,ColumnType=ColumnType.String},
             new ColumnConfig { ID=9,Name="开平",Width=40,ColumnType= ColumnType.String},
             new ColumnConfig { ID=10,Name="手数",Width=40,ColumnType= ColumnType.Number},
-            new ColumnConfig { ID=11,Name="下单方式",Width=60,ColumnType=Flight.ColumnType.String ,Horizontal=HorizontalAlignment.Left},
+            new ColumnConfig { ID=11,Name="下单方式",Width=60,ColumnType=ColumnType.String ,Horizontal=HorizontalAlignment.Left},
             new ColumnConfig { ID=12,Name="损盈",Width=180,ColumnType= ColumnType.String,Horizontal=HorizontalAlignment.Left },
-            new ColumnConfig { ID=13,Name="到期日",Width=75,ColumnType= Flight.ColumnType.String,Horizontal=HorizontalAlignment.Left},
+            new ColumnConfig { ID=13,Name="到期日",Width=75,ColumnType= ColumnType.String,Horizontal=HorizontalAlignment.Left},
             new ColumnConfig { ID=14,Name="触发时间",Width=135,ColumnType= ColumnType.String,Horizontal=HorizontalAlignment.Left,Visibility=Visibility.Collapsed },
             new ColumnConfig { ID=15,Name="执行结果",Width=200,ColumnType= ColumnType.String,Horizontal=HorizontalAlignment.Left ,Visibility=Visibility.Collapsed},
-            new ColumnConfig { ID=16,Name="账户", Width=146,ColumnType=Flight.ColumnType.String,Horizontal=HorizontalAlignment.Left,SequenceNumber=0,Visibility=Visibility.Collapsed,ColumnStyle=ColumnStyleType.ShowTip},
-            new ColumnConfig { ID=17,Name="期商账号", Width=1,ColumnType=Flight.ColumnType.String,Visibility=Visibility.Collapsed},
-            new ColumnConfig { ID=18,Name="账户编号", Width=1,ColumnType=Flight.ColumnType.String,Visibility=Visibility.Collapsed}
+            new ColumnConfig { ID=16,Name="账户", Width=146,ColumnType=ColumnType.String,Horizontal=HorizontalAlignment.Left,SequenceNumber=0,Visibility=Visibility.Collapsed,ColumnStyle=ColumnStyleType.ShowTip},
+            new ColumnConfig { ID=17,Name="期商账号", Width=1,ColumnType=ColumnType.String,Visibility=Visibility.Collapsed},
+            new ColumnConfig { ID=18,Name="账户编号", Width=1,ColumnType=ColumnType.String,Visibility=Visibility.Collapsed}
         };
 
         public QryCondOrderControl(string configKey, TradeGroup group = null, BrokerAccount account = null, MultiDataGroupType groupType = MultiDataGroupType.Collection, TableGroupControl groupControl = null)
@@ -560,6 +560,7 @@ namespace Flight.FutureTrader
             List<CondOrderOpType> menuItems = new List<CondOrderOpType>();
             foreach (CondOrderOpType part in Enum.GetValues(typeof(CondOrderOpType)))
             {
+                if (part == CondOrderOpType.All) continue;
                 menuItems.Add(part);
             }
 

@@ -8,6 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
 using Flight.Base;
@@ -1553,7 +1554,7 @@ namespace Flight.FutureTrader
         private async void SetStopOrder(StopType stopType = StopType.StopLoss)
         {
             // StopOrderSign.Process must succeed before any stop-order window is opened.
-            var set = await StopOrderSign.Process();
+            var set = await StopOrderSign.Process(1);
             if (set.IsError)
             {
                 MessageShow.ShowTip(set.ErrorMsg, GetParentWindow());

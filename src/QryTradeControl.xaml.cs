@@ -371,7 +371,7 @@ namespace Flight.FutureTrader
             // the latest fill of that parent.
             var display = tradeInfos.OrderByTimeDesc();
 
-            if (DataGroupType == MultiDataGroupType.Group && SelectedGroup != null)
+            if (DataGroupType == MultiDataGroupType.Collection && SelectedGroup != null)
             {
                 // Group mode merges fills of one parent order into a single row; the other modes
                 // show each fill on its own.

@@ -1036,7 +1036,7 @@ namespace Flight.FutureTrader
         /// 移除指定组件节点
         /// </summary>
         /// <param name="widgetConfigKey">组件配置程序句柄</param>
-        public void RemoveWidgetNode(string widgetConfigKey, bool needRemove)
+        public void RemoveWidgetNode(string widgetConfigKey, bool needRemove = true)
         {
             try
             {

@@ -197,7 +197,7 @@ namespace Flight.FutureTrader
 
                     // The tip row is filled only for this money type; for any other type dpTip
                     // stays empty but is still docked.
-                    if (_moneyType == OptionMoneyType.薄利)
+                    if (_moneyType == OptionMoneyType.OutofTheMoney)
                     {
                         PrivotecIcon icon = new PrivotecIcon("DrawingGroup.About", BrushKeys.Gold7, BrushKeys.Gold7)
                         {
@@ -298,7 +298,7 @@ namespace Flight.FutureTrader
             {
                 // Only exercising needs the extra confirmation for this money type; abandoning
                 // goes straight through.
-                if (_moneyType == OptionMoneyType.薄利)
+                if (_moneyType == OptionMoneyType.OutofTheMoney)
                 {
                     var isOk = MessageShow.ShowWarn("确定要对该虚值期权执行行权操作？", null, null, MessageBoxButtonType.TipWidthImage);
                     if (!isOk)

@@ -103,7 +103,7 @@ namespace Flight.FutureTrader
         public static async Task<List<SendOrderArg>> GetTwoKeySendOrderAgrs(BrokerAccount account, Ths.Sdk.Code_F code, int volume, double price, TradeButtonType tradeButtonType)
         {
             IEnumerable<OrderInfo> infos = DataCenterManger.OrderCenter.GetOpenOrderInfos(account).Where(r => r.Symbol == code.InstrumentId);
-            var side = tradeButtonType == TradeButtonType.ButtonBuy ? OrderSide.Buy : OrderSide.Sell;
+            var side = tradeButtonType == TradeButtonType.Buy ? OrderSide.Buy : OrderSide.Sell;
             List<OrderInfo> openInfos = infos?.Where(r => r.OrderSide == side).ToList();
             List<SendOrderArg> orderArgs = new List<SendOrderArg>();
             List<TwoKeyTradeArgs> listNewOrderParams = new List<TwoKeyTradeArgs>();
@@ -148,7 +148,7 @@ namespace Flight.FutureTrader
                 {
                     // A buy closes the sell position and a sell closes the buy position, so the
                     // opposite position side is read.
-                    var posside = tradeButtonType == TradeButtonType.ButtonBuy ? PosSide.Sell : PosSide.Buy;
+                    var posside = tradeButtonType == TradeButtonType.Buy ? PosSide.Sell : PosSide.Buy;
                     var positionInfo = DataCenterManger.PositionCenter.Get(account).Where(r => r.Symbol == code.InstrumentId)?.FirstOrDefault(r => r.PosSide == posside);
                     var canCloseVolume = positionInfo == null ? 0 : positionInfo.Position - positionInfo.Frozen;
                     var closeTodayVolume = positionInfo == null ? 0 : positionInfo.TodayEnablePosition;
@@ -294,8 +294,8 @@ namespace Flight.FutureTrader
         private static List<SendOrderArg> GetTwokeyArgs(BrokerAccount account, Ths.Sdk.Code_F code, double price, int volume, TradeButtonType tradeButtonType, ref List<TwoKeyTradeArgs> listNewOrderParams, ref List<string> listOrderID)
         {
             IEnumerable<OrderInfo> infos = DataCenterManger.OrderCenter.GetOpenOrderInfos(account).Where(r => r.Symbol == code.InstrumentId);
-            var side = tradeButtonType == TradeButtonType.ButtonBuy ? OrderSide.Buy : OrderSide.Sell;
-            var posside = tradeButtonType == TradeButtonType.ButtonBuy ? PosSide.Sell : PosSide.Buy;
+            var side = tradeButtonType == TradeButtonType.Buy ? OrderSide.Buy : OrderSide.Sell;
+            var posside = tradeButtonType == TradeButtonType.Buy ? PosSide.Sell : PosSide.Buy;
             List<OrderInfo> occInfos = infos?.Where(r => r.Offset == Offset.Close && r.OrderSide == side)?.ToList();
             List<OrderInfo> othInfos = infos?.Where(r => r.Offset == Offset.CloseToday && r.OrderSide == side)?.ToList();
             List<OrderInfo> openInfos = infos?.Where(r => r.Offset == Offset.Open && r.OrderSide == side)?.ToList();
@@ -316,13 +316,13 @@ namespace Flight.FutureTrader
             {
                 // Buys take higher-priced pending orders first and sells take lower-priced ones
                 // first; equal prices go by earlier order time.
-                var occOrders = tradeButtonType == TradeButtonType.ButtonBuy ? occ.OrderByDescending(r => r.Price).ThenBy(r => r.OrderTime) : occ.OrderBy(r => r.Price).ThenBy(r => r.OrderTime);
+                var occOrders = tradeButtonType == TradeButtonType.Buy ? occ.OrderByDescending(r => r.Price).ThenBy(r => r.OrderTime) : occ.OrderBy(r => r.Price).ThenBy(r => r.OrderTime);
                 allOCCParams.AddRange(occOrders);
             }
             var oth = TransferOrderParams(othInfos);
             if (oth.Any())
             {
-                var othOrders = tradeButtonType == TradeButtonType.ButtonBuy ? oth.OrderByDescending(r => r.Price).ThenBy(r => r.OrderTime) : oth.OrderBy(r => r.Price).ThenBy(r => r.OrderTime);
+                var othOrders = tradeButtonType == TradeButtonType.Buy ? oth.OrderByDescending(r => r.Price).ThenBy(r => r.OrderTime) : oth.OrderBy(r => r.Price).ThenBy(r => r.OrderTime);
                 if (SettingManager.SetNotFirstCloseToday(code))
                 {
                     allOCCParams.AddRange(othOrders);
@@ -342,7 +342,7 @@ namespace Flight.FutureTrader
             var open = TransferOrderParams(openInfos);
             if (open.Any())
             {
-                var openOrders = tradeButtonType == TradeButtonType.ButtonBuy ? open.OrderByDescending(r => r.Price).ThenBy(r => r.OrderTime) : open.OrderBy(r => r.Price).ThenBy(r => r.OrderTime);
+                var openOrders = tradeButtonType == TradeButtonType.Buy ? open.OrderByDescending(r => r.Price).ThenBy(r => r.OrderTime) : open.OrderBy(r => r.Price).ThenBy(r => r.OrderTime);
                 allOTHParams.AddRange(openOrders);
             }
 

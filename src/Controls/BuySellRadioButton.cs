@@ -25,6 +25,18 @@ namespace Flight.FutureTrader.Controls
             }
         }
 
+        public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(BuySellRadioButton), new PropertyMetadata(new CornerRadius(0)));
+
+        /// <summary>
+        /// Corner radius of the button's border, for the template; a pair of buttons side by side
+        /// rounds only its outer corners.
+        /// </summary>
+        public CornerRadius CornerRadius
+        {
+            get { return (CornerRadius)GetValue(CornerRadiusProperty); }
+            set { SetValue(CornerRadiusProperty, value); }
+        }
+
         public BuySellRadioButton()
         {
         }

@@ -112,7 +112,7 @@ namespace Flight.FutureTrader.Controls
             this._marketGear = marketGear;
             // The two layouts share the cell names for limits and previous close. UpdateBoard must
             // take the same gear branch as the one chosen here.
-            var configs = _marketGear == MarketGear.One ? one_configs : five_configs;
+            var configs = _marketGear == MarketGear.one ? one_configs : five_configs;
             // 是否需要设置行
             foreach (var config in configs)
             {
@@ -245,7 +245,7 @@ namespace Flight.FutureTrader.Controls
             // chart setting asks for the current period's previous close or when settlement is
             // NaN; otherwise it uses previous settlement.
             var colorPreSettlePrice = ChartConfigManager.ChartShowConfig.RiseAndFallMode == RiseAndFallMode.CurrentPeriodPreClose || double.IsNaN(data.PreSettlementPx) ? data.PreClosePx : data.PreSettlementPx;
-            if (_marketGear == MarketGear.One)
+            if (_marketGear == MarketGear.one)
             {
                 SetQueto<double>("卖出价", data.AskPrice1, colorPreSettlePrice, textBlock, PriceFormat);
                 SetQueto<int>("卖出量", data.AskVolume1, colorPreSettleToClosePrice, textBlock);

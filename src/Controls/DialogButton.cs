@@ -16,6 +16,11 @@ namespace Flight.FutureTrader.Controls
             this.SetForegroundKey(BrushKeys.Text);
             this.Padding = new Thickness(20, 4, 20, 4);
         }
+
+        public OkButton(bool isDefault) : this()
+        {
+            this.IsDefault = isDefault;
+        }
     }
 
     /// <summary>

@@ -27,6 +27,25 @@ namespace Flight.FutureTrader.Controls
 
         public double PriceStep { get; set; }
 
+        private bool _supportNegative;
+
+        /// <summary>
+        /// Whether a negative value may stand in the box; turning it off removes a minus sign
+        /// already in the text.
+        /// </summary>
+        public bool SupportNegative
+        {
+            get { return _supportNegative; }
+            set
+            {
+                _supportNegative = value;
+                if (!value && Text.Contains("-"))
+                {
+                    Text = Text.Replace("-", "");
+                }
+            }
+        }
+
         public event Action<double> ValueChanged;
 
         public FlightDoubleOnlyTextBoxSpin() : this(null, 0, 999999999999.999, null)

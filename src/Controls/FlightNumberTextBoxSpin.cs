@@ -5,9 +5,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Privotec.CompositeControl;
 using Flight.FutureTrader.Controls;
-using Privotec.Sdk;
+using Hevo.Sdk;
 using Flight.API;
-using Privotec.Interface;
+using Hevo.Interface;
 using System.Threading.Tasks;
 using Ths.Sdk;
 

@@ -36,6 +36,21 @@ namespace Flight.FutureTrader.Controls
             timer.Elapsed += OnTipTimerElapsed;
         }
         /// <summary>
+        /// A tip shown in a popup child built by the caller; its text is written into the caller's
+        /// text block.
+        /// </summary>
+        /// <param name="message">初始提示内容</param>
+        /// <param name="popupChild">浮层内容</param>
+        /// <param name="messageBlock">浮层中显示提示内容的文本</param>
+        public TipBox(string message, UIElement popupChild, TextBlock messageBlock)
+        {
+            tblockTip = messageBlock;
+            tblockTip.Text = message;
+            popTip.Child = popupChild;
+            timer.Interval = _timerInterval;
+            timer.Elapsed += OnTipTimerElapsed;
+        }
+        /// <summary>
         /// 设置提示框的显示时间
         /// </summary>
         public int TimerInterval
@@ -75,6 +90,18 @@ namespace Flight.FutureTrader.Controls
             // call.
             timer.Stop();
             timer.Start();
+        }
+
+        /// <summary>
+        /// 显示指定的提示内容
+        /// </summary>
+        /// <param name="relativeElement">基准元素</param>
+        /// <param name="placementMode">显示位置</param>
+        /// <param name="message">提示内容</param>
+        public void ShowTip(object relativeElement, PlacementMode placementMode, string message)
+        {
+            tblockTip.Text = message;
+            ShowTip(relativeElement as UIElement, placementMode);
         }
 
         /// <summary>

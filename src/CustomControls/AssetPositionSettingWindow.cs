@@ -314,7 +314,7 @@ namespace Flight.FutureTrader.CustomControls
 
             //右侧
             //确定按钮
-            OkButton okBtn = new OkButton(false)
+            Controls.OkButton okBtn = new Controls.OkButton(false)
             {
                 Content = "保存",
                 Width = 70,

@@ -138,7 +138,7 @@ namespace Flight.FutureTrader.CustomControls
                 // Runs off the UI thread so the one-second Sleep does not freeze the interface.
                 Task.Run(() =>
                 {
-                    AppManager.GetInstance().SendEmbedMessage(embedBor: false);
+                    AppManager.GetInstance().SendEmbedMessage(embed: false);
                     // Gives the embed message a head start; the start message is only ordered
                     // after it by this delay.
                     Thread.Sleep(1000);
@@ -225,6 +225,14 @@ namespace Flight.FutureTrader.CustomControls
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The bubble a warning tip shows in, the size the module's input boxes use.
+        /// </summary>
+        public static UIElement GetTipPopupChild(TextBlock textBlock)
+        {
+            return PopUpTipslHelper.GetTipPopupChild(textBlock, 124, 20);
         }
 
         /// <summary>

@@ -189,7 +189,7 @@ namespace Flight.FutureTrader.CustomControls
 
         private void InitUnLoginedPanel()
         {
-            OkButton btnLogin = new OkButton()
+            Controls.OkButton btnLogin = new Controls.OkButton()
             {
                 IsDefault = false,
                 Height = 32,
@@ -296,7 +296,7 @@ namespace Flight.FutureTrader.CustomControls
 
         private void InitTradeLockPanel()
         {
-            OkButton button = new OkButton()
+            Controls.OkButton button = new Controls.OkButton()
             {
                 IsDefault = false,
                 Height = 32,
@@ -561,7 +561,7 @@ namespace Flight.FutureTrader.CustomControls
             {
                 // When no child is given, a disabled button showing the content text serves as the
                 // matte's label.
-                button = new OkButton(false)
+                button = new Controls.OkButton(false)
                 {
                     Height = 32,
                     Content = content,

@@ -7,7 +7,7 @@ namespace Hevo.Interface
         None,
         Buy_Open, Buy_Close, Buy_CloseToday, Sell_Open, Sell_Close, Sell_CloseToday,
         CancelCondition, CloseWindow, Help, KeyBoardOrder, Lightning_CondOpen, Lightning_StoplossOpen,
-        MouseOrderOrderBuySell, OpenTradeMainWindow, OpenTradeWindow, QuickOpenMenu, Setting,
+        MouseOrderOrderBuySell, OpenQimingWindow, OpenTradeMainWindow, OpenTradeWindow, QuickOpenMenu, Setting,
         Tab_CondOrder, Tab_Quote, Tab_Trade,
     }
 }

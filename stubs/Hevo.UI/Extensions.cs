@@ -147,6 +147,9 @@ namespace Flight
         public static double ToDouble(this string text, int defaultValue = 0)
             => double.TryParse(text, out double v) ? v : defaultValue;
 
+        public static int ToInt(this string text, int defaultValue = 0)
+            => int.TryParse(text, out int v) ? v : defaultValue;
+
         /// <summary>The number of decimals a value such as a price step carries.</summary>
         public static int GetDecimalNumber(this double value)
         {
@@ -174,8 +177,8 @@ namespace Flight
         /// <summary>Compares two times in trading-day order: the night session (from 20:00) comes first.</summary>
         public static int TradeTimeCompare(this DateTime x, DateTime y)
         {
-            DateTime Shift(DateTime t) => t.Hour >= 20 ? t.AddHours(-24) : t;
-            return Shift(x).TimeOfDay.CompareTo(Shift(y).TimeOfDay);
+            (int Session, TimeSpan Time) Key(DateTime t) => (t.Hour >= 20 ? 0 : 1, t.TimeOfDay);
+            return Key(x).CompareTo(Key(y));
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Flight.FutureTrader.Tests
         [InlineData(ColumnType.Number, "5|10|-3", "-3|5|10")]
         [InlineData(ColumnType.Preceise, "10.5|9.25|-2", "-2|9.25|10.5")]
         [InlineData(ColumnType.Percentage, "12.5%|3%|-1%", "-1%|3%|12.5%")]
-        [InlineData(ColumnType.Time, "10:00|9:05|14:30", "9:05|10:00|14:30")]
+        [InlineData(ColumnType.Time, "10:00|21:30|9:05", "21:30|9:05|10:00")]
         public void Typed_columns_sort_by_the_value_their_type_reads(ColumnType type, string cells, string expected)
         {
             var table = Table(cells.Split('|'));

@@ -13,7 +13,7 @@ namespace Flight.FutureTrader.CustomControls.Strategy
     {
         private StrategyStopedPage _page;
         public event Action ShowTradeInfo;
-        public StrategyStopedWindow(string message, string stopStrategyMode, StrategyRunningInfo runningInfo, PositionInfo position, bool autoClosePosition = false)
+        public StrategyStopedWindow(string message, string stopStrategyMode, StrategyRunningInfo runningInfo, PositionInfo position = null, bool autoClosePosition = false)
             : base(false)
         {
             HideCaptionBar();
