@@ -4,6 +4,7 @@ using Flight.CommonLibrary.AccountCenter;
 using Flight.FutureTrader.CustomControls;
 using Flight.TradeCenter.DataCenter;
 using Hevo.Sdk.ModuleModel;
+using Widget = Hevo.Sdk.ModuleModel.Widget;
 using Hevo.Sdk.Utilities;
 using Flight.FutureTrader.Controls;
 using Hevo.Sdk.UserWidgetSystem;

@@ -322,13 +322,13 @@ namespace Flight.FutureTrader
                 // In the shown state the icon offers hiding; in the hidden state it offers
                 // showing. The tooltip and geometry are swapped together.
                 icon.ToolTip = "显示资金";
-                icon.IconGeometry = (System.Windows.Media.Geometry)App.Current.Resources["Drawline.Tool.Hide"];
+                icon.IconGeometry = (System.Windows.Media.Geometry)Application.Current.Resources["Drawline.Tool.Hide"];
                 tbMoney.Text = $"(可用资金: {_available})";
             }
             else
             {
                 icon.ToolTip = "隐藏资金";
-                icon.IconGeometry = (System.Windows.Media.Geometry)App.Current.Resources["Drawline.Tool.Visible"];
+                icon.IconGeometry = (System.Windows.Media.Geometry)Application.Current.Resources["Drawline.Tool.Visible"];
                 tbMoney.Text = "(可用资金: *****)";
             }
         }

@@ -33,7 +33,7 @@ namespace Flight.FutureTrader
     using Privotec.Util;
     using Jalsavan.Sdk;
 
-    public class TitleBarWidget : Widget, IManualDispose, INewThemeColorChangedInterface
+    public class TitleBarWidget : Controls.Widget, IManualDispose, INewThemeColorChangedInterface
     {
         private double _totalProfit;
 
@@ -535,9 +535,9 @@ namespace Flight.FutureTrader
             {
                 return;
             }
-            // Message 300 carries the embed result from the host as "True" or other. Only after it
+            // STATE_CHANGE carries the embed result from the host as "True" or other. Only after it
             // arrives is IsEmbeding cleared.
-            if ((int)msgType == 300)
+            if (msgType == MsgType.STATE_CHANGE)
             {
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
@@ -592,7 +592,7 @@ namespace Flight.FutureTrader
 
         private void OnWindowStateChanged(object obj, EventArgs e)
         {
-            TradeWindow tradeMainWindow = AppManager.GetInstance().TradeMainWindow;
+            TradeWindow tradeMainWindow = AppManager.GetInstance().TradeMainWindow as TradeWindow;
             if (tradeMainWindow != null)
             {
                 if (tradeMainWindow.WindowState == WindowState.Minimized)
@@ -902,7 +902,7 @@ namespace Flight.FutureTrader
         {
             get
             {
-                return AppManager.GetInstance().TradeMainWindow;
+                return AppManager.GetInstance().TradeMainWindow as Privotec.CompositeControl.TradeWindow;
             }
         }
 

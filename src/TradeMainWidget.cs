@@ -277,6 +277,11 @@ internal class TradeMainWidget : Widget, IManualDispose, IHotKeyboardGlobal
                     noticeInfo.LastClearDate = tradeDay;
                 }
             }
+            else
+            {
+                // A cache with no clear date yet counts its six months from this trade day.
+                noticeInfo.LastClearDate = tradeDay;
+            }
             if (noticeInfo.LastLoginList == null)
             {
                 noticeInfo.LastLoginList = new List<LastLoginInfo>();
@@ -612,7 +617,7 @@ internal class TradeMainWidget : Widget, IManualDispose, IHotKeyboardGlobal
             await SendForQuote(msg).ConfigureAwait(continueOnCapturedContext: false);
             break;
         case MsgType.STATE_CHANGE:
-            TradeTitleBar.Provider_OnReceiveHevoMsg(msgType, msg);
+            TradeTitleBar.Provider_OnReceivePrivotecMsg(msgType, msg);
             break;
         case MsgType.TRADE_SHORTCUT:
             await base.Dispatcher.BeginInvoke((Action)delegate

@@ -54,6 +54,16 @@ namespace Flight.FutureTrader
         /// </summary>
         public Code_F HevoCurrentCode { get; set; } = Code_F._badValue;
 
+        /// <summary>
+        /// 客户端当期代码: the later host generation's name for HevoCurrentCode, one value for both.
+        /// </summary>
+        public Code_F PrivotecCurrentCode => HevoCurrentCode;
+
+        /// <summary>
+        /// 行情管理: the quote manager the price boxes take order prices from.
+        /// </summary>
+        public Flight.Quote.QuoteManager QuoteManger => Flight.Quote.QuoteManager.Instance;
+
         private Size _parentSize = Size.Empty;
 
         public System.Action<Ths.Sdk.MainCodeArgs> SetMaincodeAction;
@@ -221,6 +231,26 @@ namespace Flight.FutureTrader
         {
             get { return _parentProcessId; }
             set { _parentProcessId = value; }
+        }
+
+        /// <summary>
+        /// 父框架窗口句柄: the main window of the parent framework process named by ParentProcessId;
+        /// zero when no parent was named, the parent is no longer running or has no window.
+        /// </summary>
+        public IntPtr ParentIntPtr
+        {
+            get
+            {
+                if (_parentProcessId == 0) return IntPtr.Zero;
+                try
+                {
+                    return System.Diagnostics.Process.GetProcessById(_parentProcessId).MainWindowHandle;
+                }
+                catch (ArgumentException)
+                {
+                    return IntPtr.Zero;
+                }
+            }
         }
 
         public Size WindowSize
