@@ -1014,8 +1014,7 @@ namespace Flight.FutureTrader
                     List<PositionInfo> infos;
                     if (!string.IsNullOrWhiteSpace(symbol) && _positionProfitCache.TryGetValue(symbol, out infos))
                     {
-                        // Anything other than "空" is read as long. Option rows hold direction in
-                        // "买卖", so their "多空" cell reads as long.
+                        // Anything other than "空" is read as long.
                         var side = row["多空"].ToString() == "空" ? PosSide.Short : PosSide.Long;
                         var items = infos.FindAll(c => c.PosSide == side);
                         if (items.Count == 0)
@@ -1818,7 +1817,7 @@ namespace Flight.FutureTrader
         {
             // An account ID means a single-account row. An aggregated row has none and is closed
             // across every account in the group.
-            if (!string.IsNullOrEmpty(position.BrokerAccount.GetUniqueAccountID()))
+            if (!string.IsNullOrEmpty(position.BrokerAccount.AccountID))
             {
                 //单账户单合约
                 var sendOrderArgs = GetCloseOrderArgs(rightType, position, price, percentOrVolume, showTip);

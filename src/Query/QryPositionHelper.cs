@@ -7,14 +7,14 @@ using System.Collections.Generic;
 
 namespace Flight.FutureTrader.Query
 {
-    class QryPositionHelper
+    static class QryPositionHelper
     {
         /// <summary>
         /// 获取池化后的持仓集合
         /// </summary>
         /// <param name="positions">池化前结果集</param>
         /// <returns>池化后结果集</returns>
-        public static List<PositionInfo> GetPositionCollection(List<PositionInfo> positions)
+        public static List<PositionInfo> GetPositionCollection(this List<PositionInfo> positions)
         {
             List<PositionInfo> list = new List<PositionInfo>();
             foreach (PositionInfo position in positions)
