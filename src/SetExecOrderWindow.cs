@@ -9,6 +9,7 @@ using Flight.TradeCore;
 using Privotec.CompositeControl;
 using Privotec.UI;
 using Privotec.UI.Controls;
+using OkButton = Flight.FutureTrader.Controls.OkButton;
 
 namespace Flight.FutureTrader
 {

@@ -28,6 +28,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Ths.Sdk;
 using Flight.FutureTrader.Query;
+using OkButton = Flight.FutureTrader.Controls.OkButton;
+using DialogButton = Flight.FutureTrader.Controls.DialogButton;
 
 namespace Flight.FutureTrader
 {
@@ -1115,7 +1117,7 @@ namespace Flight.FutureTrader
             if (StopType != StopType.ProfitLoss)
                 profitPoint = Convert.ToDecimal(triggerPrice) - openAvgPirce;
             //盈亏金额（逐日统计）
-            Int64 profit = (Int64)(profitPoint * CurrentVariety.TradeUnit * CurrentVariety.BidUnit * vol);
+            Int64 profit = (Int64)(profitPoint * CurrentVariety.TradeUnit * (decimal)CurrentVariety.BidUnit * vol);
             //盈亏比例
             string profitPorp = pos == null ? "" : (profit / pos.Margin).FormatPercent();
             string profitPorpLoss = pos == null ? "" : (-profit / pos.Margin).FormatPercent();

@@ -217,7 +217,7 @@ namespace Flight.FutureTrader
                 return await trader.SendOrder(sendOrderArg);
             }
 
-            var defaultStopType = CondiOrderData.GetStopType(SettingManager.Instance.GetValue(ConfigureKeys.AutoStopDefaultStrategy, StopOrderType.LimitStopOrder.GetDescription()));
+            var defaultStopType = GetStopType(SettingManager.Instance.GetValue(ConfigureKeys.AutoStopDefaultStrategy, StopOrderType.LimitStopOrder.GetDescription()));
             //做多（卖开）为负，做空（买开）为正
             var stopArg = new StopOpenArg()
             {
@@ -311,7 +311,7 @@ namespace Flight.FutureTrader
                     return false;
                 }
 
-                StopOrderType stopOrderType = CondiOrderData.GetStopType(SettingManager.Instance.GetValue(ConfigureKeys.AutoStopDefaultStrategy, StopOrderType.LimitStopOrder.GetDescription()));
+                StopOrderType stopOrderType = GetStopType(SettingManager.Instance.GetValue(ConfigureKeys.AutoStopDefaultStrategy, StopOrderType.LimitStopOrder.GetDescription()));
                 //仅限限价和动态追踪且点数必须大于0
                 switch (stopOrderType)
                 {
@@ -338,6 +338,22 @@ namespace Flight.FutureTrader
                 APMLogger.AddTradeExceptionAndLocal(ex, "StopLossOpenOperate.GetAutoStopSwitch", ex.ToString());
                 return false;
             }
+        }
+
+        /// <summary>
+        /// The stop kind a setting text names; the text is the kind's description, for example
+        /// "动态追踪" is DynamicTrack. Unknown text is None, which places no automatic stop.
+        /// </summary>
+        internal static StopOrderType GetStopType(string text)
+        {
+            foreach (StopOrderType type in Enum.GetValues(typeof(StopOrderType)))
+            {
+                if (type.GetDescription() == text)
+                {
+                    return type;
+                }
+            }
+            return StopOrderType.None;
         }
 
         /// <summary>
@@ -620,7 +636,7 @@ namespace Flight.FutureTrader
                 return stopOrders;
             }
             //获取止损止盈默认策略
-            var defaultStopType = CondiOrderData.GetStopType(SettingManager.Instance.GetValue(ConfigureKeys.AutoStopDefaultStrategy, StopOrderType.LimitStopOrder.GetDescription()));
+            var defaultStopType = GetStopType(SettingManager.Instance.GetValue(ConfigureKeys.AutoStopDefaultStrategy, StopOrderType.LimitStopOrder.GetDescription()));
             StopOpenArg stopArg = new StopOpenArg
             {
                 Symbol = symbol,
@@ -651,7 +667,7 @@ namespace Flight.FutureTrader
                 }
 
                 //获取止损止盈默认策略
-                var defaultStopType = CondiOrderData.GetStopType(SettingManager.Instance.GetValue(ConfigureKeys.AutoStopDefaultStrategy, StopOrderType.LimitStopOrder.GetDescription()));
+                var defaultStopType = GetStopType(SettingManager.Instance.GetValue(ConfigureKeys.AutoStopDefaultStrategy, StopOrderType.LimitStopOrder.GetDescription()));
                 if (defaultStopType == StopOrderType.DynamicTrack)
                 {
                     if (lossPoint > 0)

@@ -223,7 +223,7 @@ namespace Flight.FutureTrader
             QuerySupport.VarietyInfos.TryGetValue(_code.GetVarietyCode(), out varietyInfo);
 
             // The strategy setting falls back to the limit-stop description when unset.
-            if (CondiOrderData.GetStopType(SettingManager.Instance.GetValue(ConfigureKeys.AutoStopDefaultStrategy,
+            if (StopLossOpenOperate.GetStopType(SettingManager.Instance.GetValue(ConfigureKeys.AutoStopDefaultStrategy,
                 Hevo.Util.EnumExtension.GetDescription(StopOrderType.LimitStopOrder), true)) == StopOrderType.DynamicTrack)
             {
                 // Dynamic tracking uses only the loss points, so the profit label is always hidden

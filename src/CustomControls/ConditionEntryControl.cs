@@ -146,10 +146,10 @@ namespace Flight.FutureTrader.CustomControls
         {
             // Clicking acts as a toggle: it opens the draw-line window if none is open, otherwise
             // it closes the existing one.
-            var ConditionLineSetWindow = AppManager.GetInstance().GetOpenedWin<ConditionLineSetWindow>();
+            var ConditionLineSetWindow = AppManager.GetInstance().GetOpenedWin<Flight.FutureTrader.ConditionLineSetWindow>();
             if (ConditionLineSetWindow == null)
             {
-                ConditionLineSetWindow = new ConditionLineSetWindow(UserManger.Current.PrivotecCurrentCode);
+                ConditionLineSetWindow = new Flight.FutureTrader.ConditionLineSetWindow(UserManger.Current.HevoCurrentCode);
                 ConditionLineSetWindow.Show();
             }
             else

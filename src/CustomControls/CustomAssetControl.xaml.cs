@@ -130,7 +130,7 @@ namespace Flight.FutureTrader.CustomControls
                 foreach (int key in _dicAsset.Keys)
                 {
                     AssetItem assetItem = new AssetItem() { ID = key, Text = _dicAsset[key], Number = "--",
-                        NumberForegroundKey = Hevo.UI.BrushKeys.DataUnchanged, NumberForeground = Hevo.UI.Theme.Brushes[Hevo.UI.BrushKeys.DataUnchanged],
+                        NumberForegroundKey = Hevo.UI.BrushKeys.DataUnchanged, NumberForeground = Theme.Brushes[Hevo.UI.BrushKeys.DataUnchanged],
                         ItemVis = showIds.FindIndex(o => o.Equals(key.ToString())) > -1 ? Visibility.Visible : Visibility.Collapsed,
                         Sort = showIds.IndexOf(key.ToString()), DockPanelWidth = 170.0 };
                     assetViewModel.Add(assetItem);
@@ -146,7 +146,7 @@ namespace Flight.FutureTrader.CustomControls
                         Text = _dicAsset[key],
                         Number = "--",
                         NumberForegroundKey = Hevo.UI.BrushKeys.DataUnchanged,
-                        NumberForeground = Hevo.UI.Theme.Brushes[Hevo.UI.BrushKeys.DataUnchanged],
+                        NumberForeground = Theme.Brushes[Hevo.UI.BrushKeys.DataUnchanged],
                         ItemVis = key <= 10 ? Visibility.Visible : Visibility.Collapsed,
                         Sort = showIds.IndexOf(key.ToString()) >= 0 ? showIds.IndexOf(key.ToString()) : 100,
                         DockPanelWidth = 170.0
@@ -157,7 +157,7 @@ namespace Flight.FutureTrader.CustomControls
             // The "更多>" entry starts collapsed and sorts last (101); ChangeLayout is expected to
             // reveal it when the visible figures do not fit.
             assetViewModel.Add(new AssetItem() { IsSpecial = true, ID = 21, Text = "更多>", Number = "",
-                NumberForegroundKey = Hevo.UI.BrushKeys.DataUnchanged, NumberForeground = Hevo.UI.Theme.Brushes[Hevo.UI.BrushKeys.DataUnchanged],
+                NumberForegroundKey = Hevo.UI.BrushKeys.DataUnchanged, NumberForeground = Theme.Brushes[Hevo.UI.BrushKeys.DataUnchanged],
                 ItemVis = Visibility.Collapsed, ShowPop = Visibility.Collapsed, Sort = 101, DockPanelWidth = 170.0 });
             // OrderBy is a stable sort, so items with equal Sort keep their insertion (ID) order.
             // Moving each item into place keeps the collection instance, so bindings stay
@@ -172,12 +172,12 @@ namespace Flight.FutureTrader.CustomControls
                 CurrentBalance = "--",
                 TodayProfit = "--",
                 TodayProfitPercent = "--",
-                LineForeground = Hevo.UI.Theme.Brushes[Hevo.UI.BrushKeys.L1],
+                LineForeground = Theme.Brushes[Hevo.UI.BrushKeys.L1],
                 LineForegroundKey = Hevo.UI.BrushKeys.L1,
                 AccountForegroundKey = Hevo.UI.BrushKeys.DataUnchanged,
-                AccountForeground = Hevo.UI.Theme.Brushes[Hevo.UI.BrushKeys.DataUnchanged],
+                AccountForeground = Theme.Brushes[Hevo.UI.BrushKeys.DataUnchanged],
                 ProfitForegroundKey = Hevo.UI.BrushKeys.DataRise,
-                ProfitForeground = Hevo.UI.Theme.Brushes[Hevo.UI.BrushKeys.DataRise],
+                ProfitForeground = Theme.Brushes[Hevo.UI.BrushKeys.DataRise],
                 ListAssetViewModel = assetViewModel
             };
             this.DataContext = this._assetViewModel;
@@ -250,7 +250,7 @@ namespace Flight.FutureTrader.CustomControls
             double diffBalance = assetInfo.CurrentBalance - PreBalance;
             if (diffBalance > 0)
             {
-                this._assetViewModel.ProfitForeground = Hevo.UI.Theme.Brushes[Hevo.UI.BrushKeys.DataRise];
+                this._assetViewModel.ProfitForeground = Theme.Brushes[Hevo.UI.BrushKeys.DataRise];
                 this._assetViewModel.ProfitForegroundKey = Hevo.UI.BrushKeys.DataRise;
                 this._assetViewModel.TodayProfit = "+" + diffBalance.ToString("f2");
                 // If the static balance is 0, this division gives Infinity (or NaN), and the
@@ -259,14 +259,14 @@ namespace Flight.FutureTrader.CustomControls
             }
             else if (diffBalance < 0)
             {
-                this._assetViewModel.ProfitForeground = Hevo.UI.Theme.Brushes[Hevo.UI.BrushKeys.DataFall];
+                this._assetViewModel.ProfitForeground = Theme.Brushes[Hevo.UI.BrushKeys.DataFall];
                 this._assetViewModel.ProfitForegroundKey = Hevo.UI.BrushKeys.DataFall;
                 this._assetViewModel.TodayProfit = diffBalance.ToString("f2");
                 this._assetViewModel.TodayProfitPercent = (diffBalance / PreBalance).FormatPercent();
             }
             else
             {
-                this._assetViewModel.ProfitForeground = Hevo.UI.Theme.Brushes[Hevo.UI.BrushKeys.DataUnchanged];
+                this._assetViewModel.ProfitForeground = Theme.Brushes[Hevo.UI.BrushKeys.DataUnchanged];
                 this._assetViewModel.ProfitForegroundKey = Hevo.UI.BrushKeys.DataUnchanged;
                 this._assetViewModel.TodayProfit = diffBalance.ToString("f2");
                 this._assetViewModel.TodayProfitPercent = 0d.FormatPercent();
@@ -351,15 +351,15 @@ namespace Flight.FutureTrader.CustomControls
         {
             if (number > 0)
             {
-                return Hevo.UI.Theme.Brushes[Hevo.UI.BrushKeys.DataRise];
+                return Theme.Brushes[Hevo.UI.BrushKeys.DataRise];
             }
             else if (number < 0)
             {
-                return Hevo.UI.Theme.Brushes[Hevo.UI.BrushKeys.DataFall];
+                return Theme.Brushes[Hevo.UI.BrushKeys.DataFall];
             }
             else
             {
-                return Hevo.UI.Theme.Brushes[Hevo.UI.BrushKeys.DataUnchanged];
+                return Theme.Brushes[Hevo.UI.BrushKeys.DataUnchanged];
             }
         }
 
@@ -578,13 +578,13 @@ namespace Flight.FutureTrader.CustomControls
         /// </summary>
         public void HandleThemeColorChanged()
         {
-            this._assetViewModel.AccountForeground = Hevo.UI.Theme.Brushes[this._assetViewModel.AccountForegroundKey];
-            this._assetViewModel.ProfitForeground = Hevo.UI.Theme.Brushes[this._assetViewModel.ProfitForegroundKey];
-            this._assetViewModel.LineForeground = Hevo.UI.Theme.Brushes[this._assetViewModel.LineForegroundKey];
-            this._assetViewModel.PopBorderBackground = Hevo.UI.Theme.Brushes[this._assetViewModel.PopBorderBackgroundKey];
-            this._assetViewModel.PopBorderBorderBrush = Hevo.UI.Theme.Brushes[this._assetViewModel.PopBorderBorderBrushKey];
+            this._assetViewModel.AccountForeground = Theme.Brushes[this._assetViewModel.AccountForegroundKey];
+            this._assetViewModel.ProfitForeground = Theme.Brushes[this._assetViewModel.ProfitForegroundKey];
+            this._assetViewModel.LineForeground = Theme.Brushes[this._assetViewModel.LineForegroundKey];
+            this._assetViewModel.PopBorderBackground = Theme.Brushes[this._assetViewModel.PopBorderBackgroundKey];
+            this._assetViewModel.PopBorderBorderBrush = Theme.Brushes[this._assetViewModel.PopBorderBorderBrushKey];
             foreach (AssetItem item in this._assetViewModel.ListAssetViewModel)
-            { item.NumberForeground = Hevo.UI.Theme.Brushes[item.NumberForegroundKey]; }
+            { item.NumberForeground = Theme.Brushes[item.NumberForegroundKey]; }
         }
 
         /// <summary>

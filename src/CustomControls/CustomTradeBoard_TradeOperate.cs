@@ -180,7 +180,7 @@ namespace Flight.FutureTrader.CustomControls
                         // disabled, the volume is reduced silently.
                         if (SettingManager.Instance.GetValue(ConfigureKeys.CloseAvailableConfirm, "true", true) == "true")
                         {
-                            var ret = MessageShow.ShowPrompt($"可用手数为{availableClosePosition}，按照可用手数发委托？", "", "平仓", "", Flight.Sdk.ConfigureKeys.CloseAvailableConfirm, GetOwnerWindow());
+                            var ret = MessageShow.ShowPrompt($"可用手数为{availableClosePosition}，按照可用手数发委托？", "", "平仓", "", Flight.Sdk.ConfigureKeys.CloseAvailableConfirm, this.GetOwnerWindow());
                             if (ret != true)
                             {
                                 return new ResultInfo(0, "不使用实际可用手数开仓");

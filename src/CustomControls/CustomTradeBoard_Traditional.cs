@@ -357,7 +357,7 @@ namespace Flight.FutureTrader.CustomControls
 
             if (resultInfo.IsError)
             {
-                MessageShow.ShowTip(resultInfo.ErrorMsg, GetOwnerWindow(), null, "确定");
+                MessageShow.ShowTip(resultInfo.ErrorMsg, this.GetOwnerWindow(), null, "确定");
             }
         }
 

@@ -666,7 +666,7 @@ namespace Flight.FutureTrader.TradeToolBar
                     result = await OrderOperation.OrderFollow(order, OrderType.Market, "市价跟");
                     break;
                 case OpenOrderRightType.ModifyPrice:
-                    result = await OrderOperation.OrderFollow(order, OrderType.Limit, "限价", curPrice: curPrice);
+                    result = await OrderOperation.OrderFollow(order, OrderType.Limit, "限价", price: curPrice);
                     break;
                 case OpenOrderRightType.KeepFollow:
                     // Continuous follow is refused for orders that are waiting to open, canceled

@@ -1337,6 +1337,8 @@ namespace Flight.FutureTrader.TradeToolBar
                 openOrderPositionWidget.FillPosition(PositionInfoList, false);
                 openOrderPositionWidget.CloseButton.Click += (sender, e) =>
                 {
+                    // The widget is handed to the next window, so the closed one lets go of it.
+                    _orderPositionWindow.Content = null;
                     _orderPositionWindow.Close();
                     _orderPositionWindow = null;
                 };

@@ -1,0 +1,274 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Flight.Base;
+using Flight.FutureTrader.Controls;
+using Flight.Quote;
+using Flight.Sdk;
+using Hevo.CompositeControl;
+using Hevo.UI;
+
+namespace Flight.FutureTrader
+{
+    /// <summary>
+    /// 止损开仓: an opening limit order kept by the condition service together with a stop-loss
+    /// and/or take-profit at given trigger prices (the price kinds of StopOrderType). The order
+    /// goes out through StopLossOpenOperate, as the trade board's attached stops do.
+    /// </summary>
+    public class StopLossOpenWindow : TradeWindow
+    {
+        private readonly BrokerAccount _account;
+        private Code_F _code = Code_F._badValue;
+
+        private readonly FlightSystemButton closeButton = new FlightSystemButton()
+        {
+            ButtonType = FlightSystemButtonType.Close
+        };
+        private readonly TextBox txtCode = new TextBox { Width = 120, Height = 24, VerticalContentAlignment = VerticalAlignment.Center };
+        private readonly TextBlock txtName = new TextBlock { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 0, 0) };
+        private readonly RadioButton rbBuy = new RadioButton { Content = "买入", IsChecked = true, VerticalAlignment = VerticalAlignment.Center };
+        private readonly RadioButton rbSell = new RadioButton { Content = "卖出", Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
+        private readonly FlightDoubleOnlyTextBoxSpin inputPrice = new FlightDoubleOnlyTextBoxSpin { HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center, Width = 120, Height = 24 };
+        private readonly FlightNumberTextBoxSpin inputVolume = new FlightNumberTextBoxSpin { HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center, IsShowPopup = false, Text = "1", Width = 120, Height = 24 };
+        private readonly CheckBox cbLoss = new CheckBox { Content = "止损价", IsChecked = true, VerticalAlignment = VerticalAlignment.Center };
+        private readonly CheckBox cbProfit = new CheckBox { Content = "止盈价", VerticalAlignment = VerticalAlignment.Center };
+        private readonly FlightDoubleOnlyTextBoxSpin inputLossPrice = new FlightDoubleOnlyTextBoxSpin { HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center, Width = 120, Height = 24 };
+        private readonly FlightDoubleOnlyTextBoxSpin inputProfitPrice = new FlightDoubleOnlyTextBoxSpin { HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center, Width = 120, Height = 24 };
+
+        /// <summary>
+        /// Toggles the window, as the other quick-order entries do: a second call closes the open
+        /// one. Opening needs condition-order support on the account and the signed stop-order
+        /// agreement (StopOrderSign type 1, as for every stop-order window).
+        /// </summary>
+        public static async void ShowStopLossOpenWindow(BrokerAccount account)
+        {
+            var openedWin = AppManager.GetInstance().GetOpenedWin<StopLossOpenWindow>();
+            if (openedWin != null)
+            {
+                openedWin.Close();
+                return;
+            }
+
+            if (!TradeHelper.SupportCondiOrder(account))
+            {
+                MessageShow.ShowTip("当前期货公司不支持云条件单!", null, null, "确定");
+                return;
+            }
+
+            ResultInfo sign = await StopOrderSign.Process(1);
+            if (sign.IsError)
+            {
+                MessageShow.ShowTip(sign.ErrorMsg, null, null, "确定");
+                return;
+            }
+
+            // The check above is awaited, so a window opened meanwhile is not doubled.
+            if (AppManager.GetInstance().GetOpenedWin<StopLossOpenWindow>() != null)
+            {
+                return;
+            }
+            new StopLossOpenWindow(AppManager.GetInstance().ParentWindow, account).Show();
+        }
+
+        private StopLossOpenWindow(Window owner, BrokerAccount account) : base(false)
+        {
+            _account = account;
+            HideCaptionBar();
+            Owner = owner;
+            Width = 320;
+            SizeToContent = SizeToContent.Height;
+            ResizeMode = ResizeMode.NoResize;
+            WindowStartupLocation = owner == null ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner;
+            SetResourceReference(Control.FontSizeProperty, FontKeys.Small);
+
+            InitView();
+            EnableDragging();
+            EnableEscapeQuit();
+
+            txtCode.Text = UserManger.Current.MainCode.IsBad ? string.Empty : UserManger.Current.MainCode.InstrumentId;
+            ChangeCode();
+        }
+
+        private void InitView()
+        {
+            StackPanel root = new StackPanel { Orientation = Orientation.Vertical };
+            root.SetBackgroundKey(BrushKeys.F1);
+            root.SetResourceReference(Control.ForegroundProperty, BrushKeys.C1);
+
+            DockPanel header = new DockPanel { Height = 30, LastChildFill = false };
+            header.SetBackgroundKey(BrushKeys.F3);
+            header.AddChildFLight(new Label { Content = "止损开仓", FontWeight = FontWeights.ExtraBold, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(5, 0, 0, 0) }, Dock.Left);
+            header.AddChildFLight(closeButton, Dock.Right);
+            closeButton.Click += (sender, e) => Close();
+            root.Children.Add(header);
+
+            Grid grid = new Grid { Margin = new Thickness(20, 12, 20, 0) };
+            grid.AddColumns(new GridLength(70), new GridLength(1, GridUnitType.Star));
+            grid.AddRows(new GridLength(32), new GridLength(32), new GridLength(32), new GridLength(32), new GridLength(32), new GridLength(32));
+
+            StackPanel codePanel = new StackPanel { Orientation = Orientation.Horizontal };
+            codePanel.Children.Add(txtCode);
+            codePanel.Children.Add(txtName);
+            StackPanel sidePanel = new StackPanel { Orientation = Orientation.Horizontal };
+            sidePanel.Children.Add(rbBuy);
+            sidePanel.Children.Add(rbSell);
+
+            grid.AddChildFLight(MakeLabel("合约"), 0, 0);
+            grid.AddChildFLight(codePanel, 1, 0);
+            grid.AddChildFLight(MakeLabel("方向"), 0, 1);
+            grid.AddChildFLight(sidePanel, 1, 1);
+            grid.AddChildFLight(MakeLabel("开仓价"), 0, 2);
+            grid.AddChildFLight(inputPrice, 1, 2);
+            grid.AddChildFLight(MakeLabel("手数"), 0, 3);
+            grid.AddChildFLight(inputVolume, 1, 3);
+            grid.AddChildFLight(cbLoss, 0, 4);
+            grid.AddChildFLight(inputLossPrice, 1, 4);
+            grid.AddChildFLight(cbProfit, 0, 5);
+            grid.AddChildFLight(inputProfitPrice, 1, 5);
+            root.Children.Add(grid);
+
+            inputLossPrice.IsEnabled = cbLoss.IsChecked == true;
+            inputProfitPrice.IsEnabled = cbProfit.IsChecked == true;
+            cbLoss.Click += (sender, e) => inputLossPrice.IsEnabled = cbLoss.IsChecked == true;
+            cbProfit.Click += (sender, e) => inputProfitPrice.IsEnabled = cbProfit.IsChecked == true;
+            txtCode.LostFocus += (sender, e) => ChangeCode();
+            txtCode.KeyDown += (sender, e) =>
+            {
+                if (e.Key == Key.Enter)
+                {
+                    ChangeCode();
+                }
+            };
+
+            DockPanel buttons = new DockPanel { LastChildFill = false, Margin = new Thickness(20, 12, 20, 12) };
+            Controls.DialogButton btnCancel = new Controls.DialogButton { Content = "取消", Width = 70, Height = 24 };
+            Controls.OkButton btnOk = new Controls.OkButton { Content = "确定", Width = 70, Height = 24, Margin = new Thickness(0, 0, 10, 0) };
+            btnCancel.Click += (sender, e) => Close();
+            btnOk.Click += BtnOk_Click;
+            // Right-docked children stack inward, so Cancel goes first to sit rightmost.
+            buttons.AddChildFLight(btnCancel, Dock.Right);
+            buttons.AddChildFLight(btnOk, Dock.Right);
+            root.Children.Add(buttons);
+
+            Content = root;
+        }
+
+        private static TextBlock MakeLabel(string text)
+        {
+            return new TextBlock { Text = text, VerticalAlignment = VerticalAlignment.Center };
+        }
+
+        /// <summary>
+        /// Takes the typed contract; a new one fills the open price with its last price, the
+        /// trigger prices with the same, and the lots with the account's default.
+        /// </summary>
+        private async void ChangeCode()
+        {
+            Code_F code = new Code_F(txtCode.Text.Trim());
+            if (code.Equals(_code))
+            {
+                return;
+            }
+            _code = code;
+            txtName.Text = code.IsBad ? string.Empty : code.GetChineseName();
+            if (code.IsBad)
+            {
+                return;
+            }
+
+            string variety = code.GetVarietyCode();
+            inputPrice.VarietyCode = variety;
+            inputLossPrice.VarietyCode = variety;
+            inputProfitPrice.VarietyCode = variety;
+            if (QuoteManager.Instance.GetQuoteInfo(code.InstrumentId, out QuoteInfo quote) && !double.IsNaN(quote.LastPrice))
+            {
+                inputPrice.Text = quote.LastPrice.ToString();
+                inputLossPrice.Text = quote.LastPrice.ToString();
+                inputProfitPrice.Text = quote.LastPrice.ToString();
+            }
+            inputVolume.Text = (await TradeHelper.GetDefaultVolume(code, _account)).ToString();
+        }
+
+        private async void BtnOk_Click(object sender, RoutedEventArgs e)
+        {
+            if (_code.IsBad)
+            {
+                MessageShow.ShowTip("请输入正确的合约", this);
+                return;
+            }
+            if (!int.TryParse(inputVolume.Text, out int volume) || volume <= 0)
+            {
+                MessageShow.ShowTip("请输入正确的开仓手数", this);
+                return;
+            }
+            bool loss = cbLoss.IsChecked == true;
+            bool profit = cbProfit.IsChecked == true;
+            if (!loss && !profit)
+            {
+                MessageShow.ShowTip("请设置止损价或止盈价", this);
+                return;
+            }
+
+            OrderSide side = rbSell.IsChecked == true ? OrderSide.Sell : OrderSide.Buy;
+            StopOpenArg arg = BuildStopOpenArg(_code, side, ReadPrice(inputPrice), volume, loss, ReadPrice(inputLossPrice), profit, ReadPrice(inputProfitPrice));
+
+            // The confirmation checks the trigger prices against the open price and the tick.
+            if (!StopLossOpenOperate.ConfirmBeforeSubmit(_account, _code, volume, side, arg.StopOrderType, arg.OpenPrice, arg.LossTriggerPrice, arg.ProfitTriggerPrice, 0, 0, 0d, this))
+            {
+                return;
+            }
+
+            ResultInfo result = await StopLossOpenOperate.StopLossProfitInsertOrder(null, _account, arg, this);
+            if (result.IsError)
+            {
+                MessageShow.ShowTip(result.ErrorMsg, this);
+                return;
+            }
+            Close();
+        }
+
+        /// <summary>
+        /// The box's number, or NaN when it holds none, which the checks report as a wrong price.
+        /// </summary>
+        private static double ReadPrice(TextBox box)
+        {
+            return double.TryParse(box.Text, out double price) ? price : double.NaN;
+        }
+
+        /// <summary>
+        /// The price kind a stop-loss and/or take-profit make: both is PriceStopOrder, one of
+        /// them PriceStopLoss or PriceStopProfit, neither None.
+        /// </summary>
+        internal static StopOrderType GetPriceStopType(bool loss, bool profit)
+        {
+            if (loss && profit)
+            {
+                return StopOrderType.PriceStopOrder;
+            }
+            if (loss)
+            {
+                return StopOrderType.PriceStopLoss;
+            }
+            return profit ? StopOrderType.PriceStopProfit : StopOrderType.None;
+        }
+
+        /// <summary>
+        /// The stop-loss-open order: an opening limit order at openPrice with the chosen trigger
+        /// prices; an unchosen trigger stays 0.
+        /// </summary>
+        internal static StopOpenArg BuildStopOpenArg(Code_F code, OrderSide side, double openPrice, int volume, bool loss, double lossPrice, bool profit, double profitPrice)
+        {
+            return new StopOpenArg
+            {
+                Symbol = code.InstrumentId,
+                OrderSide = side,
+                OpenPrice = openPrice,
+                OpenVolume = volume,
+                StopOrderType = GetPriceStopType(loss, profit),
+                LossTriggerPrice = loss ? lossPrice : 0d,
+                ProfitTriggerPrice = profit ? profitPrice : 0d,
+            };
+        }
+    }
+}
