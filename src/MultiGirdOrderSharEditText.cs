@@ -17,12 +17,8 @@ namespace Flight.FutureTrader
         /// 每份下单份数
         /// </summary>
         public static readonly DependencyProperty OrderShareProperty =
-            DependencyProperty.Register("OrderShare", typeof(int), typeof(MultiGirdOrderSharEditText), new PropertyMetadata(null));
+            DependencyProperty.Register("OrderShare", typeof(int), typeof(MultiGirdOrderSharEditText), new PropertyMetadata(0));
 
-        /// <summary>
-        /// Registered with a null default on an int property. Reading it before any value is set
-        /// would try to unbox null.
-        /// </summary>
         public int OrderShare
         {
             get { return (int)GetValue(OrderShareProperty); }

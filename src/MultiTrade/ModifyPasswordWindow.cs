@@ -26,9 +26,9 @@ namespace Flight.FutureTrader.MultiTrade
         public string Password { get; private set; }
 
         System.Windows.Controls.Label lblNewPwd = new System.Windows.Controls.Label { VerticalAlignment = VerticalAlignment.Center };
-        PasswordBoxCanShow txtNewPwd = new Hevo.CompositeControl.Trade.PasswordBoxCanShow();
+        PasswordBoxCanShow txtNewPwd = new PasswordBoxCanShow();
         System.Windows.Controls.Label lblConfirmPwd = new System.Windows.Controls.Label { VerticalAlignment = VerticalAlignment.Center };
-        PasswordBoxCanShow txtConfirmPwd = new Hevo.CompositeControl.Trade.PasswordBoxCanShow();
+        PasswordBoxCanShow txtConfirmPwd = new PasswordBoxCanShow();
         System.Windows.Controls.Label lblMsg = new System.Windows.Controls.Label { HorizontalAlignment = HorizontalAlignment.Stretch, HorizontalContentAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Stretch, VerticalContentAlignment = VerticalAlignment.Center };
 
         public ModifyPasswordWindow(Window parentWindow = null) : base(false)
