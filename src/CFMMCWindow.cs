@@ -84,7 +84,8 @@ namespace Flight.FutureTrader
                     tradingAccount = (await caller.GetCFMMCTradingAccountToken()).Data;
                 }
 
-                string desUrl = "https://investorservice.cfmmc.com/loginByKey.do";
+                // The login page comes from the host's URL table, never from a fixed address.
+                string desUrl = HttpManager.GetReplaceUrl(UrlType.CFMMCLogin);
                 string postData = null;
                 if (tradingAccount != null)
                 {
@@ -155,7 +156,11 @@ namespace Flight.FutureTrader
 
         private void InitWebBrowser(string url, string postData)
         {
-            if (string.IsNullOrEmpty(url)) url = "https://investorservice.cfmmc.com/loginByKey.do?";
+            if (string.IsNullOrEmpty(url))
+            {
+                LogHelper.Trade.LogWarn("CFMMC login url is not configured");
+                return;
+            }
             Uri prd = new Uri(url);
             // Navigate always sends the body as UTF-8 form data. A null postData becomes an empty
             // body.

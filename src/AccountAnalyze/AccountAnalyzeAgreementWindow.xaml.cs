@@ -1,7 +1,9 @@
-using FlightFT;
+using Flight.Base;
+using Flight.Sdk.Business.AccountAnalyze;
 using Hevo.UI.Controls;
 using Hevo.Sdk.ModuleModel;
 using System;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Flight.FutureTrader.Controls;
@@ -19,7 +21,7 @@ namespace Flight.FutureTrader.AccountAnalyze
         /// <summary>
         /// isAgree true shows Agree and Refuse and hides Revoke; false shows only Revoke.
         /// </summary>
-        public AccountAnalyzeAgreementWindow(bool isAgree)
+        public AccountAnalyzeAgreementWindow(bool isAgree, Window owner)
             : base(true)
         {
             this.InitializeComponent();
@@ -33,10 +35,18 @@ namespace Flight.FutureTrader.AccountAnalyze
                 btnRefuse.Visibility = Visibility.Collapsed;
             }
             this.HideMaxAndMinBtn();
-            this.Owner = AppManager.GetInstance().ParentWindow;
+            this.Owner = owner;
             this.ResizeMode = ResizeMode.NoResize;
             this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             this.SetTitleContent("服务协议");
+        }
+
+        /// <summary>
+        /// 账户分析授权：需要签署协议时先弹出协议由用户同意，再取后台授权；拒绝或无授权时返回null
+        /// </summary>
+        public static Task<AccountAuth> TryGetAccountAnalyzeAuth(BrokerAccount account, Window owner)
+        {
+            return AccountAnalyzeAgreement.TryGetAccountAnalyzeAuth(account, () => new AccountAnalyzeAgreementWindow(true, owner).ShowDialog() == true);
         }
 
         private async void btnAgree_Click(object sender, RoutedEventArgs e)

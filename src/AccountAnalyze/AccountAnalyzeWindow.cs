@@ -232,6 +232,33 @@ namespace Flight.FutureTrader.AccountAnalyze
             return JsonHelper.SerializeObjectByModel(debugInfo);
         }
 
+        /// <summary>
+        /// Shows the page's trade detail URL in a second browser window, reusing it while it is
+        /// open.
+        /// </summary>
+        private void OnJsShowTradeDetailWindow(string url)
+        {
+            LogHelper.Quote.LogInfo("ShowTradeDetailWindow has been called");
+
+            if (_tradeDetailWindow == null)
+            {
+                _tradeDetailWindow = new HevoWindow(true, false)
+                {
+                    Owner = this,
+                    Width = this.Width,
+                    Height = this.Height,
+                    WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                    Content = new CefWinformBrowser()
+                };
+                _tradeDetailWindow.SetTitleContent("交易详情");
+                _tradeDetailWindow.Closed += OnTradeDetailWindowClosed;
+                _tradeDetailWindow.Show();
+            }
+
+            (_tradeDetailWindow.Content as CefWinformBrowser)?.nagevite(url);
+            _tradeDetailWindow.Activate();
+        }
+
         private void OnTradeDetailWindowClosed(object sender, EventArgs e)
         {
 

@@ -16,7 +16,7 @@ namespace Flight.FutureTrader.AccountAnalyze
     /// <summary>
     /// 结算单Handler
     /// </summary>
-    public partial class AccountSettlementHandler : IDisposable
+    public partial class AccountSettlementHandler : IAccountAnalyze
     {
 
         #region 字段
@@ -75,18 +75,23 @@ namespace Flight.FutureTrader.AccountAnalyze
         /// </summary>
         public string DefaultStartTime { get; set; }
 
+        /// <summary>
+        /// 是否后台分析（后台分析时交易面板不显示账户分析骨架屏）
+        /// </summary>
+        public bool IsBackgroundAnalyze { get; set; }
+
         #endregion
 
         #region 接口回调事件
-        internal event Action RequestSettlementSuccess;
+        public event Action RequestSettlementSuccess;
 
         /// <summary>
         /// true - 新用户
         /// false - 老用户
         /// </summary>
-        internal event Action<bool> RequestSettlementError;
+        public event Action<bool> RequestSettlementError;
 
-        internal event Action<double> RequestSettlementProgressing;
+        public event Action<double> RequestSettlementProgressing;
         #endregion
 
         #region 私有变量
@@ -100,7 +105,7 @@ namespace Flight.FutureTrader.AccountAnalyze
             _currentAccount = account;
         }
 
-        internal async Task StartRequestSettlementAsync(bool noLimit)
+        public async Task StartAnalyzeAsync(bool noLimit = false)
         {
             // _isReCalculating is static, so it is shared by every handler instance; once a
             // no-limit run has started, later calls are forced to no-limit until a run succeeds.
@@ -119,8 +124,8 @@ namespace Flight.FutureTrader.AccountAnalyze
             // A new token source is made on every call; the previous one is replaced without being
             // cancelled or disposed here.
             _cancelTokenSource = new CancellationTokenSource();
-            // StartNew with an async lambda returns a Task<Task>; awaiting it only waits until the
-            // inner task reaches its first await, not until the whole settlement run ends.
+            // StartNew with an async lambda returns a Task<Task>; Unwrap makes the returned task
+            // end with the whole settlement run.
             await Task.Factory.StartNew(async () =>
             {
                 // date string格式 yyyyMMdd
@@ -178,7 +183,7 @@ namespace Flight.FutureTrader.AccountAnalyze
                         _isReCalculating = false;
                     }
                 }
-            }, _cancelTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            }, _cancelTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default).Unwrap();
         }
 
         #endregion
@@ -264,7 +269,7 @@ namespace Flight.FutureTrader.AccountAnalyze
             {
                 // IsProcessing is a global flag; the finally block always resets it, even on error
                 // or exception.
-                AccountAnalyzeManager.Instance.IsProcessing = true;
+                AccountAnalyzeManager.Instance.SetIsProcessing(true, IsBackgroundAnalyze);
                 // A new parser is made per run and disposed in finally, so the downloaded script
                 // wrapper is not kept across runs.
                 _luaParse = new AccountAnalyzeLuaParse();
@@ -307,14 +312,13 @@ namespace Flight.FutureTrader.AccountAnalyze
             catch (Exception ex)
             {
                 LogHelper.Trade.LogError(ex.ToString() ?? "");
-                // The exception path does not raise RequestSettlementError, unlike the two error
-                // paths above.
+                RequestSettlementError?.Invoke(isNewUser);
                 return new ResultInfo(-1, "RequestSettlement has exception");
             }
             finally
             {
                 _luaParse?.Dispose();
-                AccountAnalyzeManager.Instance.IsProcessing = false;
+                AccountAnalyzeManager.Instance.SetIsProcessing(false, IsBackgroundAnalyze);
             }
         }
 

@@ -1,10 +1,11 @@
 // Stand-in for the absent host platform: the broker's trading counter that the host's
 // TradeCaller connects to. It is an in-memory counter: it keeps the orders the module sends,
 // fills a resting order when a quote put in through OnQuote crosses its price, keeps positions,
-// trades, funds, bank transfers and settlement statements per account, and reports every change
-// back through the TradeCaller events. It holds nothing the module, the host or a test did not
-// put in: funds come from deposits and transfers, margin and fee rates from SetMarginRate and
-// SetCommission, statements from PutSettlement.
+// trades, funds, bank transfers, settlement statements and the login password (which it can
+// change) per account, and reports every change back through the TradeCaller events. It holds
+// nothing the module, the host or a test did not put in: funds come from deposits and transfers,
+// margin and fee rates from SetMarginRate and SetCommission, statements from PutSettlement, the
+// monitoring-center login token from CFMMCToken.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -64,6 +65,9 @@ namespace Flight.TradeCenter
         public List<string> Notices { get; } = new List<string>();
 
         public DateTime OpenDate { get; set; } = DateTime.Today;
+
+        /// <summary>The futures market monitoring center's login token of the account, or null.</summary>
+        public Hevo.Core.DataModel.CFMMCTradingAccount CFMMCToken { get; set; }
 
         /// <summary>Money already in the account at the start of the trading day.</summary>
         public void Deposit(double amount)
@@ -134,6 +138,20 @@ namespace Flight.TradeCenter
                 else if (state.Password != password) return new ResultInfo(-1, "资金账号或密码错误");
             }
             return new ResultInfo(0, "登录成功");
+        }
+
+        /// <summary>Changes the login password: the old password must be the counter's.</summary>
+        internal static ResultInfo UpdatePassword(BrokerAccount account, string oldPassword, string newPassword)
+        {
+            if (string.IsNullOrWhiteSpace(newPassword))
+                return new ResultInfo(-1, "新密码不能为空");
+            var state = GetAccount(account);
+            lock (Sync)
+            {
+                if (state.Password != oldPassword) return new ResultInfo(-1, "原密码错误");
+                state.Password = newPassword;
+            }
+            return new ResultInfo(0, "密码修改成功");
         }
 
         /// <summary>The best bid and ask of a contract: resting orders that they cross are filled.</summary>

@@ -364,17 +364,48 @@ namespace Flight.TradeCenter
             return Task.FromResult(new ResultInfo<string>(0, "行权委托成功", exec.OrderID));
         }
 
-        /// <summary>The monitoring-center login token is issued by an outside service the stand-in does not have.</summary>
+        /// <summary>
+        /// The monitoring-center login token the counter holds for the account (put in by the host
+        /// or a test through CounterAccount.CFMMCToken); an error while it holds none.
+        /// </summary>
         public Task<ResultInfo<CFMMCTradingAccount>> GetCFMMCTradingAccountToken()
-            => Task.FromResult(new ResultInfo<CFMMCTradingAccount>(-1, "监控中心令牌服务不可用", null));
+        {
+            if (!IsValid) return Task.FromResult(new ResultInfo<CFMMCTradingAccount>(-1, "交易账号未登录", null));
+            var token = CounterServer.GetAccount(BrokerAccount).CFMMCToken;
+            return Task.FromResult(token == null
+                ? new ResultInfo<CFMMCTradingAccount>(-1, "监控中心令牌服务不可用", null)
+                : new ResultInfo<CFMMCTradingAccount>(0, "", token));
+        }
+
+        /// <summary>Changes the account's login password at the counter from the password this caller logged in with.</summary>
+        public Task<ResultInfo> UpdateUserPassword(string newPassword)
+        {
+            if (!IsValid) return Task.FromResult(NotLoggedIn());
+            var result = CounterServer.UpdatePassword(BrokerAccount, AdapterCfg?.Password, newPassword);
+            if (result.ErrorNo == 0 && AdapterCfg != null) AdapterCfg.Password = newPassword;
+            return Task.FromResult(result);
+        }
+
+        /// <summary>
+        /// Certificate requests are made before login: a caller that is not logged in is checked
+        /// against the counter with its AdapterCfg account and password.
+        /// </summary>
+        private ResultInfo CheckCertCaller()
+        {
+            if (IsValid) return new ResultInfo(0, "");
+            if (_disposed || BrokerAccount == null) return NotLoggedIn();
+            return CounterServer.Login(BrokerAccount, AdapterCfg?.Password);
+        }
 
         /// <summary>Enrols a security certificate for this terminal.</summary>
         public Task<ResultInfo> CertEnroll()
         {
-            if (!IsValid) return Task.FromResult(NotLoggedIn());
+            var check = CheckCertCaller();
+            if (check.IsError) return Task.FromResult(check);
             var account = CounterServer.GetAccount(BrokerAccount);
             lock (CounterServer.Sync)
             {
+                if (!string.IsNullOrEmpty(AdapterCfg?.PIN)) account.PIN = AdapterCfg.PIN;
                 account.Certs.ForEach(c => c.IsCurrent = false);
                 account.Certs.Add(new SMCertInfo
                 {
@@ -422,7 +453,8 @@ namespace Flight.TradeCenter
 
         public Task<ResultInfo> ResetPin(string pin)
         {
-            if (!IsValid) return Task.FromResult(NotLoggedIn());
+            var check = CheckCertCaller();
+            if (check.IsError) return Task.FromResult(check);
             if (string.IsNullOrWhiteSpace(pin)) return Task.FromResult(new ResultInfo(-1, "PIN码不能为空"));
             CounterServer.GetAccount(BrokerAccount).PIN = pin;
             return Task.FromResult(new ResultInfo(0, "PIN码重置成功"));
