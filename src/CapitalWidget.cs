@@ -117,13 +117,14 @@ namespace Flight.FutureTrader
         }
 
         /// <summary>
-        /// Blank IDs are ignored so a cleared selection does not wipe the history's bank.
+        /// Blank IDs are ignored so a cleared selection does not wipe the history's bank; a chosen
+        /// bank reloads the history.
         /// </summary>
         private void NotifyBankID(string bankID)
         {
             if (!string.IsNullOrWhiteSpace(bankID))
             {
-                this.detail.BankID = bankID;
+                this.detail.RefreshCapitalDetail(bankID);
             }
         }
     }

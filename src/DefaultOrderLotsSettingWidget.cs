@@ -13,6 +13,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Ths.Sdk;
+using OkButton = Flight.FutureTrader.Controls.OkButton;
 
 namespace Flight.FutureTrader {
     class DefaultOrderLotsSettingWidget : Controls.Widget {

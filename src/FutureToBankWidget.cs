@@ -11,6 +11,7 @@ using Flight.TradeCore;
 using Hevo.CompositeControl.Trade;
 using Hevo.UI;
 using Hevo.UI.Controls;
+using OkButton = Flight.FutureTrader.Controls.OkButton;
 
 namespace Flight.FutureTrader
 {

@@ -18,6 +18,7 @@ using Hevo.UI.Controls;
 using Hevo.Util;
 using Ths.Sdk;
 using TextBox = System.Windows.Controls.TextBox;
+using OkButton = Flight.FutureTrader.Controls.OkButton;
 
 namespace Flight.FutureTrader
 {

@@ -6,6 +6,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using OkButton = Flight.FutureTrader.Controls.OkButton;
 
 namespace Flight.FutureTrader
 {

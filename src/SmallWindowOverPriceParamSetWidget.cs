@@ -13,6 +13,7 @@ using Flight.Sdk;
 using Flight.Sdk.DataModel;
 using Hevo.UI.TradeViewModel;
 using Flight.FutureTrader.Controls;
+using OkButton = Flight.FutureTrader.Controls.OkButton;
 
 namespace Flight.FutureTrader
 {

@@ -37,6 +37,11 @@ namespace Flight.FutureTrader
         RadioButton btnArbitrage;
         public TraderOperationBoard ThreeKeyBoard;
 
+        /// <summary>
+        /// The product class chosen on the bar; the widget keeps it in UserManger.Current.ProductClass.
+        /// </summary>
+        public static ProductClass CurrentProductClass => UserManger.Current.ProductClass;
+
         public TraderOperationBoardWidget()
         {
             // Seeded to futures first so the product class has a value before GetRadioButton

@@ -314,7 +314,7 @@ namespace Flight.FutureTrader.Controls
 
             // Sorted with the default string comparer before display.
             result_list.Sort();
-            searchResult.SetResult(result_list, text, QuerySupport.MainContractInfos);
+            searchResult.SetResult(result_list, text);
 
             // When the selected suggestion equals the typed text, ignoring case, it becomes the
             // main code without pressing Return.
