@@ -149,7 +149,7 @@ namespace Flight.FutureTrader.CustomControls
             var ConditionLineSetWindow = AppManager.GetInstance().GetOpenedWin<Flight.FutureTrader.ConditionLineSetWindow>();
             if (ConditionLineSetWindow == null)
             {
-                ConditionLineSetWindow = new Flight.FutureTrader.ConditionLineSetWindow(UserManger.Current.HevoCurrentCode);
+                ConditionLineSetWindow = new Flight.FutureTrader.ConditionLineSetWindow(UserManger.Current.PrivotecCurrentCode);
                 ConditionLineSetWindow.Show();
             }
             else

@@ -54,22 +54,6 @@ namespace Hevo.Sdk.ModuleModel
         }
     }
 
-    /// <summary>Keys of the futures panels of the customisable layout.</summary>
-    public static class FutureWidgetKeys
-    {
-        public const string Asset = "Future.Asset";
-        public const string GridStrategyTrade = "Future.GridStrategyTrade";
-        public const string QryConditionOrder = "Future.QryConditionOrder";
-        public const string QryOrderInfo = "Future.QryOrderInfo";
-        public const string QryPositionInfo = "Future.QryPositionInfo";
-        public const string QryStopOrder = "Future.QryStopOrder";
-        public const string QryTradeInfo = "Future.QryTradeInfo";
-        public const string QryTradeLog = "Future.QryTradeLog";
-        public const string ThreeKeyBoard = "Future.ThreeKeyBoard";
-        public const string TradeCapturePackage = "Future.TradeCapturePackage";
-        public const string TradeToolBar = "Future.TradeToolBar";
-    }
-
     public static class WidgetExtension
     {
         /// <summary>The window the element is in (a window is its own).</summary>
