@@ -95,10 +95,11 @@ namespace Flight.Base
         public T Data { get; set; }
     }
 
+    /// <summary>Numbered from 1, as the chart-line messages carry it (1 buy, 2 sell).</summary>
     public enum OrderSide
     {
-        [Description("买")] Buy = 0,
-        [Description("卖")] Sell = 1,
+        [Description("买")] Buy = 1,
+        [Description("卖")] Sell = 2,
         BUY = Buy, Bid = Buy, BIDDER = Buy, Long = Buy,
         SELL = Sell, Ask = Sell, OFFERER = Sell,
     }
@@ -112,14 +113,15 @@ namespace Flight.Base
         Sell = Short, PosShort = Short,
     }
 
+    /// <summary>Numbered from 1, as the chart-line messages carry it (1 open, 2 close).</summary>
     public enum Offset
     {
-        [Description("开仓")] Open = 0,
-        [Description("平仓")] Close = 1,
-        [Description("平今")] CloseToday = 2,
-        [Description("平昨")] CloseYesterday = 3,
-        [Description("强平")] EliminatePosition = 4,
-        [Description("未知")] Unknown = 5,
+        [Description("开仓")] Open = 1,
+        [Description("平仓")] Close = 2,
+        [Description("平今")] CloseToday = 3,
+        [Description("平昨")] CloseYesterday = 4,
+        [Description("强平")] EliminatePosition = 5,
+        [Description("未知")] Unknown = 6,
         OpenPosition = Open, 开仓 = Open, Half = Close,
     }
 

@@ -133,16 +133,24 @@ namespace Flight
     public static class ValueExtensions
     {
         /// <summary>The Description attribute of an enum value, or its name.</summary>
+        /// <summary>
+        /// The description of the value; where several names share the value, the first declared
+        /// name that carries one (ToString may give any of the names).
+        /// </summary>
         public static string GetEnumDescription(this Enum value)
         {
-            var field = value.GetType().GetField(value.ToString());
-            return field?.GetCustomAttribute<DescriptionAttribute>()?.Description ?? value.ToString();
+            var fields = Fields(value);
+            return fields.Select(f => f.GetCustomAttribute<DescriptionAttribute>()?.Description).FirstOrDefault(d => d != null)
+                ?? fields.FirstOrDefault()?.Name ?? value.ToString();
         }
 
         public static string GetDescription(this Enum value) => value.GetEnumDescription();
 
         public static T GetEnumAttributes<T>(this Enum value) where T : Attribute
-            => value.GetType().GetField(value.ToString())?.GetCustomAttribute<T>();
+            => Fields(value).Select(f => f.GetCustomAttribute<T>()).FirstOrDefault(a => a != null);
+
+        private static FieldInfo[] Fields(Enum value)
+            => value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => Equals(f.GetValue(null), value)).ToArray();
 
         public static double ToDouble(this string text, int defaultValue = 0)
             => double.TryParse(text, out double v) ? v : defaultValue;
