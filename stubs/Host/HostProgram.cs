@@ -20,8 +20,8 @@ namespace Flight.Host
             var app = new Application { ShutdownMode = ShutdownMode.OnMainWindowClose };
             var module = Assembly.Load("Flight.FutureTrader");
 
-            // The module's lifetime manager, when this build of the module has it.
-            module.GetType("Flight.FutureTrader.AppManager")?.GetMethod("GetInstance", BindingFlags.Public | BindingFlags.Static)?.Invoke(null, null);
+            // The module's lifetime manager: it subscribes to the host messages.
+            Flight.FutureTrader.AppManager.GetInstance();
 
             var modules = module.GetTypes()
                 .Where(t => typeof(ViewableModule).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
@@ -48,7 +48,9 @@ namespace Flight.Host
             };
 
             var start = new Button { Content = "开始交易 (Msg_StartTradeMain)", Margin = new Thickness(6) };
-            start.Click += (s, e) => ApiController.Instance.Receive(MsgType.Msg_StartTradeMain, string.Empty);
+            // The start message carries the program's arguments (key=value), '|'-separated.
+            string startArgs = string.Join("|", Environment.GetCommandLineArgs().Skip(1));
+            start.Click += (s, e) => ApiController.Instance.Receive(MsgType.Msg_StartTradeMain, startArgs);
 
             var left = new DockPanel();
             DockPanel.SetDock(start, Dock.Top);
