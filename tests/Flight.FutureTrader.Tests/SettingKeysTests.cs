@@ -6,6 +6,7 @@ using Xunit;
 namespace Flight.FutureTrader.Tests
 {
     /// <summary>Settings the setting pages write and the trading code reads.</summary>
+    [Collection("HostState")]
     public class SettingKeysTests
     {
         [Fact]
