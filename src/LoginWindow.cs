@@ -23,12 +23,6 @@ namespace Flight.FutureTrader
     /// </summary>
     public class LoginWindow : TradeWindow
     {
-        /// <summary>
-        /// Setting that keeps the accounts logged in from this window, oldest first, as a JSON list
-        /// of SettingAccount. Passwords are not kept.
-        /// </summary>
-        private const string HistoryKey = "TradeLoginHistory";
-
         private CompanyTextBox companyTextBox = new CompanyTextBox() { Height = 30 };
         private UserNameTextBox userNameTextBox = new UserNameTextBox() { Width = 240, Height = 30 };
         private PasswordTextBox passwordTextBox = new PasswordTextBox() { Width = 240, Height = 30 };
@@ -68,7 +62,7 @@ namespace Flight.FutureTrader
 
             InitView();
 
-            _history = ReadHistory();
+            _history = TradeLogin.ReadHistory();
             // The company box gets one row per company and counter; the account box gets every
             // account and filters them by the chosen counter itself.
             companyTextBox.HistoryCompany = _history.GroupBy(x => new { x.CompanyID, x.CounterID }).Select(x => x.Last()).ToList();
@@ -129,13 +123,13 @@ namespace Flight.FutureTrader
             // A company row stands for every saved account of its company and counter.
             SettingAccount removed = sender as SettingAccount;
             _history.RemoveAll(x => x.CompanyID == removed.CompanyID && x.CounterID == removed.CounterID);
-            SaveHistory(_history);
+            TradeLogin.SaveHistory(_history);
         }
 
         private void UserNameTextBox_RemoveAccount(object sender, EventArgs e)
         {
             _history.Remove(sender as SettingAccount);
-            SaveHistory(_history);
+            TradeLogin.SaveHistory(_history);
         }
 
         private async void BtnLogin_Click(object sender, RoutedEventArgs e)
@@ -143,7 +137,7 @@ namespace Flight.FutureTrader
             lblMsg.Content = "";
             btnLogin.IsEnabled = false;
             btnLogin.Content = "登录中...";
-            ResultInfo<TradeCaller> result = await Login(_company, _counter, CurrentApiInfo?.ApiID ?? 0, userNameTextBox.Text, passwordTextBox.Text);
+            ResultInfo<TradeCaller> result = await TradeLogin.Login(_company, _counter, CurrentApiInfo?.ApiID ?? 0, userNameTextBox.Text, passwordTextBox.Text);
             btnLogin.IsEnabled = true;
             btnLogin.Content = "登录";
             if (result.IsError)
@@ -154,7 +148,7 @@ namespace Flight.FutureTrader
 
             Adapter = result.Data;
             IsLogined = true;
-            SaveHistory(AddToHistory(_history, Adapter.BrokerAccount));
+            TradeLogin.SaveHistory(TradeLogin.AddToHistory(_history, Adapter.BrokerAccount));
             OpenTradeMain();
             Close();
         }
@@ -175,6 +169,19 @@ namespace Flight.FutureTrader
             AppManager.GetInstance().ParentWindow = tradeMainWindow;
             tradeMainWindow.Show();
         }
+    }
+
+    /// <summary>
+    /// The login the window drives, kept out of the window class: the input check, the login
+    /// through LoginTrader and the login history.
+    /// </summary>
+    internal static class TradeLogin
+    {
+        /// <summary>
+        /// Setting that keeps the accounts logged in from this window, oldest first, as a JSON list
+        /// of SettingAccount. Passwords are not kept.
+        /// </summary>
+        private const string HistoryKey = "TradeLoginHistory";
 
         /// <summary>
         /// Why the input can't be logged in with, or null when it can.
@@ -241,7 +248,7 @@ namespace Flight.FutureTrader
             return JsonConvert.DeserializeObject<List<SettingAccount>>(text) ?? new List<SettingAccount>();
         }
 
-        private static void SaveHistory(List<SettingAccount> history)
+        internal static void SaveHistory(List<SettingAccount> history)
         {
             SettingManager.Instance.SetValue(HistoryKey, JsonConvert.SerializeObject(history));
         }

@@ -19,14 +19,20 @@ namespace Flight.Sdk
 {
     public static class FlightHelpers
     {
+        // The type parameters are constrained to class, not DependencyObject: a WPF constraint on
+        // a method makes the whole class unloadable without WPF, and with it GetLocalIP and DeepCopy.
+
         /// <summary>The element itself or its nearest ancestor of the given type, or null.</summary>
-        public static T get_nearest_parent_with_type<T>(FrameworkElement element) where T : DependencyObject
+        public static T get_nearest_parent_with_type<T>(FrameworkElement element) where T : class
         {
-            return UIElementExtensions.get_nearest_parent_with_type<T>(element);
+            DependencyObject current = element;
+            while (current != null && !(current is T))
+                current = VisualTreeHelper.GetParent(current) ?? LogicalTreeHelper.GetParent(current);
+            return current as T;
         }
 
         /// <summary>Every logical descendant of the given type, depth first.</summary>
-        public static IEnumerable<T> Find_logic_children<T>(DependencyObject root) where T : DependencyObject
+        public static IEnumerable<T> Find_logic_children<T>(DependencyObject root) where T : class
         {
             if (root == null)
                 yield break;
