@@ -221,8 +221,9 @@ namespace Flight.FutureTrader
             if (baseOrder.OrderSide == OrderSide.Buy)
             {
                 // The order is refused at once if the current price is already past the limit,
-                // measured in ticks from the original order price.
-                if (stepLimit != 0 && prc + 1 >= baseOrder.Price + priceStep * stepLimit)
+                // measured in ticks from the original order price: one tick beyond the current
+                // price, where the first round goes, must stay short of the limit.
+                if (stepLimit != 0 && prc + priceStep >= baseOrder.Price + priceStep * stepLimit)
                 {
                     return new ResultInfo(-1, stepValues);
                 }
@@ -230,7 +231,7 @@ namespace Flight.FutureTrader
             }
             else if (baseOrder.OrderSide == OrderSide.Sell)
             {
-                if (stepLimit != 0 && prc - 1 <= baseOrder.Price - priceStep * stepLimit)
+                if (stepLimit != 0 && prc - priceStep <= baseOrder.Price - priceStep * stepLimit)
                 {
                     return new ResultInfo(-1, stepValues);
                 }

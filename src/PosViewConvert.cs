@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using Flight.Base;
 using Flight.TradeCenter;
 
@@ -68,11 +69,19 @@ namespace Flight.FutureTrader
         /// </summary>
         public static void BuildDataRow(ColumnConfig[] columnConfigs, DataRow row, Dictionary<string, object> dict)
         {
-            foreach (ColumnConfig config in columnConfigs)
+            BuildDataRow(columnConfigs.Select(config => (config.Name, config.ColumnType, config.ColorType)), row, dict);
+        }
+
+        /// <summary>
+        /// BuildDataRow for columns given by name, type and colour type.
+        /// </summary>
+        internal static void BuildDataRow(IEnumerable<(string Name, ColumnType ColumnType, ColumnColorType ColorType)> columns, DataRow row, Dictionary<string, object> dict)
+        {
+            foreach (var column in columns)
             {
-                if (dict.TryGetValue(config.Name, out object value))
+                if (dict.TryGetValue(column.Name, out object value))
                 {
-                    row[config.Name] = BuildCell(config.Name, config.ColumnType, config.ColorType, value);
+                    row[column.Name] = BuildCell(column.Name, column.ColumnType, column.ColorType, value);
                 }
             }
         }

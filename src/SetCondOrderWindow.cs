@@ -131,82 +131,6 @@ namespace Flight.FutureTrader
             LoadDefaults();
         }
 
-        #region 条件规则
-
-        /// <summary>
-        /// The condition text of a price condition, e.g. "&gt;=" and 3500 give "&gt;=3500".
-        /// </summary>
-        internal static string BuildPriceCondition(string compare, double price)
-        {
-            return compare + price;
-        }
-
-        /// <summary>
-        /// Splits a price condition such as "&gt;=3500" (spaces allowed) into its comparison and
-        /// price; false when the text is no such condition.
-        /// </summary>
-        internal static bool TryParsePriceCondition(string condition, out string compare, out double price)
-        {
-            compare = null;
-            price = 0;
-            if (string.IsNullOrWhiteSpace(condition))
-            {
-                return false;
-            }
-            string text = condition.Replace(" ", "");
-            compare = text.StartsWith(">=", StringComparison.Ordinal) ? ">=" : text.StartsWith("<=", StringComparison.Ordinal) ? "<=" : null;
-            return compare != null && double.TryParse(text.Substring(2), out price);
-        }
-
-        /// <summary>
-        /// Where a condition type keeps its price condition: in Condition for the price types
-        /// (价格条件, 触发价类型, the chart's 手动 line), in ConditionAdded for the types that also
-        /// have a time (价格+时间, 期权条件); null for the time condition.
-        /// </summary>
-        internal static string PriceConditionField(ConditionType conditionType)
-        {
-            switch (conditionType)
-            {
-                case ConditionType.PriceCondition:
-                case ConditionType.TriggerType:
-                case ConditionType.Manual:
-                    return nameof(CondiOrderInfo.Condition);
-                case ConditionType.PriceAndTimeAddCondition:
-                case ConditionType.OptionType:
-                    return nameof(CondiOrderInfo.ConditionAdded);
-                default:
-                    return null;
-            }
-        }
-
-        /// <summary>
-        /// Whether a condition type has a time, kept in Condition.
-        /// </summary>
-        internal static bool HasTimeCondition(ConditionType conditionType)
-        {
-            return conditionType == ConditionType.DelayType || conditionType == ConditionType.PriceAndTimeAddCondition || conditionType == ConditionType.OptionType;
-        }
-
-        /// <summary>
-        /// The running orders of a trade group's conditional order, one per account.
-        /// </summary>
-        internal static List<CondiOrderInfo> GetGroupOrders(string parentOrderID)
-        {
-            var orders = new List<CondiOrderInfo>();
-            Hevo.Core.CondiParentOrder parentOrder = MultiCondiOrderManager.GetParentOrderByID(parentOrderID);
-            if (parentOrder == null)
-            {
-                return orders;
-            }
-            foreach (BrokerAccount account in CondiRequest.InitedAccounts)
-            {
-                orders.AddRange(CondiOrderOp.GetValidOrder(account).FindAll(x => parentOrder.ChildOrderIDs.ContainsValue(x.ConditionID)));
-            }
-            return orders;
-        }
-
-        #endregion
-
         #region 界面
 
         private void InitWindow(Window owner)
@@ -319,8 +243,8 @@ namespace Flight.FutureTrader
         private void UpdateConditionRows()
         {
             ConditionType conditionType = SelectedConditionType();
-            _priceConditionRow.Visibility = PriceConditionField(conditionType) != null ? Visibility.Visible : Visibility.Collapsed;
-            _timeConditionRow.Visibility = HasTimeCondition(conditionType) ? Visibility.Visible : Visibility.Collapsed;
+            _priceConditionRow.Visibility = SetCondOrderRules.PriceConditionField(conditionType) != null ? Visibility.Visible : Visibility.Collapsed;
+            _timeConditionRow.Visibility = SetCondOrderRules.HasTimeCondition(conditionType) ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private ConditionType SelectedConditionType()
@@ -365,14 +289,14 @@ namespace Flight.FutureTrader
             _cboConditionType.ItemsSource = _conditionTypes.Select(x => x.GetEnumDescription()).ToList();
             _cboConditionType.SelectedIndex = _conditionTypes.IndexOf(order.ConditionType);
 
-            string priceField = PriceConditionField(order.ConditionType);
+            string priceField = SetCondOrderRules.PriceConditionField(order.ConditionType);
             string priceCondition = priceField == nameof(CondiOrderInfo.ConditionAdded) ? order.ConditionAdded : order.Condition;
-            if (priceField != null && TryParsePriceCondition(priceCondition, out string compare, out double price))
+            if (priceField != null && SetCondOrderRules.TryParsePriceCondition(priceCondition, out string compare, out double price))
             {
                 _cboCompare.SelectedItem = compare;
                 _txtConditionPrice.Text = price.ToString();
             }
-            if (HasTimeCondition(order.ConditionType) && TimeSpan.TryParse(order.Condition, out TimeSpan time))
+            if (SetCondOrderRules.HasTimeCondition(order.ConditionType) && TimeSpan.TryParse(order.Condition, out TimeSpan time))
             {
                 _timePicker.TimeSpan = time;
             }
@@ -476,7 +400,7 @@ namespace Flight.FutureTrader
 
             ConditionType conditionType = SelectedConditionType();
             string priceCondition = null;
-            string priceField = PriceConditionField(conditionType);
+            string priceField = SetCondOrderRules.PriceConditionField(conditionType);
             if (priceField != null)
             {
                 ResultInfo priceCheck = TextBoxContentValidateHelper.GetPriceValidateRule(() => code)(_txtConditionPrice.Text);
@@ -488,9 +412,9 @@ namespace Flight.FutureTrader
                 {
                     return new ResultInfo(-1, "价格条件：请输入价格");
                 }
-                priceCondition = BuildPriceCondition((string)_cboCompare.SelectedItem, conditionPrice);
+                priceCondition = SetCondOrderRules.BuildPriceCondition((string)_cboCompare.SelectedItem, conditionPrice);
             }
-            string timeCondition = HasTimeCondition(conditionType) ? _timePicker.TimeSpan.ToString(@"hh\:mm\:ss") : null;
+            string timeCondition = SetCondOrderRules.HasTimeCondition(conditionType) ? _timePicker.TimeSpan.ToString(@"hh\:mm\:ss") : null;
 
             ResultInfo volumeCheck = TextBoxContentValidateHelper.GetNotNullableIntValidateRule()(_txtVolume.Text);
             if (volumeCheck.IsError)
@@ -526,7 +450,7 @@ namespace Flight.FutureTrader
             order.ConditionType = conditionType;
             // Price and time: the time in Condition, the price in ConditionAdded. A type the
             // window cannot create keeps a ConditionAdded it does not show.
-            order.Condition = HasTimeCondition(conditionType) ? timeCondition : priceCondition;
+            order.Condition = SetCondOrderRules.HasTimeCondition(conditionType) ? timeCondition : priceCondition;
             if (priceField == nameof(CondiOrderInfo.ConditionAdded))
             {
                 order.ConditionAdded = priceCondition;
@@ -631,7 +555,7 @@ namespace Flight.FutureTrader
             }
 
             Hevo.Core.CondiParentOrder parentOrder = MultiCondiOrderManager.GetParentOrderByID(_orderInfo.ParentOrderID);
-            List<CondiOrderInfo> groupOrders = GetGroupOrders(_orderInfo.ParentOrderID);
+            List<CondiOrderInfo> groupOrders = SetCondOrderRules.GetGroupOrders(_orderInfo.ParentOrderID);
             if (parentOrder == null || groupOrders.Count == 0)
             {
                 return new ResultInfo(-1, "该交易组条件单已不存在");
@@ -655,5 +579,84 @@ namespace Flight.FutureTrader
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// 条件规则 of SetCondOrderWindow: how a conditional order keeps its conditions, and which
+    /// orders a trade group's order stands for; kept apart from the window so that they need no WPF.
+    /// </summary>
+    internal static class SetCondOrderRules
+    {
+        /// <summary>
+        /// The condition text of a price condition, e.g. "&gt;=" and 3500 give "&gt;=3500".
+        /// </summary>
+        internal static string BuildPriceCondition(string compare, double price)
+        {
+            return compare + price;
+        }
+
+        /// <summary>
+        /// Splits a price condition such as "&gt;=3500" (spaces allowed) into its comparison and
+        /// price; false when the text is no such condition.
+        /// </summary>
+        internal static bool TryParsePriceCondition(string condition, out string compare, out double price)
+        {
+            compare = null;
+            price = 0;
+            if (string.IsNullOrWhiteSpace(condition))
+            {
+                return false;
+            }
+            string text = condition.Replace(" ", "");
+            compare = text.StartsWith(">=", StringComparison.Ordinal) ? ">=" : text.StartsWith("<=", StringComparison.Ordinal) ? "<=" : null;
+            return compare != null && double.TryParse(text.Substring(2), out price);
+        }
+
+        /// <summary>
+        /// Where a condition type keeps its price condition: in Condition for the price types
+        /// (价格条件, 触发价类型, the chart's 手动 line), in ConditionAdded for the types that also
+        /// have a time (价格+时间, 期权条件); null for the time condition.
+        /// </summary>
+        internal static string PriceConditionField(ConditionType conditionType)
+        {
+            switch (conditionType)
+            {
+                case ConditionType.PriceCondition:
+                case ConditionType.TriggerType:
+                case ConditionType.Manual:
+                    return nameof(CondiOrderInfo.Condition);
+                case ConditionType.PriceAndTimeAddCondition:
+                case ConditionType.OptionType:
+                    return nameof(CondiOrderInfo.ConditionAdded);
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// Whether a condition type has a time, kept in Condition.
+        /// </summary>
+        internal static bool HasTimeCondition(ConditionType conditionType)
+        {
+            return conditionType == ConditionType.DelayType || conditionType == ConditionType.PriceAndTimeAddCondition || conditionType == ConditionType.OptionType;
+        }
+
+        /// <summary>
+        /// The running orders of a trade group's conditional order, one per account.
+        /// </summary>
+        internal static List<CondiOrderInfo> GetGroupOrders(string parentOrderID)
+        {
+            var orders = new List<CondiOrderInfo>();
+            Hevo.Core.CondiParentOrder parentOrder = MultiCondiOrderManager.GetParentOrderByID(parentOrderID);
+            if (parentOrder == null)
+            {
+                return orders;
+            }
+            foreach (BrokerAccount account in CondiRequest.InitedAccounts)
+            {
+                orders.AddRange(CondiOrderOp.GetValidOrder(account).FindAll(x => parentOrder.ChildOrderIDs.ContainsValue(x.ConditionID)));
+            }
+            return orders;
+        }
     }
 }

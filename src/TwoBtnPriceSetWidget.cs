@@ -10,7 +10,7 @@ namespace Flight.FutureTrader
     /// 价格设置确认: the body of the dialog that asks for a price (指定价平仓, 改价). It shows what is
     /// to be done, a price box starting at the given price, the automatic stop-loss hints and two
     /// buttons. The callers put it into a TradeWindow and show that with ShowDialog: 确定 closes
-    /// the window with true once the price passes CheckPrice, and SettedPrice then holds it; 取消
+    /// the window with true once the price passes TwoBtnPriceCheck.CheckPrice, and SettedPrice then holds it; 取消
     /// closes it with false.
     /// </summary>
     public class TwoBtnPriceSetWidget : UserControl
@@ -47,28 +47,6 @@ namespace Flight.FutureTrader
             _symbol = symbol;
             SettedPrice = price;
             InitView(content, price, question);
-        }
-
-        /// <summary>
-        /// 价格检查: the text must be a price of the contract's price step (TextBoxContentValidateHelper)
-        /// within the limit-down and limit-up prices; a NaN bound does not limit.
-        /// </summary>
-        internal static ResultInfo CheckPrice(string text, double lowerPrice, double upperPrice, string symbol)
-        {
-            ResultInfo result = TextBoxContentValidateHelper.GetPriceValidateRule(() => new Code_F(symbol))(text);
-            if (result.IsError)
-            {
-                return result;
-            }
-            if (!double.TryParse(text, out double price))
-            {
-                return new ResultInfo(-1, "请输入价格");
-            }
-            if (price < lowerPrice || price > upperPrice)
-            {
-                return new ResultInfo(-1, $"价格需在跌停价{lowerPrice}和涨停价{upperPrice}之间");
-            }
-            return new ResultInfo(0, "ok");
         }
 
         private void InitView(string content, double price, List<string> question)
@@ -120,7 +98,7 @@ namespace Flight.FutureTrader
 
         private void BtnOK_Click(object sender, RoutedEventArgs e)
         {
-            ResultInfo result = CheckPrice(_txtPrice.Text, _lowerPrice, _upperPrice, _symbol);
+            ResultInfo result = TwoBtnPriceCheck.CheckPrice(_txtPrice.Text, _lowerPrice, _upperPrice, _symbol);
             if (result.IsError)
             {
                 MessageShow.ShowTip(result.ErrorMsg, Window.GetWindow(this));
@@ -133,6 +111,34 @@ namespace Flight.FutureTrader
         private void BtnCancel_Click(object sender, RoutedEventArgs e)
         {
             Window.GetWindow(this).DialogResult = false;
+        }
+    }
+
+    /// <summary>
+    /// The price rule of TwoBtnPriceSetWidget, kept apart from the widget so that it needs no WPF.
+    /// </summary>
+    internal static class TwoBtnPriceCheck
+    {
+        /// <summary>
+        /// 价格检查: the text must be a price of the contract's price step (TextBoxContentValidateHelper)
+        /// within the limit-down and limit-up prices; a NaN bound does not limit.
+        /// </summary>
+        internal static ResultInfo CheckPrice(string text, double lowerPrice, double upperPrice, string symbol)
+        {
+            ResultInfo result = TextBoxContentValidateHelper.GetPriceValidateRule(() => new Code_F(symbol))(text);
+            if (result.IsError)
+            {
+                return result;
+            }
+            if (!double.TryParse(text, out double price))
+            {
+                return new ResultInfo(-1, "请输入价格");
+            }
+            if (price < lowerPrice || price > upperPrice)
+            {
+                return new ResultInfo(-1, $"价格需在跌停价{lowerPrice}和涨停价{upperPrice}之间");
+            }
+            return new ResultInfo(0, "ok");
         }
     }
 }
