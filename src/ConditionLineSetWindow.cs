@@ -167,12 +167,18 @@ namespace Flight.FutureTrader
             }
 
             OrderSide side = rbSell.IsChecked == true ? OrderSide.Sell : OrderSide.Buy;
-            CondiOrderInfo template = BuildLineTemplate(_code, side, rbOpen.IsChecked == true, rbReverse.IsChecked == true, volume,
+            CondiOrderInfo template = ConditionLineTemplate.BuildLineTemplate(_code, side, rbOpen.IsChecked == true, rbReverse.IsChecked == true, volume,
                 CondiOrderData.GetOrderType(cboPriceType.SelectedItem as string), TradeCallerManager.Main?.BrokerAccount);
             ApiController.Instance.SendAsync(MsgType.CONDITION_ORDERLINE, ConditionInteractHelper.ToHevoString(template));
             txtDrawing.Visibility = Visibility.Visible;
         }
+    }
 
+    /// <summary>
+    /// The drawn line's order, kept apart from the window so it can be reached without WPF.
+    /// </summary>
+    internal static class ConditionLineTemplate
+    {
         /// <summary>
         /// The order a drawn line stands for: open, or close (a reverse is a close that opens the
         /// other side afterwards), with no ID, condition or price yet.

@@ -131,7 +131,7 @@ namespace Flight.FutureTrader
                 return;
             }
 
-            List<SendOrderArg> orderArgs = BuildTwoSideArgs(_code, volume, buyPrice, sellPrice);
+            List<SendOrderArg> orderArgs = TwoSideOrders.BuildTwoSideArgs(_code, volume, buyPrice, sellPrice);
             // The risk check covers both sides; if it declines, neither is sent.
             if (!await TradeHelper.CheckRiskRate(orderArgs, account, this))
             {
@@ -153,7 +153,13 @@ namespace Flight.FutureTrader
                 Close();
             }
         }
+    }
 
+    /// <summary>
+    /// The two-sided open's orders, kept apart from the window so they can be reached without WPF.
+    /// </summary>
+    internal static class TwoSideOrders
+    {
         /// <summary>
         /// The two opening limit orders of the same lots: a buy at buyPrice, then a sell at
         /// sellPrice.

@@ -195,7 +195,7 @@ namespace Flight.FutureTrader
 
             OrderSide side = rbSell.IsChecked == true ? OrderSide.Sell : OrderSide.Buy;
             bool open = rbClose.IsChecked != true;
-            List<SendOrderArg> orderArgs = BuildOrderArgs(_code, side, open, price, volume, DataCenterManger.PositionCenter?.Get(account));
+            List<SendOrderArg> orderArgs = OrderBoxOrders.BuildOrderArgs(_code, side, open, price, volume, DataCenterManger.PositionCenter?.Get(account));
             if (orderArgs.Count == 0)
             {
                 MessageShow.ShowTip("该合约未建仓，无法进行平仓\r\n操作！", this);
@@ -222,7 +222,13 @@ namespace Flight.FutureTrader
                 Close();
             }
         }
+    }
 
+    /// <summary>
+    /// The order box's orders, kept apart from the window so they can be reached without WPF.
+    /// </summary>
+    internal static class OrderBoxOrders
+    {
         /// <summary>
         /// The orders of the box, built as the trade buttons build theirs: an opening buy or
         /// sell, or a close of the position the side closes (a sell closes the long, a buy the

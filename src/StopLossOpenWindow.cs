@@ -211,7 +211,7 @@ namespace Flight.FutureTrader
             }
 
             OrderSide side = rbSell.IsChecked == true ? OrderSide.Sell : OrderSide.Buy;
-            StopOpenArg arg = BuildStopOpenArg(_code, side, ReadPrice(inputPrice), volume, loss, ReadPrice(inputLossPrice), profit, ReadPrice(inputProfitPrice));
+            StopOpenArg arg = StopLossOpenArgs.BuildStopOpenArg(_code, side, ReadPrice(inputPrice), volume, loss, ReadPrice(inputLossPrice), profit, ReadPrice(inputProfitPrice));
 
             // The confirmation checks the trigger prices against the open price and the tick.
             if (!StopLossOpenOperate.ConfirmBeforeSubmit(_account, _code, volume, side, arg.StopOrderType, arg.OpenPrice, arg.LossTriggerPrice, arg.ProfitTriggerPrice, 0, 0, 0d, this))
@@ -235,7 +235,13 @@ namespace Flight.FutureTrader
         {
             return double.TryParse(box.Text, out double price) ? price : double.NaN;
         }
+    }
 
+    /// <summary>
+    /// The stop-loss-open argument, kept apart from the window so it can be reached without WPF.
+    /// </summary>
+    internal static class StopLossOpenArgs
+    {
         /// <summary>
         /// The price kind a stop-loss and/or take-profit make: both is PriceStopOrder, one of
         /// them PriceStopLoss or PriceStopProfit, neither None.
