@@ -4,6 +4,7 @@ using Hevo.Core.Protocols;
 using Hevo.Interface;
 using Hevo.Util;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Ths.Sdk;
 
@@ -100,13 +101,13 @@ namespace Flight.FutureTrader
                 var TasNowVolume = FieldValue.bad_value;
                 var TasAllVolume = FieldValue.bad_value;
 
-                i.values.TryGetValue(QuoteFields.latest, out latest);
-                i.values.TryGetValue(QuoteFields.latest_transaction_volume, out latestTransactionVolume);
-                i.values.TryGetValue(QuoteFields.volclass, out volclass);
-                i.values.TryGetValue(QuoteFields.position_increase, out positionIncrease);
+                latest = i.values.GetValueOrDefault(QuoteFields.latest, FieldValue.bad_value);
+                latestTransactionVolume = i.values.GetValueOrDefault(QuoteFields.latest_transaction_volume, FieldValue.bad_value);
+                volclass = i.values.GetValueOrDefault(QuoteFields.volclass, FieldValue.bad_value);
+                positionIncrease = i.values.GetValueOrDefault(QuoteFields.position_increase, FieldValue.bad_value);
                 // These two fields are read even though TradeFields does not request them.
-                i.values.TryGetValue(QuoteFields.QZXCCBHL, out TasNowVolume);
-                i.values.TryGetValue(QuoteFields.QZXCJL, out TasAllVolume);
+                TasNowVolume = i.values.GetValueOrDefault(QuoteFields.QZXCCBHL, FieldValue.bad_value);
+                TasAllVolume = i.values.GetValueOrDefault(QuoteFields.QZXCJL, FieldValue.bad_value);
                 var tradeHistory = new TradeHistoryRowData()
                 {
                     Latest = latest.ValueAsDouble(),

@@ -201,6 +201,12 @@ namespace Flight.FutureTrader
                                                     orderArgs.Add(sendOrder2);
                                                 }
                                             }
+                                            else if (closeTodayVolume > 0)
+                                            {
+                                                // Today's volume covers this order whole, so it
+                                                // goes as it is.
+                                                orderArgs.Add(it);
+                                            }
                                             else
                                             {
                                                 // Today's volume was already used up before this
@@ -226,6 +232,12 @@ namespace Flight.FutureTrader
                                                     SendOrderArg sendOrder2 = GetNewSendOrderArg(it, Offset.CloseToday, it.Quantity - closeYesTodayCache);
                                                     orderArgs.Add(sendOrder2);
                                                 }
+                                            }
+                                            else if (closeYesTodayVolume > 0)
+                                            {
+                                                // Yesterday's volume covers this order whole, so it
+                                                // goes as it is.
+                                                orderArgs.Add(it);
                                             }
                                             else
                                             {

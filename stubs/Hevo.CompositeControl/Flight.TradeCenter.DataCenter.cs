@@ -256,6 +256,15 @@ namespace Flight.TradeCenter.DataCenter
 
         public static AssetDataCenter AssestCenter { get; } = new AssetDataCenter();
 
+        /// <summary>Keeps a logged-in account's data from login on, so its changes are reported before anyone asks for it.</summary>
+        internal static void Track(BrokerAccount account)
+        {
+            OrderCenter.Get(account);
+            TradeCenter.Get(account);
+            PositionCenter.Get(account);
+            AssestCenter.Get(account);
+        }
+
         /// <summary>Drops all kept data once no account is logged in.</summary>
         public static void Close()
         {

@@ -521,6 +521,7 @@ namespace Flight.TradeCenter
                 newMain = Main == null;
             }
             if (newMain) SetMain(caller);
+            DataCenterManger.Track(caller.BrokerAccount);
             TraderChanged?.Invoke(caller.BrokerAccount, true);
         }
 
