@@ -17,16 +17,23 @@ using Ths.Sdk;
 
 namespace Flight.Sdk
 {
+    /// <remarks>
+    /// No type parameter here is constrained to a WPF type: such a constraint makes the whole class
+    /// fail to load without WPF, and with it GetLocalIP and DeepCopy.
+    /// </remarks>
     public static class FlightHelpers
     {
         /// <summary>The element itself or its nearest ancestor of the given type, or null.</summary>
-        public static T get_nearest_parent_with_type<T>(FrameworkElement element) where T : DependencyObject
+        public static T get_nearest_parent_with_type<T>(FrameworkElement element) where T : class
         {
-            return UIElementExtensions.get_nearest_parent_with_type<T>(element);
+            DependencyObject current = element;
+            while (current != null && !(current is T))
+                current = VisualTreeHelper.GetParent(current) ?? LogicalTreeHelper.GetParent(current);
+            return current as T;
         }
 
         /// <summary>Every logical descendant of the given type, depth first.</summary>
-        public static IEnumerable<T> Find_logic_children<T>(DependencyObject root) where T : DependencyObject
+        public static IEnumerable<T> Find_logic_children<T>(DependencyObject root) where T : class
         {
             if (root == null)
                 yield break;

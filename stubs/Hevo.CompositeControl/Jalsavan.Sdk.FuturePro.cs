@@ -1,8 +1,8 @@
 // Stand-in for the absent host platform: the futures reference data of the later SDK generation
 // (Jalsavan.Sdk.FuturePro). The web configuration items telling which companies and counters
 // support stop and condition orders, the helper that downloads them, the option side, and the
-// list of main contracts. Downloads go over HTTP for real; the main-contract list holds what the
-// host put in.
+// list of main contracts. Downloads go over HTTP for real unless the host put that configuration
+// in; the main-contract list holds what the host put in.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -73,8 +73,14 @@ namespace Jalsavan.Sdk.FuturePro
         private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         private static readonly ConcurrentDictionary<FuturesDataType, string> LastGood = new ConcurrentDictionary<FuturesDataType, string>();
 
+        private static readonly ConcurrentDictionary<FuturesDataType, string> Given = new ConcurrentDictionary<FuturesDataType, string>();
+
+        /// <summary>The JSON configuration of a kind that the host already holds: it is read instead of a download.</summary>
+        public static void PutFuturesData(FuturesDataType dataType, string json) => Given[dataType] = json;
+
         /// <summary>
-        /// Downloads the JSON configuration at the URL and reads it as T. When the download or the
+        /// Reads the configuration the host put in for the kind, else downloads the JSON
+        /// configuration at the URL, and reads it as T. When the download or the
         /// reading fails, useBackup gives the last good download of the same kind, otherwise (or
         /// without one) the result is default(T).
         /// </summary>
@@ -82,6 +88,8 @@ namespace Jalsavan.Sdk.FuturePro
         {
             try
             {
+                if (Given.TryGetValue(dataType, out var given))
+                    return JsonConvert.DeserializeObject<T>(given);
                 string json = await Client.GetStringAsync(url).ConfigureAwait(false);
                 var result = JsonConvert.DeserializeObject<T>(json);
                 LastGood[dataType] = json;
