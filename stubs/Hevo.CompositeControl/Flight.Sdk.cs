@@ -17,6 +17,10 @@ using Ths.Sdk;
 
 namespace Flight.Sdk
 {
+    /// <remarks>
+    /// No type parameter here is constrained to a WPF type: such a constraint makes the whole class
+    /// fail to load without WPF, and with it GetLocalIP and DeepCopy.
+    /// </remarks>
     public static class FlightHelpers
     {
         // The type parameters are constrained to class, not DependencyObject: a WPF constraint on
