@@ -23,9 +23,6 @@ namespace Flight.Sdk
     /// </remarks>
     public static class FlightHelpers
     {
-        // The type parameters are constrained to class, not DependencyObject: a WPF constraint on
-        // a method makes the whole class unloadable without WPF, and with it GetLocalIP and DeepCopy.
-
         /// <summary>The element itself or its nearest ancestor of the given type, or null.</summary>
         public static T get_nearest_parent_with_type<T>(FrameworkElement element) where T : class
         {

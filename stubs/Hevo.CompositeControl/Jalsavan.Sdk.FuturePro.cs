@@ -79,10 +79,18 @@ namespace Jalsavan.Sdk.FuturePro
         public static void PutFuturesData(FuturesDataType dataType, string json) => Given[dataType] = json;
 
         /// <summary>
+        /// The configuration server the downloads go to (scheme, host and port, e.g.
+        /// "http://127.0.0.1:5000"), from the setting FLIGHT_FUTURES_CONFIG_SERVER; the path of the
+        /// module's URL is kept. Without it nothing is downloaded: the address the module names is
+        /// never called.
+        /// </summary>
+        public static string ServerAddress { get; set; } = Environment.GetEnvironmentVariable("FLIGHT_FUTURES_CONFIG_SERVER");
+
+        /// <summary>
         /// Reads the configuration the host put in for the kind, else downloads the JSON
-        /// configuration at the URL, and reads it as T. When the download or the
-        /// reading fails, useBackup gives the last good download of the same kind, otherwise (or
-        /// without one) the result is default(T).
+        /// configuration at the URL's path from ServerAddress, and reads it as T. When there is no
+        /// server, or the download or the reading fails, useBackup gives the last good download of
+        /// the same kind, otherwise (or without one) the result is default(T).
         /// </summary>
         public static async Task<T> GetFuturesDataAsync<T>(string url, FuturesDataType dataType, bool useBackup)
         {
@@ -90,7 +98,9 @@ namespace Jalsavan.Sdk.FuturePro
             {
                 if (Given.TryGetValue(dataType, out var given))
                     return JsonConvert.DeserializeObject<T>(given);
-                string json = await Client.GetStringAsync(url).ConfigureAwait(false);
+                if (string.IsNullOrEmpty(ServerAddress))
+                    throw new InvalidOperationException("No futures configuration server is set.");
+                string json = await Client.GetStringAsync(new Uri(new Uri(ServerAddress), new Uri(url).PathAndQuery)).ConfigureAwait(false);
                 var result = JsonConvert.DeserializeObject<T>(json);
                 LastGood[dataType] = json;
                 return result;
