@@ -218,7 +218,7 @@ namespace Flight.Base
         public string StatusMsg { get; set; }
 
         /// <summary>A working order: sent and not yet fully filled or cancelled.</summary>
-        public bool IsOpen() => Status == OrderStatus.Active || Status == OrderStatus.PartTradedQueueing || Status == OrderStatus.PreBeforeSend;
+        public bool IsOpen() => Status == OrderStatus.Active || Status == OrderStatus.NoTradeQueueing || Status == OrderStatus.PartTradedQueueing || Status == OrderStatus.PreBeforeSend;
 
         public OrderInfo DeepCopy() => (OrderInfo)MemberwiseClone();
     }

@@ -255,7 +255,7 @@ namespace Flight.TradeCenter
                     HedgeFlag = arg.HedgeFlag,
                     Price = arg.Price,
                     Quantity = arg.Quantity,
-                    Status = OrderStatus.Active,
+                    Status = OrderStatus.NoTradeQueueing,
                     OrderTime = DateTime.Now,
                 };
                 if (order.Offset == Offset.Open)

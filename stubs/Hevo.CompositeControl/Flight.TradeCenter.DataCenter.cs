@@ -11,9 +11,14 @@ using Flight.TradeCore;
 
 namespace Flight.TradeCenter.DataCenter
 {
+    /// <summary>
+    /// Order states. Active (also WaitOpen) is an order sent but not yet working at the exchange;
+    /// NoTradeQueueing is a working order with nothing filled, the state the module can cancel,
+    /// modify and chase.
+    /// </summary>
     public enum OrderStatus
     {
-        StatusNil, PreBeforeSend, Active, PartTradedQueueing, AllTraded, Canceled,
+        StatusNil, PreBeforeSend, Active, PartTradedQueueing, AllTraded, Canceled, NoTradeQueueing,
         WaitOpen = Active, PortionFilledInQueue = PartTradedQueueing, Filled = AllTraded, Excuted = AllTraded, Cancelled = Canceled, CANCELD = Canceled,
     }
 

@@ -363,7 +363,7 @@ namespace Flight.FutureTrader.Tests
 
             Assert.Equal(OrderStatus.Canceled, await StatusOf(caller, order));
             OrderInfo modified = (await Orders(caller)).Single(o => o.OrderID != order.OrderID);
-            Assert.Equal((104.2, OrderStatus.Active), (modified.Price, modified.Status));
+            Assert.Equal((104.2, OrderStatus.NoTradeQueueing), (modified.Price, modified.Status));
         }
 
         [Fact]
@@ -375,7 +375,7 @@ namespace Flight.FutureTrader.Tests
             ResultInfo result = await OrderOperation.OrderFollow(order, OrderType.Opponent, "对价跟");
 
             Assert.Equal("对手价行情获取失败：qpr2501", result.ErrorMsg);
-            Assert.Equal(OrderStatus.Active, await StatusOf(caller, order));
+            Assert.Equal(OrderStatus.NoTradeQueueing, await StatusOf(caller, order));
         }
 
         [Fact]
@@ -472,7 +472,7 @@ namespace Flight.FutureTrader.Tests
             ResultInfo result = await KeepFollow(order, "3");
 
             Assert.StartsWith("追价终止", result.ErrorMsg);
-            Assert.Equal(OrderStatus.Active, await StatusOf(caller, order));
+            Assert.Equal(OrderStatus.NoTradeQueueing, await StatusOf(caller, order));
         }
 
         [Fact]
