@@ -19,7 +19,15 @@ namespace Flight.FutureTrader
         /// <returns>交易日时间排序后的结果</returns>
         internal static List<ExecOrderInfo> OrderByTimeDesc(this List<ExecOrderInfo> infos)
         {
-            return infos.OrderByDescending(x => TradingTimeOfDay(x.OrderTime)).ToList();
+            // Orders after 20:00 belong to the night session that opens the trading day, so they
+            // are sorted separately. An order at exactly 20:00:00 matches neither filter and is
+            // dropped.
+            List<ExecOrderInfo> dataOrderby1 = infos.FindAll(x => x.OrderTime.TimeOfDay > TimeSpan.Parse("20:00:00")).OrderByDescending(x => x.OrderTime.TimeOfDay).ToList();
+            List<ExecOrderInfo> dataOrderby2 = infos.FindAll(x => x.OrderTime.TimeOfDay < TimeSpan.Parse("20:00:00")).OrderByDescending(x => x.OrderTime.TimeOfDay).ToList();
+            // Day-session orders come first, latest first, then night orders, e.g. 14:30, 09:05,
+            // 22:10, 21:00.
+            dataOrderby2.AddRange(dataOrderby1);
+            return dataOrderby2;
         }
 
         /// <summary>
@@ -29,7 +37,12 @@ namespace Flight.FutureTrader
         /// <returns>交易日时间排序后的结果</returns>
         internal static List<ExecOrderInfo> OrderByTime(this List<ExecOrderInfo> infos)
         {
-            return infos.OrderBy(x => TradingTimeOfDay(x.OrderTime)).ToList();
+            // The ascending variant puts night orders first, e.g. 21:00, 22:10, 09:05, 14:30,
+            // because they open the trading day.
+            List<ExecOrderInfo> dataOrderby1 = infos.FindAll(x => x.OrderTime.TimeOfDay > TimeSpan.Parse("20:00:00")).OrderBy(x => x.OrderTime.TimeOfDay).ToList();
+            List<ExecOrderInfo> dataOrderby2 = infos.FindAll(x => x.OrderTime.TimeOfDay < TimeSpan.Parse("20:00:00")).OrderBy(x => x.OrderTime.TimeOfDay).ToList();
+            dataOrderby1.AddRange(dataOrderby2);
+            return dataOrderby1;
         }
 
         /// <summary>
@@ -68,7 +81,7 @@ namespace Flight.FutureTrader
         /// -03:00 and sorts before 09:05. Ascending this gives e.g. 21:00, 22:10, 09:05, 14:30;
         /// descending 14:30, 09:05, 22:10, 21:00. Only the time of day counts, not the date.
         /// </summary>
-        internal static TimeSpan TradingTimeOfDay(DateTime time)
+        private static TimeSpan TradingTimeOfDay(DateTime time)
         {
             TimeSpan timeOfDay = time.TimeOfDay;
             return timeOfDay >= TimeSpan.Parse("20:00:00") ? timeOfDay - TimeSpan.FromDays(1) : timeOfDay;

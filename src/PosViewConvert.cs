@@ -92,7 +92,7 @@ namespace Flight.FutureTrader
         /// RiseByZero column are drawn as a rise above 0 and as a fall below it; 多/空 and 买/卖
         /// are drawn as a rise and a fall. A string value is shown as it is.
         /// </summary>
-        internal static RowValue BuildCell(string columnName, ColumnType columnType, ColumnColorType colorType, object value)
+        private static RowValue BuildCell(string columnName, ColumnType columnType, ColumnColorType colorType, object value)
         {
             if (value is string || value == null || columnType == ColumnType.String || columnType == ColumnType.Number)
             {

@@ -28,8 +28,6 @@ namespace Flight.FutureTrader.Controls
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            if (_confirmTip != null)
-                return;
             _confirmTip = new PriceModifyConfirmTip(this, string.Empty);
             _confirmTip.ModifyConfirmed += OnModifyConfirmed;
             _confirmPopup.Child = _confirmTip;
@@ -57,7 +55,7 @@ namespace Flight.FutureTrader.Controls
             if (_lastText == Text)
                 return;
 
-            if (ConfirmWhenTextChanged && _confirmTip != null)
+            if (ConfirmWhenTextChanged)
             {
                 _confirmTip.SetPrice(Text);
                 _confirmPopup.IsOpen = true;

@@ -27,24 +27,11 @@ namespace Flight.FutureTrader.Controls
 
         public double PriceStep { get; set; }
 
-        private bool _supportNegative;
-
         /// <summary>
-        /// Whether a negative value may stand in the box; turning it off removes a minus sign
-        /// already in the text.
+        /// Whether a negative value may be entered; the box's input takes only digits and the
+        /// point, so no minus sign can be typed either way.
         /// </summary>
-        public bool SupportNegative
-        {
-            get { return _supportNegative; }
-            set
-            {
-                _supportNegative = value;
-                if (!value && Text.Contains("-"))
-                {
-                    Text = Text.Replace("-", "");
-                }
-            }
-        }
+        public bool SupportNegative { get; set; }
 
         public event Action<double> ValueChanged;
 

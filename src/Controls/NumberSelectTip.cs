@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Flight.Sdk;
-using Hevo.UI;
 using Hevo.UI.Controls;
 
 namespace Flight.FutureTrader.Controls

@@ -3,13 +3,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Flight.Sdk;
 
 namespace Flight.FutureTrader.Controls
 {
     /// <summary>
-    /// A tab of a WidgetContainer whose header text is underlined (or overlined, by TbOriention)
-    /// by a bar that grows in when the tab is selected.
+    /// A tab of a WidgetContainer whose header text is marked by a bar, above it or below it by
+    /// TbOriention, that grows in when the tab is selected.
     /// </summary>
     public class TabItemAnimation : TabItem
     {
