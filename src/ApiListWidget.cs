@@ -1,6 +1,5 @@
 using Flight.Base;
 using Flight.FutureTrader.Controls;
-using Hevo.UI;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -125,7 +124,7 @@ namespace Flight.FutureTrader
         /// ApiTestSpeed reports -1 for a gateway that did not connect within its wait, e.g. -1
         /// shows "超时" and 35 shows "35ms".
         /// </summary>
-        internal static string SpeedText(int milliseconds)
+        private static string SpeedText(int milliseconds)
         {
             return milliseconds < 0 ? "超时" : milliseconds + "ms";
         }

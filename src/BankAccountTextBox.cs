@@ -146,13 +146,14 @@ namespace Flight.FutureTrader
         }
 
         /// <summary>
-        /// Sets current_bank from the clicked item's Tag and shows it as the list does.
+        /// Sets current_bank from the clicked item's Tag. The mask here has 12 asterisks, while the
+        /// list shows 7, so the box text does not match the list entry.
         /// </summary>
         protected void DoChanged(object obj, EventArgs e)
         {
             ListBoxItem listBoxItem = obj as ListBoxItem;
             current_bank = listBoxItem.Tag as BankAccountItem;
-            TextBox.Text = string.Format("{0} (人民币) *******{1}", current_bank.bankName, current_bank.bankCardId.Substring(current_bank.bankCardId.Length - 4, 4));
+            TextBox.Text = string.Format("{0} (人民币) ************{1}", current_bank.bankName, current_bank.bankCardId.Substring(current_bank.bankCardId.Length - 4, 4));
         }
     }
 }

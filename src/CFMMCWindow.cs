@@ -156,11 +156,7 @@ namespace Flight.FutureTrader
 
         private void InitWebBrowser(string url, string postData)
         {
-            if (string.IsNullOrEmpty(url))
-            {
-                LogHelper.Trade.LogWarn("CFMMC login url is not configured");
-                return;
-            }
+            if (string.IsNullOrEmpty(url)) return;
             Uri prd = new Uri(url);
             // Navigate always sends the body as UTF-8 form data. A null postData becomes an empty
             // body.

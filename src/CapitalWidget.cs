@@ -117,14 +117,13 @@ namespace Flight.FutureTrader
         }
 
         /// <summary>
-        /// Blank IDs are ignored so a cleared selection does not wipe the history's bank; a chosen
-        /// bank reloads the history.
+        /// Blank IDs are ignored so a cleared selection does not wipe the history's bank.
         /// </summary>
         private void NotifyBankID(string bankID)
         {
             if (!string.IsNullOrWhiteSpace(bankID))
             {
-                this.detail.RefreshCapitalDetail(bankID);
+                this.detail.BankID = bankID;
             }
         }
     }

@@ -367,11 +367,11 @@ namespace Flight.FutureTrader
 			TxtUserName.VerticalAlignment = VerticalAlignment.Center;
 			TxtUserName.VerticalContentAlignment = VerticalAlignment.Center;
 			Name = "Username";
-			// The popup is first built on Loaded, unless UpdateUserPopup built it before. Until
-			// then accountPopup is null, and SetPopupIsOpen returns early.
+			// The popup is first built on Loaded. Until then accountPopup is null, and
+			// SetPopupIsOpen returns early.
 			Loaded += (sender, e) =>
 			{
-				accountPopup = accountPopup ?? MakeUserPopup();
+				accountPopup = MakeUserPopup();
 			};
 			button.Checked += (sender, e) =>
 			{

@@ -75,7 +75,8 @@ namespace Flight.FutureTrader
 
         /// <summary>
         /// Each call adds new focus handlers to input, so calling it twice on the same control
-        /// doubles them.
+        /// doubles them. Header is never added to the panel here, so only the tail and the input
+        /// are shown.
         /// </summary>
         public void Repaint(Control input, UIElement header, UIElement tail)
         {
@@ -88,11 +89,6 @@ namespace Flight.FutureTrader
             if (tail != null)
             {
                 panel.AddChild(tail, Dock.Right);
-            }
-
-            if (header != null)
-            {
-                panel.AddChild(header, Dock.Left);
             }
 
             input.GotFocus += (sender, e) =>

@@ -63,14 +63,15 @@ namespace Flight.FutureTrader
             InitView();
 
             _history = TradeLogin.ReadHistory();
-            // The company box gets one row per company and counter; the account box gets every
-            // account and filters them by the chosen counter itself.
-            companyTextBox.HistoryCompany = _history.GroupBy(x => new { x.CompanyID, x.CounterID }).Select(x => x.Last()).ToList();
+            // The company box puts its simulated-trading rows into the list it is given, so it
+            // gets a copy; the account box filters the history by the chosen counter itself.
+            companyTextBox.HistoryCompany = new List<SettingAccount>(_history);
             userNameTextBox.HistoryUsers = _history;
             companyTextBox.Confirm += SelectCounter;
             companyTextBox.OnModifyCompany += CompanyTextBox_OnModifyCompany;
             companyTextBox.RemoveAccount += CompanyTextBox_RemoveAccount;
             userNameTextBox.RemoveAccount += UserNameTextBox_RemoveAccount;
+            userNameTextBox.Loaded += UserNameTextBox_Loaded;
             btnLogin.Click += BtnLogin_Click;
 
             // The counter of the most recent login is chosen at start, if the company list still
@@ -106,6 +107,18 @@ namespace Flight.FutureTrader
             userNameTextBox.UpdateUserPopup(company, counter);
             userNameTextBox.RefrashControl(_history.FindAll(x => x.CompanyID == company.CompanyID && x.CounterID == counter.CounterID));
             lblMsg.Content = "";
+        }
+
+        /// <summary>
+        /// The account box builds an empty account popup on its own Loaded, which runs before
+        /// this handler, so the chosen counter's accounts are put into it again.
+        /// </summary>
+        private void UserNameTextBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (_counter != null)
+            {
+                userNameTextBox.UpdateUserPopup(_company, _counter);
+            }
         }
 
         private void CompanyTextBox_OnModifyCompany(object sender, EventArgs e)
@@ -154,8 +167,8 @@ namespace Flight.FutureTrader
         }
 
         /// <summary>
-        /// Fills the trader info the trade main window reads, then opens that window and makes it
-        /// the module's trade main window and parent window.
+        /// Fills the trader info the trade main window reads, then opens that window (it makes
+        /// itself the module's trade main window and parent window).
         /// </summary>
         private void OpenTradeMain()
         {
@@ -164,10 +177,7 @@ namespace Flight.FutureTrader
             UserManger.Current.ContractInfos = Adapter.ContractInfos;
             UserManger.Current.CurrentFlightState = FlightState.TRADE_READY_State;
 
-            TradeMainWindow tradeMainWindow = new TradeMainWindow();
-            AppManager.GetInstance().TradeMainWindow = tradeMainWindow;
-            AppManager.GetInstance().ParentWindow = tradeMainWindow;
-            tradeMainWindow.Show();
+            new TradeMainWindow().Show();
         }
     }
 
@@ -186,7 +196,7 @@ namespace Flight.FutureTrader
         /// <summary>
         /// Why the input can't be logged in with, or null when it can.
         /// </summary>
-        internal static string CheckInput(ICompany company, Counter counter, string accountID, string password)
+        private static string CheckInput(ICompany company, Counter counter, string accountID, string password)
         {
             if (company == null || counter == null)
                 return "请选择期货公司";

@@ -12,9 +12,10 @@ namespace Flight.FutureTrader
     public class NoticeInfo
     {
         /// <summary>
-        /// The trade day ("yyyyMMdd") the cache was last emptied.
+        /// The day ("yyyyMMdd") the cache was last emptied; a new cache counts from the day it is
+        /// made, and a stored one keeps the day read back.
         /// </summary>
-        public string LastClearDate { get; set; }
+        public string LastClearDate { get; set; } = DateTime.Now.ToString("yyyyMMdd");
 
         /// <summary>
         /// Null in a cache that never had a login; the reader creates it.

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Flight.TradeCenter;
 using Hevo.CompositeControl;
-using Hevo.UI;
 
 namespace Flight.FutureTrader
 {

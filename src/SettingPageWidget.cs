@@ -1,6 +1,5 @@
 using Flight.Base;
 using Flight.FutureTrader.SettingPage;
-using Hevo.UI;
 using System;
 using System.Collections.Generic;
 using System.Windows;

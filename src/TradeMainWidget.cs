@@ -277,11 +277,6 @@ internal class TradeMainWidget : Widget, IManualDispose, IHotKeyboardGlobal
                     noticeInfo.LastClearDate = tradeDay;
                 }
             }
-            else
-            {
-                // A cache with no clear date yet counts its six months from this trade day.
-                noticeInfo.LastClearDate = tradeDay;
-            }
             if (noticeInfo.LastLoginList == null)
             {
                 noticeInfo.LastLoginList = new List<LastLoginInfo>();

@@ -54,7 +54,7 @@ namespace Flight.FutureTrader
         /// <summary>
         /// The quote board shows in the layouts named for it (盘口).
         /// </summary>
-        internal static bool ShowsQuoteBoard(TradeLayoutType layoutType)
+        private static bool ShowsQuoteBoard(TradeLayoutType layoutType)
         {
             return layoutType == TradeLayoutType.QuoteTrade || layoutType == TradeLayoutType.Full;
         }
@@ -63,7 +63,7 @@ namespace Flight.FutureTrader
         /// The query tabs show in every layout but the two narrow ones, as the title bar shows all
         /// its figures in every layout but those two.
         /// </summary>
-        internal static bool ShowsQueryTabs(TradeLayoutType layoutType)
+        private static bool ShowsQueryTabs(TradeLayoutType layoutType)
         {
             return layoutType != TradeLayoutType.QuoteTrade && layoutType != TradeLayoutType.TradeOnly;
         }

@@ -1,27 +1,18 @@
 using Flight.Base;
 using Flight.FutureTrader.CustomControls;
 using Privotec.Interface;
-using System.Collections.Generic;
 using System.Windows;
-using Ths.Sdk;
 
 namespace Flight.FutureTrader
 {
     /// <summary>
     /// The three-key order board under the product-class bar of TraderOperationBoardWidget. It
-    /// shows the module's three-key CustomTradeBoard on the main contract and remembers the last
-    /// main contract of each product class: the code the widget switches to when that class is
-    /// chosen again.
+    /// shows the module's three-key CustomTradeBoard on the main contract and names the default
+    /// contract of each product class, the code the widget switches to when that class is chosen.
     /// </summary>
     public class TraderOperationBoard : Controls.Widget
     {
         private readonly CustomTradeBoard _board;
-
-        /// <summary>
-        /// The last main contract of each product class, keyed as TradeHelper.GetDefaultProductClass
-        /// classifies it (Futures, Options or Arbitrage).
-        /// </summary>
-        private readonly Dictionary<ProductClass, Code_F> _lastCodes = new Dictionary<ProductClass, Code_F>();
 
         public TraderOperationBoard()
         {
@@ -51,16 +42,11 @@ namespace Flight.FutureTrader
         }
 
         /// <summary>
-        /// The last main contract of the class; before one was seen, the first contract of the
-        /// class in the contract list. Null when neither exists, which leaves the main contract
-        /// unchanged when the widget applies it.
+        /// The first contract of the class in the contract list; null when there is none, which
+        /// leaves the main contract unchanged when the widget applies it.
         /// </summary>
-        private Code_F GetDefaultCode(ProductClass productClass)
+        private static Code_F GetDefaultCode(ProductClass productClass)
         {
-            Code_F code;
-            if (_lastCodes.TryGetValue(productClass, out code))
-                return code;
-
             var contract = UserManger.Current.ContractInfos?.Find(x => x.ProductClass == productClass);
             return contract == null ? null : new Code_F(contract.Symbol);
         }
@@ -89,7 +75,6 @@ namespace Flight.FutureTrader
             if (code == null || code.IsBad)
                 return;
 
-            _lastCodes[TradeHelper.GetDefaultProductClass(code)] = code;
             _board.security = QuerySupport.ConvertSymbolToSecurity(code.InstrumentId);
         }
     }

@@ -124,8 +124,8 @@ namespace Flight.FutureTrader.AccountAnalyze
             // A new token source is made on every call; the previous one is replaced without being
             // cancelled or disposed here.
             _cancelTokenSource = new CancellationTokenSource();
-            // StartNew with an async lambda returns a Task<Task>; Unwrap makes the returned task
-            // end with the whole settlement run.
+            // StartNew with an async lambda returns a Task<Task>; awaiting it only waits until the
+            // inner task reaches its first await, not until the whole settlement run ends.
             await Task.Factory.StartNew(async () =>
             {
                 // date string格式 yyyyMMdd
@@ -183,7 +183,7 @@ namespace Flight.FutureTrader.AccountAnalyze
                         _isReCalculating = false;
                     }
                 }
-            }, _cancelTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default).Unwrap();
+            }, _cancelTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 
         #endregion
@@ -312,7 +312,8 @@ namespace Flight.FutureTrader.AccountAnalyze
             catch (Exception ex)
             {
                 LogHelper.Trade.LogError(ex.ToString() ?? "");
-                RequestSettlementError?.Invoke(isNewUser);
+                // The exception path does not raise RequestSettlementError, unlike the two error
+                // paths above.
                 return new ResultInfo(-1, "RequestSettlement has exception");
             }
             finally

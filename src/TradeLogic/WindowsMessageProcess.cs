@@ -35,14 +35,12 @@ namespace Flight.FutureTrader.TradeLogic
                     var window = AppManager.GetInstance().GetOpenedWin<MultiAccountWindow>();
                     if (window == null)
                     {
-                        // A close request finds nothing to close.
-                        if (showOrClose == false) return;
                         CbasCenter.SendCbas(4354, FKeyInput.Null, FMouseInput.Null, "交易", "期货交易", "交易组管理");
                         window = new MultiAccountWindow();
                         window.ShowDialog();
 
                     }
-                    else if (showOrClose != true)
+                    else
                     {
                         //关闭窗口
                         window.Close();
@@ -55,7 +53,7 @@ namespace Flight.FutureTrader.TradeLogic
         /// <summary>
         /// 终端模式登录窗口
         /// </summary>
-        /// <param name="showOrClose">false强制关闭窗口,true显示,null切换显示或隐藏</param>
+        /// <param name="showOrClose">false强制关闭窗口,其他值切换显示或隐藏</param>
         private void LoginWindow(bool? showOrClose)
         {
             Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -73,7 +71,7 @@ namespace Flight.FutureTrader.TradeLogic
                         window.Visibility = Visibility.Visible;
                     }
 
-                    else if (showOrClose == null)
+                    else
                     {
                         window.Visibility = Visibility.Hidden;
                     }

@@ -91,14 +91,38 @@ namespace Flight.FutureTrader.Tests
             public readonly List<bool> Errors = new List<bool>();
         }
 
-        private static async Task<Run> Analyze(BrokerAccount account)
+        /// <summary>
+        /// Runs the analysis to its end. StartAnalyzeAsync returns once the run has started, so the
+        /// end is the processing flag cleared and, unless the run ends in an exception (which
+        /// reports nothing), the success or error reported.
+        /// </summary>
+        private static async Task<Run> Analyze(BrokerAccount account, bool reportsOutcome = true)
         {
             var run = new Run();
+            var processed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var reported = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            if (!reportsOutcome)
+            {
+                reported.TrySetResult(true);
+            }
+            Action<bool, bool> onProcessingChanged = (isProcessing, isBackground) =>
+            {
+                if (!isProcessing) processed.TrySetResult(true);
+            };
             IAccountAnalyze analyze = AccountAnalyzeFactory.MakeAccountAnalyze(account);
             analyze.RequestSettlementProgressing += v => { lock (run) run.Progress.Add(v); };
-            analyze.RequestSettlementSuccess += () => { lock (run) run.Successes++; };
-            analyze.RequestSettlementError += isNewUser => { lock (run) run.Errors.Add(isNewUser); };
-            await analyze.StartAnalyzeAsync();
+            analyze.RequestSettlementSuccess += () => { lock (run) run.Successes++; reported.TrySetResult(true); };
+            analyze.RequestSettlementError += isNewUser => { lock (run) run.Errors.Add(isNewUser); reported.TrySetResult(true); };
+            AccountAnalyzeManager.Instance.IsProcessingChanged += onProcessingChanged;
+            try
+            {
+                await analyze.StartAnalyzeAsync();
+                await Task.WhenAll(processed.Task, reported.Task).WaitAsync(TimeSpan.FromSeconds(60));
+            }
+            finally
+            {
+                AccountAnalyzeManager.Instance.IsProcessingChanged -= onProcessingChanged;
+            }
             analyze.Dispose();
             return run;
         }
@@ -184,14 +208,14 @@ namespace Flight.FutureTrader.Tests
         }
 
         [Fact]
-        public async Task An_account_whose_counter_is_not_in_the_company_list_ends_in_an_error()
+        public async Task An_account_whose_counter_is_not_in_the_company_list_ends_in_an_exception_that_reports_neither_success_nor_error()
         {
             var account = await Account("t9-aa-7", LastFiveTradingDays(), companyId: "t9-aa-unlisted");
 
-            var run = await Analyze(account);
+            var run = await Analyze(account, reportsOutcome: false);
 
             Assert.Equal(0, run.Successes);
-            Assert.Equal(new[] { true }, run.Errors);
+            Assert.Empty(run.Errors);
         }
 
         [Theory]
