@@ -18,7 +18,7 @@ namespace Flight.FutureTrader
         /// <summary>
         /// 账号；可能为空（交易未登录），此时各页都查询不到数据
         /// </summary>
-        public BrokerAccount Account { get; }
+        private BrokerAccount Account { get; }
 
         private readonly DockPanel mainPanel = new DockPanel() { LastChildFill = true };
         private readonly DockPanel accountBar = new DockPanel() { LastChildFill = false, Margin = new Thickness(20, 10, 20, 0) };

@@ -21,6 +21,7 @@ namespace Flight.FutureTrader.Tests
     /// What the query panels run without a window: position rows, the order of orders and fills,
     /// the price checks, the conditions of conditional orders.
     /// </summary>
+    [Collection("HostState")]
     public class QueryPanelTests
     {
         /// <summary>The position grid's columns, typed as QryPositionControl types them.</summary>
