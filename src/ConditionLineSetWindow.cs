@@ -64,7 +64,7 @@ namespace Flight.FutureTrader
         public void ConditionCodeChange()
         {
             Code_F code = UserManger.Current.HevoCurrentCode;
-            if (code == null || code.IsBad || code.Equals(_code))
+            if (code.IsBad || code.Equals(_code))
             {
                 return;
             }
@@ -143,7 +143,7 @@ namespace Flight.FutureTrader
 
         private async void SetCode(Code_F code)
         {
-            _code = code ?? Code_F._badValue;
+            _code = code;
             txtCode.Text = _code.IsBad ? string.Empty : _code.InstrumentId + " " + _code.GetChineseName();
             inputVolume.Text = (await TradeHelper.GetDefaultVolume(_code, TradeCallerManager.Main?.BrokerAccount)).ToString();
         }

@@ -126,15 +126,15 @@ namespace Flight.FutureTrader
 
         private void SetTradeGroupShowControl()
         {
-            // With a group selected, auto direction and reverse are turned off. The automatic
-            // direction (OpenOrClose) is switched to OpenLongPosition (open) so that group orders
-            // always carry an explicit open/close intent.
+            // With a group selected, auto direction and reverse are turned off. A direction of
+            // None is forced to OpenOrClose so that group orders always carry an explicit
+            // open/close intent.
             if (_accountControl.SelectedGroup != null)
             {
                 tradingInstructionsControl.SetAutoIsEnable(false);
-                if (tradingInstructionsControl.MouseOrderDirectionType == MouseOrderDirectionType.OpenOrClose)
+                if (tradingInstructionsControl.MouseOrderDirectionType == MouseOrderDirectionType.None)
                 {
-                    tradingInstructionsControl.MouseOrderDirectionType = MouseOrderDirectionType.OpenLongPosition;
+                    tradingInstructionsControl.MouseOrderDirectionType = MouseOrderDirectionType.OpenOrClose;
                 }
                 mouseOrderButtonControl.SetButtonIsEnable(false, MouseOrderType.Reverse);
             }
@@ -630,12 +630,12 @@ namespace Flight.FutureTrader
                         {
                             var accounts = _accountControl.GetSelectedAccounts();
                             // More than one selected account sends one group order. The direction
-                            // control maps OpenLongPosition to Open and everything else to Half.
+                            // control maps OpenOrClose to Open and everything else to Half.
                             if (accounts?.Count > 1)
                             {
                                 TradeButtonType tradeButtonType = GetTradeBtnType(
                                     mouseOrderType == MouseOrderType.Buy ? OrderSide.Buy : OrderSide.Sell,
-                                    mouseOrderOpenClose == MouseOrderDirectionType.OpenLongPosition ? Offset.Open : Offset.Half);
+                                    mouseOrderOpenClose == MouseOrderDirectionType.OpenOrClose ? Offset.Open : Offset.Half);
 
                                 _mouseOrderExecute.TradeGroupSendOrder(_accountControl.SelectedGroup, _code, mouseOrderType == MouseOrderType.Buy ? OrderSide.Buy : OrderSide.Sell, Convert.ToDouble(nowPrice), actualHand,
                                     tradeButtonType, this);
@@ -999,7 +999,7 @@ namespace Flight.FutureTrader
             MouseOrderDirectionType mouseOrderDirectionType;
             if (string.IsNullOrEmpty(mouseOrderOpenClose))
             {
-                this.tradingInstructionsControl.MouseOrderDirectionType = MouseOrderDirectionType.OpenOrClose;
+                this.tradingInstructionsControl.MouseOrderDirectionType = MouseOrderDirectionType.None;
             }
             else if (Enum.TryParse<MouseOrderDirectionType>(mouseOrderOpenClose, out mouseOrderDirectionType))
             {

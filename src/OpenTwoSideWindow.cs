@@ -35,7 +35,7 @@ namespace Flight.FutureTrader
 
         public OpenTwoSideWindow(Window owner, string displayCode) : base(false)
         {
-            _code = new Code_F((displayCode ?? string.Empty).Trim());
+            _code = new Code_F(displayCode);
             HideCaptionBar();
             Owner = owner;
             Width = 300;

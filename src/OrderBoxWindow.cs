@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Flight.Base;
 using Flight.FutureTrader.Controls;
-using Flight.Quote;
 using Flight.TradeCenter;
 using Flight.TradeCenter.DataCenter;
 using Flight.TradeCore;
@@ -54,16 +53,12 @@ namespace Flight.FutureTrader
         }
 
         /// <summary>
-        /// Refills the box from a raw price message; a message without exactly five fields is
-        /// ignored, and a number that does not parse is taken as 0, as when the box was opened.
+        /// Refills the box from the raw price message, whose five fields the caller has checked;
+        /// a number that does not parse is taken as 0, as when the box was opened.
         /// </summary>
         public void UpdateBox(string arg)
         {
-            string[] fields = (arg ?? string.Empty).Split(',');
-            if (fields.Length != 5)
-            {
-                return;
-            }
+            string[] fields = arg.Split(',');
             double.TryParse(fields[0], out double price);
             double.TryParse(fields[1], out double volume);
             FillBox(price, volume, fields[2], fields[3], fields[4]);
@@ -129,12 +124,12 @@ namespace Flight.FutureTrader
         }
 
         /// <summary>
-        /// A price of 0 or less takes the contract's last price, lots below 1 the account's
-        /// default lots; a side or offset that names no value leaves the current choice.
+        /// Lots below 1 take the account's default lots; a side or offset that names no value
+        /// leaves the current choice.
         /// </summary>
         private async void FillBox(double price, double volume, string symbol, string orderSide, string offset)
         {
-            _code = new Code_F((symbol ?? string.Empty).Trim());
+            _code = new Code_F(symbol);
             txtCode.Text = _code.IsBad ? string.Empty : _code.InstrumentId + " " + _code.GetChineseName();
             inputPrice.VarietyCode = _code.IsBad ? string.Empty : _code.GetVarietyCode();
 
@@ -149,10 +144,6 @@ namespace Flight.FutureTrader
                 rbClose.IsChecked = off != Offset.Open;
             }
 
-            if (price <= 0 && QuoteManager.Instance.GetQuoteInfo(_code.InstrumentId, out QuoteInfo quote))
-            {
-                price = quote.LastPrice;
-            }
             inputPrice.Text = price > 0 ? price.ToString() : string.Empty;
             UpdateAutoStopTip();
             inputVolume.Text = volume >= 1 ? ((int)volume).ToString() : (await TradeHelper.GetDefaultVolume(_code, TradeCallerManager.Main?.BrokerAccount)).ToString();

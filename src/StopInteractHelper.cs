@@ -194,13 +194,13 @@ namespace Flight.FutureTrader
             double.TryParse(temp[5], out price);
 
             VarietyInfo vInfo = null;
-            // vInfo stays null when the variety is unknown.
+            // vInfo stays null when the variety is unknown, and the next PriceStep read then
+            // throws.
             QuerySupport.VarietyInfos.TryGetValue(code_F.GetVarietyCode(), out vInfo);
             OrderSide orderSide = (OrderSide)System.Convert.ToInt32(temp[4]);
             // The price is snapped to a valid tick of the variety, with the order side passed in
-            // to choose the rounding; an unknown variety keeps the price as parsed, as the
-            // condition-line messages do.
-            decimal newprice = vInfo != null ? TradeHelper.GetNearestPrice(price, vInfo.PriceStep, orderSide) : System.Convert.ToDecimal(price);
+            // to choose the rounding.
+            decimal newprice = TradeHelper.GetNearestPrice(price, vInfo.PriceStep, orderSide);
 
             stopOrderInfo = new StopOrderInfo()
             {

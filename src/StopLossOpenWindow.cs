@@ -1,11 +1,9 @@
-using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Flight.Base;
 using Flight.FutureTrader.Controls;
 using Flight.Quote;
-using Flight.Sdk;
 using Hevo.CompositeControl;
 using Hevo.UI;
 
@@ -37,22 +35,14 @@ namespace Flight.FutureTrader
         private readonly FlightDoubleOnlyTextBoxSpin inputProfitPrice = new FlightDoubleOnlyTextBoxSpin { HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center, Width = 120, Height = 24 };
 
         /// <summary>
-        /// Toggles the window, as the other quick-order entries do: a second call closes the open
-        /// one. Opening needs condition-order support on the account and the signed stop-order
+        /// Toggles the window, as the condition window does: a second call closes the open one.
+        /// Opening needs condition-order support on the account and the signed stop-order
         /// agreement (StopOrderSign type 1, as for every stop-order window).
         /// </summary>
         public static async void ShowStopLossOpenWindow(BrokerAccount account)
         {
-            var openedWin = AppManager.GetInstance().GetOpenedWin<StopLossOpenWindow>();
-            if (openedWin != null)
-            {
-                openedWin.Close();
-                return;
-            }
-
             if (!TradeHelper.SupportCondiOrder(account))
             {
-                MessageShow.ShowTip("当前期货公司不支持云条件单!", null, null, "确定");
                 return;
             }
 
@@ -62,13 +52,15 @@ namespace Flight.FutureTrader
                 MessageShow.ShowTip(sign.ErrorMsg, null, null, "确定");
                 return;
             }
-
-            // The check above is awaited, so a window opened meanwhile is not doubled.
-            if (AppManager.GetInstance().GetOpenedWin<StopLossOpenWindow>() != null)
+            var openedWin = AppManager.GetInstance().GetOpenedWin<StopLossOpenWindow>();
+            if (openedWin == null)
             {
-                return;
+                new StopLossOpenWindow(AppManager.GetInstance().ParentWindow, account).Show();
             }
-            new StopLossOpenWindow(AppManager.GetInstance().ParentWindow, account).Show();
+            else
+            {
+                openedWin.Close();
+            }
         }
 
         private StopLossOpenWindow(Window owner, BrokerAccount account) : base(false)
@@ -160,8 +152,8 @@ namespace Flight.FutureTrader
         }
 
         /// <summary>
-        /// Takes the typed contract; a new one fills the open price with its last price, the
-        /// trigger prices with the same, and the lots with the account's default.
+        /// Takes the typed contract; a new one fills the open price with its last price and the
+        /// lots with the account's default.
         /// </summary>
         private async void ChangeCode()
         {
@@ -184,19 +176,12 @@ namespace Flight.FutureTrader
             if (QuoteManager.Instance.GetQuoteInfo(code.InstrumentId, out QuoteInfo quote) && !double.IsNaN(quote.LastPrice))
             {
                 inputPrice.Text = quote.LastPrice.ToString();
-                inputLossPrice.Text = quote.LastPrice.ToString();
-                inputProfitPrice.Text = quote.LastPrice.ToString();
             }
             inputVolume.Text = (await TradeHelper.GetDefaultVolume(code, _account)).ToString();
         }
 
         private async void BtnOk_Click(object sender, RoutedEventArgs e)
         {
-            if (_code.IsBad)
-            {
-                MessageShow.ShowTip("请输入正确的合约", this);
-                return;
-            }
             if (!int.TryParse(inputVolume.Text, out int volume) || volume <= 0)
             {
                 MessageShow.ShowTip("请输入正确的开仓手数", this);
@@ -246,7 +231,7 @@ namespace Flight.FutureTrader
         /// The price kind a stop-loss and/or take-profit make: both is PriceStopOrder, one of
         /// them PriceStopLoss or PriceStopProfit, neither None.
         /// </summary>
-        internal static StopOrderType GetPriceStopType(bool loss, bool profit)
+        private static StopOrderType GetPriceStopType(bool loss, bool profit)
         {
             if (loss && profit)
             {

@@ -1337,8 +1337,6 @@ namespace Flight.FutureTrader.TradeToolBar
                 openOrderPositionWidget.FillPosition(PositionInfoList, false);
                 openOrderPositionWidget.CloseButton.Click += (sender, e) =>
                 {
-                    // The widget is handed to the next window, so the closed one lets go of it.
-                    _orderPositionWindow.Content = null;
                     _orderPositionWindow.Close();
                     _orderPositionWindow = null;
                 };
@@ -1373,6 +1371,8 @@ namespace Flight.FutureTrader.TradeToolBar
             // activation.
             _orderPositionWindow.Closing += (sender, e) =>
             {
+                // The widget is handed to the next window, so the closing one lets go of it.
+                ((TradeWindow)sender).Content = null;
                 (sender as TradeWindow)?.Owner?.Activate();
             };
             MessageShow.LocateWindowLikePopup(_btnPosition, _orderPositionWindow, WindowPlacement.Right);

@@ -31,16 +31,17 @@ namespace Flight.Sdk
     }
 
     /// <summary>
-    /// Open/close choice of a ladder order. OpenOrClose (the automatic choice, the default) is the
-    /// same as OpenPosition, which lets the counter split the order into open and close.
+    /// Open/close choice of a ladder order. None (the automatic choice, the default) is the same
+    /// as OpenPosition, which splits the order into open and close; OpenOrClose, the choice a
+    /// group falls back to, is the same as OpenLongPosition, a plain open.
     /// </summary>
     public enum MouseOrderDirectionType
     {
         None = 0,
-        OpenPosition = 1,
-        OpenOrClose = OpenPosition,
-        OpenLongPosition = 2,
-        ClosePosition = 3,
+        OpenPosition = None,
+        OpenOrClose = 1,
+        OpenLongPosition = OpenOrClose,
+        ClosePosition = 2,
     }
 
     /// <summary>The ladder options of the mouse-order setting page.</summary>

@@ -28,8 +28,6 @@ namespace Flight.Util
 
         /// <summary>The body as text: <c>@string(encoding)</c> decodes it with the encoding.</summary>
         public ResponseText @string { get; }
-
-        public byte[] Bytes => _body;
     }
 
     public class FlightHttpRequest

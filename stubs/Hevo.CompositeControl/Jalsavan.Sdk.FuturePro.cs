@@ -84,7 +84,7 @@ namespace Jalsavan.Sdk.FuturePro
         /// module's URL is kept. Without it nothing is downloaded: the address the module names is
         /// never called.
         /// </summary>
-        public static string ServerAddress { get; set; } = Environment.GetEnvironmentVariable("FLIGHT_FUTURES_CONFIG_SERVER");
+        private static readonly string ServerAddress = Environment.GetEnvironmentVariable("FLIGHT_FUTURES_CONFIG_SERVER");
 
         /// <summary>
         /// Reads the configuration the host put in for the kind, else downloads the JSON

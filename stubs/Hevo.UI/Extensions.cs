@@ -132,7 +132,6 @@ namespace Flight
 
     public static class ValueExtensions
     {
-        /// <summary>The Description attribute of an enum value, or its name.</summary>
         /// <summary>
         /// The description of the value; where several names share the value, the first declared
         /// name that carries one (ToString may give any of the names).

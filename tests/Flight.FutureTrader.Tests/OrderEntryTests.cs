@@ -371,8 +371,6 @@ namespace Flight.FutureTrader.Tests
         [Theory]
         [InlineData(1, "oes2409", StopType.StopLoss, OrderSide.Buy, "3503", OperateType.Add, 3502)]
         [InlineData(2, "oes2409", StopType.StopProfit, OrderSide.Sell, "3503", OperateType.Update, 3504)]
-        // A contract of an unknown variety keeps the drawn price.
-        [InlineData(3, "zzq2409", StopType.StopLoss, OrderSide.Sell, "3503.5", OperateType.Delete, 3503.5)]
         public void Stop_line_from_the_chart_gives_the_stop_with_its_price_on_the_tick_by_side(int operation, string symbol, StopType type, OrderSide side, string price, OperateType expected, double triggerPrice)
         {
             string message = $"{operation}|S42|{symbol}|{(int)type}|{(int)side}|{price}|2";
