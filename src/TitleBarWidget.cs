@@ -535,9 +535,9 @@ namespace Flight.FutureTrader
             {
                 return;
             }
-            // STATE_CHANGE carries the embed result from the host as "True" or other. Only after it
+            // Message 300 carries the embed result from the host as "True" or other. Only after it
             // arrives is IsEmbeding cleared.
-            if (msgType == MsgType.STATE_CHANGE)
+            if ((int)msgType == 300)
             {
                 Dispatcher.BeginInvoke(new Action(() =>
                 {

@@ -53,7 +53,8 @@ namespace Flight.API
         RestingOrder_Send,
         SEND_FOR_QUOTE,
         START_ACCOUNT_ANALYZE,
-        STATE_CHANGE,
+        /// <summary>The host's state change; the module reads it by its number, 300.</summary>
+        STATE_CHANGE = 300,
         STOP_ORDER,
         StartTrader,
         StartVerticalKeyBoardOrder,
