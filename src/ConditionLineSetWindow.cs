@@ -7,7 +7,6 @@ using Flight.Sdk;
 using Flight.Sdk.Condition;
 using Flight.TradeCenter;
 using Hevo.CompositeControl;
-using Hevo.UI;
 
 namespace Flight.FutureTrader
 {
@@ -27,10 +26,6 @@ namespace Flight.FutureTrader
 
         private Code_F _code;
 
-        private readonly FlightSystemButton closeButton = new FlightSystemButton()
-        {
-            ButtonType = FlightSystemButtonType.Close
-        };
         private readonly TextBlock txtCode = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
         private readonly RadioButton rbBuy = new RadioButton { GroupName = "LineSide", Content = "买入", IsChecked = true, VerticalAlignment = VerticalAlignment.Center };
         private readonly RadioButton rbSell = new RadioButton { GroupName = "LineSide", Content = "卖出", Margin = new Thickness(16, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
@@ -43,17 +38,8 @@ namespace Flight.FutureTrader
 
         public ConditionLineSetWindow(Code_F code) : base(false)
         {
-            HideCaptionBar();
-            Owner = AppManager.GetInstance().ParentWindow;
-            Width = 320;
-            SizeToContent = SizeToContent.Height;
-            ResizeMode = ResizeMode.NoResize;
-            WindowStartupLocation = Owner == null ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner;
-            SetResourceReference(Control.FontSizeProperty, FontKeys.Small);
-
+            SmallOrderForm.SetUp(this, AppManager.GetInstance().ParentWindow, 320);
             InitView();
-            EnableDragging();
-            EnableEscapeQuit();
             SetCode(code);
         }
 
@@ -82,63 +68,20 @@ namespace Flight.FutureTrader
 
         private void InitView()
         {
-            StackPanel root = new StackPanel { Orientation = Orientation.Vertical };
-            root.SetBackgroundKey(BrushKeys.F1);
-            root.SetResourceReference(Control.ForegroundProperty, BrushKeys.C1);
-
-            DockPanel header = new DockPanel { Height = 30, LastChildFill = false };
-            header.SetBackgroundKey(BrushKeys.F3);
-            header.AddChildFLight(new Label { Content = "画线下单", FontWeight = FontWeights.ExtraBold, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(5, 0, 0, 0) }, Dock.Left);
-            header.AddChildFLight(closeButton, Dock.Right);
-            closeButton.Click += (sender, e) => Close();
-            root.Children.Add(header);
-
-            Grid grid = new Grid { Margin = new Thickness(20, 12, 20, 0) };
-            grid.AddColumns(new GridLength(60), new GridLength(1, GridUnitType.Star));
-            grid.AddRows(new GridLength(32), new GridLength(32), new GridLength(32), new GridLength(32), new GridLength(32));
-
-            StackPanel sidePanel = new StackPanel { Orientation = Orientation.Horizontal };
-            sidePanel.Children.Add(rbBuy);
-            sidePanel.Children.Add(rbSell);
-            StackPanel offsetPanel = new StackPanel { Orientation = Orientation.Horizontal };
-            offsetPanel.Children.Add(rbOpen);
-            offsetPanel.Children.Add(rbClose);
-            offsetPanel.Children.Add(rbReverse);
             foreach (string priceType in PriceTypes)
             {
                 cboPriceType.Items.Add(priceType);
             }
             cboPriceType.SelectedIndex = 0;
 
-            grid.AddChildFLight(MakeLabel("合约"), 0, 0);
-            grid.AddChildFLight(txtCode, 1, 0);
-            grid.AddChildFLight(MakeLabel("方向"), 0, 1);
-            grid.AddChildFLight(sidePanel, 1, 1);
-            grid.AddChildFLight(MakeLabel("开平"), 0, 2);
-            grid.AddChildFLight(offsetPanel, 1, 2);
-            grid.AddChildFLight(MakeLabel("手数"), 0, 3);
-            grid.AddChildFLight(inputVolume, 1, 3);
-            grid.AddChildFLight(MakeLabel("价格"), 0, 4);
-            grid.AddChildFLight(cboPriceType, 1, 4);
-            root.Children.Add(grid);
-            root.Children.Add(txtDrawing);
-
-            DockPanel buttons = new DockPanel { LastChildFill = false, Margin = new Thickness(20, 12, 20, 12) };
-            Controls.DialogButton btnCancel = new Controls.DialogButton { Content = "关闭", Width = 70, Height = 24 };
-            Controls.OkButton btnDraw = new Controls.OkButton { Content = "画线", Width = 70, Height = 24, Margin = new Thickness(0, 0, 10, 0) };
-            btnCancel.Click += (sender, e) => Close();
-            btnDraw.Click += BtnDraw_Click;
-            // Right-docked children stack inward, so the close button goes first to sit rightmost.
-            buttons.AddChildFLight(btnCancel, Dock.Right);
-            buttons.AddChildFLight(btnDraw, Dock.Right);
-            root.Children.Add(buttons);
-
-            Content = root;
-        }
-
-        private static TextBlock MakeLabel(string text)
-        {
-            return new TextBlock { Text = text, VerticalAlignment = VerticalAlignment.Center };
+            SmallOrderForm.Build(this, "画线下单", 60, new (UIElement, UIElement)[]
+            {
+                (SmallOrderForm.Label("合约"), txtCode),
+                (SmallOrderForm.Label("方向"), SmallOrderForm.Line(rbBuy, rbSell)),
+                (SmallOrderForm.Label("开平"), SmallOrderForm.Line(rbOpen, rbClose, rbReverse)),
+                (SmallOrderForm.Label("手数"), inputVolume),
+                (SmallOrderForm.Label("价格"), cboPriceType),
+            }, new UIElement[] { txtDrawing }, "画线", BtnDraw_Click, "关闭");
         }
 
         private async void SetCode(Code_F code)

@@ -8,7 +8,6 @@ using Flight.Quote;
 using Flight.TradeCenter;
 using Flight.TradeCore;
 using Hevo.CompositeControl;
-using Hevo.UI;
 
 namespace Flight.FutureTrader
 {
@@ -26,77 +25,31 @@ namespace Flight.FutureTrader
 
         private readonly Code_F _code;
 
-        private readonly FlightSystemButton closeButton = new FlightSystemButton()
-        {
-            ButtonType = FlightSystemButtonType.Close
-        };
         private readonly ComboBox cboPriceType = new ComboBox { HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center, Width = 120, Height = 24 };
         private readonly FlightNumberTextBoxSpin inputVolume = new FlightNumberTextBoxSpin { HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center, IsShowPopup = false, Text = "1", Width = 120, Height = 24 };
 
         public OpenTwoSideWindow(Window owner, string displayCode) : base(false)
         {
             _code = new Code_F(displayCode);
-            HideCaptionBar();
-            Owner = owner;
-            Width = 300;
-            SizeToContent = SizeToContent.Height;
-            ResizeMode = ResizeMode.NoResize;
-            WindowStartupLocation = owner == null ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner;
-            SetResourceReference(Control.FontSizeProperty, FontKeys.Small);
-
+            SmallOrderForm.SetUp(this, owner, 300);
             InitView();
-            EnableDragging();
-            EnableEscapeQuit();
             FillVolume();
         }
 
         private void InitView()
         {
-            StackPanel root = new StackPanel { Orientation = Orientation.Vertical };
-            root.SetBackgroundKey(BrushKeys.F1);
-            root.SetResourceReference(Control.ForegroundProperty, BrushKeys.C1);
-
-            DockPanel header = new DockPanel { Height = 30, LastChildFill = false };
-            header.SetBackgroundKey(BrushKeys.F3);
-            header.AddChildFLight(new Label { Content = "双向开仓", FontWeight = FontWeights.ExtraBold, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(5, 0, 0, 0) }, Dock.Left);
-            header.AddChildFLight(closeButton, Dock.Right);
-            closeButton.Click += (sender, e) => Close();
-            root.Children.Add(header);
-
-            Grid grid = new Grid { Margin = new Thickness(20, 12, 20, 0) };
-            grid.AddColumns(new GridLength(60), new GridLength(1, GridUnitType.Star));
-            grid.AddRows(new GridLength(32), new GridLength(32), new GridLength(32));
-
             foreach (string priceType in PriceTypes)
             {
                 cboPriceType.Items.Add(priceType);
             }
             cboPriceType.SelectedIndex = 0;
 
-            grid.AddChildFLight(MakeLabel("合约"), 0, 0);
-            grid.AddChildFLight(MakeLabel(_code.IsBad ? string.Empty : _code.InstrumentId + " " + _code.GetChineseName()), 1, 0);
-            grid.AddChildFLight(MakeLabel("价格"), 0, 1);
-            grid.AddChildFLight(cboPriceType, 1, 1);
-            grid.AddChildFLight(MakeLabel("手数"), 0, 2);
-            grid.AddChildFLight(inputVolume, 1, 2);
-            root.Children.Add(grid);
-
-            DockPanel buttons = new DockPanel { LastChildFill = false, Margin = new Thickness(20, 12, 20, 12) };
-            Controls.DialogButton btnCancel = new Controls.DialogButton { Content = "取消", Width = 70, Height = 24 };
-            Controls.OkButton btnOk = new Controls.OkButton { Content = "双向开仓", Width = 80, Height = 24, Margin = new Thickness(0, 0, 10, 0) };
-            btnCancel.Click += (sender, e) => Close();
-            btnOk.Click += BtnOk_Click;
-            // Right-docked children stack inward, so Cancel goes first to sit rightmost.
-            buttons.AddChildFLight(btnCancel, Dock.Right);
-            buttons.AddChildFLight(btnOk, Dock.Right);
-            root.Children.Add(buttons);
-
-            Content = root;
-        }
-
-        private static TextBlock MakeLabel(string text)
-        {
-            return new TextBlock { Text = text, VerticalAlignment = VerticalAlignment.Center };
+            SmallOrderForm.Build(this, "双向开仓", 60, new (UIElement, UIElement)[]
+            {
+                (SmallOrderForm.Label("合约"), SmallOrderForm.Label(_code.IsBad ? string.Empty : _code.InstrumentId + " " + _code.GetChineseName())),
+                (SmallOrderForm.Label("价格"), cboPriceType),
+                (SmallOrderForm.Label("手数"), inputVolume),
+            }, new UIElement[0], "双向开仓", BtnOk_Click, okWidth: 80);
         }
 
         private async void FillVolume()
@@ -138,17 +91,7 @@ namespace Flight.FutureTrader
                 return;
             }
 
-            bool failed = false;
-            foreach (SendOrderArg item in orderArgs)
-            {
-                var result = await StopLossOpenOperate.SendOrderAutoStop(account, item);
-                if (result.IsError)
-                {
-                    failed = true;
-                    MessageShow.ShowTip(result.ErrorMsg, this);
-                }
-            }
-            if (!failed)
+            if (await SmallOrderForm.SendAutoStop(account, orderArgs, this))
             {
                 Close();
             }

@@ -9,7 +9,6 @@ using Flight.TradeCenter;
 using Flight.TradeCenter.DataCenter;
 using Flight.TradeCore;
 using Hevo.CompositeControl;
-using Hevo.UI;
 
 namespace Flight.FutureTrader
 {
@@ -23,10 +22,6 @@ namespace Flight.FutureTrader
     {
         private Code_F _code = Code_F._badValue;
 
-        private readonly FlightSystemButton closeButton = new FlightSystemButton()
-        {
-            ButtonType = FlightSystemButtonType.Close
-        };
         private readonly TextBlock txtCode = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
         private readonly RadioButton rbBuy = new RadioButton { GroupName = "OrderBoxSide", Content = "买入", IsChecked = true, VerticalAlignment = VerticalAlignment.Center };
         private readonly RadioButton rbSell = new RadioButton { GroupName = "OrderBoxSide", Content = "卖出", Margin = new Thickness(20, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
@@ -38,17 +33,8 @@ namespace Flight.FutureTrader
 
         public OrderBoxWindow(double price, double volume, string symbol, string orderSide, string offset) : base(false)
         {
-            HideCaptionBar();
-            Owner = AppManager.GetInstance().ParentWindow;
-            Width = 300;
-            SizeToContent = SizeToContent.Height;
-            ResizeMode = ResizeMode.NoResize;
-            WindowStartupLocation = Owner == null ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner;
-            SetResourceReference(Control.FontSizeProperty, FontKeys.Small);
-
+            SmallOrderForm.SetUp(this, AppManager.GetInstance().ParentWindow, 300);
             InitView();
-            EnableDragging();
-            EnableEscapeQuit();
             FillBox(price, volume, symbol, orderSide, offset);
         }
 
@@ -67,60 +53,17 @@ namespace Flight.FutureTrader
 
         private void InitView()
         {
-            StackPanel root = new StackPanel { Orientation = Orientation.Vertical };
-            root.SetBackgroundKey(BrushKeys.F1);
-            root.SetResourceReference(Control.ForegroundProperty, BrushKeys.C1);
-
-            DockPanel header = new DockPanel { Height = 30, LastChildFill = false };
-            header.SetBackgroundKey(BrushKeys.F3);
-            header.AddChildFLight(new Label { Content = "点价下单", FontWeight = FontWeights.ExtraBold, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(5, 0, 0, 0) }, Dock.Left);
-            header.AddChildFLight(closeButton, Dock.Right);
-            closeButton.Click += (sender, e) => Close();
-            root.Children.Add(header);
-
-            Grid grid = new Grid { Margin = new Thickness(20, 12, 20, 0) };
-            grid.AddColumns(new GridLength(60), new GridLength(1, GridUnitType.Star));
-            grid.AddRows(new GridLength(32), new GridLength(32), new GridLength(32), new GridLength(32), new GridLength(32));
-
-            StackPanel sidePanel = new StackPanel { Orientation = Orientation.Horizontal };
-            sidePanel.Children.Add(rbBuy);
-            sidePanel.Children.Add(rbSell);
-            StackPanel offsetPanel = new StackPanel { Orientation = Orientation.Horizontal };
-            offsetPanel.Children.Add(rbOpen);
-            offsetPanel.Children.Add(rbClose);
-
-            grid.AddChildFLight(MakeLabel("合约"), 0, 0);
-            grid.AddChildFLight(txtCode, 1, 0);
-            grid.AddChildFLight(MakeLabel("方向"), 0, 1);
-            grid.AddChildFLight(sidePanel, 1, 1);
-            grid.AddChildFLight(MakeLabel("开平"), 0, 2);
-            grid.AddChildFLight(offsetPanel, 1, 2);
-            grid.AddChildFLight(MakeLabel("价格"), 0, 3);
-            grid.AddChildFLight(inputPrice, 1, 3);
-            grid.AddChildFLight(MakeLabel("手数"), 0, 4);
-            grid.AddChildFLight(inputVolume, 1, 4);
-            root.Children.Add(grid);
-            root.Children.Add(txtAutoStop);
+            SmallOrderForm.Build(this, "点价下单", 60, new (UIElement, UIElement)[]
+            {
+                (SmallOrderForm.Label("合约"), txtCode),
+                (SmallOrderForm.Label("方向"), SmallOrderForm.Line(rbBuy, rbSell)),
+                (SmallOrderForm.Label("开平"), SmallOrderForm.Line(rbOpen, rbClose)),
+                (SmallOrderForm.Label("价格"), inputPrice),
+                (SmallOrderForm.Label("手数"), inputVolume),
+            }, new UIElement[] { txtAutoStop }, "下单", BtnOk_Click);
 
             rbOpen.Checked += (sender, e) => UpdateAutoStopTip();
             rbClose.Checked += (sender, e) => UpdateAutoStopTip();
-
-            DockPanel buttons = new DockPanel { LastChildFill = false, Margin = new Thickness(20, 12, 20, 12) };
-            Controls.DialogButton btnCancel = new Controls.DialogButton { Content = "取消", Width = 70, Height = 24 };
-            Controls.OkButton btnOk = new Controls.OkButton { Content = "下单", Width = 70, Height = 24, Margin = new Thickness(0, 0, 10, 0) };
-            btnCancel.Click += (sender, e) => Close();
-            btnOk.Click += BtnOk_Click;
-            // Right-docked children stack inward, so Cancel goes first to sit rightmost.
-            buttons.AddChildFLight(btnCancel, Dock.Right);
-            buttons.AddChildFLight(btnOk, Dock.Right);
-            root.Children.Add(buttons);
-
-            Content = root;
-        }
-
-        private static TextBlock MakeLabel(string text)
-        {
-            return new TextBlock { Text = text, VerticalAlignment = VerticalAlignment.Center };
         }
 
         /// <summary>
@@ -198,17 +141,7 @@ namespace Flight.FutureTrader
                 return;
             }
 
-            bool failed = false;
-            foreach (SendOrderArg item in orderArgs)
-            {
-                var result = await StopLossOpenOperate.SendOrderAutoStop(account, item);
-                if (result.IsError)
-                {
-                    failed = true;
-                    MessageShow.ShowTip(result.ErrorMsg, this);
-                }
-            }
-            if (!failed)
+            if (await SmallOrderForm.SendAutoStop(account, orderArgs, this))
             {
                 Close();
             }

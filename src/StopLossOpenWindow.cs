@@ -5,7 +5,6 @@ using Flight.Base;
 using Flight.FutureTrader.Controls;
 using Flight.Quote;
 using Hevo.CompositeControl;
-using Hevo.UI;
 
 namespace Flight.FutureTrader
 {
@@ -19,10 +18,6 @@ namespace Flight.FutureTrader
         private readonly BrokerAccount _account;
         private Code_F _code = Code_F._badValue;
 
-        private readonly FlightSystemButton closeButton = new FlightSystemButton()
-        {
-            ButtonType = FlightSystemButtonType.Close
-        };
         private readonly TextBox txtCode = new TextBox { Width = 120, Height = 24, VerticalContentAlignment = VerticalAlignment.Center };
         private readonly TextBlock txtName = new TextBlock { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 0, 0) };
         private readonly RadioButton rbBuy = new RadioButton { Content = "买入", IsChecked = true, VerticalAlignment = VerticalAlignment.Center };
@@ -66,17 +61,8 @@ namespace Flight.FutureTrader
         private StopLossOpenWindow(Window owner, BrokerAccount account) : base(false)
         {
             _account = account;
-            HideCaptionBar();
-            Owner = owner;
-            Width = 320;
-            SizeToContent = SizeToContent.Height;
-            ResizeMode = ResizeMode.NoResize;
-            WindowStartupLocation = owner == null ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner;
-            SetResourceReference(Control.FontSizeProperty, FontKeys.Small);
-
+            SmallOrderForm.SetUp(this, owner, 320);
             InitView();
-            EnableDragging();
-            EnableEscapeQuit();
 
             txtCode.Text = UserManger.Current.MainCode.IsBad ? string.Empty : UserManger.Current.MainCode.InstrumentId;
             ChangeCode();
@@ -84,41 +70,15 @@ namespace Flight.FutureTrader
 
         private void InitView()
         {
-            StackPanel root = new StackPanel { Orientation = Orientation.Vertical };
-            root.SetBackgroundKey(BrushKeys.F1);
-            root.SetResourceReference(Control.ForegroundProperty, BrushKeys.C1);
-
-            DockPanel header = new DockPanel { Height = 30, LastChildFill = false };
-            header.SetBackgroundKey(BrushKeys.F3);
-            header.AddChildFLight(new Label { Content = "止损开仓", FontWeight = FontWeights.ExtraBold, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(5, 0, 0, 0) }, Dock.Left);
-            header.AddChildFLight(closeButton, Dock.Right);
-            closeButton.Click += (sender, e) => Close();
-            root.Children.Add(header);
-
-            Grid grid = new Grid { Margin = new Thickness(20, 12, 20, 0) };
-            grid.AddColumns(new GridLength(70), new GridLength(1, GridUnitType.Star));
-            grid.AddRows(new GridLength(32), new GridLength(32), new GridLength(32), new GridLength(32), new GridLength(32), new GridLength(32));
-
-            StackPanel codePanel = new StackPanel { Orientation = Orientation.Horizontal };
-            codePanel.Children.Add(txtCode);
-            codePanel.Children.Add(txtName);
-            StackPanel sidePanel = new StackPanel { Orientation = Orientation.Horizontal };
-            sidePanel.Children.Add(rbBuy);
-            sidePanel.Children.Add(rbSell);
-
-            grid.AddChildFLight(MakeLabel("合约"), 0, 0);
-            grid.AddChildFLight(codePanel, 1, 0);
-            grid.AddChildFLight(MakeLabel("方向"), 0, 1);
-            grid.AddChildFLight(sidePanel, 1, 1);
-            grid.AddChildFLight(MakeLabel("开仓价"), 0, 2);
-            grid.AddChildFLight(inputPrice, 1, 2);
-            grid.AddChildFLight(MakeLabel("手数"), 0, 3);
-            grid.AddChildFLight(inputVolume, 1, 3);
-            grid.AddChildFLight(cbLoss, 0, 4);
-            grid.AddChildFLight(inputLossPrice, 1, 4);
-            grid.AddChildFLight(cbProfit, 0, 5);
-            grid.AddChildFLight(inputProfitPrice, 1, 5);
-            root.Children.Add(grid);
+            SmallOrderForm.Build(this, "止损开仓", 70, new (UIElement, UIElement)[]
+            {
+                (SmallOrderForm.Label("合约"), SmallOrderForm.Line(txtCode, txtName)),
+                (SmallOrderForm.Label("方向"), SmallOrderForm.Line(rbBuy, rbSell)),
+                (SmallOrderForm.Label("开仓价"), inputPrice),
+                (SmallOrderForm.Label("手数"), inputVolume),
+                (cbLoss, inputLossPrice),
+                (cbProfit, inputProfitPrice),
+            }, new UIElement[0], "确定", BtnOk_Click);
 
             inputLossPrice.IsEnabled = cbLoss.IsChecked == true;
             inputProfitPrice.IsEnabled = cbProfit.IsChecked == true;
@@ -132,23 +92,6 @@ namespace Flight.FutureTrader
                     ChangeCode();
                 }
             };
-
-            DockPanel buttons = new DockPanel { LastChildFill = false, Margin = new Thickness(20, 12, 20, 12) };
-            Controls.DialogButton btnCancel = new Controls.DialogButton { Content = "取消", Width = 70, Height = 24 };
-            Controls.OkButton btnOk = new Controls.OkButton { Content = "确定", Width = 70, Height = 24, Margin = new Thickness(0, 0, 10, 0) };
-            btnCancel.Click += (sender, e) => Close();
-            btnOk.Click += BtnOk_Click;
-            // Right-docked children stack inward, so Cancel goes first to sit rightmost.
-            buttons.AddChildFLight(btnCancel, Dock.Right);
-            buttons.AddChildFLight(btnOk, Dock.Right);
-            root.Children.Add(buttons);
-
-            Content = root;
-        }
-
-        private static TextBlock MakeLabel(string text)
-        {
-            return new TextBlock { Text = text, VerticalAlignment = VerticalAlignment.Center };
         }
 
         /// <summary>

@@ -251,46 +251,26 @@ namespace Flight.Sdk
 
         private static void Load()
         {
-            if (!File.Exists(ConfigFile))
+            var saved = Hevo.Util.JsonFile.Read<SavedConfig>(ConfigFile);
+            if (saved == null)
             {
                 return;
             }
-            try
-            {
-                var saved = JsonConvert.DeserializeObject<SavedConfig>(File.ReadAllText(ConfigFile));
-                if (saved == null)
-                {
-                    return;
-                }
-                MouseOrderConfig.MouseOrderSkip = saved.MouseOrderSkip;
-                MouseOrderConfig.MouseOrderIsShowTips = saved.MouseOrderIsShowTips;
-                MouseOrderConfig.MouseOrderIsShowNumber = saved.MouseOrderIsShowNumber;
-                _itemsSettingFile = saved.ItemsSettingFile;
-            }
-            catch (Exception ex) when (ex is IOException || ex is JsonException || ex is UnauthorizedAccessException)
-            {
-                Trace.WriteLine($"MouseOrderTradeManager: {ConfigFile} not read: {ex.Message}");
-            }
+            MouseOrderConfig.MouseOrderSkip = saved.MouseOrderSkip;
+            MouseOrderConfig.MouseOrderIsShowTips = saved.MouseOrderIsShowTips;
+            MouseOrderConfig.MouseOrderIsShowNumber = saved.MouseOrderIsShowNumber;
+            _itemsSettingFile = saved.ItemsSettingFile;
         }
 
         private static void Save()
         {
-            var saved = new SavedConfig
+            Hevo.Util.JsonFile.Write(ConfigFile, new SavedConfig
             {
                 MouseOrderSkip = MouseOrderConfig.MouseOrderSkip,
                 MouseOrderIsShowTips = MouseOrderConfig.MouseOrderIsShowTips,
                 MouseOrderIsShowNumber = MouseOrderConfig.MouseOrderIsShowNumber,
                 ItemsSettingFile = _itemsSettingFile,
-            };
-            try
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile));
-                File.WriteAllText(ConfigFile, JsonConvert.SerializeObject(saved, Formatting.Indented));
-            }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
-            {
-                Trace.WriteLine($"MouseOrderTradeManager: {ConfigFile} not written: {ex.Message}");
-            }
+            });
         }
 
         private sealed class SavedConfig

@@ -160,6 +160,10 @@ namespace Flight.TradeCenter
         }
 
         /// <summary>Contracts come from the host's quote side, not from the counter.</summary>
+        /// <summary>
+        /// The stand-in counter keeps no contract list of its own: a caller always takes its
+        /// contracts from the quote side, so the end of its loading is never raised as HasInited.
+        /// </summary>
         public bool IsGetContractInfosFromHevo() => true;
 
         public void InitAdapterContractInfos(List<ContractInfo> contracts)
@@ -469,8 +473,6 @@ namespace Flight.TradeCenter
         internal void RaiseAsset() => AssetChanged?.Invoke(BrokerAccount);
 
         internal void RaiseBankBroker() => OnBankBrokerChanged?.Invoke(BrokerAccount);
-
-        internal void RaiseInited(bool success) => HasInited?.Invoke(BrokerAccount, success);
 
         public void Dispose()
         {

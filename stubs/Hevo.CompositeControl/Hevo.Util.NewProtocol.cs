@@ -1,7 +1,7 @@
 // Stand-in for the absent host platform: the host's session (NewProtocol): the platform user
-// signed in to the host program and the quote data center of that session. Nobody is signed in
-// until the host stand-in program or a test calls SignIn; until then the token is a guest token
-// with empty ids. The user's name and sign-in history are kept in memory.
+// signed in to the host program and the quote data center of that session. The platform's
+// sign-in service is absent, so the session is always a guest's, with empty ids and no sign-in
+// history; what the module keeps for signed-in users stays closed.
 using System.Collections.Generic;
 using Hevo.Core.Protocols;
 
@@ -41,42 +41,18 @@ namespace Hevo.Util
     /// </summary>
     public static class NewProtocol
     {
-        private static readonly object Sync = new object();
-        private static readonly List<string> History = new List<string>();
         private static readonly UserToken Guest = new UserToken(new UserTokenInfo(string.Empty, string.Empty), true);
-        private static UserToken _token = Guest;
 
-        public static UserToken CurrentToken
-        {
-            get { lock (Sync) return _token; }
-        }
+        public static UserToken CurrentToken => Guest;
 
         /// <summary>The name of the signed-in user; empty when nobody is signed in.</summary>
         public static string UserName => CurrentToken.Info.Account;
 
-        /// <summary>The names users signed in with during this run, oldest first.</summary>
-        public static IReadOnlyList<string> UserRecordHistory
-        {
-            get { lock (Sync) return History.ToArray(); }
-        }
+        /// <summary>The names users signed in with during this run: none, without the sign-in service.</summary>
+        public static IReadOnlyList<string> UserRecordHistory => new string[0];
 
         /// <summary>The quote data center of the session.</summary>
         public static QuoteDataCenter DataCenter => QuoteDataCenter.Instance;
-
-        /// <summary>Signs a platform user in; called by the host program or a test.</summary>
-        public static void SignIn(string userId, string userName)
-        {
-            lock (Sync)
-            {
-                _token = new UserToken(new UserTokenInfo(userId, userName), false);
-                if (!string.IsNullOrEmpty(userName)) History.Add(userName);
-            }
-        }
-
-        public static void SignOut()
-        {
-            lock (Sync) _token = Guest;
-        }
     }
 }
 

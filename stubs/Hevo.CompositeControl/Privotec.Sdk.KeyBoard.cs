@@ -254,36 +254,25 @@ namespace Privotec.Sdk
 
             private static void Load()
             {
-                if (!File.Exists(ConfigFile))
+                var saved = Hevo.Util.JsonFile.Read<SavedKeys>(ConfigFile);
+                if (saved == null)
                 {
                     return;
                 }
-                try
-                {
-                    var saved = JsonConvert.DeserializeObject<SavedKeys>(File.ReadAllText(ConfigFile));
-                    if (saved == null)
-                    {
-                        return;
-                    }
-                    Purchaselimits.AddRange(saved.Purchaselimits ?? new List<Purchaselimit>());
-                    SellLimits.AddRange(saved.SellLimits ?? new List<SellLimit>());
-                    HandPlusOrReduces.AddRange(saved.HandPlusOrReduces ?? new List<HandPlusOrReduce>());
-                    SpecifiedQuantitys.AddRange(saved.SpecifiedQuantitys ?? new List<SpecifiedQuantity>());
-                    PlusOrReduceMultiples.AddRange(saved.PlusOrReduceMultiples ?? new List<PlusOrReduceMultiple>());
-                    OtherTradeBoardKeys.AddRange(saved.OtherTradeBoardKeys ?? new List<OtherTradeBoardKey>());
-                    IsAutoCancel = saved.IsAutoCancel;
-                    IsSetNewPriceCenter = saved.IsSetNewPriceCenter;
-                    IsShowKeyboardTips = saved.IsShowKeyboardTips;
-                }
-                catch (Exception ex) when (ex is IOException || ex is JsonException || ex is UnauthorizedAccessException)
-                {
-                    Trace.WriteLine($"KeyBoradTradeManager: {ConfigFile} not read: {ex.Message}");
-                }
+                Purchaselimits.AddRange(saved.Purchaselimits ?? new List<Purchaselimit>());
+                SellLimits.AddRange(saved.SellLimits ?? new List<SellLimit>());
+                HandPlusOrReduces.AddRange(saved.HandPlusOrReduces ?? new List<HandPlusOrReduce>());
+                SpecifiedQuantitys.AddRange(saved.SpecifiedQuantitys ?? new List<SpecifiedQuantity>());
+                PlusOrReduceMultiples.AddRange(saved.PlusOrReduceMultiples ?? new List<PlusOrReduceMultiple>());
+                OtherTradeBoardKeys.AddRange(saved.OtherTradeBoardKeys ?? new List<OtherTradeBoardKey>());
+                IsAutoCancel = saved.IsAutoCancel;
+                IsSetNewPriceCenter = saved.IsSetNewPriceCenter;
+                IsShowKeyboardTips = saved.IsShowKeyboardTips;
             }
 
             internal static void Save()
             {
-                var saved = new SavedKeys
+                Hevo.Util.JsonFile.Write(ConfigFile, new SavedKeys
                 {
                     Purchaselimits = Purchaselimits,
                     SellLimits = SellLimits,
@@ -294,16 +283,7 @@ namespace Privotec.Sdk
                     IsAutoCancel = IsAutoCancel,
                     IsSetNewPriceCenter = IsSetNewPriceCenter,
                     IsShowKeyboardTips = IsShowKeyboardTips,
-                };
-                try
-                {
-                    Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile));
-                    File.WriteAllText(ConfigFile, JsonConvert.SerializeObject(saved, Formatting.Indented));
-                }
-                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
-                {
-                    Trace.WriteLine($"KeyBoradTradeManager: {ConfigFile} not written: {ex.Message}");
-                }
+                });
             }
 
             private sealed class SavedKeys

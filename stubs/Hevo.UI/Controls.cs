@@ -51,10 +51,12 @@ namespace Hevo.UI.Controls
 
         protected override void OnMouseLeave(System.Windows.Input.MouseEventArgs e) { base.OnMouseLeave(e); InvalidateVisual(); }
 
+        /// <summary>Whether the icon is drawn with its hover fill now.</summary>
+        protected virtual bool ShowsHoverFill => IsForceHover || IsMouseOver;
+
         protected override void OnRender(DrawingContext dc)
         {
-            IconDrawing.Draw(dc, this, IconGeometry,
-                (Brush)GetValue(IsForceHover || IsMouseOver ? IconHoverFillProperty : IconFillProperty));
+            IconDrawing.Draw(dc, this, IconGeometry, (Brush)GetValue(ShowsHoverFill ? IconHoverFillProperty : IconFillProperty));
         }
     }
 

@@ -13,56 +13,24 @@ namespace Privotec.UI.Controls
         Normal, Content, Default_16, Fixed12, Huge, Icon12px, Middle, MiddleBalanceWidth, PX12, S12, S16, Size12, Size16, Small12, _12
     }
 
-    /// <summary>A vector icon: draws the theme geometry named by its key with a fill brush.</summary>
-    public class PrivotecIcon : Control
+    /// <summary>
+    /// A vector icon of this generation: the earlier generation's icon with this generation's size
+    /// patterns and a switch that keeps the fill while the mouse is over it.
+    /// </summary>
+    public class PrivotecIcon : Hevo.UI.Controls.HevoIcon
     {
-        public static readonly DependencyProperty IconGeometryProperty = DependencyProperty.Register(
-            nameof(IconGeometry), typeof(Geometry), typeof(PrivotecIcon), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty IconFillProperty = DependencyProperty.Register(
-            "IconFill", typeof(Brush), typeof(PrivotecIcon), new FrameworkPropertyMetadata(Brushes.Gray, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty IconHoverFillProperty = DependencyProperty.Register(
-            "IconHoverFill", typeof(Brush), typeof(PrivotecIcon), new FrameworkPropertyMetadata(Brushes.White, FrameworkPropertyMetadataOptions.AffectsRender));
-
         public PrivotecIcon() { }
 
-        public PrivotecIcon(string geometryKey)
-        {
-            SetResourceReference(IconGeometryProperty, geometryKey);
-        }
+        public PrivotecIcon(string geometryKey) : base(geometryKey) { }
 
-        public PrivotecIcon(string geometryKey, string fillBrushKey, string hoverBrushKey) : this(geometryKey)
-        {
-            SetResourceReference(IconFillProperty, fillBrushKey);
-            SetResourceReference(IconHoverFillProperty, hoverBrushKey);
-        }
+        public PrivotecIcon(string geometryKey, string fillBrushKey, string hoverBrushKey) : base(geometryKey, fillBrushKey, hoverBrushKey) { }
 
-        public Geometry IconGeometry
-        {
-            get => (Geometry)GetValue(IconGeometryProperty);
-            set => SetValue(IconGeometryProperty, value);
-        }
-
-        public IconSizePattern SizePattern { get; set; }
+        public new IconSizePattern SizePattern { get; set; }
 
         /// <summary>When false the icon keeps its fill while the mouse is over it.</summary>
         public bool IsEnableHoverChange { get; set; } = true;
 
-        protected override void OnMouseEnter(System.Windows.Input.MouseEventArgs e) { base.OnMouseEnter(e); InvalidateVisual(); }
-
-        protected override void OnMouseLeave(System.Windows.Input.MouseEventArgs e) { base.OnMouseLeave(e); InvalidateVisual(); }
-
-        protected override void OnRender(DrawingContext dc)
-        {
-            var geometry = IconGeometry;
-            if (geometry == null || geometry.Bounds.IsEmpty) return;
-            var fill = (Brush)GetValue(IsEnableHoverChange && IsMouseOver ? IconHoverFillProperty : IconFillProperty);
-            var b = geometry.Bounds;
-            double w = ActualWidth > 0 ? ActualWidth : b.Width, h = ActualHeight > 0 ? ActualHeight : b.Height;
-            double scale = System.Math.Min(w / System.Math.Max(b.Width, 1e-6), h / System.Math.Max(b.Height, 1e-6));
-            dc.PushTransform(new MatrixTransform(scale, 0, 0, scale, -b.X * scale, -b.Y * scale));
-            dc.DrawGeometry(fill, null, geometry);
-            dc.Pop();
-        }
+        protected override bool ShowsHoverFill => IsEnableHoverChange && IsMouseOver;
     }
 
     /// <summary>An icon whose fill does not change on hover.</summary>

@@ -40,7 +40,7 @@ namespace Flight.FutureTrader.Tests
         {
             foreach (var account in _loggedIn)
             {
-                TradeCallerManager.RemoveTradeCaller(account, UseTraderMember.Unknown, true);
+                HostArrange.LogOut(account);
             }
             CompanyCollection.Companies.RemoveAll(c => c.CompanyID == CompanyId);
         }
@@ -75,11 +75,7 @@ namespace Flight.FutureTrader.Tests
                 counter.PutSettlement(Yyyymmdd(day), "statement " + Yyyymmdd(day));
             }
 
-            var caller = new TradeCaller();
-            caller.Load(CounterType.CTP, account);
-            caller.AdapterCfg = new TradeAdapterCfg { Password = "pw" };
-            Assert.Equal(0, (await caller.Init()).ErrorNo);
-            TradeCallerManager.AddTradeCaller(caller);
+            await HostArrange.LogIn(account, "pw");
             _loggedIn.Add(account);
             return account;
         }

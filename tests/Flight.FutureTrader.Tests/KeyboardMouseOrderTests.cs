@@ -45,12 +45,7 @@ namespace Flight.FutureTrader.Tests
 
             public static async Task<Session> Login(string id)
             {
-                var caller = new TradeCaller();
-                caller.Load(CounterType.CTP, new BrokerAccount { AccountID = id, CompanyID = "kmo", CounterID = 1 });
-                caller.AdapterCfg = new TradeAdapterCfg { BrokerAccount = id, Password = "pw" };
-                Assert.False((await caller.Init()).IsError);
-                TradeCallerManager.AddTradeCaller(caller);
-                return new Session(caller);
+                return new Session(await HostArrange.LogIn(new BrokerAccount { AccountID = id, CompanyID = "kmo", CounterID = 1 }, "pw"));
             }
 
             /// <summary>Sends an order; with the quote of Quote() a price at or through it fills at once.</summary>
@@ -69,7 +64,7 @@ namespace Flight.FutureTrader.Tests
 
             public List<PositionInfo> Positions => DataCenterManger.PositionCenter.Get(Account);
 
-            public void Dispose() => TradeCallerManager.RemoveTradeCaller(Account, UseTraderMember.Unknown, true);
+            public void Dispose() => HostArrange.LogOut(Account);
         }
 
         private static void Quote(string symbol, double bid, double ask)

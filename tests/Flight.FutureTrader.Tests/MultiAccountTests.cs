@@ -47,7 +47,7 @@ namespace Flight.FutureTrader.Tests
         public void Dispose()
         {
             foreach (var account in _used)
-                TradeCallerManager.RemoveTradeCaller(account, UseTraderMember.Unknown, true);
+                HostArrange.LogOut(account);
             if (TradeCallerManager.Main != _mainBefore && (_mainBefore == null || _mainBefore.IsValid))
                 TradeCallerManager.SetMain(_mainBefore);
         }

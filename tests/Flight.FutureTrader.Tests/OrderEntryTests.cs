@@ -58,19 +58,10 @@ namespace Flight.FutureTrader.Tests
         private static void Quote(string symbol, double bid, double ask)
             => QuoteManager.Instance.PutQuote(symbol, new QuoteInfo { LastPrice = bid, BidPrice1 = bid, AskPrice1 = ask });
 
-        private static async Task<TradeCaller> LogIn(string accountId)
-        {
-            var account = new BrokerAccount { AccountID = accountId, CompanyID = Company, CounterID = 1 };
-            var caller = new TradeCaller();
-            caller.Load(CounterType.CTP, account);
-            caller.AdapterCfg = new TradeAdapterCfg { BrokerAccount = accountId, CompanyID = Company, Password = "pw" };
-            Assert.False((await caller.Init()).IsError);
-            TradeCallerManager.AddTradeCaller(caller);
-            return caller;
-        }
+        private static Task<TradeCaller> LogIn(string accountId)
+            => HostArrange.LogIn(new BrokerAccount { AccountID = accountId, CompanyID = Company, CounterID = 1 }, "pw");
 
-        private static void LogOut(TradeCaller caller)
-            => TradeCallerManager.RemoveTradeCaller(caller.BrokerAccount, UseTraderMember.Unknown, true);
+        private static void LogOut(TradeCaller caller) => HostArrange.LogOut(caller.BrokerAccount);
 
         /// <summary>Sets a setting for the test and puts the old value back afterwards.</summary>
         private static IDisposable Setting(string key, string value)

@@ -255,18 +255,14 @@ namespace Flight.FutureTrader.Tests
 
         public void Dispose()
         {
-            _loggedIn.ForEach(a => TradeCallerManager.RemoveTradeCaller(a, UseTraderMember.Unknown, true));
+            _loggedIn.ForEach(HostArrange.LogOut);
         }
 
         private static BrokerAccount Account(string id) => new BrokerAccount { AccountID = id, CompanyID = "t5co", CounterID = 7 };
 
         private async Task<TradeCaller> LogIn(string id)
         {
-            var caller = new TradeCaller();
-            caller.Load(CounterType.CTP, Account(id));
-            caller.AdapterCfg = new TradeAdapterCfg { Password = "t5-pw" };
-            Assert.False((await caller.Init()).IsError);
-            TradeCallerManager.AddTradeCaller(caller);
+            var caller = await HostArrange.LogIn(Account(id), "t5-pw");
             _loggedIn.Add(caller.BrokerAccount);
             return caller;
         }

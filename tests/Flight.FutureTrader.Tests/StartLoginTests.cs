@@ -59,7 +59,7 @@ namespace Flight.FutureTrader.Tests
         public void Dispose()
         {
             foreach (BrokerAccount account in _loggedIn)
-                TradeCallerManager.RemoveTradeCaller(account, UseTraderMember.Unknown, true);
+                HostArrange.LogOut(account);
         }
 
         private Counter CounterOf(int counterID) => _company.CounterList.Find(c => c.CounterID == counterID);
@@ -102,7 +102,7 @@ namespace Flight.FutureTrader.Tests
         public async Task A_wrong_password_is_refused_by_the_counter_and_the_account_can_still_log_in_with_the_right_one()
         {
             Assert.False((await Login("t4-wrong", "right")).IsError);
-            TradeCallerManager.RemoveTradeCaller(Account("t4-wrong"), UseTraderMember.Unknown, true);
+            HostArrange.LogOut(Account("t4-wrong"));
 
             ResultInfo<TradeCaller> refused = await Login("t4-wrong", "wrong");
 

@@ -32,15 +32,14 @@ namespace Flight.FutureTrader.Tests
         public void Dispose()
         {
             foreach (var caller in _callers)
-                TradeCallerManager.RemoveTradeCaller(caller.BrokerAccount, UseTraderMember.Unknown, true);
+                HostArrange.LogOut(caller.BrokerAccount);
         }
 
         private async Task<TradeCaller> LogIn(string accountId, Action<CounterAccount> arrange)
         {
-            arrange(CounterServer.GetAccount(new BrokerAccount { AccountID = accountId, CompanyID = "t10co" }));
-            var caller = new TradeCaller { AdapterCfg = new TradeAdapterCfg { BrokerAccount = accountId, CompanyID = "t10co", Password = "pw" } };
-            Assert.Equal(0, (await caller.Init()).ErrorNo);
-            TradeCallerManager.AddTradeCaller(caller);
+            var account = new BrokerAccount { AccountID = accountId, CompanyID = "t10co" };
+            arrange(CounterServer.GetAccount(account));
+            var caller = await HostArrange.LogIn(account, "pw");
             _callers.Add(caller);
             return caller;
         }
