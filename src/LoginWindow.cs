@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Flight.API;
 using Flight.Base;
 using Flight.FutureTrader.TradeLogic;
@@ -17,13 +18,15 @@ namespace Flight.FutureTrader
 {
     /// <summary>
     /// 单账户登录窗口. The company and counter come from the company box (the login history, or the
-    /// company picker behind its "选择期货公司/柜台" link), the account and password from the two
-    /// boxes below it. A successful login fills the trader info of UserManger, opens the trade
-    /// main window and closes this one; a refused login shows why and leaves the window open.
+    /// company picker behind its "选择期货公司/柜台" link), the trade address from the chooser behind
+    /// the link below it, the account and password from the two boxes below that. A successful
+    /// login fills the trader info of UserManger, opens the trade main window and closes this
+    /// one; a refused login shows why and leaves the window open.
     /// </summary>
     public class LoginWindow : TradeWindow
     {
         private CompanyTextBox companyTextBox = new CompanyTextBox() { Height = 30 };
+        private TextBlock txtApi = new TextBlock() { HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Center, Cursor = Cursors.Hand };
         private UserNameTextBox userNameTextBox = new UserNameTextBox() { Width = 240, Height = 30 };
         private PasswordTextBox passwordTextBox = new PasswordTextBox() { Width = 240, Height = 30 };
         private Label lblMsg = new Label() { HorizontalContentAlignment = HorizontalAlignment.Center, VerticalContentAlignment = VerticalAlignment.Center };
@@ -45,15 +48,15 @@ namespace Flight.FutureTrader
         public TradeCaller Adapter { get; private set; }
 
         /// <summary>
-        /// The trade address the login asks for: the first address of the chosen counter, which is
-        /// also the one LoginTrader falls back to.
+        /// The trade address the login asks for: the one chosen in the address chooser, else the
+        /// first address of the chosen counter, which is also the one LoginTrader falls back to.
         /// </summary>
         public ApiInfo CurrentApiInfo { get; private set; }
 
         public LoginWindow()
         {
             this.Width = 320;
-            this.Height = 300;
+            this.Height = 324;
             this.ResizeMode = ResizeMode.NoResize;
             this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             SetTitleContent("期货交易登录");
@@ -70,6 +73,7 @@ namespace Flight.FutureTrader
             companyTextBox.Confirm += SelectCounter;
             companyTextBox.OnModifyCompany += CompanyTextBox_OnModifyCompany;
             companyTextBox.RemoveAccount += CompanyTextBox_RemoveAccount;
+            txtApi.MouseDown += TxtApi_MouseDown;
             userNameTextBox.RemoveAccount += UserNameTextBox_RemoveAccount;
             userNameTextBox.Loaded += UserNameTextBox_Loaded;
             btnLogin.Click += BtnLogin_Click;
@@ -88,13 +92,15 @@ namespace Flight.FutureTrader
         private void InitView()
         {
             Grid grid = new Grid() { Margin = new Thickness(40, 20, 40, 10) };
-            grid.AddRows(new GridLength(40), new GridLength(40), new GridLength(40), new GridLength(36), new GridLength(40));
+            grid.AddRows(new GridLength(40), new GridLength(24), new GridLength(40), new GridLength(40), new GridLength(36), new GridLength(40));
             lblMsg.SetForegroundKey(BrushKeys.Red5);
+            txtApi.SetForegroundKey(BrushKeys.C4);
             grid.AddChildFLight(companyTextBox, 0, 0);
-            grid.AddChildFLight(userNameTextBox, 0, 1);
-            grid.AddChildFLight(passwordTextBox, 0, 2);
-            grid.AddChildFLight(lblMsg, 0, 3);
-            grid.AddChildFLight(btnLogin, 0, 4);
+            grid.AddChildFLight(txtApi, 0, 1);
+            grid.AddChildFLight(userNameTextBox, 0, 2);
+            grid.AddChildFLight(passwordTextBox, 0, 3);
+            grid.AddChildFLight(lblMsg, 0, 4);
+            grid.AddChildFLight(btnLogin, 0, 5);
             Content = grid;
         }
 
@@ -102,11 +108,31 @@ namespace Flight.FutureTrader
         {
             _company = company;
             _counter = counter;
-            CurrentApiInfo = counter.ApiInfos?.FirstOrDefault();
+            SelectApi(counter.ApiInfos?.FirstOrDefault());
             companyTextBox.Text = counter.CounterName;
             userNameTextBox.UpdateUserPopup(company, counter);
             userNameTextBox.RefrashControl(_history.FindAll(x => x.CompanyID == company.CompanyID && x.CounterID == counter.CounterID));
             lblMsg.Content = "";
+        }
+
+        private void SelectApi(ApiInfo apiInfo)
+        {
+            CurrentApiInfo = apiInfo;
+            txtApi.Text = apiInfo == null ? "" : "交易网关：" + apiInfo.ApiName;
+        }
+
+        /// <summary>
+        /// Opens the address chooser on the chosen counter's addresses; the address it completes
+        /// with is the one the login asks for.
+        /// </summary>
+        private void TxtApi_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            NetWorkSelectWindow window = new NetWorkSelectWindow();
+            window.Owner = this;
+            window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            window.LoadApiInfo(_counter, CurrentApiInfo);
+            window.Complete += SelectApi;
+            window.ShowDialog();
         }
 
         /// <summary>

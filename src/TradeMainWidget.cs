@@ -8,6 +8,7 @@ using Flight.Sdk;
 using Flight.Sdk.Business.AccountAnalyze;
 using Flight.Sdk.Condition;
 using Flight.TradeCenter;
+using Flight.TradeCenter.DataCenter;
 using Flight.TradeCenter.Strategy;
 using Flight.TradeCore;
 using Flight.UIEx;
@@ -63,6 +64,12 @@ internal class TradeMainWidget : Widget, IManualDispose, IHotKeyboardGlobal
 
     private bool firstShowMain = true;
 
+    // The session's one position sender and one order sender: they push the main account's
+    // positions and resting orders to the chart and raise the trade toolbar's refresh.
+    private readonly HevoClientPosSender _hevoPosSender = new HevoClientPosSender();
+
+    private readonly HevoClientOrderSender _hevoOrderSender = new HevoClientOrderSender();
+
     public event Action<WindowState> SetWindowState;
 
     public TradeMainWidget()
@@ -81,6 +88,35 @@ internal class TradeMainWidget : Widget, IManualDispose, IHotKeyboardGlobal
         // The subscription is removed in ManualDispose. Without that, the singleton controller
         // would keep this widget alive.
         ApiController.Instance.OnApiControllerReceiveMsg += Provider_OnReceiveHevoMsg;
+        NotifyCommands.Instance.QryPositionInfoToParent += _hevoPosSender.AllPositionChanged;
+        NotifyCommands.Instance.QryOpenInfoToParent += _hevoOrderSender.AllRestingOrderChanged;
+        DataCenterManger.PositionCenter.PositionUpdatedNotify += PositionCenter_PositionUpdatedNotify;
+        DataCenterManger.OrderCenter.OrderDataChanged += OrderCenter_OrderDataChanged;
+    }
+
+    private void PositionCenter_PositionUpdatedNotify(BrokerAccount account, List<PositionInfo> positions)
+    {
+        if (account != TradeCallerManager.Main?.BrokerAccount)
+        {
+            return;
+        }
+        _hevoPosSender.AllPositionChanged();
+    }
+
+    private void OrderCenter_OrderDataChanged(BrokerAccount account, OrderInfo orderInfo)
+    {
+        if (account != TradeCallerManager.Main?.BrokerAccount)
+        {
+            return;
+        }
+        if (orderInfo == null)
+        {
+            _hevoOrderSender.AllRestingOrderChanged();
+        }
+        else
+        {
+            _hevoOrderSender.SingleRestingOrderChanged(orderInfo);
+        }
     }
 
     private void TradeTitleBar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -972,5 +1008,9 @@ internal class TradeMainWidget : Widget, IManualDispose, IHotKeyboardGlobal
     public void ManualDispose()
     {
         ApiController.Instance.OnApiControllerReceiveMsg -= Provider_OnReceiveHevoMsg;
+        NotifyCommands.Instance.QryPositionInfoToParent -= _hevoPosSender.AllPositionChanged;
+        NotifyCommands.Instance.QryOpenInfoToParent -= _hevoOrderSender.AllRestingOrderChanged;
+        DataCenterManger.PositionCenter.PositionUpdatedNotify -= PositionCenter_PositionUpdatedNotify;
+        DataCenterManger.OrderCenter.OrderDataChanged -= OrderCenter_OrderDataChanged;
     }
 }

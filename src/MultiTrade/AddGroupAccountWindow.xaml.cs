@@ -95,8 +95,8 @@ namespace Flight.FutureTrader.MultiTrade
             set
             {
                 _groupID = value;
-                // GroupID is not bound in the XAML. It holds the account's current group so code
-                // can compare it with ChangedGroupID.
+                // GroupID is bound to the action column's CurrentGroupID. It holds the account's
+                // current group so the column can compare it with ChangedGroupID.
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("GroupID"));
             }
         }
