@@ -24,7 +24,11 @@ namespace Flight
 
 namespace Flight.Company
 {
-    public enum CompanyType { Normal, TradeCompany, SimulatedTradeCompany }
+    /// <summary>
+    /// Numbered as the company list server's CompanyTypes: the company editor saves its companies
+    /// as 0, and the company picker lists them as trade companies.
+    /// </summary>
+    public enum CompanyType { TradeCompany, Normal, SimulatedTradeCompany }
 }
 
 namespace Flight.Base
@@ -313,9 +317,10 @@ namespace Flight.Base
     }
 
     /// <summary>
-    /// The host's reference data: the variety table, the contracts the quote side lists and the
-    /// market codes of the exchanges. The tables hold what the host's reference data puts in;
-    /// nothing is loaded from a server here.
+    /// The host's reference data: the variety table, the contracts the quote side lists, the
+    /// market codes of the exchanges and the company list. The tables hold what the host's
+    /// reference data puts in (and the company list what the company editor uploads); nothing is
+    /// loaded from a server here.
     /// </summary>
     public class QuerySupport
     {
@@ -385,11 +390,44 @@ namespace Flight.Base
         public static Task<bool> InitTradeContractInfosByQuotesAsync(bool supportOption, bool supportArbitrage)
             => Task.FromResult(ContractInfosFromQuotes.Count > 0 || VarietyInfos.Count > 0);
 
-        /// <summary>Loads the company list; the host stand-in keeps CompanyCollection as it was given.</summary>
-        public static Task InitCompany() => Task.CompletedTask;
+        /// <summary>Fills CompanyCollection with the companies of the company list server.</summary>
+        public static async Task InitCompany()
+            => CompanyCollection.Companies = (await GetCompanies()).Select(c => (ICompany)new CompanyItem
+            {
+                CompanyID = c.CompanyId,
+                CompanyName = c.Name,
+                AppID = c.AppId,
+                CompanyType = (Flight.Company.CompanyType)c.CompanyTypes,
+                CounterList = c.Counters?.Select(s => new Counter
+                {
+                    CounterID = s.CounterId,
+                    CounterName = s.CounterName,
+                    CounterType = s.CounterTypes,
+                    BrokerID = s.BrokerId,
+                    AuthCode = s.AuthCode,
+                    EntrustWay = s.EntrustWay,
+                    ApiInfos = s.ApiInfoList?.Select(a => new ApiInfo { ApiID = a.ApiId, ApiName = a.ApiName, TradeIP = a.TradeIp, IsFens = a.IsFens }).ToList(),
+                }).ToList(),
+            }).ToList();
 
-        /// <summary>The maker's company list server is not available: no companies.</summary>
-        public static Task<List<Ths.Sdk.FuturePro.ServerCompany>> GetCompanies() => Task.FromResult(new List<Ths.Sdk.FuturePro.ServerCompany>());
+        /// <summary>
+        /// The company list server (the maker's, absent): the companies the host put in. Once the
+        /// upload switch reads "true", the list uploaded under 国信ApiConfig takes their place.
+        /// </summary>
+        public static List<Ths.Sdk.FuturePro.ServerCompany> ServerCompanies { get; } = new List<Ths.Sdk.FuturePro.ServerCompany>();
+
+        /// <summary>The key of the company list's upload envelope (AES with a zero IV, Base64), as the company editor writes it.</summary>
+        private const string CompanyUploadKey = "AES_KEY_16_BYTES";
+
+        /// <summary>A copy of the company list server's list.</summary>
+        public static Task<List<Ths.Sdk.FuturePro.ServerCompany>> GetCompanies()
+        {
+            var backup = Ths.Sdk.FuturePro.FuturesDataBackupManager.Instance;
+            string uploaded = backup.GetData(FuturesDataType.专业版配置上传开关.ToString()) == "true" ? backup.GetData(FuturesDataType.国信ApiConfig.ToString()) : null;
+            var companies = uploaded == null ? ServerCompanies
+                : JObject.Parse(Hevo.Util.Cryptography.AESDecrypt(CompanyUploadKey, uploaded, new string('\0', 16), false))["ResultList"].ToObject<List<Ths.Sdk.FuturePro.ServerCompany>>();
+            return Task.FromResult(new List<Ths.Sdk.FuturePro.ServerCompany>(companies));
+        }
 
         /// <summary>Shows a company's notice to the user; the maker's notice server is not available.</summary>
         public static Task HandleCompanyNotice(string companyName, string userAccount) => Task.CompletedTask;

@@ -1,11 +1,12 @@
 // Stand-in for the absent host platform: the broker's trading counter that the host's
 // TradeCaller connects to. It is an in-memory counter: it keeps the orders the module sends,
 // fills a resting order when a quote put in through OnQuote crosses its price, keeps positions,
-// trades, funds, bank transfers, settlement statements and the login password (which it can
-// change) per account, and reports every change back through the TradeCaller events. It holds
-// nothing the module, the host or a test did not put in: funds come from deposits and transfers,
-// margin and fee rates from SetMarginRate and SetCommission, statements from PutSettlement, the
-// monitoring-center login token from CFMMCToken.
+// trades, funds, bank transfers (checked against the bank's password), settlement statements and
+// the login password (which it can change) per account, and reports every change back through
+// the TradeCaller events. It holds nothing the module, the host or a test did not put in: funds
+// come from deposits and transfers, bank accounts from AddBank, margin and fee rates from
+// SetMarginRate and SetCommission, statements from PutSettlement, the monitoring-center login
+// token from CFMMCToken.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -28,6 +29,7 @@ namespace Flight.TradeCenter
         internal readonly List<ExecOrderInfo> ExecOrders = new List<ExecOrderInfo>();
         internal readonly List<SMCertInfo> Certs = new List<SMCertInfo>();
         internal readonly Dictionary<string, double> BankBalances = new Dictionary<string, double>();
+        internal readonly Dictionary<string, string> BankPasswords = new Dictionary<string, string>();
         internal readonly Dictionary<string, int> FrozenToday = new Dictionary<string, int>();
         internal readonly Dictionary<string, double> OrderMargins = new Dictionary<string, double>();
 
@@ -80,12 +82,14 @@ namespace Flight.TradeCenter
             CounterServer.RaiseAsset(this);
         }
 
-        public void AddBank(ContractBank bank, double balance)
+        /// <summary>Signs a bank account to this account, with its balance and the password the bank checks.</summary>
+        public void AddBank(ContractBank bank, double balance, string password)
         {
             lock (CounterServer.Sync)
             {
                 Banks.Add(bank);
                 BankBalances[bank.BankAccount] = balance;
+                BankPasswords[bank.BankAccount] = password;
             }
         }
 
@@ -449,6 +453,8 @@ namespace Flight.TradeCenter
                 var bank = account.Banks.Find(b => b.BankID == arg.BankID && (string.IsNullOrEmpty(arg.BankAccount) || b.BankAccount == arg.BankAccount));
                 if (bank == null)
                     return new ResultInfo(-1, "未签约该银行");
+                if (arg.BankPassword != account.BankPasswords[bank.BankAccount])
+                    return new ResultInfo(-1, "银行密码错误");
                 if (string.IsNullOrEmpty(arg.FundPassword) || arg.FundPassword != account.Password)
                     return new ResultInfo(-1, "资金密码错误");
                 if (arg.TradeAmount <= 0)
@@ -488,8 +494,8 @@ namespace Flight.TradeCenter
                 var bank = account.Banks.Find(b => b.BankID == arg.BankID && (string.IsNullOrEmpty(arg.BankAccount) || b.BankAccount == arg.BankAccount));
                 if (bank == null)
                     return new ResultInfo<double>(-1, "未签约该银行", 0d);
-                if (string.IsNullOrEmpty(arg.BankPassword))
-                    return new ResultInfo<double>(-1, "银行密码不能为空", 0d);
+                if (arg.BankPassword != account.BankPasswords[bank.BankAccount])
+                    return new ResultInfo<double>(-1, "银行密码错误", 0d);
                 return new ResultInfo<double>(0, "查询成功", account.BankBalances.TryGetValue(bank.BankAccount, out var b) ? b : 0d);
             }
         }

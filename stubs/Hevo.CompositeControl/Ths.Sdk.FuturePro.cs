@@ -1,7 +1,8 @@
 // Stand-in for the absent host platform: the futures company list of the host (Ths.Sdk.FuturePro)
 // as the company editor writes it, and the host's backup of the user's futures data. The backup
-// keeps the latest value of each key in memory; the real client uploads it to the maker's
-// service, which is absent here.
+// keeps the latest value of each key in memory, where the company list server stand-in
+// (QuerySupport.GetCompanies) reads the uploaded company list; the real client uploads it to the
+// maker's service, which is absent here.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -57,5 +58,8 @@ namespace Ths.Sdk.FuturePro
             _data[key] = value;
             return Task.CompletedTask;
         }
+
+        /// <summary>The value last written under the key, or null.</summary>
+        public string GetData(string key) => _data.TryGetValue(key, out var value) ? value : null;
     }
 }

@@ -130,9 +130,9 @@ namespace Hevo.CompositeControl
         public FlightSystemButtonGroup()
         {
             Orientation = Orientation.Horizontal;
-            MinimizeButton = new FlightSystemButton { ButtonType = FlightSystemButtonType.Minimize };
-            MaximizeButton = new FlightSystemButton { ButtonType = FlightSystemButtonType.Maximize };
-            CloseButton = new FlightSystemButton { ButtonType = FlightSystemButtonType.Close };
+            MinimizeButton = new FlightSystemButton { ButtonType = FlightSystemButtonType.Minimize, Group = this };
+            MaximizeButton = new FlightSystemButton { ButtonType = FlightSystemButtonType.Maximize, Group = this };
+            CloseButton = new FlightSystemButton { ButtonType = FlightSystemButtonType.Close, Group = this };
             Children.Add(MinimizeButton);
             Children.Add(MaximizeButton);
             Children.Add(CloseButton);
@@ -144,11 +144,18 @@ namespace Hevo.CompositeControl
 
         public FlightSystemButton CloseButton { get; }
 
-        /// <summary>When set, the buttons act on the module's own window even while it is embedded.</summary>
+        /// <summary>
+        /// When set, the buttons only raise Click: the module's handlers close or minimise (the
+        /// trade panel's title bar, whose window may be the host's while the panel is embedded).
+        /// </summary>
         public bool CloseModule { get; set; }
     }
 
-    /// <summary>A caption-bar button that minimises, maximises or closes its window.</summary>
+    /// <summary>
+    /// A caption-bar button. In a system button group it minimises, maximises or closes its window
+    /// after raising Click, unless the group's CloseModule is set; on its own it only raises Click,
+    /// and the window's handler does the rest.
+    /// </summary>
     public class FlightSystemButton : Button
     {
         public const string MinimizeIconKey = "DrawingGroup.Minimize";
@@ -169,13 +176,15 @@ namespace Hevo.CompositeControl
             }
         }
 
+        internal FlightSystemButtonGroup Group { get; set; }
+
         public void SetContentIcon(string iconKey) => Content = new Hevo.UI.Controls.HevoIcon(iconKey) { Width = 12, Height = 12 };
 
         protected override void OnClick()
         {
             base.OnClick();
             var window = Window.GetWindow(this);
-            if (window == null) return;
+            if (Group == null || Group.CloseModule || window == null) return;
             switch (ButtonType)
             {
                 case FlightSystemButtonType.Minimize: window.WindowState = WindowState.Minimized; break;
