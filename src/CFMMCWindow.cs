@@ -84,8 +84,7 @@ namespace Flight.FutureTrader
                     tradingAccount = (await caller.GetCFMMCTradingAccountToken()).Data;
                 }
 
-                // The login page comes from the host's URL table, never from a fixed address.
-                string desUrl = HttpManager.GetReplaceUrl(UrlType.CFMMCLogin);
+                string desUrl = "https://investorservice.cfmmc.com/loginByKey.do";
                 string postData = null;
                 if (tradingAccount != null)
                 {
@@ -156,7 +155,7 @@ namespace Flight.FutureTrader
 
         private void InitWebBrowser(string url, string postData)
         {
-            if (string.IsNullOrEmpty(url)) return;
+            if (string.IsNullOrEmpty(url)) url = "https://investorservice.cfmmc.com/loginByKey.do?";
             Uri prd = new Uri(url);
             // Navigate always sends the body as UTF-8 form data. A null postData becomes an empty
             // body.

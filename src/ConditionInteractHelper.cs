@@ -1,6 +1,7 @@
 using Flight.API;
 using Flight.Base;
 using Flight.FutureTrader.Controls;
+using Flight.FutureTrader.Funds;
 using Flight.Sdk;
 using Flight.Sdk.Business;
 using Flight.Sdk.Basic;
@@ -52,7 +53,7 @@ namespace Flight.FutureTrader
 
             // The pre-operation check runs before the window opens; an error shows its message and
             // nothing opens.
-            ResultInfo result = await StopOrderSign.Process(2);
+            ResultInfo result = await StopOrderSign.Process(StopOrderLocation.CondiOperate);
             if (result.IsError)
             {
                 MessageShow.ShowTip(result.ErrorMsg, null, null, "确定");

@@ -67,10 +67,9 @@ namespace Flight.FutureTrader
         }
 
         /// <summary>
-        /// Lots below 1 take the account's default lots; a side or offset that names no value
-        /// leaves the current choice.
+        /// A side or offset that names no value leaves the current choice.
         /// </summary>
-        private async void FillBox(double price, double volume, string symbol, string orderSide, string offset)
+        private void FillBox(double price, double volume, string symbol, string orderSide, string offset)
         {
             _code = new Code_F(symbol);
             txtCode.Text = _code.IsBad ? string.Empty : _code.InstrumentId + " " + _code.GetChineseName();
@@ -89,7 +88,7 @@ namespace Flight.FutureTrader
 
             inputPrice.Text = price > 0 ? price.ToString() : string.Empty;
             UpdateAutoStopTip();
-            inputVolume.Text = volume >= 1 ? ((int)volume).ToString() : (await TradeHelper.GetDefaultVolume(_code, TradeCallerManager.Main?.BrokerAccount)).ToString();
+            inputVolume.Text = ((int)volume).ToString();
         }
 
         /// <summary>

@@ -5,7 +5,7 @@ using System.Linq;
 using Flight.Base;
 using Flight.TradeCenter;
 
-namespace Flight.FutureTrader
+namespace Flight.FutureTrader.Controls.Condition
 {
     /// <summary>
     /// 持仓表格转换: turns a position into the cells of a row of the position grid and a row back
@@ -37,7 +37,6 @@ namespace Flight.FutureTrader
                 Symbol = symbol,
                 Exchange = FromDescription<Exchange_F>(GetText(row, "交易所")),
                 ProductClass = FromDescription<ProductClass>(GetText(row, "交易类型")),
-                PosSide = GetPosSide(GetText(row, "多空")),
                 HedgeFlag = FromDescription<HedgeFlag>(GetText(row, "投保")),
                 Position = GetInt(row, "总仓"),
                 TodayPositon = GetInt(row, "今仓"),
@@ -57,6 +56,8 @@ namespace Flight.FutureTrader
                     FundRatio = GetPercent(row, "资金占比")
                 }
             };
+            // Option rows show the side in 买卖, other rows in 多空.
+            position.PosSide = GetPosSide(GetText(row, position.ProductClass == ProductClass.Option ? "买卖" : "多空"));
             // The grid shows the available lots; the frozen ones are what is missing of the
             // total, e.g. 10 held and 7 available gives 3 frozen.
             position.Frozen = position.Position - GetInt(row, "可用");
@@ -122,9 +123,15 @@ namespace Flight.FutureTrader
             dict.Add("标的", position.ProductClass == ProductClass.Option ? code.TargetContract?.InstrumentId : string.Empty);
             dict.Add("合约号", position.Symbol);
             dict.Add("交易所", position.Exchange.GetEnumDescription());
-            dict.Add("多空", position.PosSide == PosSide.Short ? "空" : "多");
-            // Options name the side by buyer and seller.
-            dict.Add("买卖", position.PosSide == PosSide.Short ? "卖" : "买");
+            // Options name the side by buyer and seller, in 买卖; other contracts in 多空.
+            if (position.ProductClass == ProductClass.Option)
+            {
+                dict.Add("买卖", position.PosSide == PosSide.Short ? "卖" : "买");
+            }
+            else
+            {
+                dict.Add("多空", position.PosSide == PosSide.Short ? "空" : "多");
+            }
             dict.Add("总仓", position.Position);
             dict.Add("可用", position.Position - position.Frozen);
             dict.Add("今仓", position.TodayPositon);

@@ -13,6 +13,7 @@ using System.Windows.Input;
 
 using Flight.Base;
 using Flight.FutureTrader.Controls;
+using Flight.FutureTrader.Controls.Condition;
 using Flight.FutureTrader.MultiTrade;
 using Flight.FutureTrader.Query;
 using Flight.Quote;
@@ -1014,7 +1015,8 @@ namespace Flight.FutureTrader
                     List<PositionInfo> infos;
                     if (!string.IsNullOrWhiteSpace(symbol) && _positionProfitCache.TryGetValue(symbol, out infos))
                     {
-                        // Anything other than "空" is read as long.
+                        // Anything other than "空" is read as long. Option rows hold direction in
+                        // "买卖", so their "多空" cell reads as long.
                         var side = row["多空"].ToString() == "空" ? PosSide.Short : PosSide.Long;
                         var items = infos.FindAll(c => c.PosSide == side);
                         if (items.Count == 0)
@@ -1553,7 +1555,7 @@ namespace Flight.FutureTrader
         private async void SetStopOrder(StopType stopType = StopType.StopLoss)
         {
             // StopOrderSign.Process must succeed before any stop-order window is opened.
-            var set = await StopOrderSign.Process(1);
+            var set = await StopOrderSign.Process();
             if (set.IsError)
             {
                 MessageShow.ShowTip(set.ErrorMsg, GetParentWindow());

@@ -60,12 +60,6 @@ namespace Flight.FutureTrader
         private readonly object _updateLock = new object();//解决请求覆盖被仓位变化订阅下来的数据
         private List<StopOrderInfo> _stopOrders = new List<StopOrderInfo>();
 
-        /// <summary>
-        /// 有效损盈单更新: an account's running stop orders, raised each time the pending tab has
-        /// queried them, for the views that keep them.
-        /// </summary>
-        public static event Action<List<StopOrderInfo>> AllStopOrderChanged;
-
         private bool sortDirectionAscending = true;
         private readonly ColumnConfig[] columnConfigs = new[]
         {
@@ -1056,7 +1050,7 @@ namespace Flight.FutureTrader
             {
                 SubQuote(result.Data.Select(x => x.Symbol));
                 //有损盈单更新缓存
-                AllStopOrderChanged?.Invoke(StopOrderOp.GetValidOrder(account));
+                QryStopOrderWidget.AllStopOrderChanged(StopOrderOp.GetValidOrder(account));
             }
         }
 

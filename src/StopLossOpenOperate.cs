@@ -378,7 +378,7 @@ namespace Flight.FutureTrader
 
 
                 //品种默认点数  market
-                var valueGlobalLoss = SettingManager.Instance.GetValueByAttributeName(ConfigureKeys.StopGlobalPoint, GlobalPointSettingType.Loss.ToString());
+                var valueGlobalLoss = SettingManager.Instance.GetValueByAttributeName(ConfigureKeys.StopGlobalPoint, GlobalPointSettingType.Stop.ToString());
                 var valueGlobalProfit = SettingManager.Instance.GetValueByAttributeName(ConfigureKeys.StopGlobalPoint, GlobalPointSettingType.Profit.ToString());
                 // A missing or unparsable global setting leaves the point at 0, which means that
                 // side has no stop.

@@ -11,7 +11,7 @@ namespace Flight.FutureTrader;
 public static class StopOrderSign
 {
     private static StopSignResult _signInfo = new StopSignResult();
-    public static async Task<ResultInfo> Process(int conditionType) {
+    public static async Task<ResultInfo> Process(int conditionType = Funds.StopOrderLocation.StopOrder) {
 
         // Type 1 is satisfied by sign, type 2 by signCondition. Any other value always goes on to
         // the checks below.

@@ -1,4 +1,4 @@
-using Flight.Base;
+using FlightFT;
 using Flight.Sdk.Business.AccountAnalyze;
 using Hevo.UI.Controls;
 using Hevo.Sdk.ModuleModel;
@@ -44,7 +44,7 @@ namespace Flight.FutureTrader.AccountAnalyze
         /// <summary>
         /// 账户分析授权：需要签署协议时先弹出协议由用户同意，再取后台授权；拒绝或无授权时返回null
         /// </summary>
-        public static Task<AccountAuth> TryGetAccountAnalyzeAuth(BrokerAccount account, Window owner)
+        public static Task<AccountAuth> TryGetAccountAnalyzeAuth(Flight.Base.BrokerAccount account, Window owner)
         {
             return AccountAnalyzeAgreement.TryGetAccountAnalyzeAuth(account, () => new AccountAnalyzeAgreementWindow(true, owner).ShowDialog() == true);
         }

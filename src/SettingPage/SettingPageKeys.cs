@@ -34,10 +34,9 @@ namespace Flight.FutureTrader.SettingPage
         public static string DefaultLotsGlobalPoint => Sdk.ConfigureKeys.DefaultLotsGlobalPoint.GetProductKey();
         public static string BasicPrice => Sdk.ConfigureKeys.BasicPrice.GetProductKey();
         public static string OverPriceGlobalPoint => Sdk.ConfigureKeys.OverPriceGlobalPoint.GetProductKey();
-        // These five are read by the trading code under the plain key, so the pages use it too.
-        public static string FollowPriceTriggeringConditions => Sdk.ConfigureKeys.FollowPriceTriggeringConditions;
-        public static string FollowingPrice => Sdk.ConfigureKeys.FollowingPrice;
-        public static string StopFollowPriceStep => Sdk.ConfigureKeys.StopFollowPriceStep;
+        public static string FollowPriceTriggeringConditions => Sdk.ConfigureKeys.FollowPriceTriggeringConditions.GetProductKey();
+        public static string FollowingPrice => Sdk.ConfigureKeys.FollowingPrice.GetProductKey();
+        public static string StopFollowPriceStep => Sdk.ConfigureKeys.StopFollowPriceStep.GetProductKey();
         public static string CondiDefaultOrderType => Sdk.ConfigureKeys.CondiDefaultOrderType.GetProductKey();
         public static string CondiExpire => Sdk.ConfigureKeys.CondiExpire.GetProductKey();
         public static string CondiPriceLimit => Sdk.ConfigureKeys.CondiPriceLimit.GetProductKey();
@@ -46,10 +45,10 @@ namespace Flight.FutureTrader.SettingPage
         public static string StopAutoAttachOnCondition => Sdk.ConfigureKeys.StopAutoAttachOnCondition.GetProductKey();
         public static string AutoStopDefaultStrategy => Sdk.ConfigureKeys.AutoStopDefaultStrategy.GetProductKey();
         public static string StopBasePrice => Sdk.ConfigureKeys.StopBasePrice.GetProductKey();
-        public static string StopValidCount => Sdk.ConfigureKeys.StopValidCount;
+        public static string StopValidCount => Sdk.ConfigureKeys.StopValidCount.GetProductKey();
         public static string StopOrderPriceType => Sdk.ConfigureKeys.StopOrderPriceType.GetProductKey();
         public static string StopProfitPriceType => Sdk.ConfigureKeys.StopProfitPriceType.GetProductKey();
-        public static string StopGlobalPoint => Sdk.ConfigureKeys.StopGlobalPoint;
+        public static string StopGlobalPoint => Sdk.ConfigureKeys.StopGlobalPoint.GetProductKey();
     }
 
     static class SettingPageKeysExtension

@@ -1,7 +1,7 @@
 // Stand-in for the absent host platform: the host's module model (Hevo.Sdk.ModuleModel). A module
 // panel is a ViewableModule: the host finds the module classes, picks one by WidgetKey and calls
 // CreateUIElement (or CreateWidget) to get the panel. Also the widget keys of the trade panels
-// in both spellings and the owner-window helper. The later generation's spelling of the keys is
+// in both spellings, the futures panels' second set of keys and the owner-window helper. The later generation's spelling of the keys is
 // Privotec.Sdk.ModuleModel.TradeWidgetKeys.
 using System.Windows;
 using System.Windows.Controls;
@@ -52,6 +52,22 @@ namespace Hevo.Sdk.ModuleModel
         protected TradeWidgetKeys()
         {
         }
+    }
+
+    /// <summary>Keys of the futures panels: the second set of keys the host files trade panels under.</summary>
+    public static class FutureWidgetKeys
+    {
+        public const string Asset = "FutureAsset";
+        public const string GridStrategyTrade = "FutureGridStrategyTrade";
+        public const string QryConditionOrder = "FutureQryConditionOrder";
+        public const string QryOrderInfo = "FutureQryOrderInfo";
+        public const string QryPositionInfo = "FutureQryPositionInfo";
+        public const string QryStopOrder = "FutureQryStopOrder";
+        public const string QryTradeInfo = "FutureQryTradeInfo";
+        public const string QryTradeLog = "FutureQryTradeLog";
+        public const string ThreeKeyBoard = "FutureThreeKeyBoard";
+        public const string TradeCapturePackage = "FutureTradeCapturePackage";
+        public const string TradeToolBar = "FutureTradeToolBar";
     }
 
     public static class WidgetExtension

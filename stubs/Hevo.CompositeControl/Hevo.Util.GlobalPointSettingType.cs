@@ -12,6 +12,5 @@ namespace Hevo.Util
         [Description("统一")] Unite,
         [Description("止损")] Stop,
         [Description("止盈")] Profit,
-        [Description("亏损")] Loss,
     }
 }

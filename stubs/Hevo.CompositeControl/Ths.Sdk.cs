@@ -259,8 +259,6 @@ namespace Ths.Sdk
         KeyBoardDetails,
         M_FuturesOfficialSite,
         M_GetFuturesAccountByThsid,
-        /// <summary>The futures market monitoring center's login-by-key page.</summary>
-        CFMMCLogin,
     }
 
     /// <summary>One trading session of a variety, as times of day; a session may run past midnight.</summary>

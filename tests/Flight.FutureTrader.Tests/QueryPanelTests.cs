@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using Flight.Base;
+using Flight.FutureTrader.Controls.Condition;
 using Flight.FutureTrader.Query;
 using Flight.Quote;
 using Flight.Sdk;
@@ -144,8 +145,10 @@ namespace Flight.FutureTrader.Tests
             PositionInfo position = SamplePosition();
             position.PosSide = side;
             position.ProductClass = product;
+            DataRow row = Row(PositionTable(), position);
 
-            Assert.Equal(side, PosViewConvert.GetPosSide((string)PosViewConvert.BuildPosDict(position)[column]));
+            Assert.Equal(DBNull.Value, row[column == "多空" ? "买卖" : "多空"]);
+            Assert.Equal(side, PosViewConvert.ToPositionInfo(row).PosSide);
         }
 
         private static DateTime At(string time) => DateTime.Today + TimeSpan.Parse(time);

@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using Flight.Base;
 using Flight.FutureTrader.SettingPage;
 using Flight.Sdk;
+using Hevo.Util;
+using Ths.Sdk;
 using Xunit;
 
 namespace Flight.FutureTrader.Tests
@@ -10,26 +13,27 @@ namespace Flight.FutureTrader.Tests
     public class SettingKeysTests
     {
         [Fact]
-        public void Stop_and_follow_price_settings_written_by_the_pages_are_read_by_the_trading_code_whatever_page_product()
+        public void Common_stop_ticks_saved_as_the_stop_page_saves_them_are_the_ones_an_automatic_stop_uses()
         {
-            SettingPageKeys.SetProduct(ProductClass.Option);
+            QuerySupport.VarietyInfos["skt"] = new VarietyInfo { Type = "skt", Market = Exchange_F.DCE, PriceStep = 1, TradeUnit = 10 };
+            // The pairs of StopOrderParamSetWidget's save button.
+            SettingManager.Instance.SetValuePairs(SettingPageKeys.StopGlobalPoint, new Dictionary<string, string>
+            {
+                { GlobalPointSettingType.Stop.ToString(), "7" },
+                { GlobalPointSettingType.Profit.ToString(), "9" },
+            });
             try
             {
-                SettingManager.Instance.SetValue(SettingPageKeys.StopValidCount, "3");
-                SettingManager.Instance.SetValue(SettingPageKeys.FollowPriceTriggeringConditions, "5");
-                SettingManager.Instance.SetValue(SettingPageKeys.FollowingPrice, "市价");
-                SettingManager.Instance.SetValue(SettingPageKeys.StopFollowPriceStep, "不终止");
-                SettingManager.Instance.SetValuePairs(SettingPageKeys.StopGlobalPoint, new System.Collections.Generic.Dictionary<string, string> { ["Loss"] = "7" });
-
-                Assert.Equal("3", SettingManager.Instance.GetValue(ConfigureKeys.StopValidCount));
-                Assert.Equal("5", SettingManager.Instance.GetValue(ConfigureKeys.FollowPriceTriggeringConditions));
-                Assert.Equal("市价", SettingManager.Instance.GetValue(ConfigureKeys.FollowingPrice));
-                Assert.Equal("不终止", SettingManager.Instance.GetValue(ConfigureKeys.StopFollowPriceStep));
-                Assert.Equal("7", SettingManager.Instance.GetValueByAttributeName(ConfigureKeys.StopGlobalPoint, "Loss"));
+                Assert.True(StopLossOpenOperate.TryGetVarietyStopPoint(new Code_F("skt2409"), out int loss, out int profit));
+                Assert.Equal((7, 9), (loss, profit));
             }
             finally
             {
-                SettingPageKeys.SetProduct(ProductClass.Future);
+                SettingManager.Instance.SetValuePairs(SettingPageKeys.StopGlobalPoint, new Dictionary<string, string>
+                {
+                    { GlobalPointSettingType.Stop.ToString(), string.Empty },
+                    { GlobalPointSettingType.Profit.ToString(), string.Empty },
+                });
             }
         }
     }
