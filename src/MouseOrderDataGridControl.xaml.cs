@@ -179,6 +179,7 @@ namespace Flight.FutureTrader
             // 监听配置变化
             MouseOrderTradeManager.MouseOrderConfigChange += MouseOrderTradeManager_MouseOrderConfigChange;
             dataGrid.PreviewMouseWheel += DataGrid_PreviewMouseWheel;
+            dataGrid.PreviewKeyDown += DataGrid_PreviewKeyDown;
             this.Loaded += MouseOrderDataGridControl_Loaded;
             InitDataGrid();
         }
