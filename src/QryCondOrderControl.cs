@@ -427,7 +427,7 @@ namespace Flight.FutureTrader
                 row["价格条件"] = new RowValue("", _brushkey);
                 row["时间条件"] = new RowValue(data.Condition, _brushkey);
             }
-            else if (data.ConditionType == ConditionType.TriggerType || data.ConditionType == ConditionType.PriceCondition)//价格为最新价/买一/卖一
+            else if (data.ConditionType == ConditionType.TriggerType)//价格为最新价/买一/卖一
             {
                 row["价格条件"] = new RowValue(data.Condition, _brushkey);
                 row["时间条件"] = new RowValue("", _brushkey);
@@ -436,7 +436,7 @@ namespace Flight.FutureTrader
                     row["价格条件"] = new RowValue(data.Condition + "且" + data.ConditionAdded, _brushkey);
                 }
             }
-            else if (data.ConditionType == ConditionType.OptionType || data.ConditionType == ConditionType.PriceAndTimeAddCondition)       //时间价类型
+            else if (data.ConditionType == ConditionType.OptionType)       //时间价类型
             {
                 row["价格条件"] = new RowValue(data.ConditionAdded, _brushkey);
                 row["时间条件"] = new RowValue(data.Condition, _brushkey);

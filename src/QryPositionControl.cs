@@ -1817,7 +1817,7 @@ namespace Flight.FutureTrader
         {
             // An account ID means a single-account row. An aggregated row has none and is closed
             // across every account in the group.
-            if (!string.IsNullOrEmpty(position.BrokerAccount.AccountID))
+            if (!string.IsNullOrEmpty(position.BrokerAccount.GetUniqueAccountID()))
             {
                 //单账户单合约
                 var sendOrderArgs = GetCloseOrderArgs(rightType, position, price, percentOrVolume, showTip);

@@ -614,19 +614,17 @@ namespace Flight.FutureTrader
 
         /// <summary>
         /// Where a condition type keeps its price condition: in Condition for the price types
-        /// (价格条件, 触发价类型, the chart's 手动 line), in ConditionAdded for the types that also
-        /// have a time (价格+时间, 期权条件); null for the time condition.
+        /// (价格条件, the chart's 手动 line), in ConditionAdded for the type that also has a time
+        /// (价格+时间); null for the time condition.
         /// </summary>
         internal static string PriceConditionField(ConditionType conditionType)
         {
             switch (conditionType)
             {
                 case ConditionType.PriceCondition:
-                case ConditionType.TriggerType:
                 case ConditionType.Manual:
                     return nameof(CondiOrderInfo.Condition);
                 case ConditionType.PriceAndTimeAddCondition:
-                case ConditionType.OptionType:
                     return nameof(CondiOrderInfo.ConditionAdded);
                 default:
                     return null;
@@ -638,7 +636,7 @@ namespace Flight.FutureTrader
         /// </summary>
         internal static bool HasTimeCondition(ConditionType conditionType)
         {
-            return conditionType == ConditionType.DelayType || conditionType == ConditionType.PriceAndTimeAddCondition || conditionType == ConditionType.OptionType;
+            return conditionType == ConditionType.DelayType || conditionType == ConditionType.PriceAndTimeAddCondition;
         }
 
         /// <summary>

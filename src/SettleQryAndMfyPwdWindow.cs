@@ -93,8 +93,8 @@ namespace Flight.FutureTrader
         }
 
         /// <summary>
-        /// Applies for the certificate PIN of this account at its company and counter; the list is
-        /// read again after a successful application.
+        /// Applies for the certificate PIN of this account at its company and counter; the
+        /// certificate list reads itself again each time it is shown.
         /// </summary>
         private void BtnCertEnroll_Click(object sender, RoutedEventArgs e)
         {
@@ -103,10 +103,7 @@ namespace Flight.FutureTrader
                 Company = Account == null ? null : CompanyCollection.Companies?.Find(c => c.CompanyID == Account.CompanyID),
                 Counter = CompanyCollection.GetCounter(Account)
             };
-            if (certEnrollWindow.ShowDialog() == true)
-            {
-                certQueryWidget.Refresh();
-            }
+            certEnrollWindow.ShowDialog();
         }
 
         private void SettleQryAndMfyPwdWindow_Closed(object sender, EventArgs e)

@@ -69,7 +69,7 @@ namespace Flight.FutureTrader.SettlementQryAndPwdPage
         /// 界面刷新
         /// </summary>
         /// <returns></returns>
-        internal async Task Refresh()
+        private async Task Refresh()
         {
             // With no caller for this account, nothing is shown and the previous list and error
             // text stay as they were.
@@ -181,10 +181,11 @@ namespace Flight.FutureTrader.SettlementQryAndPwdPage
             else
             {
                 MessageShow.ShowTip("证书已注销！", this.GetOwnerWindow());
-                // Searched before Refresh replaces _certInfos with the list after the revoke.
-                bool isExist = _certInfos.Find(x => x.CertID == certID) != null;
+                // Refresh is not awaited, so _certInfos still holds the list from before the
+                // revoke when it is searched below.
                 Refresh();
                 //删除本地对应数据
+                bool isExist = _certInfos.Find(x => x.CertID == certID) != null;
                 // The locally stored certificate setting for this account is removed only when the
                 // revoked ID was in the loaded list.
                 if (isExist)

@@ -51,7 +51,8 @@ namespace Flight.Base
         public string PIN { get; set; }
         public int ApiID { get; set; }
 
-        public string GetUniqueAccountID() => $"{CompanyID}_{CounterID}_{AccountID}";
+        /// <summary>Company, counter and account id; empty for an account without an id (a row of several accounts).</summary>
+        public string GetUniqueAccountID() => string.IsNullOrEmpty(AccountID) ? string.Empty : $"{CompanyID}_{CounterID}_{AccountID}";
 
         public BrokerAccount DeepCopy() => (BrokerAccount)MemberwiseClone();
 

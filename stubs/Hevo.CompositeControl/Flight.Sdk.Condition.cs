@@ -3,7 +3,8 @@
 // conditional orders and stop orders in memory once the account's condition service is
 // initialised, applies the module's create, modify, start, pause, cancel and delete requests to
 // them, answers queries by status, and reports every change through the change events. It does
-// not evaluate conditions: an order changes state only on a request.
+// not evaluate conditions: an order changes state only on a request. An opening order sent with
+// stop orders goes to the account's counter, and its stop orders run once it fills.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -16,6 +17,8 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Flight.Base;
 using Flight.Sdk.CapturePackage;
+using Flight.TradeCenter;
+using Flight.TradeCore;
 using Hevo.Core;
 using Ths.Sdk.NewProtocol;
 
@@ -64,14 +67,17 @@ namespace Flight.Sdk.Condition
         ByPrice, PriceDifference, DynamicTrack, PointType, ConditionType,
     }
 
+    /// <summary>
+    /// A conditional order's kind. The zero value is the manual kind, the one a chart line leaves
+    /// unset; TriggerType and OptionType are other names of the price and price-and-time kinds.
+    /// </summary>
     public enum ConditionType
     {
+        [Description("手动")] Manual,
         [Description("价格条件")] PriceCondition,
         [Description("时间条件")] DelayType,
         [Description("价格+时间")] PriceAndTimeAddCondition,
-        [Description("触发价类型")] TriggerType,
-        [Description("期权条件")] OptionType,
-        [Description("手动")] Manual,
+        TriggerType = PriceCondition, OptionType = PriceAndTimeAddCondition,
     }
 
     /// <summary>Kinds of condition-order entry a counter offers.</summary>
@@ -226,7 +232,8 @@ namespace Flight.Sdk.Condition
         /// <summary>Registers the account with the service; returns an error text, empty on success.</summary>
         public static Task<string> Init(CondiLoginReq loginInfo, List<string> addressList, bool isSDK, BrokerAccount account)
         {
-            Requested?.Invoke(new RequestArg { ID = 0, BrokerAccount = account?.AccountID, Type = BusinessType.CondiLogin, Args = new List<object> { loginInfo?.client_id } });
+            int id = TradeCaller.NextRequestID();
+            Requested?.Invoke(new RequestArg { ID = id, BrokerAccount = account?.AccountID, Type = BusinessType.CondiLogin, Args = new List<object> { loginInfo?.client_id } });
             string error = account == null ? "账户为空"
                 : string.IsNullOrWhiteSpace(loginInfo?.client_id) ? "资金账号为空" : string.Empty;
             if (string.IsNullOrEmpty(error))
@@ -234,7 +241,7 @@ namespace Flight.Sdk.Condition
                 lock (InitedList) if (!InitedList.Contains(account)) InitedList.Add(account);
                 CondiRequestType = isSDK ? CondiRequestType.Http : CondiRequestType.OESSocket;
             }
-            Responsed?.Invoke(new ResponseArg { Result = new ResultInfo(string.IsNullOrEmpty(error) ? 0 : -1, error) });
+            Responsed?.Invoke(new ResponseArg { ID = id, Result = new ResultInfo(string.IsNullOrEmpty(error) ? 0 : -1, error) });
             Inited?.Invoke(account, string.IsNullOrEmpty(error));
             return Task.FromResult(error);
         }
@@ -283,11 +290,7 @@ namespace Flight.Sdk.Condition
         {
             if (current == target) return new ResultInfo(AlreadyInState, "状态未改变");
             bool running = current == ConditionStatus.Init || current == ConditionStatus.Paused || current == ConditionStatus.WaitTouch;
-            if (target == ConditionStatus.Deleted)
-            {
-                if (running) return new ResultInfo(-1, "运行中的单子不能删除，请先撤销");
-            }
-            else if (!running)
+            if (target != ConditionStatus.Deleted && !running)
             {
                 return new ResultInfo(-1, "单子已结束，不能修改状态");
             }
@@ -489,19 +492,55 @@ namespace Flight.Sdk.Condition
             return Task.FromResult(new ResultInfo(0, "止损止盈单创建成功"));
         }
 
-        /// <summary>Creates an open order's stop orders together with it.</summary>
-        public static async Task<ResultInfo> CreateMultiple(BrokerAccount account, object openOrder, List<StopOrderInfo> stopOrders)
+        /// <summary>Stop orders waiting for their opening order to fill, by the order's id at the counter.</summary>
+        private static readonly Dictionary<string, (BrokerAccount Account, CondiRelativeOrderInfo Relative)> Unfilled = new Dictionary<string, (BrokerAccount, CondiRelativeOrderInfo)>();
+
+        /// <summary>
+        /// Sends an opening order to the account's counter with its stop orders attached to it; the
+        /// stop orders run once the order fills.
+        /// </summary>
+        public static async Task<ResultInfo> CreateMultiple(BrokerAccount account, CondiOrderInfo openOrder, List<StopOrderInfo> stopOrders)
         {
             if (!CondiRequest.IsInited(account)) return ConditionStore.NotInited();
-            var relative = new CondiRelativeOrderInfo { OrderSysID = (openOrder as OrderInfo)?.OrderID ?? (openOrder as CondiOrderInfo)?.ConditionID };
-            foreach (var stop in stopOrders ?? new List<StopOrderInfo>())
+            var trader = TradeCallerManager.Get(account);
+            if (trader == null) return new ResultInfo(-1, "交易账号未登录");
+            trader.OnTransactionChanged -= OnOpenFilled;
+            trader.OnTransactionChanged += OnOpenFilled;
+            var sent = await trader.SendOrder(new SendOrderArg
             {
-                var result = await Create(account, stop);
-                if (result.IsError) return result;
-                relative.StopOrderList.Add(stop);
-            }
+                Symbol = openOrder.Symbol,
+                Exchange = openOrder.Exchange,
+                OrderSide = openOrder.OrderSide,
+                Offset = openOrder.Offset,
+                OrderType = openOrder.OrderType,
+                Price = openOrder.OrderPrice,
+                Quantity = openOrder.Volume,
+            });
+            if (sent.IsError) return sent;
+            var relative = new CondiRelativeOrderInfo { OrderSysID = sent.Data, StopOrderList = stopOrders?.Select(s => s.DeepCopy()).ToList() ?? new List<StopOrderInfo>() };
+            lock (ConditionStore.Sync) Unfilled[relative.OrderSysID] = (account, relative);
             CondiOrderOp.AttachRelative(account, relative);
-            return new ResultInfo(0, "止损止盈单创建成功");
+            // The order may have filled while it was being sent, before its id was known.
+            var fill = (await trader.GetTransactionInfo()).Data?.Find(t => t.OrderID == relative.OrderSysID);
+            if (fill != null) OnOpenFilled(account, fill);
+            return new ResultInfo(0, "止损开仓委托成功");
+        }
+
+        /// <summary>Runs the stop orders of a filled opening order, their trigger prices taken from the fill price.</summary>
+        private static void OnOpenFilled(BrokerAccount account, TransactionInfo trade)
+        {
+            (BrokerAccount Account, CondiRelativeOrderInfo Relative) pending;
+            lock (ConditionStore.Sync)
+            {
+                if (!Unfilled.Remove(trade.OrderID, out pending)) return;
+            }
+            foreach (var stop in pending.Relative.StopOrderList)
+            {
+                if (stop.StopTriggerPriceType == TriggerPriceType.PriceDifference) stop.TriggerPx = trade.Price + stop.PriceDifference;
+                // A trailing stop starts its distance below a long's fill and above a short's.
+                if (stop.StopTriggerPriceType == TriggerPriceType.DynamicTrack) stop.TriggerPx = trade.Price + (stop.OrderSide == OrderSide.Sell ? -stop.PriceDifference : stop.PriceDifference);
+                Create(pending.Account, stop);
+            }
         }
 
         public static Task<ResultInfo> Modify(BrokerAccount account, StopOrderInfo info, CondiParentOrder parentOrder = null)

@@ -238,8 +238,9 @@ namespace Flight.Sdk.Controls
             OnProfitChanged?.Invoke(RunningInfo.ProfitInfo);
             if (_engine.StopReached(quote.LastPrice))
             {
+                // The page that receives the stop decides whether the position is closed.
                 OnStrategyStoped?.Invoke(StopStrategyMode.Market, "触发止盈止损");
-                Stop(StopStrategyMode.Market, true);
+                Stop(StopStrategyMode.Market, false);
                 return;
             }
             (OrderSide Side, int Lots)? decision;
@@ -250,26 +251,33 @@ namespace Flight.Sdk.Controls
                 if (decision == null) return;
                 _sending = decision.Value.Side;
             }
-            var result = await _trader.SendOrder(new SendOrderArg
-            {
-                Symbol = Symbol,
-                Exchange = Config.Exchange,
-                OrderSide = decision.Value.Side,
-                Offset = _engine.OffsetFor(decision.Value.Side),
-                OrderType = OrderType.Limit,
-                Price = quote.LastPrice,
-                Quantity = decision.Value.Lots,
-            });
-            lock (_sync)
-            {
-                _sending = null;
-                if (result.ErrorNo == 0 && !_filled.Contains(result.Data)) _working[result.Data] = decision.Value.Side;
-            }
+            var result = await Send(decision.Value.Side, _engine.OffsetFor(decision.Value.Side), OrderType.Limit, quote.LastPrice, decision.Value.Lots);
             if (result.ErrorNo != 0)
             {
                 OnStrategyStoped?.Invoke(StopStrategyMode.TradeError, result.ErrorMsg);
                 Stop(StopStrategyMode.TradeError, false);
             }
+        }
+
+        /// <summary>Sends one of the strategy's orders, the side set in _sending by the caller.</summary>
+        private async System.Threading.Tasks.Task<ResultInfo<string>> Send(OrderSide side, Offset offset, OrderType orderType, double price, int lots)
+        {
+            var result = await _trader.SendOrder(new SendOrderArg
+            {
+                Symbol = Symbol,
+                Exchange = Config.Exchange,
+                OrderSide = side,
+                Offset = offset,
+                OrderType = orderType,
+                Price = price,
+                Quantity = lots,
+            });
+            lock (_sync)
+            {
+                _sending = null;
+                if (result.ErrorNo == 0 && !_filled.Contains(result.Data)) _working[result.Data] = side;
+            }
+            return result;
         }
 
         private void OnTrade(BrokerAccount account, TransactionInfo trade)
@@ -288,7 +296,7 @@ namespace Flight.Sdk.Controls
                 roundTrip = _engine.Fill(side, trade.Volume, trade.Price, trade.Fee, trade.ExecutionTime);
             }
             OnProfitChanged?.Invoke(RunningInfo.ProfitInfo);
-            if (roundTrip && _engine.RunTimesDone)
+            if (roundTrip && _engine.RunTimesDone && State == StrategyState.Open)
             {
                 OnStrategyStoped?.Invoke(StopStrategyMode.Normal, "已达到运行次数");
                 Stop(StopStrategyMode.Normal, false);
@@ -302,29 +310,22 @@ namespace Flight.Sdk.Controls
             State = StrategyState.Stop;
             _engine.Info.RunningTime = DateTime.Now - _started;
             QuoteManager.Instance.ReadyDataed -= OnQuote;
-            _trader.OnTransactionChanged -= OnTrade;
             StrategyManager.Strategies.TryRemove(_id, out _);
             if (closePosition) ClearPosition();
+            _trader.OnTransactionChanged -= OnTrade;
             OnStrategyClosed?.Invoke(mode);
         }
 
-        /// <summary>Closes the strategy's position at the last price.</summary>
+        /// <summary>Closes the strategy's position at the close price type of the strategy settings.</summary>
         public void ClearPosition()
         {
             int net = _engine.Net;
             if (net == 0 || _trader == null) return;
-            QuoteManager.Instance.GetQuoteInfo(Symbol, out var quote);
-            double price = net > 0 ? quote?.BidPrice1 ?? double.NaN : quote?.AskPrice1 ?? double.NaN;
-            _ = _trader.SendOrder(new SendOrderArg
-            {
-                Symbol = Symbol,
-                Exchange = Config.Exchange,
-                OrderSide = net > 0 ? OrderSide.Sell : OrderSide.Buy,
-                Offset = Offset.Close,
-                OrderType = OrderType.Limit,
-                Price = double.IsNaN(price) ? 0 : price,
-                Quantity = Math.Abs(net),
-            });
+            var side = net > 0 ? OrderSide.Sell : OrderSide.Buy;
+            var orderType = SettingHelpers.GetStrategyOrderType(SettingManager.Instance.GetValue("Strategy-Grid-CloseOrderType", null));
+            QuoteManager.Instance.GetOrderQuote(Symbol, orderType, side, out double price);
+            lock (_sync) _sending = side;
+            _ = Send(side, Offset.Close, orderType, double.IsNaN(price) ? 0 : price, Math.Abs(net));
         }
     }
 

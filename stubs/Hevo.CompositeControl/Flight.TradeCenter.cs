@@ -179,9 +179,12 @@ namespace Flight.TradeCenter
         private static int _requestSeq;
         private int _lastRequestID;
 
+        /// <summary>The next request id, unique over the counter and the condition service.</summary>
+        internal static int NextRequestID() => System.Threading.Interlocked.Increment(ref _requestSeq);
+
         private void Report(BusinessType type, object args)
         {
-            _lastRequestID = System.Threading.Interlocked.Increment(ref _requestSeq);
+            _lastRequestID = NextRequestID();
             Requested?.Invoke(new RequestArg
             {
                 ID = _lastRequestID,
@@ -423,12 +426,13 @@ namespace Flight.TradeCenter
             return Task.FromResult(new ResultInfo(0, "证书申请成功"));
         }
 
-        public Task<ResultInfo<List<SMCertInfo>>> CertQuery()
+        /// <summary>The account's certificates; the answer comes back later, as over the network.</summary>
+        public Task<ResultInfo<List<SMCertInfo>>> CertQuery() => Task.Run(() =>
         {
-            if (!IsValid) return Task.FromResult(new ResultInfo<List<SMCertInfo>>(-1, "交易账号未登录", new List<SMCertInfo>()));
+            if (!IsValid) return new ResultInfo<List<SMCertInfo>>(-1, "交易账号未登录", new List<SMCertInfo>());
             var account = CounterServer.GetAccount(BrokerAccount);
-            lock (CounterServer.Sync) return Task.FromResult(new ResultInfo<List<SMCertInfo>>(0, "", account.Certs.ToList()));
-        }
+            lock (CounterServer.Sync) return new ResultInfo<List<SMCertInfo>>(0, "", account.Certs.ToList());
+        });
 
         /// <summary>Extends the current certificate by a year.</summary>
         public Task<ResultInfo> CertDelay()
@@ -849,10 +853,10 @@ namespace Flight.TradeCenter
 
         public static personal_center instance { get; } = new personal_center();
 
-        /// <summary>The stored value, or an empty string when the setting was never made.</summary>
-        public string GetValue(string path) => _values.TryGetValue(path, out var v) ? v : string.Empty;
+        /// <summary>The stored value, or null when the setting was never made.</summary>
+        public string GetValue(string path) => _values.TryGetValue(path, out var v) ? v : null;
 
-        public void SetValue(string path, string value) => _values[path] = value ?? string.Empty;
+        public void SetValue(string path, string value) => _values[path] = value;
     }
 }
 

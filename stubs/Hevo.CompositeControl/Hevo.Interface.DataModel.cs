@@ -1,29 +1,29 @@
 // Stand-in for the absent host platform: the host's Lua runner (Hevo.Interface.DataModel.LuaWrap),
-// which runs the broker's settlement-parsing script. No Lua engine is available to the stand-in:
-// it records the script path, reports the script as unavailable and every call returns null.
+// which runs the broker's settlement-parsing script. The script at the given path is run with the
+// MoonSharp Lua engine; a call returns the values the script's function returns.
 using System;
-using Hevo.Util;
+using System.IO;
+using System.Linq;
+using MoonSharp.Interpreter;
 
 namespace Hevo.Interface.DataModel
 {
     public class LuaWrap : IDisposable
     {
+        private readonly Script _script = new Script();
+
+        /// <summary>Runs the script file, which defines the functions called later.</summary>
         public LuaWrap(string scriptPath)
         {
-            ScriptPath = scriptPath;
-            LogHelper.Trade.LogWarn($"LuaWrap: no Lua engine; script {(string.IsNullOrEmpty(scriptPath) ? "(none)" : scriptPath)} is unavailable");
+            _script.DoString(File.ReadAllText(scriptPath), null, scriptPath);
         }
 
-        public string ScriptPath { get; }
-
-        /// <summary>Whether the script can run; always false without a Lua engine.</summary>
-        public bool IsAvailable => false;
-
-        /// <summary>Calls a function of the script; null, since the script cannot run.</summary>
+        /// <summary>Calls a global function of the script; its return values, as CLR values.</summary>
         public object[] CallFunction(string functionName, params object[] args)
         {
             if (IsDisposed) throw new ObjectDisposedException(nameof(LuaWrap));
-            return null;
+            DynValue result = _script.Call(_script.Globals.Get(functionName), args);
+            return (result.Type == DataType.Tuple ? result.Tuple : new[] { result }).Select(v => v.ToObject()).ToArray();
         }
 
         public bool IsDisposed { get; private set; }

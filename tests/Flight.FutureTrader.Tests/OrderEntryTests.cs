@@ -273,6 +273,46 @@ namespace Flight.FutureTrader.Tests
             }
         }
 
+        /// <summary>
+        /// A stop-loss open as StopLossProfitInsertOrder sends it (that method itself holds a WPF
+        /// window and cannot load here): the opening order and the automatic stops go through
+        /// StopOrderOp.CreateMultiple; the order's tip then shows the stops linked to it.
+        /// </summary>
+        [Fact]
+        public async Task Opening_order_with_the_automatic_stop_reaches_the_counter_and_its_stops_run_on_its_fill()
+        {
+            var account = StopAccount("t14-autostop");
+            var caller = await HostArrange.LogIn(account, "pw");
+            try
+            {
+                Assert.Equal(string.Empty, await CondiRequest.Init(new Ths.Sdk.NewProtocol.CondiLoginReq { client_id = account.AccountID }, new List<string>(), true, account));
+                string symbol = Code(Shfe).InstrumentId;
+                var open = new CondiOrderInfo { Symbol = symbol, Exchange = Exchange_F.SHFE, OrderSide = OrderSide.Buy, Offset = Offset.OpenPosition, OrderType = OrderType.LimitOrder, OrderPrice = 3500, Volume = 2 };
+                using (Setting(ConfigureKeys.StopAutoWhenOpen, "true"))
+                using (Setting(ConfigureKeys.AutoStopDefaultStrategy, "限价止损止盈"))
+                {
+                    var stops = StopLossOpenOperate.GetAttachStopOrders(account, symbol, OrderSide.Buy);
+                    // The stops of an open carry its lots.
+                    stops.ForEach(s => s.Volume = open.Volume);
+                    var result = await StopOrderOp.CreateMultiple(account, open, stops);
+                    Assert.False(result.IsError, result.ErrorMsg);
+                }
+                var order = Assert.Single((await caller.GetOrderInfo()).Data);
+                Assert.Equal((OrderSide.Buy, Offset.Open, 2, 3500d), (order.OrderSide, order.Offset, order.Quantity, order.Price));
+                Assert.Empty(StopOrderOp.GetValidOrder(account));
+
+                Quote(symbol, 3498, 3500);
+
+                // 3 loss and 5 profit ticks of 2 from the fill at 3500; the tip reads the order's own stops.
+                Assert.Equal("StopLoss/3494 StopProfit/3510", string.Join(" ", StopOrderOp.GetValidOrder(account).Select(s => $"{s.StopType}/{s.TriggerPx}")));
+                Assert.Equal(new[] { "止损价差 6", "止盈价差 10" }, StopLossOpenOperate.GetAutoStopTip(account, order));
+            }
+            finally
+            {
+                HostArrange.LogOut(account);
+            }
+        }
+
         // ---- Stop-loss open window ----
 
         [Theory]

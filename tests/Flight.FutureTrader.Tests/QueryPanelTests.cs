@@ -95,7 +95,7 @@ namespace Flight.FutureTrader.Tests
 
             PositionInfo read = PosViewConvert.ToPositionInfo(Row(PositionTable(), merged));
 
-            Assert.Equal(string.Empty, read.BrokerAccount.AccountID);
+            Assert.Equal(string.Empty, read.BrokerAccount.GetUniqueAccountID());
             Assert.Equal(20, read.Position);
         }
 
@@ -218,11 +218,9 @@ namespace Flight.FutureTrader.Tests
         /// <summary>As the conditional-order grid shows them: the price of price-and-time types in ConditionAdded, their time in Condition.</summary>
         [Theory]
         [InlineData(ConditionType.PriceCondition, "Condition", false)]
-        [InlineData(ConditionType.TriggerType, "Condition", false)]
         [InlineData(ConditionType.Manual, "Condition", false)]
         [InlineData(ConditionType.DelayType, null, true)]
         [InlineData(ConditionType.PriceAndTimeAddCondition, "ConditionAdded", true)]
-        [InlineData(ConditionType.OptionType, "ConditionAdded", true)]
         public void Each_condition_type_keeps_its_price_and_time_where_the_grid_shows_them(ConditionType type, string priceField, bool hasTime)
         {
             Assert.Equal((priceField, hasTime), (SetCondOrderRules.PriceConditionField(type), SetCondOrderRules.HasTimeCondition(type)));
