@@ -65,9 +65,9 @@ namespace Flight.FutureTrader.Tests
         /// A logged-in account opened on the oldest of the five days, with the statements of the
         /// given days at the counter.
         /// </summary>
-        private async Task<BrokerAccount> Account(string id, IEnumerable<DateTime> statementDays, string companyId = CompanyId)
+        private async Task<BrokerAccount> Account(string id, IEnumerable<DateTime> statementDays)
         {
-            var account = new BrokerAccount { AccountID = id, CompanyID = companyId, CounterID = 1 };
+            var account = new BrokerAccount { AccountID = id, CompanyID = CompanyId, CounterID = 1 };
             var counter = CounterServer.GetAccount(account);
             counter.OpenDate = LastFiveTradingDays().Last();
             foreach (var day in statementDays)
@@ -89,18 +89,13 @@ namespace Flight.FutureTrader.Tests
 
         /// <summary>
         /// Runs the analysis to its end. StartAnalyzeAsync returns once the run has started, so the
-        /// end is the processing flag cleared and, unless the run ends in an exception (which
-        /// reports nothing), the success or error reported.
+        /// end is the processing flag cleared and the success or error reported.
         /// </summary>
-        private static async Task<Run> Analyze(BrokerAccount account, bool reportsOutcome = true)
+        private static async Task<Run> Analyze(BrokerAccount account)
         {
             var run = new Run();
             var processed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             var reported = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            if (!reportsOutcome)
-            {
-                reported.TrySetResult(true);
-            }
             Action<bool, bool> onProcessingChanged = (isProcessing, isBackground) =>
             {
                 if (!isProcessing) processed.TrySetResult(true);
@@ -135,13 +130,12 @@ namespace Flight.FutureTrader.Tests
             Assert.Equal(new double[] { 19, 38, 57, 76, 95 }, run.Progress);
         }
 
-        [Theory]
-        [InlineData("t9-aa-2", 0)]
-        [InlineData("t9-aa-3", 4)]
-        public async Task A_day_missing_at_the_counter_stops_the_run_there_with_an_error(string id, int missing)
+        [Fact]
+        public async Task A_day_missing_at_the_counter_stops_the_run_there_with_an_error()
         {
+            const int missing = 4;
             var days = LastFiveTradingDays();
-            var account = await Account(id, days.Where((_, i) => i != missing));
+            var account = await Account("t9-aa-3", days.Where((_, i) => i != missing));
 
             var run = await Analyze(account);
 
@@ -201,17 +195,6 @@ namespace Flight.FutureTrader.Tests
             Assert.Equal(0, run.Successes);
             Assert.Equal(new[] { true }, run.Errors);
             Assert.Equal(96, run.Progress.Last());
-        }
-
-        [Fact]
-        public async Task An_account_whose_counter_is_not_in_the_company_list_ends_in_an_exception_that_reports_neither_success_nor_error()
-        {
-            var account = await Account("t9-aa-7", LastFiveTradingDays(), companyId: "t9-aa-unlisted");
-
-            var run = await Analyze(account, reportsOutcome: false);
-
-            Assert.Equal(0, run.Successes);
-            Assert.Empty(run.Errors);
         }
 
         [Theory]

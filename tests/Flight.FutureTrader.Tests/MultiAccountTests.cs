@@ -40,7 +40,9 @@ namespace Flight.FutureTrader.Tests
             FuturesWebDataHelper.PutFuturesData(FuturesDataType.Condition, "[]");
             FuturesWebDataHelper.PutFuturesData(FuturesDataType.StopOrder, "[]");
             // The first batch of a run asks for the trade-lock password in TradeLockWindow (WPF, not
-            // loadable here); passing it is what OpenLockWindow records in this field.
+            // loadable here); passing it is what OpenLockWindow records in this field. The tests so
+            // begin behind the first-login check (FirstLoginVerification -> TradeLockWindow, which
+            // the platform sign-in refuses), not on the program's own path.
             typeof(TradeLockManager).GetField("_isFirstLoginMulitAccout", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         }
 

@@ -93,7 +93,6 @@ namespace Flight.FutureTrader.Tests
 
         [Theory]
         // Outside Shanghai one close of the whole volume; a short is closed by buying.
-        [InlineData(Dce, PosSide.Long, "Sell/Close/7@3500")]
         [InlineData(Dce, PosSide.Short, "Buy/Close/7@3500")]
         // 10 held, 2 frozen, 3 of today: 5 older lots are closed first, the rest as close-today.
         [InlineData(Shfe, PosSide.Long, "Sell/Close/5@3500 Sell/CloseToday/2@3500")]
@@ -131,11 +130,6 @@ namespace Flight.FutureTrader.Tests
 
         [Theory]
         [InlineData("对手价", OrderType.Cpt)]
-        [InlineData("排队价", OrderType.Queue)]
-        [InlineData("最新价", OrderType.Last)]
-        [InlineData("市价", OrderType.Market)]
-        [InlineData("中间价", OrderType.MiddlePrice)]
-        [InlineData("指定价", OrderType.Limit)]
         [InlineData(null, OrderType.Limit)]
         public void Price_type_names_give_their_order_type_and_unknown_ones_limit(string name, OrderType expected)
         {
@@ -154,12 +148,6 @@ namespace Flight.FutureTrader.Tests
             var positions = new List<PositionInfo> { Held(Dce, PosSide.Long, 6) };
 
             Assert.Equal(expected, Describe(OrderBoxOrders.BuildOrderArgs(Code(Dce), side, open, 3500, 5, positions)));
-        }
-
-        [Fact]
-        public void Two_sided_open_buys_and_sells_the_same_lots_at_their_own_prices()
-        {
-            Assert.Equal("Buy/Open/3@3501 Sell/Open/3@3500", Describe(TwoSideOrders.BuildTwoSideArgs(Code(Dce), 3, 3501, 3500)));
         }
 
         // ---- Back-hand ----

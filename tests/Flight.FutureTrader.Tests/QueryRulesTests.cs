@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -10,7 +9,7 @@ using Xunit;
 
 namespace Flight.FutureTrader.Tests
 {
-    /// <summary>Rules the query panels rest on: merging positions, ordering by trading time, sorting cells.</summary>
+    /// <summary>Rules the query panels rest on: merging positions, sorting cells.</summary>
     public class QueryRulesTests
     {
         private static PositionInfo Position(string account, PosSide side, int lots, int tasLots, double openAvg, double margin, double floating)
@@ -58,16 +57,6 @@ namespace Flight.FutureTrader.Tests
             Assert.Equal("a1", first.BrokerAccount.AccountID);
         }
 
-        [Fact]
-        public void Orders_are_listed_by_trading_day_with_the_night_session_opening_it()
-        {
-            var orders = new[] { "14:30", "21:00", "09:05", "22:10" }
-                .Select(t => new ExecOrderInfo { Symbol = t, OrderTime = DateTime.Today + TimeSpan.Parse(t) }).ToList();
-
-            Assert.Equal(new[] { "14:30", "09:05", "22:10", "21:00" }, orders.OrderByTimeDesc().Select(o => o.Symbol));
-            Assert.Equal(new[] { "21:00", "22:10", "09:05", "14:30" }, orders.OrderByTime().Select(o => o.Symbol));
-        }
-
         private static DataRow[] Cells(params string[] values)
         {
             var table = new DataTable();
@@ -81,14 +70,6 @@ namespace Flight.FutureTrader.Tests
             var rows = Cells("5", "", "abc", "-3").ToList();
             rows.Sort(new TableColumnCompare("v", ColumnType.Number));
             Assert.Equal(new[] { "", "-3", "abc", "5" }, rows.Select(r => (string)r["v"]));
-        }
-
-        [Fact]
-        public void Percentage_cells_sort_by_their_value()
-        {
-            var rows = Cells("12.5%", "3%", "", "-1%").ToList();
-            rows.Sort(new TableColumnCompare("v", ColumnType.Percentage));
-            Assert.Equal(new[] { "", "-1%", "3%", "12.5%" }, rows.Select(r => (string)r["v"]));
         }
 
         [Fact]

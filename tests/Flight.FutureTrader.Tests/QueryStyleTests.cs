@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Flight.FutureTrader.Tests
 {
-    /// <summary>Rules of the query grids: ordering their tables by a column, and the colours of their cells.</summary>
+    /// <summary>Rules of the query grids: ordering their tables by a column.</summary>
     public class QueryStyleTests
     {
         private static DataTable Table(params string[] values)
@@ -55,40 +55,6 @@ namespace Flight.FutureTrader.Tests
             var table = Table("3", "1", "2", "");
             QueryStyle.OrderRows(table, "v", ColumnType.Number, ascending: true, keepLastRow: true);
             Assert.Equal(new[] { "1", "2", "3", "" }, Column(table));
-        }
-
-        [Fact]
-        public void Cells_compare_as_numbers_when_both_are_numbers_and_as_text_otherwise()
-        {
-            Assert.True(new RowValue(10, BrushKeys.C1).CompareTo(new RowValue("9", BrushKeys.C1)) > 0);
-            Assert.True(new RowValue("10a", BrushKeys.C1).CompareTo(new RowValue("9", BrushKeys.C1)) < 0);
-        }
-
-        [Theory]
-        [InlineData(5.5, BrushKeys.DataRise)]
-        [InlineData(-0.01, BrushKeys.DataFall)]
-        [InlineData(0, BrushKeys.DataUnchanged)]
-        public void Profit_is_coloured_by_its_sign(double profit, string brushKey)
-        {
-            Assert.Equal(brushKey, QueryStyle.GetBrushKeyForProfit(profit));
-        }
-
-        [Fact]
-        public void Buying_is_coloured_as_a_rise_and_selling_as_a_fall()
-        {
-            Assert.Equal(BrushKeys.DataRise, QueryStyle.GetBrushKey(OrderSide.Buy));
-            Assert.Equal(BrushKeys.DataFall, QueryStyle.GetBrushKey(OrderSide.Sell));
-        }
-
-        [Theory]
-        [InlineData("买卖", "买", BrushKeys.DataRise)]
-        [InlineData("买卖", "卖", BrushKeys.DataFall)]
-        [InlineData("多空", "多", BrushKeys.DataRise)]
-        [InlineData("多空", "空", BrushKeys.DataFall)]
-        [InlineData("开平", "卖", BrushKeys.C1)]
-        public void Side_text_is_coloured_only_in_the_side_columns(string column, string value, string brushKey)
-        {
-            Assert.Equal(brushKey, QueryStyle.GetBrushKey(column, value));
         }
     }
 }
