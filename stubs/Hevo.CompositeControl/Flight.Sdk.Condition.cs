@@ -425,16 +425,18 @@ namespace Flight.Sdk.Condition
             }
         }
 
-        /// <summary>Moves the attached stop orders of a working order when its price changes.</summary>
+        /// <summary>Moves a working order to a new price at the counter, and its attached stop orders with it.</summary>
         public static Task<ResultInfo> NestRelativeOrderAlterPrice(BrokerAccount account, OrderInfo order, CondiRelativeOrderInfo relative, double price)
         {
             if (order == null || relative == null) return Task.FromResult(new ResultInfo(-1, "委托不存在"));
+            double shift = price - order.Price;
+            var result = CounterServer.AlterPrice(account, order.OrderID, price);
+            if (result.ErrorNo != 0) return Task.FromResult(result);
             lock (ConditionStore.Sync)
             {
-                double shift = price - order.Price;
                 foreach (var stop in relative.StopOrderList) stop.TriggerPx += shift;
             }
-            return Task.FromResult(new ResultInfo(0, "改价成功"));
+            return Task.FromResult(result);
         }
 
         /// <summary>Records stop orders attached to a sent order (the counter side of a stop-loss open).</summary>

@@ -296,6 +296,7 @@ namespace Flight.Sdk.Controls
                 roundTrip = _engine.Fill(side, trade.Volume, trade.Price, trade.Fee, trade.ExecutionTime);
             }
             OnProfitChanged?.Invoke(RunningInfo.ProfitInfo);
+            if (State == StrategyState.Stop && _engine.Net == 0) _trader.OnTransactionChanged -= OnTrade;
             if (roundTrip && _engine.RunTimesDone && State == StrategyState.Open)
             {
                 OnStrategyStoped?.Invoke(StopStrategyMode.Normal, "已达到运行次数");
@@ -312,7 +313,7 @@ namespace Flight.Sdk.Controls
             QuoteManager.Instance.ReadyDataed -= OnQuote;
             StrategyManager.Strategies.TryRemove(_id, out _);
             if (closePosition) ClearPosition();
-            _trader.OnTransactionChanged -= OnTrade;
+            if (_engine.Net == 0) _trader.OnTransactionChanged -= OnTrade;
             OnStrategyClosed?.Invoke(mode);
         }
 

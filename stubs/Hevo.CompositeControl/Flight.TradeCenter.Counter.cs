@@ -4,9 +4,9 @@
 // trades, funds, bank transfers (checked against the bank's password), settlement statements and
 // the login password (which it can change) per account, and reports every change back through
 // the TradeCaller events. It holds nothing the module, the host or a test did not put in: funds
-// come from deposits and transfers, bank accounts from AddBank, margin and fee rates from
-// SetMarginRate and SetCommission, statements from PutSettlement, the monitoring-center login
-// token from CFMMCToken.
+// come from deposits and transfers, bank accounts from AddBank, margin and fee rates from the
+// account's MarginRates and Commissions, statements from PutSettlement, the monitoring-center
+// login token from CFMMCToken.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -272,6 +272,27 @@ namespace Flight.TradeCenter
             RaiseAsset(account);
             TryFill(account, order);
             return new ResultInfo<string>(0, "委托成功", order.OrderID);
+        }
+
+        /// <summary>Moves a working order to a new price; it fills when the last quote crosses it.</summary>
+        internal static ResultInfo AlterPrice(BrokerAccount brokerAccount, string orderID, double price)
+        {
+            var account = GetAccount(brokerAccount);
+            OrderInfo order;
+            lock (Sync)
+            {
+                order = account.Orders.Find(o => o.OrderID == orderID);
+                if (order == null || !order.IsOpen())
+                    return new ResultInfo(-1, "委托不存在或已结束");
+                order.Price = price;
+                if (order.Offset == Offset.Open)
+                    account.OrderMargins[order.OrderID] = MarginFor(account, order.Symbol, price, order.Quantity - order.Filled);
+                Recalculate(account);
+            }
+            RaiseOrder(account, order);
+            RaiseAsset(account);
+            TryFill(account, order);
+            return new ResultInfo(0, "改价成功");
         }
 
         private static int Frozen(CounterAccount account, PositionInfo p) => account.FrozenToday.TryGetValue(Key(p), out int f) ? f : 0;
