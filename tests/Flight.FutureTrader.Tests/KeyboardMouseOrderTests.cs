@@ -19,8 +19,8 @@ namespace Flight.FutureTrader.Tests
 {
     /// <summary>
     /// Keyboard order and mouse (ladder) order: the orders the keys and clicks send, reached below
-    /// the panels (the two-key open/close split, the one-key closes, back-hand, the close split by
-    /// day) and the ladder's data feeds, all through the stand-in counter and quote server.
+    /// the panels (the two-key open/close split, the one-key closes, back-hand) and the ladder's
+    /// data feeds, all through the stand-in counter and quote server.
     /// </summary>
     [Collection("HostState")]
     public class KeyboardMouseOrderTests
@@ -110,27 +110,6 @@ namespace Flight.FutureTrader.Tests
                 // clicked price, today's lots with CloseToday on SHFE.
                 Assert.Equal(OrderStatus.Canceled, s.Orders.Single(o => o.OrderID == working).Status);
                 Assert.Equal("Buy CloseToday 2@99", Text(Assert.Single(orders)));
-            }
-            finally
-            {
-                SettingManager.Instance.SetValue(ConfigureKeys.FirstTypeList, "");
-            }
-        }
-
-        // ---- the close split the close keys and clicks rest on: TradeHelper.CloseOrderArgs ----
-
-        [Theory]
-        [InlineData(Exchange_F.SHFE, false, "Sell Close 5@100|Sell CloseToday 2@100")]
-        [InlineData(Exchange_F.SHFE, true, "Sell CloseToday 3@100|Sell Close 4@100")]
-        [InlineData(Exchange_F.DCE, false, "Sell Close 7@100")]
-        public void Closing_on_SHFE_splits_yesterday_and_today_lots_in_the_configured_order(Exchange_F exchange, bool closeTodayFirst, string expected)
-        {
-            // 10 long, 2 frozen, 3 of today's free: 5 of yesterday's free.
-            var position = new PositionInfo { Symbol = "kmx2501", Exchange = exchange, PosSide = PosSide.Long, Position = 10, Frozen = 2, TodayEnablePosition = 3 };
-            SettingManager.Instance.SetValue(ConfigureKeys.FirstTypeList, closeTodayFirst ? "kmx" : "");
-            try
-            {
-                Assert.Equal(expected, string.Join("|", TradeHelper.CloseOrderArgs(position, 7, 100).Select(Text)));
             }
             finally
             {

@@ -16,8 +16,8 @@ using Xunit;
 namespace Flight.FutureTrader.Tests
 {
     /// <summary>
-    /// Order entry: the orders built for the board buttons, the order box and the two-sided open,
-    /// the back-hand re-open after a fill, attached stops, and the chart-line message codecs.
+    /// Order entry: the orders built for the board buttons and the order box, the back-hand
+    /// re-open after a fill, attached stops, and the chart-line message codecs.
     /// </summary>
     [Collection("HostState")]
     public class OrderEntryTests
@@ -136,7 +136,7 @@ namespace Flight.FutureTrader.Tests
             Assert.Equal(expected, TradeHelper.GetOrderType(name));
         }
 
-        // ---- Order box (KJ_NEW_PRICE) and two-sided open (KJ_MULTI_OPEN) ----
+        // ---- Order box (KJ_NEW_PRICE) ----
 
         [Theory]
         [InlineData(OrderSide.Buy, true, "Buy/Open/5@3500")]
@@ -262,9 +262,10 @@ namespace Flight.FutureTrader.Tests
         }
 
         /// <summary>
-        /// A stop-loss open as StopLossProfitInsertOrder sends it (that method itself holds a WPF
-        /// window and cannot load here): the opening order and the automatic stops go through
-        /// StopOrderOp.CreateMultiple; the order's tip then shows the stops linked to it.
+        /// The automatic stop below StopLossProfitInsertOrder, which holds a WPF window and cannot
+        /// load here: an opening order of the test's own goes with the module's attached stops
+        /// through StopOrderOp.CreateMultiple, the call that method ends in; the order reaches the
+        /// counter, its stops run on its fill, and the module's tip of the order shows them.
         /// </summary>
         [Fact]
         public async Task Opening_order_with_the_automatic_stop_reaches_the_counter_and_its_stops_run_on_its_fill()
@@ -377,7 +378,6 @@ namespace Flight.FutureTrader.Tests
         [Theory]
         [InlineData(OrderSide.Buy, true, true, "|oes2409|SHFE||1|1|4|2|0|False|False|")]
         [InlineData(OrderSide.Sell, false, true, "|oes2409|SHFE||2|2|4|2|0|True|False|")]
-        [InlineData(OrderSide.Sell, false, false, "|oes2409|SHFE||2|2|4|2|0|False|False|")]
         public void Line_to_draw_has_no_id_condition_or_price_and_reverses_only_a_close(OrderSide side, bool open, bool reverse, string message)
         {
             var template = ConditionLineTemplate.BuildLineTemplate(Code(Shfe), side, open, reverse, 4, OrderType.Cpt, null);

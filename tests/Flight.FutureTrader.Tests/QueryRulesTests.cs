@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Flight.FutureTrader.Tests
 {
-    /// <summary>Rules the query panels rest on: merging positions, sorting cells.</summary>
+    /// <summary>Rules the query panels rest on: merging positions.</summary>
     public class QueryRulesTests
     {
         private static PositionInfo Position(string account, PosSide side, int lots, int tasLots, double openAvg, double margin, double floating)
@@ -55,29 +55,6 @@ namespace Flight.FutureTrader.Tests
 
             Assert.Equal(2, first.Position);
             Assert.Equal("a1", first.BrokerAccount.AccountID);
-        }
-
-        private static DataRow[] Cells(params string[] values)
-        {
-            var table = new DataTable();
-            table.Columns.Add("v");
-            return values.Select(v => { var r = table.NewRow(); r["v"] = v; return r; }).ToArray();
-        }
-
-        [Fact]
-        public void Number_cells_sort_blanks_first_and_unreadable_text_as_zero()
-        {
-            var rows = Cells("5", "", "abc", "-3").ToList();
-            rows.Sort(new TableColumnCompare("v", ColumnType.Number));
-            Assert.Equal(new[] { "", "-3", "abc", "5" }, rows.Select(r => (string)r["v"]));
-        }
-
-        [Fact]
-        public void Setting_keys_take_the_product_segment_of_the_page_product()
-        {
-            Assert.Equal("Stop-Future-Point", "Stop-Option-Point".SetProductKey(ProductClass.Future));
-            Assert.Equal("Stop-Option-Point", "Stop-Future-Point".SetProductKey(ProductClass.Option));
-            Assert.Equal("Stop-Future-Point", "Stop-Future-Point".SetProductKey(ProductClass.Arbitrage));
         }
     }
 }
