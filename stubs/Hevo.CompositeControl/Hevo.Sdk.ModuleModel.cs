@@ -1,8 +1,8 @@
 // Stand-in for the absent host platform: the host's module model (Hevo.Sdk.ModuleModel). A module
 // panel is a ViewableModule: the host finds the module classes, picks one by WidgetKey and calls
 // CreateUIElement (or CreateWidget) to get the panel. Also the widget keys of the trade panels
-// in both spellings, the futures panels' second set of keys and the owner-window helper. The later generation's spelling of the keys is
-// Privotec.Sdk.ModuleModel.TradeWidgetKeys.
+// in both spellings, the futures panels' second set of keys and the owner-window helper. The
+// later generation's spelling of the keys is Privotec.Sdk.ModuleModel.TradeWidgetKeys.
 using System.Windows;
 using System.Windows.Controls;
 
