@@ -2,9 +2,17 @@
 // (Flight.Sdk.Condition), a server in the real client. The stand-in keeps each account's
 // conditional orders and stop orders in memory once the account's condition service is
 // initialised, applies the module's create, modify, start, pause, cancel and delete requests to
-// them, answers queries by status, and reports every change through the change events. It does
-// not evaluate conditions: an order changes state only on a request. An opening order sent with
-// stop orders goes to the account's counter, and its stop orders run once it fills.
+// them, answers queries by status, and reports every change through the change events. On each
+// quote put in (QuoteManager.PutQuote) it evaluates the running orders of that contract against
+// the last price: a price condition (价格条件 or a chart line's 手动 condition such as ">=3500"),
+// and a stop order on the losing side (止损, 保本, 跟踪止损, 开仓止损: a sell stop at or below its
+// trigger, a buy stop at or above it) or the winning side (止盈, 平仓止盈, 止盈止损: the reverse).
+// A trailing stop first moves its trigger after the best price. A triggered order sends its order
+// through the account's TradeCaller at the price its type takes from the quote (a limit at its
+// own price) and becomes 已触发, or 触发失败 with the counter's refusal. Time conditions, price
+// and time conditions and the other stop kinds are not evaluated: they stay waiting. An opening
+// order sent with stop orders goes to the account's counter, and its stop orders run once it
+// fills; so do the stop orders of a triggered condition.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -124,7 +132,7 @@ namespace Flight.Sdk.Condition
         public DateTime ModifyTime { get; set; }
         public string TriggerTime { get; set; }
         public string ExpireDate { get; set; }
-        /// <summary>Sequence number of the order sent on trigger; 0 until then.</summary>
+        /// <summary>The error number of the order sent on trigger: 0 when the counter took it.</summary>
         public int OrderNo { get; set; }
         public string ErrorMsg { get; set; }
 
@@ -285,6 +293,42 @@ namespace Flight.Sdk.Condition
 
         internal static ResultInfo NotInited() => new ResultInfo(-1, "条件单服务未初始化");
 
+        /// <summary>A quote put in: the running orders of the contract are evaluated against its last price.</summary>
+        internal static void OnQuote(string symbol, double lastPrice)
+        {
+            if (double.IsNaN(lastPrice)) return;
+            CondiOrderOp.OnQuote(symbol, lastPrice);
+            StopOrderOp.OnQuote(symbol, lastPrice);
+        }
+
+        /// <summary>Whether the price meets a price condition such as "&gt;=3500" or "&lt;=3500".</summary>
+        internal static bool Reached(string condition, double price)
+        {
+            string text = (condition ?? string.Empty).Replace(" ", "");
+            string compare = new string(text.TakeWhile(c => c == '>' || c == '<' || c == '=').ToArray());
+            if (!double.TryParse(text.Substring(compare.Length), NumberStyles.Float, CultureInfo.InvariantCulture, out double target)) return false;
+            switch (compare)
+            {
+                case ">=": return price >= target;
+                case "<=": return price <= target;
+                case ">": return price > target;
+                case "<": return price < target;
+                default: return false;
+            }
+        }
+
+        /// <summary>Sends the order of a triggered condition or stop: a limit at its own price, other types at the price the quote gives.</summary>
+        internal static Task<ResultInfo<string>> Send(BrokerAccount account, string symbol, Exchange_F exchange, OrderSide side, Offset offset, OrderType type, double limitPrice, int volume)
+        {
+            var trader = TradeCallerManager.Get(account);
+            if (trader == null) return Task.FromResult(new ResultInfo<string>(-1, "交易账号未登录", null));
+            double price = type == OrderType.Limit ? limitPrice
+                : Flight.Quote.QuoteManager.Instance.GetOrderQuote(symbol, type, side, out double quoted) ? quoted : 0;
+            return trader.SendOrder(new SendOrderArg { Symbol = symbol, Exchange = exchange, OrderSide = side, Offset = offset, OrderType = type, Price = price, Quantity = volume });
+        }
+
+        internal static string Now() => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+
         /// <summary>Checks and applies a state change: start, pause, cancel or delete.</summary>
         internal static ResultInfo Change(ConditionStatus current, ConditionStatus target, Action<ConditionStatus> apply)
         {
@@ -318,6 +362,47 @@ namespace Flight.Sdk.Condition
 
         private static void Raise(BrokerAccount account, CondiOrderInfo order) => CondiOrderChanged?.Invoke(account, order.DeepCopy());
 
+        /// <summary>The running status of a new or restarted order: a chart line's manual condition waits for its touch.</summary>
+        private static ConditionStatus Initial(CondiOrderInfo order) => order.ConditionType == ConditionType.Manual ? ConditionStatus.WaitTouch : ConditionStatus.Init;
+
+        /// <summary>Triggers the running price conditions of the contract that the last price meets.</summary>
+        internal static void OnQuote(string symbol, double lastPrice)
+        {
+            var due = new List<CondiOrderInfo>();
+            lock (ConditionStore.Sync)
+            {
+                foreach (var order in Orders.Values.SelectMany(l => l))
+                {
+                    bool running = order.CondiOrderStatus == ConditionStatus.Init || order.CondiOrderStatus == ConditionStatus.WaitTouch;
+                    bool priced = order.ConditionType == ConditionType.PriceCondition || order.ConditionType == ConditionType.Manual;
+                    if (order.Symbol != symbol || !running || !priced || !ConditionStore.Reached(order.Condition, lastPrice)) continue;
+                    // Taken at once, so that a quote arriving while its order is sent does not trigger it again.
+                    order.CondiOrderStatus = ConditionStatus.Executed;
+                    due.Add(order);
+                }
+            }
+            foreach (var order in due) _ = Execute(order);
+        }
+
+        /// <summary>Sends a triggered order; a reversing one closes the lots on the other side and opens them on its own.</summary>
+        private static async Task Execute(CondiOrderInfo order)
+        {
+            var account = order.BrokerAccount;
+            var sent = await ConditionStore.Send(account, order.Symbol, order.Exchange, order.OrderSide, order.IsReverse ? Offset.Close : order.Offset, order.OrderType, order.OrderPrice, order.Volume);
+            if (order.IsReverse && !sent.IsError)
+                sent = await ConditionStore.Send(account, order.Symbol, order.Exchange, order.OrderSide, Offset.Open, order.OrderType, order.OrderPrice, order.Volume);
+            lock (ConditionStore.Sync)
+            {
+                order.CondiOrderStatus = sent.IsError ? ConditionStatus.CONDITION_NOTIFY_FAIL : ConditionStatus.Executed;
+                order.OrderNo = sent.ErrorNo;
+                order.ErrorMsg = sent.IsError ? sent.ErrorMsg : null;
+                order.TriggerTime = ConditionStore.Now();
+                order.ModifyTime = DateTime.Now;
+            }
+            if (!sent.IsError && order.HasStopOrder) StopOrderOp.RunOnFill(account, sent.Data, order.StopOrders, order.Volume);
+            Raise(account, order);
+        }
+
         private static ResultInfo Add(BrokerAccount account, CondiOrderInfo info, List<StopOrderInfo> stopOrders, CondiParentOrder parentOrder, bool reverse)
         {
             if (!CondiRequest.IsInited(account)) return ConditionStore.NotInited();
@@ -330,7 +415,7 @@ namespace Flight.Sdk.Condition
                 order.ConditionID = ConditionStore.NextID("C");
                 order.ParentOrderID = parentOrder?.ParentOrderID ?? order.ParentOrderID;
                 order.IsReverse = order.IsReverse || reverse;
-                order.CondiOrderStatus = order.ConditionType == ConditionType.Manual ? ConditionStatus.WaitTouch : ConditionStatus.Init;
+                order.CondiOrderStatus = Initial(order);
                 order.ModifyTime = DateTime.Now;
                 order.ExpireDate = order.ValidDays > 0 ? DateTime.Today.AddDays(order.ValidDays).ToString("yyyyMMdd") : string.Empty;
                 if (stopOrders != null) order.StopOrders = stopOrders.Select(s => s.DeepCopy()).ToList();
@@ -381,8 +466,8 @@ namespace Flight.Sdk.Condition
             {
                 order = Of(account).Find(o => o.ConditionID == conditionID);
                 if (order == null) return Task.FromResult(new ResultInfo(-1, "条件单不存在"));
-                var current = order.CondiOrderStatus == ConditionStatus.WaitTouch && target == ConditionStatus.Init ? ConditionStatus.Paused : order.CondiOrderStatus;
-                result = ConditionStore.Change(current, target, s => { order.CondiOrderStatus = s; order.ModifyTime = DateTime.Now; });
+                if (target == ConditionStatus.Init) target = Initial(order);
+                result = ConditionStore.Change(order.CondiOrderStatus, target, s => { order.CondiOrderStatus = s; order.ModifyTime = DateTime.Now; });
                 if (result.ErrorNo == 0 && target == ConditionStatus.Deleted) Of(account).Remove(order);
             }
             if (result.ErrorNo == 0) Raise(account, order);
@@ -469,6 +554,76 @@ namespace Flight.Sdk.Condition
 
         private static void Raise(BrokerAccount account, StopOrderInfo order) => StopOrderChanged?.Invoke(account, order.DeepCopy());
 
+        /// <summary>-1 for a stop on the losing side of its position, 1 for one on the winning side, 0 for a kind not set off by a price.</summary>
+        private static int Side(StopType type)
+        {
+            switch (type)
+            {
+                case StopType.StopLoss:
+                case StopType.Guarantee:
+                case StopType.Track:
+                case StopType.OpenLoss:
+                    return -1;
+                case StopType.StopProfit:
+                case StopType.CloseProfit:
+                case StopType.ProfitLoss:
+                    return 1;
+                default:
+                    return 0;
+            }
+        }
+
+        /// <summary>The distance a trailing stop keeps from the best price; 0 for a fixed trigger.</summary>
+        private static double Trail(StopOrderInfo stop)
+            => stop.StopTriggerPriceType == TriggerPriceType.DynamicTrack ? Math.Abs(stop.PriceDifference)
+                : stop.StopType == StopType.OpenLoss ? stop.DynamicTrackUnit : 0;
+
+        /// <summary>
+        /// Moves the trailing stops of the contract after the last price and triggers the running
+        /// stops it reaches: a sell stop (closing a long) on the losing side at or below its
+        /// trigger, on the winning side at or above it; a buy stop the reverse.
+        /// </summary>
+        internal static void OnQuote(string symbol, double lastPrice)
+        {
+            var moved = new List<StopOrderInfo>();
+            var due = new List<StopOrderInfo>();
+            lock (ConditionStore.Sync)
+            {
+                foreach (var stop in Orders.Values.SelectMany(l => l).Where(o => o.Symbol == symbol && o.StopOrderStatus == ConditionStatus.Init))
+                {
+                    bool sell = stop.OrderSide == OrderSide.Sell;
+                    double trail = Trail(stop);
+                    double next = sell ? lastPrice - trail : lastPrice + trail;
+                    if (trail > 0 && (stop.TriggerPx <= 0 || (sell ? next > stop.TriggerPx : next < stop.TriggerPx)))
+                    {
+                        stop.TriggerPx = next;
+                        moved.Add(stop.DeepCopy());
+                    }
+                    int side = Side(stop.StopType);
+                    if (side == 0 || !((side < 0) == sell ? lastPrice <= stop.TriggerPx : lastPrice >= stop.TriggerPx)) continue;
+                    stop.StopOrderStatus = ConditionStatus.Executed;
+                    due.Add(stop);
+                }
+            }
+            foreach (var stop in moved) TriggerPriceChanged?.Invoke(stop.BrokerAccount, stop.StopID, stop.TriggerPx);
+            foreach (var stop in due) _ = Execute(stop);
+        }
+
+        /// <summary>Sends a triggered stop's closing order.</summary>
+        private static async Task Execute(StopOrderInfo stop)
+        {
+            var sent = await ConditionStore.Send(stop.BrokerAccount, stop.Symbol, stop.Exchange, stop.OrderSide, Offset.Close, stop.OrderType, stop.TriggerPx, stop.Volume);
+            lock (ConditionStore.Sync)
+            {
+                stop.StopOrderStatus = sent.IsError ? ConditionStatus.CONDITION_NOTIFY_FAIL : ConditionStatus.Executed;
+                stop.OrderNo = sent.ErrorNo;
+                stop.ErrorMsg = sent.IsError ? sent.ErrorMsg : null;
+                stop.TriggerTime = ConditionStore.Now();
+                stop.ModifyTime = DateTime.Now;
+            }
+            Raise(stop.BrokerAccount, stop);
+        }
+
         /// <summary>Creates a stop order; a group order's legs share the parent order's id.</summary>
         public static Task<ResultInfo> Create(BrokerAccount account, StopOrderInfo info, Flight.TradeCenter.DataCenter.ParentOrder groupOrder = null)
         {
@@ -506,8 +661,6 @@ namespace Flight.Sdk.Condition
             if (!CondiRequest.IsInited(account)) return ConditionStore.NotInited();
             var trader = TradeCallerManager.Get(account);
             if (trader == null) return new ResultInfo(-1, "交易账号未登录");
-            trader.OnTransactionChanged -= OnOpenFilled;
-            trader.OnTransactionChanged += OnOpenFilled;
             var sent = await trader.SendOrder(new SendOrderArg
             {
                 Symbol = openOrder.Symbol,
@@ -519,13 +672,24 @@ namespace Flight.Sdk.Condition
                 Quantity = openOrder.Volume,
             });
             if (sent.IsError) return sent;
-            var relative = new CondiRelativeOrderInfo { OrderSysID = sent.Data, StopOrderList = stopOrders?.Select(s => s.DeepCopy()).ToList() ?? new List<StopOrderInfo>() };
+            RunOnFill(account, sent.Data, stopOrders, openOrder.Volume);
+            return new ResultInfo(0, "止损开仓委托成功");
+        }
+
+        /// <summary>Attaches stop orders to a sent opening order, covering its lots; they run once it fills.</summary>
+        internal static void RunOnFill(BrokerAccount account, string orderID, List<StopOrderInfo> stopOrders, int volume)
+        {
+            var trader = TradeCallerManager.Get(account);
+            if (trader == null) return;
+            trader.OnTransactionChanged -= OnOpenFilled;
+            trader.OnTransactionChanged += OnOpenFilled;
+            var relative = new CondiRelativeOrderInfo { OrderSysID = orderID, StopOrderList = stopOrders?.Select(s => s.DeepCopy()).ToList() ?? new List<StopOrderInfo>() };
+            relative.StopOrderList.ForEach(s => s.Volume = volume);
             lock (ConditionStore.Sync) Unfilled[relative.OrderSysID] = (account, relative);
             CondiOrderOp.AttachRelative(account, relative);
             // The order may have filled while it was being sent, before its id was known.
-            var fill = (await trader.GetTransactionInfo()).Data?.Find(t => t.OrderID == relative.OrderSysID);
+            var fill = trader.GetTransactionInfo().Result.Data?.Find(t => t.OrderID == relative.OrderSysID);
             if (fill != null) OnOpenFilled(account, fill);
-            return new ResultInfo(0, "止损开仓委托成功");
         }
 
         /// <summary>Runs the stop orders of a filled opening order, their trigger prices taken from the fill price.</summary>
