@@ -453,7 +453,7 @@ namespace Flight.Base
     {
         public BrokerAccount BrokerAccount { get; set; }
         public string GroupID { get; set; }
-        public string UserName { get; set; }
+        public string UserName { get; set; } = string.Empty;
         public decimal OrderMultiple { get; set; } = 1;
         public int OrderShare { get; set; } = 1;
         public int Sequence { get; set; }

@@ -131,11 +131,11 @@ namespace Flight.TradeCenter
             BrokerAccount = account;
         }
 
-        /// <summary>Opens the connection to the counter address; the counter is in-process, so it answers at once.</summary>
+        /// <summary>Opens the connection to the counter address; as over the network, OnConnected comes after Connect has returned.</summary>
         public void Connect()
         {
             if (_disposed) return;
-            OnConnected?.Invoke(BrokerAccount, AdapterCfg?.Address);
+            Task.Run(() => { if (!_disposed) OnConnected?.Invoke(BrokerAccount, AdapterCfg?.Address); });
         }
 
         /// <summary>Connects and logs in with the AdapterCfg account and password.</summary>
@@ -143,7 +143,7 @@ namespace Flight.TradeCenter
         {
             if (BrokerAccount == null && AdapterCfg != null)
                 BrokerAccount = new BrokerAccount { AccountID = AdapterCfg.BrokerAccount, CompanyID = AdapterCfg.CompanyID };
-            Report(BusinessType.Login, AdapterCfg?.BrokerAccount);
+            int id = Report(BusinessType.Login, AdapterCfg?.BrokerAccount);
             var result = CounterServer.Login(BrokerAccount, AdapterCfg?.Password);
             if (result.ErrorNo == 0)
             {
@@ -155,7 +155,7 @@ namespace Flight.TradeCenter
             {
                 OnError?.Invoke(BrokerAccount, TradeErrorType.LoginError, result.ErrorMsg);
             }
-            Responded(result);
+            Responded(id, result);
             return Task.FromResult(result);
         }
 
@@ -177,28 +177,29 @@ namespace Flight.TradeCenter
         private ResultInfo NotLoggedIn() => new ResultInfo(-1, "交易账号未登录");
 
         private static int _requestSeq;
-        private int _lastRequestID;
 
         /// <summary>The next request id, unique over the counter and the condition service.</summary>
         internal static int NextRequestID() => System.Threading.Interlocked.Increment(ref _requestSeq);
 
-        private void Report(BusinessType type, object args)
+        /// <summary>Reports the request; its id, which its reply carries.</summary>
+        private int Report(BusinessType type, object args)
         {
-            _lastRequestID = NextRequestID();
+            int id = NextRequestID();
             Requested?.Invoke(new RequestArg
             {
-                ID = _lastRequestID,
+                ID = id,
                 Type = type,
                 Args = new List<object> { args },
                 BrokerName = AdapterCfg?.BrokerName,
                 Address = AdapterCfg?.Address,
                 BrokerAccount = BrokerAccount?.AccountID,
             });
+            return id;
         }
 
-        private void Responded(ResultInfo result)
+        private void Responded(int id, ResultInfo result)
         {
-            Responsed?.Invoke(new ResponseArg { ID = _lastRequestID, Result = result });
+            Responsed?.Invoke(new ResponseArg { ID = id, Result = result });
         }
 
         public Task<ResultInfo<string>> SendOrder(SendOrderArg arg) => MultiSendOrder(arg, null);
@@ -207,20 +208,20 @@ namespace Flight.TradeCenter
         public Task<ResultInfo<string>> MultiSendOrder(SendOrderArg arg, ParentOrder parentOrder)
         {
             if (!IsValid) return Task.FromResult(new ResultInfo<string>(-1, "交易账号未登录", null));
-            Report(BusinessType.SendOrder, arg);
+            int id = Report(BusinessType.SendOrder, arg);
             if (parentOrder != null) OrderParentManager.Register(parentOrder);
             var result = CounterServer.SendOrder(BrokerAccount, arg, parentOrder?.ParentOrderID);
             if (parentOrder != null && result.ErrorNo == 0) parentOrder.OrderIDs.Add(result.Data);
-            Responded(result);
+            Responded(id, result);
             return Task.FromResult(result);
         }
 
         public Task<ResultInfo> CancelOrder(CancelOrderArg arg)
         {
             if (!IsValid) return Task.FromResult(NotLoggedIn());
-            Report(BusinessType.CancelOrder, arg);
+            int id = Report(BusinessType.CancelOrder, arg);
             var result = CounterServer.CancelOrder(BrokerAccount, arg?.OrderID);
-            Responded(result);
+            Responded(id, result);
             return Task.FromResult(result);
         }
 
@@ -569,11 +570,10 @@ namespace Flight.TradeCenter
 
         public static List<TradeAccount> GetAccounts() { lock (Sync) return Accounts.OrderBy(a => a.Sequence).ToList(); }
 
-        /// <summary>The accounts of a group ("" for accounts in no group), optionally only logged-in ones, with or without the unticked ones.</summary>
+        /// <summary>The accounts of a group ("" for every account), optionally only logged-in ones, with or without the unticked ones.</summary>
         public static List<TradeAccount> GetAccounts(string groupID, bool? isLogined = null, bool includeUnavailable = false)
         {
-            groupID = groupID ?? string.Empty;
-            return GetAccounts().Where(a => (a.GroupID ?? string.Empty) == groupID
+            return GetAccounts().Where(a => (string.IsNullOrEmpty(groupID) || a.GroupID == groupID)
                 && (isLogined == null || GetLoginStatus(a.BrokerAccount) == isLogined.Value)
                 && (includeUnavailable || a.IsAvailable)).ToList();
         }

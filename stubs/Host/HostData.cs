@@ -1,7 +1,8 @@
 // Stand-in for the absent host platform: the host's data, read at start from hostdata.json beside
 // the program and put in through the stand-ins' own calls: the company list server's companies
 // (QuerySupport.ServerCompanies), the varieties and the quote side's contracts the login
-// initialises from, one quote per contract, and the counter's accounts with their funds and bank.
+// initialises from, one quote per contract, and the counter's accounts with their funds, bank and
+// margin and fee rates.
 using System.Collections.Generic;
 using System.IO;
 using Flight.Base;
@@ -41,6 +42,8 @@ namespace Flight.Host
                 var state = CounterServer.GetAccount(account.Account);
                 state.Deposit(account.Funds);
                 state.AddBank(account.Bank, account.BankBalance, account.BankPassword);
+                foreach (var rate in account.MarginRates) state.MarginRates[rate.Key] = rate.Value;
+                foreach (var fee in account.Commissions) state.Commissions[fee.Key] = fee.Value;
             }
         }
 
@@ -51,7 +54,7 @@ namespace Flight.Host
         }
     }
 
-    /// <summary>An account at the counter: its funds and the bank account signed to it.</summary>
+    /// <summary>An account at the counter: its funds, the bank account signed to it and its rates by variety.</summary>
     internal sealed class HostAccount
     {
         public BrokerAccount Account { get; set; }
@@ -63,5 +66,11 @@ namespace Flight.Host
         public double BankBalance { get; set; }
 
         public string BankPassword { get; set; }
+
+        /// <summary>Margin ratio by variety code (fraction of the contract value).</summary>
+        public Dictionary<string, double> MarginRates { get; set; }
+
+        /// <summary>Fee per lot by variety code.</summary>
+        public Dictionary<string, double> Commissions { get; set; }
     }
 }
