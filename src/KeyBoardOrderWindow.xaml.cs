@@ -1522,6 +1522,7 @@ namespace Flight.FutureTrader
         /// <param name="e"></param>
         private void OrderHeaderControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // The view names this handler as FrameworkElement.Loaded: a plain Loaded builds unwired.
             _orderHeaderControl = sender as OrderHeaderControl;
         }
 

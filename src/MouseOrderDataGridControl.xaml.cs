@@ -1477,6 +1477,7 @@ namespace Flight.FutureTrader
         private MouseOrderSellHeader _mouseOrderSellHeader;
         private MouseOrderBuyHeader _mouseOrderBuyHeader;
 
+        // The view names the header and cell handlers as Owner.Event (cells by EventSetter); a plain event name builds unwired.
         private void MouseOrderHangHeader_Loaded(object sender, RoutedEventArgs e)
         {
             _mouseOrderHangHeader = sender as MouseOrderHangHeader;

@@ -99,6 +99,7 @@ namespace Flight.FutureTrader
         {
             if (this.MenuSource != null)
             {
+                // The views set BrokerAccount before MenuSource: the seat and gateway entries read it.
                 CreateMenu();
             }
         }

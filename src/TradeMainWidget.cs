@@ -90,6 +90,7 @@ internal class TradeMainWidget : Widget, IManualDispose, IHotKeyboardGlobal
         ApiController.Instance.OnApiControllerReceiveMsg += Provider_OnReceiveHevoMsg;
         NotifyCommands.Instance.QryPositionInfoToParent += _hevoPosSender.AllPositionChanged;
         NotifyCommands.Instance.QryOpenInfoToParent += _hevoOrderSender.AllRestingOrderChanged;
+        NotifyCommands.Instance.QryConditionInfoToParent += NotifyCommands_QryConditionInfoToParent;
         DataCenterManger.PositionCenter.PositionUpdatedNotify += PositionCenter_PositionUpdatedNotify;
         DataCenterManger.OrderCenter.OrderDataChanged += OrderCenter_OrderDataChanged;
     }
@@ -101,6 +102,11 @@ internal class TradeMainWidget : Widget, IManualDispose, IHotKeyboardGlobal
             return;
         }
         _hevoPosSender.AllPositionChanged();
+    }
+
+    private void NotifyCommands_QryConditionInfoToParent()
+    {
+        ConditionInteractHelper.ConditionOrderChanged(CondiOrderOp.GetValidOrder(TradeCallerManager.Main?.BrokerAccount));
     }
 
     private void OrderCenter_OrderDataChanged(BrokerAccount account, OrderInfo orderInfo)
@@ -1010,6 +1016,7 @@ internal class TradeMainWidget : Widget, IManualDispose, IHotKeyboardGlobal
         ApiController.Instance.OnApiControllerReceiveMsg -= Provider_OnReceiveHevoMsg;
         NotifyCommands.Instance.QryPositionInfoToParent -= _hevoPosSender.AllPositionChanged;
         NotifyCommands.Instance.QryOpenInfoToParent -= _hevoOrderSender.AllRestingOrderChanged;
+        NotifyCommands.Instance.QryConditionInfoToParent -= NotifyCommands_QryConditionInfoToParent;
         DataCenterManger.PositionCenter.PositionUpdatedNotify -= PositionCenter_PositionUpdatedNotify;
         DataCenterManger.OrderCenter.OrderDataChanged -= OrderCenter_OrderDataChanged;
     }

@@ -133,6 +133,7 @@ namespace Flight.FutureTrader
                 UserManger.Current.IsMainCodeLocked = false;
             }
             ConfigureKeys.SetBasicSettingssProduct(productClass);
+            SettingPage.SettingPageKeys.SetProduct(productClass);
 
             NotifyCommands.Instance.InvokeProductClassChanged(productClass);
         }
