@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Flight.Base;
 using Flight.FutureTrader.AccountAnalyze;
 using Flight.TradeCenter;
-using Flight.TradeCore;
 using Hevo.Sdk;
 using Hevo.Util;
 using Xunit;

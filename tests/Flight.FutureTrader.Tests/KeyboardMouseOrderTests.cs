@@ -19,7 +19,7 @@ namespace Flight.FutureTrader.Tests
 {
     /// <summary>
     /// Keyboard order and mouse (ladder) order: the orders the keys and clicks send, reached below
-    /// the panels (the two-key open/close split, the one-key closes, back-hand) and the ladder's
+    /// the panels (the two-key open/close split, the one-key closes) and the ladder's
     /// data feeds, all through the stand-in counter and quote server.
     /// </summary>
     [Collection("HostState")]
@@ -174,23 +174,6 @@ namespace Flight.FutureTrader.Tests
             Assert.Equal(OrderStatus.Canceled, s.Orders.Single(o => o.OrderID == working).Status);
             Assert.Equal("Sell CloseToday 3@100", Text(s.Orders.Last()));
             Assert.Empty(s.Positions);
-        }
-
-        [Fact]
-        public async Task Back_hand_closes_the_position_and_opens_the_other_side_when_the_close_fills()
-        {
-            using var s = await Session.Login("kmo-backhand");
-            Quote("kmd2504", 100, 101);
-            await s.Send("kmd2504", OrderSide.Buy, Offset.Open, 2, 101);
-
-            var result = await BackHandOperate.SendBackHandOrder(s.Account, s.Positions.Single(), 2, OrderType.Cpt);
-
-            Assert.False(result.IsError, result.ErrorMsg);
-            // The reopening runs from the fill report, off the calling path.
-            for (int i = 0; i < 100 && !s.Positions.Any(p => p.PosSide == PosSide.Short); i++) await Task.Delay(20);
-            var position = Assert.Single(s.Positions);
-            Assert.Equal(PosSide.Short, position.PosSide);
-            Assert.Equal(2, position.Position);
         }
 
         [Fact]

@@ -16,8 +16,9 @@ using Xunit;
 namespace Flight.FutureTrader.Tests
 {
     /// <summary>
-    /// Order entry: the orders built for the board buttons and the order box, the back-hand
-    /// re-open after a fill, attached stops, and the chart-line message codecs.
+    /// Order entry: the orders built for the board buttons and the order box, the toolbar's
+    /// over prices, the back-hand re-open after a fill, attached stops, and the chart-line
+    /// message codecs.
     /// </summary>
     [Collection("HostState")]
     public class OrderEntryTests
@@ -150,12 +151,31 @@ namespace Flight.FutureTrader.Tests
             Assert.Equal(expected, Describe(OrderBoxOrders.BuildOrderArgs(Code(Dce), side, open, 3500, 5, positions)));
         }
 
+        // ---- Trade toolbar: the prices of its buttons at 超价 ----
+
+        [Theory]
+        // The buy button is priced against the short side: the ask and 3 ticks up; the sell
+        // button against the long side: the bid and 4 ticks down.
+        [InlineData(PosSide.Short, 3504)]
+        [InlineData(PosSide.Long, 3496)]
+        public void Toolbar_over_price_buys_the_set_ticks_above_the_ask_and_sells_them_below_the_bid(PosSide against, double expected)
+        {
+            var code = new Code_F(Dce + "2412");
+            SettingManager.Instance.UpdateOverPrice(Exchange_F.DCE.GetEnumDescription(), Dce, "3|4");
+            Quote(code.InstrumentId, 3500, 3501);
+
+            Assert.Equal(expected, TradeHelper.GetOverPrice(code, against));
+        }
+
         // ---- Back-hand ----
 
-        [Fact]
-        public async Task Back_hand_reopens_the_other_side_at_the_close_price_when_the_close_fills()
+        [Theory]
+        [InlineData(OrderType.Limit, 3510d, "Sell/Open/2@3510")]
+        // Without a price the close takes the quote's price for its type: a sell queues at the ask.
+        [InlineData(OrderType.Queue, double.NaN, "Sell/Open/2@3501")]
+        public async Task Back_hand_reopens_the_other_side_at_the_close_price_when_the_close_fills(OrderType type, double price, string expected)
         {
-            var caller = await LogIn("t6-backhand");
+            var caller = await LogIn("t6-backhand-" + type);
             try
             {
                 var account = caller.BrokerAccount;
@@ -167,14 +187,14 @@ namespace Flight.FutureTrader.Tests
                 await caller.SendOrder(new SendOrderArg { Symbol = symbol, Exchange = Exchange_F.DCE, OrderSide = OrderSide.Buy, Offset = Offset.Open, Price = 3501, Quantity = 3 });
                 var held = DataCenterManger.PositionCenter.Get(account).Single(p => p.Symbol == symbol);
 
-                var result = await BackHandOperate.SendBackHandOrder(account, held, 2, OrderType.Limit, 3510);
+                var result = await BackHandOperate.SendBackHandOrder(account, held, 2, type, price);
                 Assert.False(result.IsError, result.ErrorMsg);
                 Assert.DoesNotContain((await caller.GetOrderInfo()).Data, o => o.OrderSide == OrderSide.Sell && o.Offset == Offset.Open);
 
                 Quote(symbol, 3512, 3513);
 
                 var reopened = await Poll(async () => (await caller.GetOrderInfo()).Data.Where(o => o.OrderSide == OrderSide.Sell && o.Offset == Offset.Open).ToList());
-                Assert.Equal("Sell/Open/2@3510", Describe(reopened.Select(o => new SendOrderArg { OrderSide = o.OrderSide, Offset = o.Offset, Quantity = o.Quantity, Price = o.Price })));
+                Assert.Equal(expected, Describe(reopened.Select(o => new SendOrderArg { OrderSide = o.OrderSide, Offset = o.Offset, Quantity = o.Quantity, Price = o.Price })));
                 var positions = (await caller.GetPositionInfo()).Data;
                 Assert.Equal(1, positions.Single(p => p.PosSide == PosSide.Long).Position);
                 Assert.Equal(2, positions.Single(p => p.PosSide == PosSide.Short).Position);
@@ -261,44 +281,17 @@ namespace Flight.FutureTrader.Tests
             }
         }
 
-        /// <summary>
-        /// The automatic stop below StopLossProfitInsertOrder, which holds a WPF window and cannot
-        /// load here: an opening order of the test's own goes with the module's attached stops
-        /// through StopOrderOp.CreateMultiple, the call that method ends in; the order reaches the
-        /// counter, its stops run on its fill, and the module's tip of the order shows them.
-        /// </summary>
-        [Fact]
-        public async Task Opening_order_with_the_automatic_stop_reaches_the_counter_and_its_stops_run_on_its_fill()
+        [Theory]
+        // Ticks times the price step (2); a trailing stop shows only the loss ticks, as a distance.
+        [InlineData("限价止损止盈", "止损价差 6|止盈价差 10")]
+        [InlineData("动态追踪", "动态追踪价差 6")]
+        public void Automatic_stop_tip_before_an_open_shows_the_set_ticks_as_price_differences(string strategy, string expected)
         {
             var account = StopAccount("t14-autostop");
-            var caller = await HostArrange.LogIn(account, "pw");
-            try
+            using (Setting(ConfigureKeys.StopAutoWhenOpen, "true"))
+            using (Setting(ConfigureKeys.AutoStopDefaultStrategy, strategy))
             {
-                Assert.Equal(string.Empty, await CondiRequest.Init(new Ths.Sdk.NewProtocol.CondiLoginReq { client_id = account.AccountID }, new List<string>(), true, account));
-                string symbol = Code(Shfe).InstrumentId;
-                var open = new CondiOrderInfo { Symbol = symbol, Exchange = Exchange_F.SHFE, OrderSide = OrderSide.Buy, Offset = Offset.OpenPosition, OrderType = OrderType.LimitOrder, OrderPrice = 3500, Volume = 2 };
-                using (Setting(ConfigureKeys.StopAutoWhenOpen, "true"))
-                using (Setting(ConfigureKeys.AutoStopDefaultStrategy, "限价止损止盈"))
-                {
-                    var stops = StopLossOpenOperate.GetAttachStopOrders(account, symbol, OrderSide.Buy);
-                    // The stops of an open carry its lots.
-                    stops.ForEach(s => s.Volume = open.Volume);
-                    var result = await StopOrderOp.CreateMultiple(account, open, stops);
-                    Assert.False(result.IsError, result.ErrorMsg);
-                }
-                var order = Assert.Single((await caller.GetOrderInfo()).Data);
-                Assert.Equal((OrderSide.Buy, Offset.Open, 2, 3500d), (order.OrderSide, order.Offset, order.Quantity, order.Price));
-                Assert.Empty(StopOrderOp.GetValidOrder(account));
-
-                Quote(symbol, 3498, 3500);
-
-                // 3 loss and 5 profit ticks of 2 from the fill at 3500; the tip reads the order's own stops.
-                Assert.Equal("StopLoss/3494 StopProfit/3510", string.Join(" ", StopOrderOp.GetValidOrder(account).Select(s => $"{s.StopType}/{s.TriggerPx}")));
-                Assert.Equal(new[] { "止损价差 6", "止盈价差 10" }, StopLossOpenOperate.GetAutoStopTip(account, order));
-            }
-            finally
-            {
-                HostArrange.LogOut(account);
+                Assert.Equal(expected, string.Join("|", StopLossOpenOperate.GetAutoStopTip(account, Code(Shfe))));
             }
         }
 

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using Flight.Base;
 using Flight.FutureTrader.Query;
-using Flight.FutureTrader.SettingPage;
-using Flight.TradeCore;
 using Xunit;
 
 namespace Flight.FutureTrader.Tests

@@ -1,6 +1,5 @@
 using System.Data;
 using System.Linq;
-using Flight.Base;
 using Xunit;
 
 namespace Flight.FutureTrader.Tests

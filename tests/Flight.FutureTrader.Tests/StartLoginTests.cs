@@ -6,7 +6,6 @@ using Flight.Base;
 using Flight.FutureTrader.TradeLogic;
 using Flight.Sdk;
 using Flight.TradeCenter;
-using Flight.TradeCore;
 using Privotec.CompositeControl.Trade;
 using Xunit;
 

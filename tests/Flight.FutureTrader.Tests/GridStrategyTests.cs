@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Flight.Base;
 using Flight.FutureTrader.CustomControls.Strategy;
 using Flight.TradeCenter;
-using Flight.TradeCore;
 using Hevo.Core;
 using Hevo.Core.Protocols;
 using Ths.Sdk;
@@ -15,16 +14,15 @@ namespace Flight.FutureTrader.Tests
 {
     /// <summary>
     /// The grid strategy's checks before a start (the minimum step that covers the fees, the
-    /// largest position the funds carry) and the history-test replay window. The transfer windows,
-    /// the company editor's save and the packet capture have their logic only inside WPF classes.
+    /// largest position the funds carry) and the history-test replay window.
     /// </summary>
     [Collection("HostState")]
-    public class TransferSettingsCaptureTests : IDisposable
+    public class GridStrategyTests : IDisposable
     {
         private const string Variety = "tqz";
         private readonly List<TradeCaller> _callers = new List<TradeCaller>();
 
-        public TransferSettingsCaptureTests()
+        public GridStrategyTests()
         {
             QuerySupport.VarietyInfos[Variety] = new VarietyInfo { Type = Variety, Market = Exchange_F.DCE, PriceStep = 2, TradeUnit = 5 };
         }
