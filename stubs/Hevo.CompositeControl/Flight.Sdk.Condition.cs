@@ -301,20 +301,13 @@ namespace Flight.Sdk.Condition
             StopOrderOp.OnQuote(symbol, lastPrice);
         }
 
-        /// <summary>Whether the price meets a price condition such as "&gt;=3500" or "&lt;=3500".</summary>
+        /// <summary>Whether the price meets a price condition, "&gt;=3500" or "&lt;=3500" as the module writes them.</summary>
         internal static bool Reached(string condition, double price)
         {
             string text = (condition ?? string.Empty).Replace(" ", "");
-            string compare = new string(text.TakeWhile(c => c == '>' || c == '<' || c == '=').ToArray());
-            if (!double.TryParse(text.Substring(compare.Length), NumberStyles.Float, CultureInfo.InvariantCulture, out double target)) return false;
-            switch (compare)
-            {
-                case ">=": return price >= target;
-                case "<=": return price <= target;
-                case ">": return price > target;
-                case "<": return price < target;
-                default: return false;
-            }
+            if (text.Length < 2 || !double.TryParse(text.Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out double target)) return false;
+            return text.StartsWith(">=", StringComparison.Ordinal) ? price >= target
+                : text.StartsWith("<=", StringComparison.Ordinal) && price <= target;
         }
 
         /// <summary>Sends the order of a triggered condition or stop: a limit at its own price, other types at the price the quote gives.</summary>
@@ -399,7 +392,7 @@ namespace Flight.Sdk.Condition
                 order.TriggerTime = ConditionStore.Now();
                 order.ModifyTime = DateTime.Now;
             }
-            if (!sent.IsError && order.HasStopOrder) StopOrderOp.RunOnFill(account, sent.Data, order.StopOrders, order.Volume);
+            if (!sent.IsError && order.HasStopOrder) await StopOrderOp.RunOnFill(account, sent.Data, order.StopOrders, order.Volume);
             Raise(account, order);
         }
 
@@ -672,12 +665,12 @@ namespace Flight.Sdk.Condition
                 Quantity = openOrder.Volume,
             });
             if (sent.IsError) return sent;
-            RunOnFill(account, sent.Data, stopOrders, openOrder.Volume);
+            await RunOnFill(account, sent.Data, stopOrders, openOrder.Volume);
             return new ResultInfo(0, "止损开仓委托成功");
         }
 
         /// <summary>Attaches stop orders to a sent opening order, covering its lots; they run once it fills.</summary>
-        internal static void RunOnFill(BrokerAccount account, string orderID, List<StopOrderInfo> stopOrders, int volume)
+        internal static async Task RunOnFill(BrokerAccount account, string orderID, List<StopOrderInfo> stopOrders, int volume)
         {
             var trader = TradeCallerManager.Get(account);
             if (trader == null) return;
@@ -688,7 +681,7 @@ namespace Flight.Sdk.Condition
             lock (ConditionStore.Sync) Unfilled[relative.OrderSysID] = (account, relative);
             CondiOrderOp.AttachRelative(account, relative);
             // The order may have filled while it was being sent, before its id was known.
-            var fill = trader.GetTransactionInfo().Result.Data?.Find(t => t.OrderID == relative.OrderSysID);
+            var fill = (await trader.GetTransactionInfo()).Data?.Find(t => t.OrderID == relative.OrderSysID);
             if (fill != null) OnOpenFilled(account, fill);
         }
 
