@@ -9,9 +9,10 @@ namespace Flight.FutureTrader
     /// <summary>
     /// The body of the trade main panel under its title bar. It lays out the module's panels by
     /// UserManger.TraderLayoutIndex and again on every UserManger.LayoutChanged: Default is the
-    /// order board beside the query tabs (持仓, 委托, 成交, 条件单, 损盈单, 资金, 交易日志),
-    /// QuoteTrade the quote board beside the order board, Full all three, TradeOnly the order
-    /// board alone. The panels are built once and only moved between layouts.
+    /// order board (the product-class bar over the three-key board) beside the query tabs (持仓,
+    /// 委托, 成交, 条件单, 损盈单, 资金, 交易日志), QuoteTrade the quote board beside the order
+    /// board, Full all three, TradeOnly the order board alone. The panels are built once and only
+    /// moved between layouts.
     /// </summary>
     internal class TradeWidget : Widget, IManualDispose
     {
@@ -29,7 +30,7 @@ namespace Flight.FutureTrader
 
         private readonly QuoteBoardWidget _quoteBoard = new QuoteBoardWidget();
 
-        private readonly CustomTradeBoard _tradeBoard = new CustomTradeBoard();
+        private readonly TraderOperationBoardWidget _tradeBoard = new TraderOperationBoardWidget();
 
         private readonly WidgetContainer _queryTabs = new WidgetContainer();
 
@@ -108,7 +109,8 @@ namespace Flight.FutureTrader
         {
             // The quote board is a registered control of its own and is disposed by AppManager.
             UserManger.Current.LayoutChanged -= OnLayoutChanged;
-            _tradeBoard.Dispose();
+            _tradeBoard.ManualDispose();
+            _tradeBoard.ThreeKeyBoard.Dispose();
             _queryPanels.ForEach(panel => panel.Dispose());
         }
     }

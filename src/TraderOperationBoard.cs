@@ -51,6 +51,11 @@ namespace Flight.FutureTrader
             return contract == null ? null : new Code_F(contract.Symbol);
         }
 
+        public void Dispose()
+        {
+            _board.Dispose();
+        }
+
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             NotifyCommands.Instance.MainCodeChanged += Instance_MainCodeChanged;
