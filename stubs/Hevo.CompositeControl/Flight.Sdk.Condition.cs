@@ -9,7 +9,8 @@
 // trigger, a buy stop at or above it) or the winning side (止盈, 平仓止盈, 止盈止损: the reverse).
 // A trailing stop first moves its trigger after the best price. A triggered order sends its order
 // through the account's TradeCaller at the price its type takes from the quote (a limit at its
-// own price) and becomes 已触发, or 触发失败 with the counter's refusal. Time conditions, price
+// own price) and becomes 已触发, with the counter's refusal, if any, as its error number and
+// message; a reversing condition opens once its close has filled. Time conditions, price
 // and time conditions and the other stop kinds are not evaluated: they stay waiting. An opening
 // order sent with stop orders goes to the account's counter, and its stop orders run once it
 // fills; so do the stop orders of a triggered condition.
@@ -377,16 +378,22 @@ namespace Flight.Sdk.Condition
             foreach (var order in due) _ = Execute(order);
         }
 
-        /// <summary>Sends a triggered order; a reversing one closes the lots on the other side and opens them on its own.</summary>
+        /// <summary>Reversing orders whose close waits for its fill, by the close's id at the counter.</summary>
+        private static readonly Dictionary<string, CondiOrderInfo> Reversing = new Dictionary<string, CondiOrderInfo>();
+
+        /// <summary>
+        /// Sends a triggered order; a reversing one closes the lots on the other side and opens
+        /// them on its own once the close fills. A refusal is reported as the module reads it: the
+        /// order is triggered, with the counter's error number in OrderNo and its message.
+        /// </summary>
         private static async Task Execute(CondiOrderInfo order)
         {
             var account = order.BrokerAccount;
             var sent = await ConditionStore.Send(account, order.Symbol, order.Exchange, order.OrderSide, order.IsReverse ? Offset.Close : order.Offset, order.OrderType, order.OrderPrice, order.Volume);
-            if (order.IsReverse && !sent.IsError)
-                sent = await ConditionStore.Send(account, order.Symbol, order.Exchange, order.OrderSide, Offset.Open, order.OrderType, order.OrderPrice, order.Volume);
+            if (order.IsReverse && !sent.IsError) await OpenOnFill(account, sent.Data, order);
             lock (ConditionStore.Sync)
             {
-                order.CondiOrderStatus = sent.IsError ? ConditionStatus.CONDITION_NOTIFY_FAIL : ConditionStatus.Executed;
+                order.CondiOrderStatus = ConditionStatus.Executed;
                 order.OrderNo = sent.ErrorNo;
                 order.ErrorMsg = sent.IsError ? sent.ErrorMsg : null;
                 order.TriggerTime = ConditionStore.Now();
@@ -394,6 +401,28 @@ namespace Flight.Sdk.Condition
             }
             if (!sent.IsError && order.HasStopOrder) await StopOrderOp.RunOnFill(account, sent.Data, order.StopOrders, order.Volume);
             Raise(account, order);
+        }
+
+        private static async Task OpenOnFill(BrokerAccount account, string closeID, CondiOrderInfo order)
+        {
+            var trader = TradeCallerManager.Get(account);
+            trader.OnTransactionChanged -= OnCloseFilled;
+            trader.OnTransactionChanged += OnCloseFilled;
+            lock (ConditionStore.Sync) Reversing[closeID] = order;
+            // The close may have filled while it was being sent, before its id was known.
+            var fill = (await trader.GetTransactionInfo()).Data?.Find(t => t.OrderID == closeID);
+            if (fill != null) OnCloseFilled(account, fill);
+        }
+
+        /// <summary>Opens the lots of a reversing order's filled close, on the order's own side.</summary>
+        private static void OnCloseFilled(BrokerAccount account, TransactionInfo trade)
+        {
+            CondiOrderInfo order;
+            lock (ConditionStore.Sync)
+            {
+                if (!Reversing.Remove(trade.OrderID, out order)) return;
+            }
+            _ = ConditionStore.Send(account, order.Symbol, order.Exchange, order.OrderSide, Offset.Open, order.OrderType, order.OrderPrice, trade.Volume);
         }
 
         private static ResultInfo Add(BrokerAccount account, CondiOrderInfo info, List<StopOrderInfo> stopOrders, CondiParentOrder parentOrder, bool reverse)
@@ -602,13 +631,13 @@ namespace Flight.Sdk.Condition
             foreach (var stop in due) _ = Execute(stop);
         }
 
-        /// <summary>Sends a triggered stop's closing order.</summary>
+        /// <summary>Sends a triggered stop's closing order; a refusal is reported as a conditional order's is.</summary>
         private static async Task Execute(StopOrderInfo stop)
         {
             var sent = await ConditionStore.Send(stop.BrokerAccount, stop.Symbol, stop.Exchange, stop.OrderSide, Offset.Close, stop.OrderType, stop.TriggerPx, stop.Volume);
             lock (ConditionStore.Sync)
             {
-                stop.StopOrderStatus = sent.IsError ? ConditionStatus.CONDITION_NOTIFY_FAIL : ConditionStatus.Executed;
+                stop.StopOrderStatus = ConditionStatus.Executed;
                 stop.OrderNo = sent.ErrorNo;
                 stop.ErrorMsg = sent.IsError ? sent.ErrorMsg : null;
                 stop.TriggerTime = ConditionStore.Now();

@@ -18,7 +18,10 @@ namespace Hevo.Interface.DataModel
         /// <summary>Runs the script file, which defines the functions called later.</summary>
         public LuaWrap(string scriptPath)
         {
-            _script.DoString(Encoding.Latin1.GetString(File.ReadAllBytes(scriptPath)), null, scriptPath);
+            byte[] bytes = File.ReadAllBytes(scriptPath);
+            // A UTF-8 byte-order mark is skipped, as Lua skips it.
+            int start = bytes.AsSpan().StartsWith(Encoding.UTF8.Preamble) ? Encoding.UTF8.Preamble.Length : 0;
+            _script.DoString(Encoding.Latin1.GetString(bytes, start, bytes.Length - start), null, scriptPath);
         }
 
         /// <summary>Calls a global function of the script; its return values, as CLR values.</summary>
