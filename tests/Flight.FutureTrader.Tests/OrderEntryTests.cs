@@ -161,7 +161,11 @@ namespace Flight.FutureTrader.Tests
         public void Toolbar_over_price_buys_the_set_ticks_above_the_ask_and_sells_them_below_the_bid(PosSide against, double expected)
         {
             var code = new Code_F(Dce + "2412");
-            SettingManager.Instance.UpdateOverPrice(Exchange_F.DCE.GetEnumDescription(), Dce, "3|4");
+            string market = Exchange_F.DCE.GetEnumDescription();
+            // An empty value reads as no override of the variety.
+            string old = SettingManager.Instance.GetOverPriceByMarketName(market).GetValueOrDefault(Dce, "");
+            SettingManager.Instance.UpdateOverPrice(market, Dce, "3|4");
+            using var restore = new Restore(() => SettingManager.Instance.UpdateOverPrice(market, Dce, old));
             Quote(code.InstrumentId, 3500, 3501);
 
             Assert.Equal(expected, TradeHelper.GetOverPrice(code, against));
