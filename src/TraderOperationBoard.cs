@@ -51,6 +51,7 @@ namespace Flight.FutureTrader
             return contract == null ? null : new Code_F(contract.Symbol);
         }
 
+        /// <summary>Disposes the three-key board it shows.</summary>
         public void Dispose()
         {
             _board.Dispose();

@@ -403,6 +403,7 @@ namespace Flight.Sdk.Condition
             Raise(account, order);
         }
 
+        /// <summary>Keeps a reversing order's sent close until it fills.</summary>
         private static async Task OpenOnFill(BrokerAccount account, string closeID, CondiOrderInfo order)
         {
             var trader = TradeCallerManager.Get(account);
