@@ -390,7 +390,6 @@ namespace Flight.Sdk.Condition
         {
             var account = order.BrokerAccount;
             var sent = await ConditionStore.Send(account, order.Symbol, order.Exchange, order.OrderSide, order.IsReverse ? Offset.Close : order.Offset, order.OrderType, order.OrderPrice, order.Volume);
-            if (order.IsReverse && !sent.IsError) await OpenOnFill(account, sent.Data, order);
             lock (ConditionStore.Sync)
             {
                 order.CondiOrderStatus = ConditionStatus.Executed;
@@ -399,6 +398,8 @@ namespace Flight.Sdk.Condition
                 order.TriggerTime = ConditionStore.Now();
                 order.ModifyTime = DateTime.Now;
             }
+            // The close's result is written first, so that a refused open, reported on the close's fill, stays.
+            if (order.IsReverse && !sent.IsError) await OpenOnFill(account, sent.Data, order);
             if (!sent.IsError && order.HasStopOrder) await StopOrderOp.RunOnFill(account, sent.Data, order.StopOrders, order.Volume);
             Raise(account, order);
         }
@@ -415,15 +416,26 @@ namespace Flight.Sdk.Condition
             if (fill != null) OnCloseFilled(account, fill);
         }
 
-        /// <summary>Opens the lots of a reversing order's filled close, on the order's own side.</summary>
-        private static void OnCloseFilled(BrokerAccount account, TransactionInfo trade)
+        /// <summary>
+        /// Opens the lots of a reversing order's filled close, on the order's own side; a refused
+        /// open is reported on the order as a refused trigger is.
+        /// </summary>
+        private static async void OnCloseFilled(BrokerAccount account, TransactionInfo trade)
         {
             CondiOrderInfo order;
             lock (ConditionStore.Sync)
             {
                 if (!Reversing.Remove(trade.OrderID, out order)) return;
             }
-            _ = ConditionStore.Send(account, order.Symbol, order.Exchange, order.OrderSide, Offset.Open, order.OrderType, order.OrderPrice, trade.Volume);
+            var sent = await ConditionStore.Send(account, order.Symbol, order.Exchange, order.OrderSide, Offset.Open, order.OrderType, order.OrderPrice, trade.Volume);
+            if (!sent.IsError) return;
+            lock (ConditionStore.Sync)
+            {
+                order.OrderNo = sent.ErrorNo;
+                order.ErrorMsg = sent.ErrorMsg;
+                order.ModifyTime = DateTime.Now;
+            }
+            Raise(account, order);
         }
 
         private static ResultInfo Add(BrokerAccount account, CondiOrderInfo info, List<StopOrderInfo> stopOrders, CondiParentOrder parentOrder, bool reverse)

@@ -198,6 +198,12 @@ namespace Flight.TradeCenter
             return price * TradeUnit(symbol) * volume * rate;
         }
 
+        /// <summary>What an open order holds while it works: a bought option's premium, otherwise margin.</summary>
+        private static double OpenHold(CounterAccount account, string symbol, OrderSide side, double price, int volume)
+            => side == OrderSide.Buy && new Ths.Sdk.Code_F(symbol).ProductClass == ProductClass.Option
+                ? price * TradeUnit(symbol) * volume
+                : MarginFor(account, symbol, price, volume);
+
         internal static double CommissionFor(CounterAccount account, string symbol, int volume)
         {
             string variety = new Ths.Sdk.Code_F(symbol).GetVarietyCode();
@@ -227,7 +233,7 @@ namespace Flight.TradeCenter
                     return new ResultInfo<string>(-1, "无有效委托价格", null);
                 if (arg.Offset == Offset.Open)
                 {
-                    double margin = MarginFor(account, arg.Symbol, refPrice, arg.Quantity);
+                    double margin = OpenHold(account, arg.Symbol, arg.OrderSide, refPrice, arg.Quantity);
                     double fee = CommissionFor(account, arg.Symbol, arg.Quantity);
                     if (margin + fee > 0 && margin + fee > account.Asset.Available)
                         return new ResultInfo<string>(-1, "可用资金不足", null);
@@ -237,7 +243,7 @@ namespace Flight.TradeCenter
                     var position = FindPosition(account, arg.Symbol, ClosedSide(arg.OrderSide), arg.HedgeFlag);
                     int available = position == null ? 0 : position.Position - position.Frozen;
                     int availableToday = position == null ? 0 : position.TodayPositon - Frozen(account, position);
-                    if (arg.Offset == Offset.CloseToday ? arg.Quantity > availableToday : arg.Quantity > available)
+                    if (arg.Quantity > available || (arg.Offset == Offset.CloseToday && arg.Quantity > availableToday))
                         return new ResultInfo<string>(-1, "可平仓位不足", null);
                     position.Frozen += arg.Quantity;
                     if (arg.Offset == Offset.CloseToday) account.FrozenToday[Key(position)] = Frozen(account, position) + arg.Quantity;
@@ -263,7 +269,7 @@ namespace Flight.TradeCenter
                     OrderTime = DateTime.Now,
                 };
                 if (order.Offset == Offset.Open)
-                    account.OrderMargins[order.OrderID] = MarginFor(account, order.Symbol, refPrice, order.Quantity);
+                    account.OrderMargins[order.OrderID] = OpenHold(account, order.Symbol, order.OrderSide, refPrice, order.Quantity);
                 account.Orders.Add(order);
                 Recalculate(account);
             }
@@ -286,7 +292,7 @@ namespace Flight.TradeCenter
                     return new ResultInfo(-1, "委托不存在或已结束");
                 order.Price = price;
                 if (order.Offset == Offset.Open)
-                    account.OrderMargins[order.OrderID] = MarginFor(account, order.Symbol, price, order.Quantity - order.Filled);
+                    account.OrderMargins[order.OrderID] = OpenHold(account, order.Symbol, order.OrderSide, price, order.Quantity - order.Filled);
                 Recalculate(account);
             }
             RaiseOrder(account, order);
@@ -384,10 +390,15 @@ namespace Flight.TradeCenter
             RaiseAsset(account);
         }
 
-        /// <summary>Opens or closes position lots for a fill and returns the close profit.</summary>
+        /// <summary>
+        /// Opens or closes position lots for a fill and returns the close profit. An option's fill
+        /// moves its premium instead: a buy pays it, a sell receives it, and a close books no profit.
+        /// </summary>
         private static double ApplyTrade(CounterAccount account, TransactionInfo trade)
         {
             double unit = TradeUnit(trade.Symbol);
+            bool option = trade.ProductClass == ProductClass.Option;
+            if (option) account.Asset.Premium += trade.Price * unit * trade.Volume * (trade.OrderSide == OrderSide.Sell ? 1 : -1);
             if (trade.Offset == Offset.Open)
             {
                 var side = trade.OrderSide == OrderSide.Buy ? PosSide.Long : PosSide.Short;
@@ -417,7 +428,7 @@ namespace Flight.TradeCenter
             if (closed == null) return 0d;
             int volume = Math.Min(trade.Volume, closed.Position);
             double sign = closed.PosSide == PosSide.Long ? 1 : -1;
-            double profit = (trade.Price - closed.OpenAvgPrice) * volume * unit * sign;
+            double profit = option ? 0d : (trade.Price - closed.OpenAvgPrice) * volume * unit * sign;
             int yesterday = closed.Position - closed.TodayPositon;
             int fromToday = trade.Offset == Offset.CloseToday ? volume : Math.Max(0, volume - yesterday);
             closed.Position -= volume;
@@ -433,35 +444,45 @@ namespace Flight.TradeCenter
             return profit;
         }
 
-        /// <summary>Marks positions to the last quote and recomputes the funds.</summary>
+        /// <summary>
+        /// Marks positions to the last quote and recomputes the funds. A held option posts no
+        /// margin, and no option adds floating profit: its value at the quote is the option balance.
+        /// </summary>
         internal static void Recalculate(CounterAccount account)
         {
             var asset = account.Asset;
-            double floating = 0, margin = 0, value = 0;
+            double floating = 0, margin = 0, optionValue = 0;
             foreach (var p in account.Positions)
             {
                 double unit = TradeUnit(p.Symbol);
                 double mark = p.OpenAvgPrice;
+                bool option = p.ProductClass == ProductClass.Option;
                 if (LastQuotes.TryGetValue(p.Symbol, out var q) && q.Bid > 0 && q.Ask > 0) mark = (q.Bid + q.Ask) / 2;
                 p.DropIncomeFloat = (mark - p.OpenAvgPrice) * p.Position * unit * (p.PosSide == PosSide.Long ? 1 : -1);
                 p.MarketValue = mark * p.Position * unit;
-                p.Margin = MarginFor(account, p.Symbol, p.OpenAvgPrice, p.Position);
+                p.Margin = option && p.PosSide == PosSide.Long ? 0d : MarginFor(account, p.Symbol, p.OpenAvgPrice, p.Position);
                 p.PositionInfoEx.ProfitRatio = p.Margin > 0 ? p.DropIncomeFloat / p.Margin : 0;
-                floating += p.DropIncomeFloat;
+                if (option) optionValue += p.MarketValue * (p.PosSide == PosSide.Long ? 1 : -1);
+                else floating += p.DropIncomeFloat;
                 margin += p.Margin;
-                value += p.MarketValue;
             }
-            double frozenMargin = account.Orders.Where(o => o.IsOpen() && o.Offset == Offset.Open)
-                .Sum(o => account.OrderMargins.TryGetValue(o.OrderID, out var m) ? m : 0d);
-            double frozenFee = account.Orders.Where(o => o.IsOpen() && o.Offset == Offset.Open)
-                .Sum(o => CommissionFor(account, o.Symbol, o.Quantity - o.Filled));
+            double frozenMargin = 0, frozenPremium = 0, frozenFee = 0;
+            foreach (var o in account.Orders.Where(o => o.IsOpen() && o.Offset == Offset.Open))
+            {
+                double held = account.OrderMargins.TryGetValue(o.OrderID, out var m) ? m : 0d;
+                if (o.ProductClass == ProductClass.Option && o.OrderSide == OrderSide.Buy) frozenPremium += held;
+                else frozenMargin += held;
+                frozenFee += CommissionFor(account, o.Symbol, o.Quantity - o.Filled);
+            }
             asset.DropIncome = floating;
             asset.Margin = margin;
-            asset.MarketValue = value;
             asset.FrozenMargin = frozenMargin;
+            asset.FrozenBalance = frozenPremium;
             asset.FrozenCommission = frozenFee;
-            asset.CurrentBalance = asset.PreBalance + asset.InBalance - asset.OutBalance + asset.CloseProfit + floating - asset.Commission;
-            asset.Available = asset.CurrentBalance - margin - frozenMargin - frozenFee - Math.Max(0, floating);
+            asset.OptionBalance = optionValue;
+            asset.CurrentBalance = asset.PreBalance + asset.InBalance - asset.OutBalance + asset.CloseProfit + floating - asset.Commission + asset.Premium;
+            asset.MarketValue = asset.CurrentBalance + optionValue;
+            asset.Available = asset.CurrentBalance - margin - frozenMargin - frozenPremium - frozenFee - Math.Max(0, floating);
             asset.Withdraw = Math.Max(0, asset.Available);
         }
 

@@ -342,7 +342,7 @@ namespace Flight.TradeCenter
             lock (CounterServer.Sync) return Task.FromResult(new ResultInfo<List<ForQuoteInfo>>(0, "", account.ForQuotes.ToList()));
         }
 
-        /// <summary>Sends an option exercise or abandon order for held option lots.</summary>
+        /// <summary>Sends an option exercise or abandon order for held option lots, and holds those lots.</summary>
         public Task<ResultInfo<string>> SendExecOrder(SendExecOrderArg arg)
         {
             if (!IsValid) return Task.FromResult(new ResultInfo<string>(-1, "交易账号未登录", null));
@@ -355,6 +355,8 @@ namespace Flight.TradeCenter
                 var position = account.Positions.Find(p => p.Symbol == arg.Symbol && p.PosSide == arg.PosSide);
                 if (position == null || position.Position - position.Frozen < arg.Quantity)
                     return Task.FromResult(new ResultInfo<string>(-1, "可行权持仓不足", null));
+                // The lots asked for are held, as a resting close holds them; no exercise cancel releases them.
+                position.Frozen += arg.Quantity;
                 exec = new ExecOrderInfo
                 {
                     BrokerAccount = BrokerAccount,
@@ -369,6 +371,7 @@ namespace Flight.TradeCenter
                 account.ExecOrders.Add(exec);
             }
             OnExecOrderChanged?.Invoke(BrokerAccount, exec);
+            CounterServer.RaisePositions(account);
             return Task.FromResult(new ResultInfo<string>(0, "行权委托成功", exec.OrderID));
         }
 
