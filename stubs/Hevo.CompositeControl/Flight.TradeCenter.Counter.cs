@@ -31,6 +31,7 @@ namespace Flight.TradeCenter
         internal readonly Dictionary<string, double> BankBalances = new Dictionary<string, double>();
         internal readonly Dictionary<string, string> BankPasswords = new Dictionary<string, string>();
         internal readonly Dictionary<string, int> FrozenToday = new Dictionary<string, int>();
+        /// <summary>What each working open order holds, by order id: margin, or a bought option's premium.</summary>
         internal readonly Dictionary<string, double> OrderMargins = new Dictionary<string, double>();
 
         internal CounterAccount(BrokerAccount account)
@@ -231,11 +232,12 @@ namespace Flight.TradeCenter
                 double refPrice = arg.Price > 0 ? arg.Price : (arg.OrderSide == OrderSide.Buy ? quote.Ask : quote.Bid);
                 if (refPrice <= 0)
                     return new ResultInfo<string>(-1, "无有效委托价格", null);
+                double hold = 0d;
                 if (arg.Offset == Offset.Open)
                 {
-                    double margin = OpenHold(account, arg.Symbol, arg.OrderSide, refPrice, arg.Quantity);
+                    hold = OpenHold(account, arg.Symbol, arg.OrderSide, refPrice, arg.Quantity);
                     double fee = CommissionFor(account, arg.Symbol, arg.Quantity);
-                    if (margin + fee > 0 && margin + fee > account.Asset.Available)
+                    if (hold + fee > 0 && hold + fee > account.Asset.Available)
                         return new ResultInfo<string>(-1, "可用资金不足", null);
                 }
                 else
@@ -269,7 +271,7 @@ namespace Flight.TradeCenter
                     OrderTime = DateTime.Now,
                 };
                 if (order.Offset == Offset.Open)
-                    account.OrderMargins[order.OrderID] = OpenHold(account, order.Symbol, order.OrderSide, refPrice, order.Quantity);
+                    account.OrderMargins[order.OrderID] = hold;
                 account.Orders.Add(order);
                 Recalculate(account);
             }
