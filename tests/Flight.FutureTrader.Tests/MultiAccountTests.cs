@@ -83,7 +83,12 @@ namespace Flight.FutureTrader.Tests
             manager.LoginComplete += failed => complete.TrySetResult(new Dictionary<BrokerAccount, string>(failed));
             batch.Started = await manager.LoginAccounts(accounts.ToList());
             if (batch.Started && await Task.WhenAny(complete.Task, Task.Delay(5000)) == complete.Task)
+            {
                 batch.Failed = await complete.Task;
+                // The last account's LoginSuccess is raised just after the LoginComplete it sets off.
+                for (int i = 0; i < 50 && batch.Events.Count(e => !e.StartsWith("logging ")) < accounts.Length; i++)
+                    await Task.Delay(10);
+            }
             return batch;
         }
 
