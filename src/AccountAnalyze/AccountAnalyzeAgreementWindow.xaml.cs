@@ -88,8 +88,9 @@ namespace Flight.FutureTrader.AccountAnalyze
         private async void OnMessageCancelClick()
         {
             var counter = Flight.Base.CompanyCollection.GetCounter(Flight.TradeCenter.TradeCallerManager.Main.BrokerAccount);
-            // The unsign call does not reset the local "Agreement" setting.
+            // The unsign call does not reset the local "Agreement" setting, so it is reset here.
             await AccountAnalyzeWebHelper.AccountAnalyzeUnSign(Hevo.Sdk.NewProtocol.CurrentToken.Info.UserID, Flight.TradeCenter.TradeCallerManager.Main.BrokerAccount.AccountID, counter == null ? null : counter.OutCompanyID, counter == null ? null : counter.OutCounterID);
+            Hevo.Sdk.AccountAnalyzeConfig.Instance.SetValue("Agreement", "false");
             this.DialogResult = true;
             Sdk.CbasCenter.SendCbas(AccountAnalyzeAgreementCbasId, Sdk.FKeyInput.MoveLeave, Sdk.FMouseInput.Normal, "账户分析","撤回同意","确定撤回");
         }
