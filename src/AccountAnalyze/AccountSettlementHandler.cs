@@ -124,8 +124,8 @@ namespace Flight.FutureTrader.AccountAnalyze
             // A new token source is made on every call; the previous one is replaced without being
             // cancelled or disposed here.
             _cancelTokenSource = new CancellationTokenSource();
-            // StartNew with an async lambda returns a Task<Task>; awaiting it only waits until the
-            // inner task reaches its first await, not until the whole settlement run ends.
+            // StartNew with an async lambda returns a Task<Task>; it is unwrapped so the await
+            // waits until the whole settlement run ends.
             await Task.Factory.StartNew(async () =>
             {
                 // date string格式 yyyyMMdd
@@ -183,7 +183,7 @@ namespace Flight.FutureTrader.AccountAnalyze
                         _isReCalculating = false;
                     }
                 }
-            }, _cancelTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            }, _cancelTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default).Unwrap();
         }
 
         #endregion

@@ -87,8 +87,8 @@ namespace Flight.FutureTrader.Tests
         }
 
         /// <summary>
-        /// Runs the analysis to its end. StartAnalyzeAsync returns once the run has started, so the
-        /// end is the processing flag cleared and the success or error reported.
+        /// Runs the analysis to its end: the processing flag cleared and the success or error
+        /// reported.
         /// </summary>
         private static async Task<Run> Analyze(BrokerAccount account)
         {
