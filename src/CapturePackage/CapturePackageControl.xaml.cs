@@ -666,9 +666,12 @@ namespace Flight.FutureTrader.CapturePackage
                 else
                 {
                     // When the user has scrolled away, FirstIndex is set past the end so the
-                    // setter clamps it to the last full page and redraws; unlike AddPackage this
-                    // runs directly on the calling thread.
-                    this.FirstIndex = (int)this.L_Manger.maximum;
+                    // setter clamps it to the last full page and redraws; like AddPackage this
+                    // is posted to the UI thread.
+                    this.Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        this.FirstIndex = (int)this.L_Manger.maximum;
+                    }));
                 }
             }
         }
