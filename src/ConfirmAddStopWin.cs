@@ -63,7 +63,7 @@ namespace Flight.FutureTrader
         protected override void InitView()
         {
             base.InitView();
-            this.tbTitle.Text = this._stopOrderInfo.StopType == StopType.TakeProftStop ? "创建止损单" : "创建止盈单";
+            this.tbTitle.Text = this._stopOrderInfo.StopType == StopType.TakeProftStop ? "创建止盈单" : "创建止损单";
             this.Title = this.tbTitle.Text;
 
 
