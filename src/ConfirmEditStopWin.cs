@@ -56,8 +56,8 @@ namespace Flight.FutureTrader
             base.InitView();
             // The title comes from the live order looked up by StopID on the main trading account,
             // not from the passed-in copy, because the type may be changing.
-            StopOrderInfo stopOrder = StopOrderOp.GetValidOrder(TradeCallerManager.Main.BrokerAccount).Find(x => { return x.StopID == this._stopOrderInfo.StopID; });
-            this.tbTitle.Text = stopOrder.StopType == StopType.TakeProftStop ? "修改止损单" : "修改止盈单";
+            StopOrderInfo stopOrder = StopOrderOp.GetValidOrder(TradeCallerManager.Main.BrokerAccount).Find(x => { return x.StopID == this._stopOrderInfo.StopID; }) ?? this._stopOrderInfo;
+            this.tbTitle.Text = stopOrder.StopType == StopType.TakeProftStop ? "修改止盈单" : "修改止损单";
             this.Title = this.tbTitle.Text;
 
             if (_isChangeStopType)
