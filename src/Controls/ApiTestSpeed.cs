@@ -20,6 +20,7 @@ namespace Flight.FutureTrader.Controls
 
         bool isStop;
         readonly object objLock = new object();
+        bool isConnected;
 
         public void Start()
         {
@@ -47,12 +48,13 @@ namespace Flight.FutureTrader.Controls
                     }
 
                     long start = DateTime.Now.Ticks;
+                    isConnected = false;
                     adapter.Connect();
                     lock (objLock)
                     {
                         // Waits at most 5000 ms for the connected callback; on timeout the time is
                         // reported as -1.
-                        if (Monitor.Wait(objLock, 5000) == false)
+                        if (isConnected == false && Monitor.Wait(objLock, 5000) == false)
                         {
                             ConnectResult?.Invoke(api.ApiID, -1, isLast);
                             // On timeout this skips the unsubscribe below; disposing the adapter
@@ -82,6 +84,7 @@ namespace Flight.FutureTrader.Controls
         {
             lock (objLock)
             {
+                isConnected = true;
                 Monitor.Pulse(objLock);
             }
         }
