@@ -490,28 +490,28 @@ namespace Flight.FutureTrader.Controls
             //搜索
             btnSearch.IsEnabled = false;
 
-            waitTip.Visibility = Visibility.Visible;
-            panelSearchCompany.Children.Clear();
-
-            // Measures the real search time so the wait tip stays up at least 2000 ms. For
-            // example, a 300 ms search sleeps a further 1700 ms, and a search over 2000 ms adds no
-            // delay.
-            var dt = DateTime.Now;
-            var companies = await SearchCompany.Search(txt, false);
-            double cost = (DateTime.Now - dt).TotalMilliseconds;
-
-            // The sleep runs on a pool thread so the UI stays responsive. The await resumes on the
-            // UI thread, where the controls are updated.
-            await Task.Run(() =>
-            {
-                if (cost < 2000)
-                {
-                    System.Threading.Thread.Sleep(2000 - (int)cost);
-                }
-            });
-
             try
             {
+                waitTip.Visibility = Visibility.Visible;
+                panelSearchCompany.Children.Clear();
+
+                // Measures the real search time so the wait tip stays up at least 2000 ms. For
+                // example, a 300 ms search sleeps a further 1700 ms, and a search over 2000 ms adds
+                // no delay.
+                var dt = DateTime.Now;
+                var companies = await SearchCompany.Search(txt, false);
+                double cost = (DateTime.Now - dt).TotalMilliseconds;
+
+                // The sleep runs on a pool thread so the UI stays responsive. The await resumes on
+                // the UI thread, where the controls are updated.
+                await Task.Run(() =>
+                {
+                    if (cost < 2000)
+                    {
+                        System.Threading.Thread.Sleep(2000 - (int)cost);
+                    }
+                });
+
                 waitTip.Visibility = Visibility.Collapsed;
                 if (companies == null || companies.Count == 0)
                 {
@@ -535,8 +535,13 @@ namespace Flight.FutureTrader.Controls
                     }
                 }
             }
+            catch (Exception ex)
+            {
+                Logger.LogError(ex.Message);
+            }
             finally
             {
+                waitTip.Visibility = Visibility.Collapsed;
                 btnSearch.IsEnabled = true;
             }
         }
@@ -561,6 +566,8 @@ namespace Flight.FutureTrader.Controls
             // looks it up in CompanyCollection.Companies, so a result missing from that list shows
             // no counters.
             SelectedCompany = companyTag;
+            SelectedCounter = null;
+            stackCounter.Children.Clear();
             LoadCounter(companyTag.CompanyID);
         }
 
