@@ -251,7 +251,7 @@ namespace Flight.FutureTrader.Controls
                 else if (e.Key == Key.Up)
                 {
                     // Raising Click runs the same step handler as pressing the button.
-                    MouseButtonEventArgs eventArg1 = new MouseButtonEventArgs(InputManager.Current.PrimaryMouseDevice, 0, MouseButton.Left)
+                    RoutedEventArgs eventArg1 = new RoutedEventArgs()
                     {
                         RoutedEvent = ButtonBase.ClickEvent
                     };
@@ -259,7 +259,7 @@ namespace Flight.FutureTrader.Controls
                 }
                 else if (e.Key == Key.Down)
                 {
-                    MouseButtonEventArgs eventArg = new MouseButtonEventArgs(InputManager.Current.PrimaryMouseDevice, 0, MouseButton.Left)
+                    RoutedEventArgs eventArg = new RoutedEventArgs()
                     {
                         RoutedEvent = ButtonBase.ClickEvent
                     };
@@ -398,6 +398,10 @@ namespace Flight.FutureTrader.Controls
                 // Text that is a price type is stepped from the quote for BasePriceOrderType and
                 // BasePriceOrderSide.
                 var r = UserManger.Current.QuoteManger.GetOrderQuote(UserManger.Current.MainCode.InstrumentId, BasePriceOrderType, BasePriceOrderSide, out price);
+                if (double.IsNaN(price))
+                {
+                    return;
+                }
             }
             var varietyCode = UserManger.Current.MainCode.GetVarietyCode();
             // Falls back to a step of 1 when the variety has no entry.
