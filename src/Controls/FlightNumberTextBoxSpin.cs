@@ -27,6 +27,8 @@ namespace Flight.FutureTrader.Controls
 
         private Func<Task<int>> _getMaxLotsCallBack;
 
+        private Window _hostWindow;
+
         public int MaxValue
         {
             get { return (int)GetValue(MaxValueProperty); }
@@ -218,6 +220,7 @@ namespace Flight.FutureTrader.Controls
             this.layoutPopup.Placement = PlacementMode.Bottom;
 
             var window = Window.GetWindow(this);
+            _hostWindow = window;
             if (window != null)
             {
                 // Clicks anywhere in the host window and loss of activation both close the popup.
@@ -229,7 +232,8 @@ namespace Flight.FutureTrader.Controls
 
         private void FlightNumberTextBoxSpin_UnLoaded(object sender, RoutedEventArgs e)
         {
-            var window = Window.GetWindow(this);
+            var window = _hostWindow;
+            _hostWindow = null;
             if (window != null)
             {
                 // The handlers are detached on unload so that the window does not keep this
@@ -267,7 +271,8 @@ namespace Flight.FutureTrader.Controls
 
 
             // This assignment goes through OnTextBoxTextChanged, so a preset outside [MinValue,
-            // MaxValue] is turned back into the previous value.
+            // MaxValue] is turned back into the previous value, or MinValue when that is out of
+            // range.
             this.Text = lot.ToString();
             ClosePopup();
         }
@@ -294,11 +299,12 @@ namespace Flight.FutureTrader.Controls
             {
                 if (value > this.MaxValue || value < this.MinValue)
                 {
-                    // An out-of-range number is rejected by restoring the last accepted value.
+                    // An out-of-range number is rejected by restoring the last accepted value, or
+                    // MinValue when that value is itself out of range.
                     // Setting Text re-enters this handler with that valid value, and the caret
                     // goes back to where PreviewTextInput recorded it before the keystroke.
-                    value = _lastValue;
-                    this.Text = _lastValue.ToString();
+                    value = (_lastValue > this.MaxValue || _lastValue < this.MinValue) ? this.MinValue : _lastValue;
+                    this.Text = value.ToString();
                     this.SelectionStart = _oldSelectionStart;
                 }
 
