@@ -31,7 +31,7 @@ namespace Flight.FutureTrader.Controls
     /// <summary>
     /// Tag whose content background animates on hover while unchecked and follows theme changes.
     /// Registers itself with AppManager and the theme listener in its constructor; ManualDispose
-    /// removes the theme listener only, not the OnThemeChanged handler.
+    /// removes the theme listener and the OnThemeChanged handler.
     /// </summary>
     public class HevoTopTag : HevoTag, System.Windows.IWeakEventListener, IManualDispose
     {
@@ -169,6 +169,7 @@ namespace Flight.FutureTrader.Controls
         } public void ManualDispose()
         {
             Flight.Sdk.ThemeColorEventMananger.RemoveListener(Theme.current, this);
+            NotifyCommands.Instance.OnThemeChanged -= ThemeChanged;
         }
     }
 
