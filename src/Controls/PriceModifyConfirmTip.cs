@@ -84,9 +84,9 @@ namespace Flight.FutureTrader.Controls
 
         private void Parent_IsVisibleChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
-            // Hiding the parent counts as a cancel, so listeners never wait for an answer that
-            // cannot come.
-            if((bool)e.NewValue == false)
+            // Hiding the parent while the tip is shown counts as a cancel, so listeners never wait
+            // for an answer that cannot come.
+            if((bool)e.NewValue == false && this.IsVisible)
             {
                 BtnCancel_Click(null, null);
             }
@@ -94,8 +94,9 @@ namespace Flight.FutureTrader.Controls
 
         private void Parent_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
         {
-            // Any resize of the parent also cancels, since the tip's position may no longer match
-            // the price it refers to.
+            // Any resize of the parent while the tip is shown also cancels, since the tip's
+            // position may no longer match the price it refers to.
+            if (!this.IsVisible) return;
             BtnCancel_Click(null, null);
         }
 
