@@ -428,6 +428,7 @@ namespace Flight.FutureTrader.Controls
             ConsoleEvents.ChangeHotKeyExplain -= UpdateHotKeytoText;
             NotifyCommands.Instance.MainCodeChanged -= MainCodeChanged;
             NotifyCommands.Instance.TradeShortCut -= SwitchLayoutForShortCuts;
+            UnSubQuote();
         }
 
 
