@@ -259,6 +259,8 @@ namespace Flight.FutureTrader.Controls
             if (contractInfos == null || contractInfos.Count == 0)
             {
                 string jsnStr = await AsyncRunGetCodes(text);
+                if (text != _input_string)
+                    return;
                 if (!string.IsNullOrEmpty(jsnStr))
                 {
                     try
@@ -422,7 +424,8 @@ namespace Flight.FutureTrader.Controls
         /// </summary>
         public void ManualDispose()
         {
-
+            NotifyCommands.Instance.MainCodeChanged -= Current_MainCodeChanged;
+            NotifyCommands.Instance.OnLockCodeEvent -= ChangeLockState;
         }
     }
 }
