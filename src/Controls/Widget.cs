@@ -135,6 +135,8 @@ namespace Flight.FutureTrader.Controls
         public TabItemAnimation AddWidget_Animation(Widget widget, string TagHeaderNameKey, string Name)
         {
             var tag = AddObjectAnimation(widget, "", Name);
+            if (tag == null)
+                return null;
             tag.tb.Text = TagHeaderNameKey;
             tag._lab.Content = TagHeaderNameKey;
             return tag;
@@ -143,6 +145,8 @@ namespace Flight.FutureTrader.Controls
         public TabItemAnimation AddWidget_Animation(object widget, string TagHeaderNameKey, string name)
         {
             var tag = AddObjectAnimation(widget, "", name);
+            if (tag == null)
+                return null;
             tag.tb.Text = TagHeaderNameKey;
             tag._lab.Content = TagHeaderNameKey;
             return tag;
@@ -213,7 +217,7 @@ namespace Flight.FutureTrader.Controls
             return new TabItem
             {
                 Header = TagHeader,
-                Name = TagHeader.ToString()
+                Name = TagHeader.ToString().Replace('.', '_')
             };
         }
 
@@ -227,7 +231,7 @@ namespace Flight.FutureTrader.Controls
             return new TabItem
             {
                 Header = TagHeader,
-                Name = TagHeader.ToString()
+                Name = TagHeader.ToString().Replace('.', '_')
             };
         }
 
