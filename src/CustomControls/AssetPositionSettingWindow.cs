@@ -879,6 +879,7 @@ namespace Flight.FutureTrader.CustomControls
                     // The placeholder already sits at the drop position, so making it visible
                     // completes the move from the left list.
                     hiddenItem.ItemVis = Visibility.Visible;
+                    hiddenItem = null;
                     SetModifyStatus();
                 }
             }
