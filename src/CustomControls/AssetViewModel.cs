@@ -225,12 +225,12 @@ namespace Flight.FutureTrader.CustomControls
                 MainWrapPanelHight = 85;
                 WrapPanelWidth = 150.0;
                 WrapPanelHight = 40;
-                // Rows are 24 high. If the slots exactly match ShowCount, all items fit. Otherwise
-                // one slot is kept back for the special item. Example: Height 100 gives 4 rows, so
+                // Rows are 26 high. If the slots exactly match ShowCount, all items fit. Otherwise
+                // one slot is kept back for the special item. Example: Height 104 gives 4 rows, so
                 // ShowCount 4 shows all 4, but ShowCount 6 shows only 3. When there are more slots
                 // than ShowCount, VisCount exceeds ShowCount and the special item is hidden.
-                // Height under 24 gives 0 rows and a VisCount of -1, unless ShowCount is 0.
-                VisCount = (int)(Height / 24) == ShowCount ? ShowCount : (int)(Height / 24)-1;
+                // Height under 26 gives 0 rows and a VisCount of -1, unless ShowCount is 0.
+                VisCount = (int)(Height / 26) == ShowCount ? ShowCount : (int)(Height / 26)-1;
             }
             else if (width >= 364 && width < 542)
             {
@@ -240,21 +240,21 @@ namespace Flight.FutureTrader.CustomControls
                 MainWrapPanelHight = 45;
                 WrapPanelWidth = 150.0;
                 WrapPanelHight = 40;
-                // Same rule as one column, with two slots per row. Example: Height 100 and
+                // Same rule as one column, with two slots per row. Example: Height 104 and
                 // ShowCount 10 give 8 slots, so 7 items show.
-                VisCount = (int)(Height / 24)*2 == ShowCount ? ShowCount : (int)(Height / 24)*2-1;
+                VisCount = (int)(Height / 26)*2 == ShowCount ? ShowCount : (int)(Height / 26)*2-1;
             }
             else if (width >= 542 && width < 720)
             {
                 ColumnNum = 3;
                 CountPanelHeight = 65;
                 // From three columns up, the main panel takes the full width and items sit on rows
-                // 25 high.
+                // 26 high.
                 MainWrapPanelWidth = width;
                 MainWrapPanelHight = 25;
                 WrapPanelWidth = 250.0;
                 WrapPanelHight = 25;
-                VisCount = (int)(Height / 24)*3 == ShowCount ? ShowCount : (int)(Height / 24)*3-1;
+                VisCount = (int)(Height / 26)*3 == ShowCount ? ShowCount : (int)(Height / 26)*3-1;
             }
             else if (width >= 720 && width < 898)
             {
@@ -264,7 +264,7 @@ namespace Flight.FutureTrader.CustomControls
                 MainWrapPanelHight = 25;
                 WrapPanelWidth = 250.0;
                 WrapPanelHight = 25;
-                VisCount = (int)(Height / 24)*4 == ShowCount ? ShowCount : (int)(Height / 24)*4-1;
+                VisCount = (int)(Height / 26)*4 == ShowCount ? ShowCount : (int)(Height / 26)*4-1;
             }
             else if (width >= 898 && width < 1076)
             {
@@ -274,7 +274,7 @@ namespace Flight.FutureTrader.CustomControls
                 MainWrapPanelHight = 25;
                 WrapPanelWidth = 250.0;
                 WrapPanelHight = 25;
-                VisCount = (int)(Height / 24)*5 == ShowCount ? ShowCount : (int)(Height / 24)*5-1;
+                VisCount = (int)(Height / 26)*5 == ShowCount ? ShowCount : (int)(Height / 26)*5-1;
             }
             else
             {
@@ -284,7 +284,7 @@ namespace Flight.FutureTrader.CustomControls
                 MainWrapPanelHight = 25;
                 WrapPanelWidth = 250.0;
                 WrapPanelHight = 25;
-                VisCount = (int)(Height / 24)*6 == ShowCount ? ShowCount : (int)(Height / 24)*6-1;
+                VisCount = (int)(Height / 26)*6 == ShowCount ? ShowCount : (int)(Height / 26)*6-1;
             }
             // Counts panel slots taken so far. Comparing it with VisCount decides whether an item
             // stays or overflows.
