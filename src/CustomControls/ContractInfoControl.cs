@@ -136,7 +136,9 @@ namespace Flight.FutureTrader.CustomControls
                 // caller the method returns and the text is unchanged.
                 TradeCaller m = TradeCallerManager.Get(Accounts.FirstOrDefault());
                 if (m == null) return;
-                marginInfo = await m.GetMargin(CurrentCode.InstrumentId, OpenPrice, Volume);
+                Code_F queriedCode = CurrentCode;
+                marginInfo = await m.GetMargin(queriedCode.InstrumentId, OpenPrice, Volume);
+                if (queriedCode != CurrentCode) return;
                
                 // The larger side is shown. For example, long 5200.456 and short 4800 gives
                 // "保证金5200.46元".
