@@ -66,7 +66,7 @@ namespace Flight.FutureTrader.CustomControls
         private async System.Threading.Tasks.Task SetCurrentCodeAsync(Security security)
         {
             var code = await UpdateUnSupportCover(security);
-            if (code.IsBad)
+            if (code.IsBad || security != _security)
                 return;
 
             // 将带入合约设置为当前合约.
