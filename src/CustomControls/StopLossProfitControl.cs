@@ -450,9 +450,9 @@ namespace Flight.FutureTrader.CustomControls
                 return;
             }
             VarietyInfo varietyInfo = QuerySupport.VarietyInfos[variety];
-            // The cast truncates toward zero rather than rounding. For example, 1.0 / 0.2 gives 5
+            // The quotient is rounded to the nearest tick. For example, 1.0 / 0.2 gives 5
             // ticks.
-            int point = (int)(trackPrice / varietyInfo.PriceStep);
+            int point = (int)Math.Round(trackPrice / varietyInfo.PriceStep);
             UpdateStopLossInput(point);
         }
 
@@ -521,7 +521,7 @@ namespace Flight.FutureTrader.CustomControls
         /// <summary>
         /// 失去焦点后根据最小变动价位刷新价差、价格、预期盈亏
         /// </summary>
-        private void OnLossLostFocus(object sender, RoutedEventArgs e)
+        private async void OnLossLostFocus(object sender, RoutedEventArgs e)
         {
             //如果不是从子元素派生来的不处理
             if (sender != e.Source)
@@ -548,7 +548,7 @@ namespace Flight.FutureTrader.CustomControls
             // No field is excluded here. That rewrites the focused field too, snapping it to a
             // whole number of ticks taken from the point box. For example, a price difference of
             // 1.1 at step 0.2 becomes 6 ticks and then shows 1.2.
-            UpdateStopLossInput(point);
+            await UpdateStopLossInput(point);
             string textAfter = source.Text;
             // The before and after texts are compared so a tip appears only when the snap actually
             // changed the value.
@@ -612,7 +612,7 @@ namespace Flight.FutureTrader.CustomControls
             UpdateStopProfitInput(point, DoubleStopProfitExpectedRate);
         }
 
-        private void OnProfitLostFocus(object sender, RoutedEventArgs e)
+        private async void OnProfitLostFocus(object sender, RoutedEventArgs e)
         {
             //如果不是从子元素派生来的不处理
             if (sender != e.Source)
@@ -636,7 +636,7 @@ namespace Flight.FutureTrader.CustomControls
             }
             string textBefore = source.Text;
             // This snaps the focused field to the tick count in NumberStopProfitPoint.
-            UpdateStopProfitInput(point);
+            await UpdateStopProfitInput(point);
             string textAfter = source.Text;
             ShowAdjustedTip(textBefore, textAfter, source);
         }
