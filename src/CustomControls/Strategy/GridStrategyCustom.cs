@@ -51,8 +51,8 @@ namespace Flight.FutureTrader.CustomControls.Strategy
                     return;
 
                 _security = value;
-                // Not awaited; the page code is applied whenever the lookup finishes, possibly
-                // after later assignments.
+                // Not awaited; the page code is applied when the lookup finishes, unless a later
+                // assignment has replaced the security meanwhile.
                 SetCurrentCodeAsync(_security);
             }
         }
@@ -215,6 +215,8 @@ namespace Flight.FutureTrader.CustomControls.Strategy
         private async Task SetCurrentCodeAsync(Hevo.Core.Security security)
         {
             Code_F code = await UpdateUnSupportCover(security);
+            if (_security != security)
+                return;
 
             _currentCode = code;
 
