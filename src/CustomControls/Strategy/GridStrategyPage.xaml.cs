@@ -755,7 +755,7 @@ namespace Flight.FutureTrader.CustomControls.Strategy
                         {
                             // The high price may not exceed today's limit-up price; without a
                             // quote the limit is not checked.
-                            if (quoteInfo.UpperLimitPx < max)
+                            if (quoteInfo.UpperLimitPx > 0 && quoteInfo.UpperLimitPx < max)
                             {
                                 return new Flight.Base.ResultInfo(-1, string.Format("最高价不能高于涨停价:{0}", quoteInfo.UpperLimitPx));
                             }
@@ -1212,8 +1212,8 @@ namespace Flight.FutureTrader.CustomControls.Strategy
 
         private async Task ValidTimeSpan()
         {
-            var openT = await Ths.Sdk.TradeTimeServer.GetOpenTime(Code).ConfigureAwait(false);
-            var closeT = await Ths.Sdk.TradeTimeServer.GetCloseTime(Code).ConfigureAwait(false);
+            var openT = await Ths.Sdk.TradeTimeServer.GetOpenTime(Code);
+            var closeT = await Ths.Sdk.TradeTimeServer.GetCloseTime(Code);
             var startTime = await TradeDate.GetNatureDate(DateTime.Parse(timePickerStart.TimeSpan.ToString()));
             var endTime = await TradeDate.GetNatureDate(DateTime.Parse(timePickerEnd.TimeSpan.ToString()));
             this.Dispatcher.InvokeAsync(new Action(() =>
@@ -1358,7 +1358,7 @@ namespace Flight.FutureTrader.CustomControls.Strategy
         private void GridStrategyPage_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Only width changes can switch layout.
-            if (e.HeightChanged)
+            if (!e.WidthChanged)
                 return;
             SizeChange(e.NewSize);
         }
