@@ -67,8 +67,9 @@ namespace Flight.FutureTrader.CustomControls.Strategy
             {
                 // Handlers run asynchronously so this window can close without waiting for the
                 // trade view to open.
-                ShowTradeInfo.BeginInvoke(null, null);
+                System.Threading.Tasks.Task.Run(ShowTradeInfo);
             }
+            _page.Dispose();
             this.Close();
         }
 
