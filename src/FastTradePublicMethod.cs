@@ -138,9 +138,11 @@ namespace Flight.FutureTrader
                 }
                 else
                 {
-                    // The return value of GetOrderQuote is ignored, so a failed quote lookup still
-                    // sends the order with whatever price it wrote out.
-                    QuoteManager.Instance.GetOrderQuote(code.InstrumentId, locktype, OrderSide.Buy, out price);
+                    // A failed quote lookup returns silently, without sending the order.
+                    if (!QuoteManager.Instance.GetOrderQuote(code.InstrumentId, locktype, OrderSide.Buy, out price))
+                    {
+                        return;
+                    }
                 }
                 sendOrderArg2.Offset = Offset.Open;
                 sendOrderArg2.Quantity = -longPosition;
@@ -157,7 +159,10 @@ namespace Flight.FutureTrader
                 }
                 else
                 {
-                    QuoteManager.Instance.GetOrderQuote(code.InstrumentId, locktype, OrderSide.Sell, out price);
+                    if (!QuoteManager.Instance.GetOrderQuote(code.InstrumentId, locktype, OrderSide.Sell, out price))
+                    {
+                        return;
+                    }
                 }
                 sendOrderArg2.Offset = Offset.Open;
                 sendOrderArg2.Quantity = longPosition;
