@@ -75,14 +75,18 @@ namespace Flight.FutureTrader
 
         /// <summary>
         /// Each call adds new focus handlers to input, so calling it twice on the same control
-        /// doubles them. Header is never added to the panel here, so only the tail and the input
-        /// are shown.
+        /// doubles them. A non-null header docks left ahead of the tail and the input.
         /// </summary>
         public void Repaint(Control input, UIElement header, UIElement tail)
         {
             var panel = new DockPanel();
             var line = new Separator();
             line.Height = 1;
+
+            if (header != null)
+            {
+                panel.AddChild(header, Dock.Left);
+            }
 
             // The tail docks right before the input is added. The last child of a DockPanel fills
             // the rest of the space by default, so the input takes the remaining width.
