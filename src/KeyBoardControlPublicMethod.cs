@@ -37,9 +37,8 @@ namespace Flight.FutureTrader
                     var posBox = info.Position - info.Frozen;
                     return posBox > 0 ? posBox.ToString() : "1";
                 }
-                // Without a passed position this looks up the main account and main code, not the
-                // account and code arguments.
-                var iPositions = DataCenterManger.PositionCenter.Get(TradeCallerManager.Main.BrokerAccount)?.Where(x => x.Symbol.Equals(UserManger.Current.MainCode.InstrumentId)).ToList();
+                // Without a passed position this looks up the account and code arguments.
+                var iPositions = DataCenterManger.PositionCenter.Get(account)?.Where(x => x.Symbol.Equals(code_F.InstrumentId)).ToList();
                 // With no match, or with long and short positions both open, there is no single
                 // position to use, so the default volume applies.
                 if (iPositions?.Count == 1)

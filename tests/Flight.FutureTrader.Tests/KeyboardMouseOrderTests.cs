@@ -218,6 +218,24 @@ namespace Flight.FutureTrader.Tests
             }
         }
 
+        [Fact]
+        public async Task Lots_box_without_a_chosen_position_takes_the_free_lots_of_the_given_account_and_contract()
+        {
+            using var main = await Session.Login("km-lots-main");
+            using var other = await Session.Login("km-lots");
+            Quote("kmd2506", 100, 101);
+            await other.Send("kmd2506", OrderSide.Buy, Offset.Open, 5, 101);
+            SettingManager.Instance.SetValue(ConfigureKeys.PointPositionListNum, "该合约全部可用持仓");
+            try
+            {
+                Assert.Equal("5", await KeyBoardControlPublicMethod.GetVolumeBoxByPosition("kmd2506", other.Account));
+            }
+            finally
+            {
+                SettingManager.Instance.SetValue(ConfigureKeys.PointPositionListNum, "");
+            }
+        }
+
         // ---- the ladder's feeds ----
 
         [Fact]
