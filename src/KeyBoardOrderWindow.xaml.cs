@@ -587,7 +587,7 @@ namespace Flight.FutureTrader
         {
             // The header totals count the remaining quantity over all working orders on both
             // sides, regardless of price.
-            var descendings = _orderInfos.FindAll(x => x.IsOpen());
+            var descendings = _orderInfos?.FindAll(x => x.IsOpen()) ?? new List<OrderInfo>();
 
             GetOrderNumebr(descendings, out int longNumber, out int shortNumber);
 
@@ -608,7 +608,7 @@ namespace Flight.FutureTrader
             keyBoardOrderData.Splitvisibility = Visibility.Collapsed;
             // Order prices are double, so they are converted to decimal before the exact
             // comparison with the ladder price.
-            var orders = _orderInfos.FindAll(o => o.Price.ToDecimal() == price && o.IsOpen());
+            var orders = _orderInfos?.FindAll(o => o.Price.ToDecimal() == price && o.IsOpen());
             if (orders != null && orders.Count > 0)
             {
                 GetOrderNumebr(orders, out int longNumber, out int shortNumber);
@@ -760,8 +760,9 @@ namespace Flight.FutureTrader
             _quote = quoteInfo;
             // The change is detected before _lastPrice is overwritten. This flag decides whether
             // the ladder is recentred and whether the last-price row marks are reset.
-            bool isLastPricechange = _lastPrice != quoteInfo.LastPrice.ToDecimal();
-            _lastPrice = quoteInfo.LastPrice.ToDecimal(); 
+            var newLastPrice = double.IsNaN(quoteInfo.LastPrice) ? _lastPrice : quoteInfo.LastPrice.ToDecimal();
+            bool isLastPricechange = _lastPrice != newLastPrice;
+            _lastPrice = newLastPrice; 
             // The non-short-circuit & evaluates both operands; the result is the same as with &&,
             // because both are plain booleans.
             if(KeyBoradTradeManager.KeyBoardOrderKeys.IsSetNewPriceCenter & isLastPricechange)
@@ -944,9 +945,9 @@ namespace Flight.FutureTrader
             decimal longPrice, shortPrice;
             GetLongAndPrice(ref longPositionInfo, out longPrice, ref shortPositionInfo, out shortPrice);
             SetPositionInfo(longPositionInfo, shortPositionInfo);
-            // This compares a nullable count with null. It is true whenever FindAll returned a
-            // list, and it still calls FindAll on _orderInfos directly.
-            if (_orderInfos.FindAll(o => o.IsOpen())?.Count != null)
+            // This compares a nullable count with null. It is true whenever _orderInfos holds a
+            // list.
+            if (_orderInfos?.FindAll(o => o.IsOpen())?.Count != null)
             {
                 UpdateEntrust();
                 tbOrder.Text = string.Format("挂单={0}", _orderInfos?.FindAll(o => o.IsOpen())?.Count);
