@@ -1162,7 +1162,11 @@ namespace Flight.FutureTrader
         protected virtual void Dispose(bool disposing)
         {
             // Static lock events hold this control, so they are unhooked first. The finalizer also
-            // runs this and touches UI objects from the finalizer thread.
+            // runs this, but returns before touching any UI objects.
+            if (!disposing)
+            {
+                return;
+            }
             TradeLockManager.LockTrade -= TradeLockManager_LockTrade;
             TradeLockManager.UnlockTrade -= TradeLockManager_UnlockTrade;
             _futureDashWidget?.Dispose();
