@@ -201,7 +201,7 @@ namespace Flight.FutureTrader
                     // The update is skipped while the last-deal column is hidden.
                     if (dghLastDeal.Visibility != Visibility.Visible)
                         return;
-                    for (int i = 0; i < _prices.Count; i++)
+                    for (int i = 0; i < _prices.Count && i < _mouseOrderViewModel.MouseOrderDatas.Count; i++)
                     {
                         UpdateDealNumber(_mouseOrderViewModel.MouseOrderDatas[i], _prices[i], tradeHistoryRowData);
                     }
@@ -229,7 +229,7 @@ namespace Flight.FutureTrader
                     // combined volume across all prices sets the shared scale.
                     var max = dic.Values.Max(o => o.MoreSideTransactionVolumeCount + o.LessSideTransactionVolumeCount);
 
-                    for (int i = 0; i < _prices.Count; i++)
+                    for (int i = 0; i < _prices.Count && i < _mouseOrderViewModel.MouseOrderDatas.Count; i++)
                     {
                         UpdateVolumnPrice(_mouseOrderViewModel.MouseOrderDatas[i], _prices[i], dic, max);
                     }
@@ -743,11 +743,11 @@ namespace Flight.FutureTrader
             // or below bid 1, would fill against the book.
             if (dghBuy.Visibility == Visibility.Visible)
             {
-                mouseOrderData.IsBuyRightNow = (price >= _quote.AskPrice1.ToDecimal()) ? true : false;
+                mouseOrderData.IsBuyRightNow = (!double.IsNaN(_quote.AskPrice1) && price >= _quote.AskPrice1.ToDecimal()) ? true : false;
             }
             if (dghSell.Visibility == Visibility.Visible)
             {
-                mouseOrderData.IsSellRightNow = (price <= _quote.BidPrice1.ToDecimal()) ? true : false;
+                mouseOrderData.IsSellRightNow = (!double.IsNaN(_quote.BidPrice1) && price <= _quote.BidPrice1.ToDecimal()) ? true : false;
             }
             if (dghHang.Visibility == Visibility.Visible)
             {
@@ -1007,7 +1007,7 @@ namespace Flight.FutureTrader
                 // count steps above the price, so the top stepped row stays below the upper limit.
                 // Example: limit 110, price 108, step 1 gives count 1 and a first stepped row of
                 // 109.
-                if (price + (downCount) * _priceStep > _upperLimitPx)
+                if (price + (upCount) * _priceStep >= _upperLimitPx)
                 {
                     var count = (int)((_upperLimitPx - price) / _priceStep) - 1;
                     var minPrice = price + (count * _priceStep);
@@ -1087,7 +1087,7 @@ namespace Flight.FutureTrader
                 UpdateEntrust();
                 lock (lockhelper)
                 {
-                    for (int i = 0; i < _prices.Count; i++)
+                    for (int i = 0; i < _prices.Count && i < _mouseOrderViewModel.MouseOrderDatas.Count; i++)
                     {
                         UpdateHangNumber(_mouseOrderViewModel.MouseOrderDatas[i], _prices[i]);
                     }
@@ -1236,9 +1236,10 @@ namespace Flight.FutureTrader
             }
             _quote = quoteInfo;
             // isSetMax reports to the caller whether the last price moved.
-            var isLastPricechange = _lastPrice != quoteInfo.LastPrice.ToDecimal();
+            var newLastPrice = double.IsNaN(quoteInfo.LastPrice) ? _lastPrice : quoteInfo.LastPrice.ToDecimal();
+            var isLastPricechange = _lastPrice != newLastPrice;
             isSetMax = isLastPricechange;
-            _lastPrice = quoteInfo.LastPrice.ToDecimal();
+            _lastPrice = newLastPrice;
 
             // The ladder re-centres on the last price only when both flags allow it. IsPriceChange
             // is turned off while the mouse is over the grid, so the rows do not jump under the
@@ -1263,7 +1264,7 @@ namespace Flight.FutureTrader
                 {
                     lock (lockhelper)
                     {
-                        for (int i = 0; i < _prices.Count; i++)
+                        for (int i = 0; i < _prices.Count && i < _mouseOrderViewModel.MouseOrderDatas.Count; i++)
                         {
                             if (isLastPricechange)
                             {
@@ -1282,8 +1283,8 @@ namespace Flight.FutureTrader
 
         private void UpdateBackgroud(MouseOrderData mouseOrderData, decimal price)
         {
-            mouseOrderData.IsBuyRightNow = (price >= _quote.AskPrice1.ToDecimal()) ? true : false;
-            mouseOrderData.IsSellRightNow = (price <= _quote.BidPrice1.ToDecimal()) ? true : false;
+            mouseOrderData.IsBuyRightNow = (!double.IsNaN(_quote.AskPrice1) && price >= _quote.AskPrice1.ToDecimal()) ? true : false;
+            mouseOrderData.IsSellRightNow = (!double.IsNaN(_quote.BidPrice1) && price <= _quote.BidPrice1.ToDecimal()) ? true : false;
         }
 
         #endregion 更新推送数据
