@@ -79,9 +79,8 @@ namespace Flight.FutureTrader
                     if (MessageShow.QuesionAction("委托", new List<string>() { code.InstrumentId, price.ToString(), "买" , "自动开平" },
                         null, TradeType.Common, _window))
                     {
-                        // Open and close orders are split against the main account, not the
-                        // brokerAccount argument.
-                        orderArgs = await TwoKeyTradeManager.GetTwoKeySendOrderAgrs(TradeCallerManager.Main?.BrokerAccount, code, volumn, price, TradeButtonType.Buy);
+                        // Open and close orders are split against the brokerAccount argument.
+                        orderArgs = await TwoKeyTradeManager.GetTwoKeySendOrderAgrs(brokerAccount, code, volumn, price, TradeButtonType.Buy);
                     }
                 }
                 else
@@ -89,7 +88,7 @@ namespace Flight.FutureTrader
                     if (MessageShow.QuesionAction("委托", new List<string>() { code.InstrumentId, price.ToString(), "卖", "自动开平" },
                         null, TradeType.Common, _window))
                     {
-                        orderArgs = await TwoKeyTradeManager.GetTwoKeySendOrderAgrs(TradeCallerManager.Main?.BrokerAccount, code, volumn, price, TradeButtonType.Sell);
+                        orderArgs = await TwoKeyTradeManager.GetTwoKeySendOrderAgrs(brokerAccount, code, volumn, price, TradeButtonType.Sell);
                     }
                 }
                 // Null from the split means nothing can be sent, so the method stops before the
