@@ -95,15 +95,18 @@ namespace Flight.FutureTrader
         public void SetIsShow()
         {
             if (MouseOrderNumberCellIsShow)
+            {
                 this.Visibility = Visibility.Visible;
+                SetNumber();
+                SetLastNumber();
+            }
             else
                 this.Visibility = Visibility.Hidden;
         }
 
         private void SerBorderWidth()
         {
-            // While hidden, updates are dropped and not replayed when shown again, so values must
-            // be set again after showing.
+            // While hidden, updates are dropped; the current values are redrawn when shown again.
             if (!MouseOrderNumberCellIsShow) return;
 
             // With AllNumber zero or below the bar keeps its old width, avoiding a division by
