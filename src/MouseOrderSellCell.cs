@@ -123,8 +123,8 @@ namespace Flight.FutureTrader
 
         public void SetBuyOrSellBackColor()
         {
-            // IsSellRightNow hides the quantity and tints the cell at 0.2; clearing it does not
-            // make the number visible again until SetIsShow runs.
+            // IsSellRightNow hides the quantity and tints the cell at 0.2; clearing it restores
+            // the quantity's visibility through SetIsShow.
             if (this.IsSellRightNow)
             {
                 this._tbNumber.Visibility = Visibility.Hidden;
@@ -134,6 +134,8 @@ namespace Flight.FutureTrader
             }
             else
             {
+                SetIsShow();
+
                 string brush = Hevo.UI.Theme.SolidColorBrushes.MakeOpacityBrushKey(Hevo.UI.BrushKeys.Green6, 0.01);
                 this.SetBackgroundKey(brush);
             }
