@@ -570,14 +570,15 @@ namespace Flight.FutureTrader
         /// <returns></returns>
         private MouseOrderSettingItem GetMouseOverItem(Point rpoint)
         {
-            // Maps a point to a slot in a grid of 85-pixel-wide, 35-pixel-high cells below the
-            // 30-pixel header. Example: (200, 100) with ColumeIndex 5 gives column 200/85+1 = 3
+            // Maps a point to a slot in a grid of 90-pixel-wide (85 plus the 5-pixel margin),
+            // 35-pixel-high cells below the 30-pixel header. Example: (200, 100) with
+            // ColumeIndex 5 gives column 200/90+1 = 3
             // and row 70/35+1 = 3, so slot (3-1)*5+3 = 13, the 13th shown item. A slot past the
             // end returns null.
             double xpoint = rpoint.X < 0 ? 0 : rpoint.X;
             double ypoint = rpoint.Y - 30;
 
-            int x = (int)xpoint / 85 + 1;
+            int x = (int)xpoint / 90 + 1;
             int y = (int)ypoint / 35 + 1;
 
             // Serials start at 1 so they match the 1-based slot number computed above.
