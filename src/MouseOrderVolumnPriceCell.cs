@@ -187,8 +187,7 @@ namespace Flight.FutureTrader
                 return;
             }
             var all = ShortNumber + LongNumber;
-            // When the total is zero, the widths are left as they were, so bars from an earlier
-            // non-zero total stay drawn.
+            // When the total is zero, both bars are cleared to zero width.
             if (all > 0)
             {
                 // MaxNumber is expected to be at least the total; a larger total makes the bars
@@ -196,6 +195,11 @@ namespace Flight.FutureTrader
                 var allwidth = _rectwidth * ((double)all / MaxNumber);
                 _longRect.Width = allwidth * ((double)LongNumber / all);
                 _shortRect.Width = allwidth * ((double)ShortNumber / all);
+            }
+            else
+            {
+                _longRect.Width = 0;
+                _shortRect.Width = 0;
             }
         }
 
