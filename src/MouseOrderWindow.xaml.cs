@@ -11,6 +11,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Flight.Base;
 using System.Windows.Threading;
+using System.Globalization;
 using Flight.TradeCenter;
 using Flight.TradeCenter.DataCenter;
 using Flight.FutureTrader.CustomControls;
@@ -45,9 +46,9 @@ namespace Flight.FutureTrader
             DataCenterManger.AssestCenter.OnAssetInfoChanged += AssestCenter_OnAssetInfoChanged;
             // Read once for the main account so the label has a value before the first change
             // event arrives.
-            var assetInfo = DataCenterManger.AssestCenter.Get(TradeCallerManager.Main.BrokerAccount);
+            var assetInfo = TradeCallerManager.Main == null ? null : DataCenterManger.AssestCenter.Get(TradeCallerManager.Main.BrokerAccount);
             // Floored, so 1234.9 shows as 1234.
-            _available = Math.Floor(assetInfo.Available);
+            _available = Math.Floor(assetInfo?.Available ?? 0);
             tbMoney.Text = _isShowMoney ? $"(可用资金: {_available})" : "(可用资金: *****)";
             IsVisibleChanged += MouseOrderWindow_IsVisibleChanged;
             StateChanged += MouseOrderWindow_StateChanged;
@@ -205,9 +206,9 @@ namespace Flight.FutureTrader
         private void MouseOrderWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             //保存窗口大小
-            Flight.Sdk.PersonConfigManage.Instance.SetValue("0", "MouseWindowSize", this.RenderSize.ToString()); ;
+            Flight.Sdk.PersonConfigManage.Instance.SetValue("0", "MouseWindowSize", this.RenderSize.ToString(CultureInfo.InvariantCulture)); ;
             //保存窗口位置
-            Flight.Sdk.PersonConfigManage.Instance.SetValue("0", "MouseWindowPoint", this.Left.ToString() + "," + this.Top.ToString()); 
+            Flight.Sdk.PersonConfigManage.Instance.SetValue("0", "MouseWindowPoint", this.Left.ToString(CultureInfo.InvariantCulture) + "," + this.Top.ToString(CultureInfo.InvariantCulture)); 
             DataCenterManger.AssestCenter.OnAssetInfoChanged -= AssestCenter_OnAssetInfoChanged;
         }
 
