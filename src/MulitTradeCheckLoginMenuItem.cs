@@ -220,9 +220,11 @@ namespace Flight.FutureTrader
         void MulitTradeCheckLoginMenuItem_Loaded(object sender, RoutedEventArgs e)
         {
             // Handlers are wired on Loaded because the template checkbox exists only after the
-            // template is applied. If Loaded runs again, the handler is added again.
+            // template is applied. If Loaded runs again, the handler is removed first so it is
+            // attached once.
             if (null != CheckBox)
             {
+                CheckBox.Click -= new RoutedEventHandler(CheckBox_Click);
                 CheckBox.Click += new RoutedEventHandler(CheckBox_Click);
                 CheckBox.Tag = this.Tag;
             }
