@@ -162,8 +162,8 @@ namespace Flight.FutureTrader
                 return;
 
             // The check is run on the text as it would look after the insert. Replaced selected
-            // text is not removed first.
-            var strInput = textbox.Text.Insert(textbox.SelectionStart, e.Text);
+            // text is removed first.
+            var strInput = textbox.Text.Remove(textbox.SelectionStart, textbox.SelectionLength).Insert(textbox.SelectionStart, e.Text);
             double number;
             if (!double.TryParse(strInput, out number))
             {
