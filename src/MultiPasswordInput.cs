@@ -94,7 +94,7 @@ namespace Flight.FutureTrader
 
 
         /// <summary>
-        /// Both inner boxes copy MaxLength once here, so a later change to MaxLength does not reach
+        /// Both inner boxes are bound to MaxLength here, so a later change to MaxLength reaches
         /// them.
         /// </summary>
         public MultiPasswordInput()
@@ -138,6 +138,8 @@ namespace Flight.FutureTrader
             // password; the PasswordBox takes no IME input.
             System.Windows.Input.InputMethod.SetIsInputMethodEnabled(this._textClearText, false);
             this._textClearText.SetBinding(TextBox.TextProperty, bind);
+            this._passwordBox.SetBinding(PasswordBox.MaxLengthProperty, new Binding() { Path = new PropertyPath(MaxLengthProperty), Source = this });
+            this._textClearText.SetBinding(TextBox.MaxLengthProperty, new Binding() { Path = new PropertyPath(MaxLengthProperty), Source = this });
             // Both boxes share one key handler, so the read-only rule and Caps Lock tracking apply
             // whichever box is shown.
             this._passwordBox.PreviewKeyDown += new KeyEventHandler(_textClearText_PreviewKeyDown);
