@@ -256,16 +256,20 @@ namespace Flight.FutureTrader.MultiTrade
 
         private void comboBoxWheel_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (dataGrid.SelectedIndex < 0)
+            // The row is the one whose combo box raised the event, taken from its DataContext. Find
+            // returns null if the account has disappeared from _tradeAccounts since the last
+            // refresh. A null GroupID means the combo box lost its item (the group was moved by
+            // 置顶), not a user choice.
+            var viewTrade = (sender as FrameworkElement)?.DataContext as ViewTradeGroup;
+            if (viewTrade == null || viewTrade.GroupID == null)
             {
                 return;
             }
-            // The row is found by the grid's selected index, which relies on _tradeGroupView being
-            // the grid's items in the same order with no sorting or filtering applied. Find
-            // returns null if the account has disappeared from _tradeAccounts since the last
-            // refresh.
-            var viewTrade = this._tradeGroupView[dataGrid.SelectedIndex];
             var trade = _tradeAccounts.Find(o => o.BrokerAccount == viewTrade.BrokerAccount);
+            if (trade.GroupID == viewTrade.GroupID)
+            {
+                return;
+            }
             // The local copy is updated as well as the manager so that a later login-all or lookup
             // sees the new group before the next refresh.
             trade.GroupID = viewTrade.GroupID;
