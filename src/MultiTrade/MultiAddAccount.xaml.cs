@@ -210,9 +210,8 @@ namespace Flight.FutureTrader.MultiTrade
                 if (viewMultiAccount.AccountID == account.AccountID && viewMultiAccount.CompanyID == account.CompanyID && viewMultiAccount.CounterID == account.CounterID)
                 {
                     viewLoginFailedModel = viewMultiAccount;
-                    // The account is registered under the group the window was opened with
-                    // (_groupID), not the group picked in the row's combo box.
-                    TradeAccountManager.AddAccount(new TradeAccount(){ BrokerAccount= account, GroupID= _groupID });
+                    // The account is registered under the group picked in the row's combo box.
+                    TradeAccountManager.AddAccount(new TradeAccount(){ BrokerAccount= account, GroupID= viewMultiAccount.GroupID });
                     break;
                 }
             }
