@@ -86,12 +86,13 @@ namespace Flight.FutureTrader
             this.MouseEnter -= this_MouseEnter;
             this.MouseLeave -= this_MouseLeave;
 
-            // ParentGroupID must name an existing group and be set before CurrentGroupID. If no
-            // group matches, g is null and reading its name throws.
+            // ParentGroupID should name an existing group and be set before CurrentGroupID. If no
+            // group matches, the tooltips use an empty name.
             var g = TradeGroupManager.Groups.Find(x => x.GroupID == this.ParentGroupID);
-            _lbAdd.ToolTip = "添加到\"" + g.GroupName + "\"";
-            _lbRemove.ToolTip = "移出\"" + g.GroupName + "\"";
-            _lbChange.ToolTip = "更换到\"" + g.GroupName + "\"";
+            string groupName = g != null ? g.GroupName : string.Empty;
+            _lbAdd.ToolTip = "添加到\"" + groupName + "\"";
+            _lbRemove.ToolTip = "移出\"" + groupName + "\"";
+            _lbChange.ToolTip = "更换到\"" + groupName + "\"";
             if (string.IsNullOrEmpty(CurrentGroupID))
             {
                 this.Child = _lbAdd;
