@@ -134,29 +134,28 @@ namespace Flight.FutureTrader
         }
 
         /// <summary>
-        /// Handled on Preview so the states are applied before the menu is shown. States are only
-        /// ever switched to disabled or collapsed here and never restored, so an entry that was
-        /// disabled once stays disabled for the life of the menu.
+        /// Handled on Preview so the states are applied before the menu is shown. Seat, gateway and
+        /// password entries follow the login state on each click; other states are only ever
+        /// switched to disabled or collapsed here and never restored.
         /// </summary>
         private void _hevoIconOperate_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             MenuItem menuPassword = FindMenuItem(MultiTradeOperation.UpdatePassword);
 
             // 登录后禁用的菜单
-            if (_islogin)
             {
                 MenuItem menuChangeSeat = FindMenuItem(MultiTradeOperation.SwitchingSeat);
                 MenuItem mentChangeGateWay = FindMenuItem(MultiTradeOperation.SwitchingGateWay);
 
 
                 if (menuChangeSeat != null)
-                    menuChangeSeat.IsEnabled = false;
+                    menuChangeSeat.IsEnabled = !_islogin;
 
                 if (mentChangeGateWay != null)
-                    mentChangeGateWay.IsEnabled = false;
+                    mentChangeGateWay.IsEnabled = !_islogin;
 
                 if (menuPassword != null)
-                    menuPassword.IsEnabled = false;
+                    menuPassword.IsEnabled = !_islogin;
             }
 
 
