@@ -106,9 +106,9 @@ namespace Flight.FutureTrader
         private void LoadComboBox()
         {
             var value = SettingManager.Instance.GetValue(SettingPageKeys.BasicPrice, "true", true);
-            // This assigns the integer 0 as the item, not index 0. If no item matches the saved
-            // value, the loop below leaves that in place.
-            comboTop.SelectedItem = 0;
+            // This selects the first item. If no item matches the saved value, the loop below
+            // leaves that in place.
+            comboTop.SelectedIndex = 0;
             foreach (var t in comboTop.Items)
             {
                 // Items are compared by their display text with the raw stored string. When
@@ -180,7 +180,9 @@ namespace Flight.FutureTrader
 
         public void Refresh()
         {
+            comboTop.SelectionChanged -= TopCombo_SelectionChanged;
             LoadComboBox();
+            comboTop.SelectionChanged += TopCombo_SelectionChanged;
         }
 
         #region 超信设置提示
