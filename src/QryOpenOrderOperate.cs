@@ -125,15 +125,14 @@ namespace Flight.FutureTrader
                 Symbol = order.Symbol,
             };
             // A child of a parent order with no account ID is not cancelled on its own: every
-            // cached order sharing its ParentOrderID is cancelled instead. Those recursive calls
-            // are not awaited, so this method returns before they finish and their failures
-            // surface only through MessageTip.
+            // cached order sharing its ParentOrderID and having an account ID is cancelled instead.
+            // Those calls are awaited in turn, and their failures surface through MessageTip.
             if (!string.IsNullOrEmpty(order.ParentOrderID) && string.IsNullOrEmpty(order.BrokerAccount.AccountID))
             {
-                var childOrderInfos = _orderInfos.FindAll(x => x.ParentOrderID == order.ParentOrderID);
+                var childOrderInfos = _orderInfos.FindAll(x => x.ParentOrderID == order.ParentOrderID && !string.IsNullOrEmpty(x.BrokerAccount?.AccountID));
                 foreach (var child in childOrderInfos)
                 {
-                    this.CancelHandle(child);
+                    await this.CancelHandle(child).ConfigureAwait(false);
                 }
                 return;
             }
