@@ -92,7 +92,7 @@ namespace Flight.FutureTrader
                 // The cached orders are used only on the first show and only once the data center
                 // has loaded this account; any later show, or an account not yet loaded, sends a
                 // fresh request instead.
-                if (!_isLoaded && DataCenterManger.OrderCenter.InitedAccounts.ContainsKey(TradeCallerManager.Main?.BrokerAccount))
+                if (!_isLoaded && TradeCallerManager.Main != null && DataCenterManger.OrderCenter.InitedAccounts.ContainsKey(TradeCallerManager.Main.BrokerAccount))
                 {
                     UpdateOrders();
                     _hevoClient.AllRestingOrderChanged();
@@ -430,10 +430,10 @@ namespace Flight.FutureTrader
 
         private void UpdateDataTable(List<OrderInfo> orders)
         {
-            // An empty or null list returns before the table is touched, so when the last resting
-            // order goes away the grid keeps showing the previous rows.
-            if (orders == null || orders.Count == 0)
-                return;
+            // A null list is treated as empty, so when the last resting order goes away the grid
+            // is cleared.
+            if (orders == null)
+                orders = new List<OrderInfo>();
             // Row rebuilding runs on the UI thread because change events may arrive from other
             // threads; InvokeAsync queues it, so _currentOrders lags the table until the queued
             // work has run.
