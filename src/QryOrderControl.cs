@@ -198,15 +198,18 @@ namespace Flight.FutureTrader
             if (int.TryParse(this.sortedColumnID, out ID))
             {
                 var defaultColumn = this.dataGrid.Columns.FirstOrDefault(x => ((x.Header as DataGridColumnHeader).Tag as ColumnConfig).ID == ID);
-                if (this.sortDirectionAscending)
+                if (defaultColumn != null)
                 {
-                    defaultColumn.SortDirection = System.ComponentModel.ListSortDirection.Ascending;
+                    if (this.sortDirectionAscending)
+                    {
+                        defaultColumn.SortDirection = System.ComponentModel.ListSortDirection.Ascending;
+                    }
+                    else
+                    {
+                        defaultColumn.SortDirection = System.ComponentModel.ListSortDirection.Descending;
+                    }
+                    QueryStyle.SortDataTable(this.dataTable, defaultColumn, ref this.sortedColumn, this.columnConfigs, false);
                 }
-                else
-                {
-                    defaultColumn.SortDirection = System.ComponentModel.ListSortDirection.Descending;
-                }
-                QueryStyle.SortDataTable(this.dataTable, defaultColumn, ref this.sortedColumn, this.columnConfigs, false);
             }
 
             QueryConfigsManager.Instance.AddDataGridInDictionary(widgetConfigKey, this.dataGrid.Columns);
