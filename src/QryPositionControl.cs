@@ -701,15 +701,18 @@ namespace Flight.FutureTrader
             if (int.TryParse(sortedColumnID, out int ID))
             {
                 DataGridColumn sortedColumn = dataGrid.Columns.FirstOrDefault(x => ((x.Header as DataGridColumnHeader).Tag as ColumnConfig).ID == ID);
-                if (this.sortDirectionAscending)
+                if (sortedColumn != null)
                 {
-                    sortedColumn.SortDirection = ListSortDirection.Ascending;
+                    if (this.sortDirectionAscending)
+                    {
+                        sortedColumn.SortDirection = ListSortDirection.Ascending;
+                    }
+                    else
+                    {
+                        sortedColumn.SortDirection = ListSortDirection.Descending;
+                    }
+                    QueryStyle.SortDataTable(dataTable, sortedColumn, ref this.sortedColumn, columnConfigs);
                 }
-                else
-                {
-                    sortedColumn.SortDirection = ListSortDirection.Descending;
-                }
-                QueryStyle.SortDataTable(dataTable, sortedColumn, ref this.sortedColumn, columnConfigs);
 
             }
 
@@ -1015,9 +1018,9 @@ namespace Flight.FutureTrader
                     List<PositionInfo> infos;
                     if (!string.IsNullOrWhiteSpace(symbol) && _positionProfitCache.TryGetValue(symbol, out infos))
                     {
-                        // Anything other than "空" is read as long. Option rows hold direction in
-                        // "买卖", so their "多空" cell reads as long.
-                        var side = row["多空"].ToString() == "空" ? PosSide.Short : PosSide.Long;
+                        // Option rows hold direction in "买卖", others in "多空"; the side is read
+                        // from whichever column is shown.
+                        var side = PosViewConvert.GetPosSide(productClass == ProductClass.Option ? row["买卖"].ToString() : row["多空"].ToString());
                         var items = infos.FindAll(c => c.PosSide == side);
                         if (items.Count == 0)
                             continue;
@@ -1427,8 +1430,10 @@ namespace Flight.FutureTrader
                 this.SendBackHandOrder(position, backhandType);
             }
 
-            // Reads position.Symbol after sending, so a null position that GetOverPrice did not
-            // already stop would throw here.
+            // Reads position.Symbol after sending; a null position has already been reported
+            // by SendBackHandOrder.
+            if (position == null)
+                return;
             var symbol = new Code_F(position.Symbol);
             CbasCenter.SendCbas(40, FKeyInput.leftButton, FMouseInput.noScroll, "反手", StopLossOpenOperate.GetAutoStopCbasContent(SelectedAccount, symbol), "菜单", "持仓");
 
