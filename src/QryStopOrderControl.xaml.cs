@@ -314,18 +314,20 @@ namespace Flight.FutureTrader
             int ID;
             if (int.TryParse(sortedColumnID, out ID))
             {
-                // Throws if the saved column ID is no longer among the columns, because column is
-                // then null.
+                // A saved column ID that is no longer among the columns is skipped.
                 var column = dataGrid.Columns.FirstOrDefault(x => ((x.Header as DataGridColumnHeader).Tag as ColumnConfig).ID == ID);
-                if (sortDirectionAscending)
+                if (column != null)
                 {
-                    column.SortDirection = ListSortDirection.Ascending;
+                    if (sortDirectionAscending)
+                    {
+                        column.SortDirection = ListSortDirection.Ascending;
+                    }
+                    else
+                    {
+                        column.SortDirection = ListSortDirection.Descending;
+                    }
+                    QueryStyle.SortDataTable(dataTable, column, ref sortedColumn, columnConfigs, isDic: false);
                 }
-                else
-                {
-                    column.SortDirection = ListSortDirection.Descending;
-                }
-                QueryStyle.SortDataTable(dataTable, column, ref sortedColumn, columnConfigs, isDic: false);
             }
             QueryConfigsManager.Instance.AddDataGridInDictionary(widgetConfigKey, dataGrid.Columns);
         }
@@ -1509,9 +1511,20 @@ namespace Flight.FutureTrader
 
                 order.TriggerPx = price;
                 DataRow row;
-                if (FindRow(order, out row) >= 0)
+                if (FindRow(order, out row) >= 0 && row != null)
                 {
-                    BuildRow(order, row);
+                    // A merged group row shows the parent ID and sums its children, so it is
+                    // rebuilt from the cache; a single order's row is updated in place.
+                    if (row["编号"].ToString() != order.StopID)
+                    {
+                        UpdateTable(_stopOrders);
+                    }
+                    else
+                    {
+                        QuoteInfo qt;
+                        QuoteManager.Instance.GetQuoteInfo(order.Symbol, out qt);
+                        BuildRow(order, row, qt == null || double.IsNaN(qt.LastPrice) ? 0 : qt.LastPrice);
+                    }
                 }
             }
         }
