@@ -439,10 +439,14 @@ namespace Flight.FutureTrader
                             XmlNodeList columnNodeList = widgetNode.SelectNodes(QueryDataGridConfigsXmlKeys.ColumnConfigNode);
                             foreach (XmlElement columnNode in columnNodeList)
                             {
-                                // Every stored column ID must appear in the array. Otherwise a
-                                // null dereference is thrown, and the error is logged and the
-                                // remaining nodes are not updated.
-                                int nodeNumber = columnConfigs.FirstOrDefault(x => x.ID.ToString() == columnNode.GetAttribute(QueryDataGridConfigsXmlKeys.ColumnIDAttribute)).SequenceNumber;
+                                // A stored column ID that is not in the array is skipped, and
+                                // that node keeps its current sequence number.
+                                ColumnConfig matchConfig = columnConfigs.FirstOrDefault(x => x.ID.ToString() == columnNode.GetAttribute(QueryDataGridConfigsXmlKeys.ColumnIDAttribute));
+                                if (matchConfig == null)
+                                {
+                                    continue;
+                                }
+                                int nodeNumber = matchConfig.SequenceNumber;
                                 string nodeNumberString = nodeNumber.ToString();
                                 columnNode.SetAttribute(QueryDataGridConfigsXmlKeys.ColumnSequenceNumberAttribute, nodeNumberString);
                             }
@@ -946,10 +950,14 @@ namespace Flight.FutureTrader
                                     //如果只拖动主表格Header，无法改变Column_SequenceNumber的值，导致保存后出现同样的seq
                                     foreach (XmlElement columnNode in widgetNode.SelectNodes(QueryDataGridConfigsXmlKeys.ColumnConfigNode))
                                     {
-                                        // Every stored column ID must exist in the array. A node
-                                        // with an unknown ID makes FirstOrDefault return null and
-                                        // throws here, and the catch below only logs the error.
-                                        int nodeNumber = tempArray.FirstOrDefault(x => x.ID.ToString() == columnNode.GetAttribute(QueryDataGridConfigsXmlKeys.ColumnIDAttribute)).SequenceNumber;
+                                        // A node with an ID that is not in the array is skipped,
+                                        // and it keeps its current sequence number.
+                                        ColumnConfig matchConfig = tempArray.FirstOrDefault(x => x.ID.ToString() == columnNode.GetAttribute(QueryDataGridConfigsXmlKeys.ColumnIDAttribute));
+                                        if (matchConfig == null)
+                                        {
+                                            continue;
+                                        }
+                                        int nodeNumber = matchConfig.SequenceNumber;
                                         string nodeNumberString = nodeNumber.ToString();
                                         columnNode.SetAttribute(QueryDataGridConfigsXmlKeys.ColumnSequenceNumberAttribute, nodeNumberString);
                                     }                                    
