@@ -746,14 +746,17 @@ namespace Flight.FutureTrader
                 }
                 stopOrder.DynamicTrackUnit = Convert.ToDouble(tbProfitUnit.Text);
                 var post = _positionInfos.Find(x => x.Symbol == CurrentSymbol && x.PosSide == posSide);
-                // For a profit-spread order, the trigger is the open average plus the spread for a
-                // long and minus it for a short. With an average of 3500 and a spread of 10, a
-                // long gets 3510 and a short gets 3490. The result is then snapped to the price
-                // step for the closing side, and it replaces whatever was typed in the trigger
-                // box.
-                var highPriceDiff = (posSide == PosSide.Long ? post.OpenAvgPrice + stopOrder.DynamicTrackUnit : post.OpenAvgPrice - stopOrder.DynamicTrackUnit);
-                stopOrder.TriggerPx = Convert.ToDouble(TradeHelper.GetNearestPrice(highPriceDiff
-                                            , CurrentVariety.PriceStep, stopOrder.OrderSide));
+                if (post != null)
+                {
+                    // For a profit-spread order, the trigger is the open average plus the spread
+                    // for a long and minus it for a short. With an average of 3500 and a spread of
+                    // 10, a long gets 3510 and a short gets 3490. The result is then snapped to the
+                    // price step for the closing side, and it replaces whatever was typed in the
+                    // trigger box. An edited order with no position keeps its trigger.
+                    var highPriceDiff = (posSide == PosSide.Long ? post.OpenAvgPrice + stopOrder.DynamicTrackUnit : post.OpenAvgPrice - stopOrder.DynamicTrackUnit);
+                    stopOrder.TriggerPx = Convert.ToDouble(TradeHelper.GetNearestPrice(highPriceDiff
+                                                , CurrentVariety.PriceStep, stopOrder.OrderSide));
+                }
             }
             else
             {
@@ -966,6 +969,11 @@ namespace Flight.FutureTrader
             Code_F code = new Code_F(CurrentSymbol);
             QuerySupport.VarietyInfos.TryGetValue(code.GetVarietyCode(), out VarietyInfo varietyInfo);
             CurrentVariety = varietyInfo;
+            if (CurrentVariety == null)
+            {
+                MessageShow.ShowTip("止盈止损不支持的合约：" + CurrentSymbol);
+                return;
+            }
             //5：最新价格/涨跌幅/涨停/跌停
             if (QuoteManager.Instance.GetQuoteInfo(CurrentSymbol, out QuoteInfo quoteInfo))
             {
@@ -1106,6 +1114,7 @@ namespace Flight.FutureTrader
             }
             PosSide posSide = GetPosSide(this.cboDirect.SelectedItem.ToString());
             var pos = _positionInfos.Find(x => x.Symbol == CurrentSymbol && x.PosSide == posSide);
+            if (pos == null) { return; }
             // A long position is closed by an ask order and a short position by a bid order.
             var stopOrderSide = pos.PosSide == PosSide.Long ? OrderSide.Ask : OrderSide.Bid;
             //开仓均价
@@ -1358,7 +1367,7 @@ namespace Flight.FutureTrader
 
             PosSide posSide = GetPosSide(cboDirect.SelectedItem.ToString());
             var pos = _positionInfos.Find(x => x.Symbol == CurrentSymbol && x.PosSide == posSide);
-            var orderSide = pos.PosSide == PosSide.Long ? OrderSide.Ask : OrderSide.Bid;
+            var orderSide = posSide == PosSide.Long ? OrderSide.Ask : OrderSide.Bid;
             if (_stopOrderInfo != null)
             {
                 // When modifying, the existing trigger is kept, snapped to the price step for the
@@ -1422,6 +1431,7 @@ namespace Flight.FutureTrader
             }
             PosSide posSide = GetPosSide(cboDirect.SelectedItem.ToString());
             var pos = _positionInfos.Find(x => x.Symbol == CurrentSymbol && x.PosSide == posSide);
+            if (pos == null) { return new ResultInfo(0, "ok"); }
             var orderSide = pos.PosSide == PosSide.Long ? OrderSide.Ask : OrderSide.Bid;
 
             //平仓开仓均价
