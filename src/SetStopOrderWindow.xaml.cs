@@ -170,7 +170,7 @@ namespace Flight.FutureTrader
             // The widget takes the initial account and group; later selector changes are pushed in
             // by AccountControl_SelectorChanged.
             setStopOrderWidget = new SetStopOrderWidget(this, stopType, SelectedAccount, SelectedGroup);
-            setStopOrderWidget.Margin = new Thickness(11, 50, 11, 0);
+            setStopOrderWidget.Margin = new Thickness(11, multiAccount ? 68 : 50, 11, 0);
             gridMain.Children.Add(setStopOrderWidget);
 
             Content = dock1;
