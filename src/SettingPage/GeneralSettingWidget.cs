@@ -160,9 +160,21 @@ namespace Flight.FutureTrader.SettingPage
 
             InitMain();
             Content = gridMain;
-            // This subscription is made in the constructor and only removed in Dispose, so the
-            // owner must dispose the control to detach it from the singleton.
+            // The trade-type subscription lives only between Loaded and Unloaded, so a control
+            // removed from the tree never holds a handler on the singleton.
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            Ths.Sdk.NotifyCommands.Instance.TradeTypeChanged -= OnTradeTypeChanged;
             Ths.Sdk.NotifyCommands.Instance.TradeTypeChanged += OnTradeTypeChanged;
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            Ths.Sdk.NotifyCommands.Instance.TradeTypeChanged -= OnTradeTypeChanged;
         }
 
         private void InitMain()
