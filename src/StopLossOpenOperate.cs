@@ -125,6 +125,7 @@ namespace Flight.FutureTrader
             }
 
             //获取报单关联止损条件单
+            await UpdateOrderRelativeConditions(order.BrokerAccount);
             CondiRelativeOrderInfo conditionOrderInfo = FindRelativeCondition(order.BrokerAccount, order);
             // An order with a linked stop condition is re-priced through the condition service,
             // keeping the link. Otherwise the order is cancelled and resent with new stops.
@@ -607,7 +608,7 @@ namespace Flight.FutureTrader
             // The dynamic track stop is built only when a positive distance was supplied.
             if (stopArg.StopOrderType == StopOrderType.DynamicTrack && stopArg.DynamicTrack > 0d)
             {
-                StopOrderInfo stopLoss = GetStopOrder(code, stopArg.OrderSide, CondiOrderData.GetOrderType(profitOrderType), stopArg.OpenVolume, day);
+                StopOrderInfo stopLoss = GetStopOrder(code, stopArg.OrderSide, CondiOrderData.GetOrderType(lossOrderType), stopArg.OpenVolume, day);
 
                 stopLoss.StopType = StopType.StopLoss;
                 stopLoss.StopBasePrice = basePirce;
@@ -783,6 +784,7 @@ namespace Flight.FutureTrader
                 if (quantity > 0)
                 {
                     condiOrder.Volume = quantity;
+                    stopOrders.ForEach(s => s.Volume = quantity);
                     ResultInfo rc = await StopOrderOp.CreateMultiple(account.BrokerAccount, condiOrder, stopOrders);
                     if (rc.IsError)
                     {

@@ -271,6 +271,22 @@ namespace Flight.FutureTrader.Tests
             }
         }
 
+        [Fact]
+        public void A_trailing_stop_is_sent_at_the_loss_price_type_not_the_profit_one()
+        {
+            var account = StopAccount("t6-stop-type");
+            using (Setting(ConfigureKeys.StopAutoWhenOpen, "true"))
+            using (Setting(ConfigureKeys.AutoStopDefaultStrategy, "动态追踪"))
+            using (Setting(ConfigureKeys.StopOrderPriceType, "市价"))
+            using (Setting(ConfigureKeys.StopProfitPriceType, "对手价"))
+            {
+                var stop = Assert.Single(StopLossOpenOperate.GetAttachStopOrders(account, Code(Shfe).InstrumentId, OrderSide.Buy));
+
+                Assert.Equal(CondiOrderData.GetOrderType("市价"), stop.OrderType);
+                Assert.NotEqual(CondiOrderData.GetOrderType("对手价"), stop.OrderType);
+            }
+        }
+
         [Theory]
         [InlineData("no stop entry at the counter")]
         [InlineData("switch off")]
