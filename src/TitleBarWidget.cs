@@ -381,7 +381,7 @@ namespace Flight.FutureTrader
                     {
                         RoutedEvent = Mouse.PreviewMouseDownEvent,
                     };
-                    MouseButtonEventArgs mouseButtonEventUp = new MouseButtonEventArgs(Mouse.PrimaryDevice, 0, MouseButton.Left)
+                    RoutedEventArgs mouseButtonEventUp = new RoutedEventArgs()
                     {
                         RoutedEvent = ButtonBase.ClickEvent,
                     };
