@@ -621,9 +621,9 @@ namespace Flight.FutureTrader
         /// </summary>
         public async static Task<bool> CheckRiskRate(CondiOrderInfo condiOrderInfo, BrokerAccount account, Window ownerWindow = null)
         {
-            // Only an opening condition order is checked. Close and close-yesterday orders pass
-            // straight through.
-            if (condiOrderInfo == null || condiOrderInfo.Offset == Offset.Close || condiOrderInfo.Offset == Offset.CloseYesterday || SettingManager.Instance.GetValue("Security-TipRiskRate", "true", true) != "true")
+            // Only an opening condition order is checked. Close, close-today and close-yesterday
+            // orders pass straight through.
+            if (condiOrderInfo == null || condiOrderInfo.Offset == Offset.Close || condiOrderInfo.Offset == Offset.CloseToday || condiOrderInfo.Offset == Offset.CloseYesterday || SettingManager.Instance.GetValue("Security-TipRiskRate", "true", true) != "true")
                 return true;
 
             string riskRateLimit = SettingManager.Instance.GetValue("Security-RiskRateLimit", "true", true);
