@@ -47,8 +47,8 @@ namespace Flight.FutureTrader.TradeLogic
         }
 
         /// <summary>
-        /// Called on every path that ends a login attempt after AddLoggingAccount, so the account
-        /// can be logged in again later.
+        /// Called on every path that ends a login attempt after the in-progress check marks the
+        /// account, so the account can be logged in again later.
         /// </summary>
         private void RemoveBrokerAccount(BrokerAccount account)
         {
@@ -100,7 +100,7 @@ namespace Flight.FutureTrader.TradeLogic
             }
             // Checked after the existing-caller lookup, so a second login while the first is still
             // initialising is refused rather than creating a second adapter.
-            if (IsAccoutLogging(account))
+            if (!_loggingBrokerAccounts.TryAdd(account, ""))
             {
                 ResultInfo<TradeCaller> result = new ResultInfo<TradeCaller>(-1, "该账户正在登录,请勿重复登录");
                 return result;
@@ -109,11 +109,13 @@ namespace Flight.FutureTrader.TradeLogic
             var counter = company?.CounterList.Find(x => x.CounterID == account.CounterID);
             if (counter == null)
             {
+                RemoveBrokerAccount(account);
                 ResultInfo<TradeCaller> result = new ResultInfo<TradeCaller>(-1, "获取柜台信息失败");
                 return result;
             }
             if (counter.ApiInfos == null || counter.ApiInfos.Count == 0)
             {
+                RemoveBrokerAccount(account);
                 ResultInfo<TradeCaller> result = new ResultInfo<TradeCaller>(-1, "获取柜台地址信息失败");
                 return result;
             }
@@ -126,12 +128,14 @@ namespace Flight.FutureTrader.TradeLogic
                     var supportCondi = await TradeHelper.SupportCondition(company, counter, account).ConfigureAwait(false);
                     if (supportCondi.IsError)
                     {
+                        RemoveBrokerAccount(account);
                         ResultInfo<TradeCaller> result = new ResultInfo<TradeCaller>(-1, "该账号期商暂不支持条件单，无法添加多账户");
                         return result;
                     }
                 }
                 if (counter.CounterType == CounterType.CTP)
                 {
+                    RemoveBrokerAccount(account);
                     ResultInfo<TradeCaller> result = new ResultInfo<TradeCaller>(-1, "该账号期商暂不支持多账户");
                     return result;
                 }
@@ -204,13 +208,14 @@ namespace Flight.FutureTrader.TradeLogic
                 bool loadCertRet = await QuerySupport.LoadCertFile(counter.CertFile, company.CompanyID, apiInfo.TradeIP);
                 if (!loadCertRet)
                 {
+                    RemoveBrokerAccount(account);
                     ResultInfo<TradeCaller> result = new ResultInfo<TradeCaller>(-1, "加载国密根证书失败");
                     return result;
                 }
             }
 
-            // Marked only after every synchronous check has passed. From here on, each failure
-            // path must call RemoveBrokerAccount or the account stays blocked.
+            // Already marked at the in-progress check above. Each failure path must call
+            // RemoveBrokerAccount or the account stays blocked.
             AddLoggingAccount(account);
 
             // 登陆
@@ -347,9 +352,8 @@ namespace Flight.FutureTrader.TradeLogic
             }
 
             Inited?.Invoke(new ResultInfo<TradeCaller>(0, "合约初始化完成", _adapter));
-            // The account is released as soon as init succeeds, before condition registration and
-            // before the caller is registered in TradeCallerManager.
-            RemoveBrokerAccount(account);
+            // The account is released only after condition registration and after the caller is
+            // registered in TradeCallerManager.
             // Cross-account callers always confirm settlement. Others confirm only when the
             // setting is "true", its default; any other value just queries the confirmation state.
             if (_adapter.UseMembers.First() == UseTraderMember.CrossAccount)
@@ -370,6 +374,7 @@ namespace Flight.FutureTrader.TradeLogic
             await InitCondition(_company, _counter, account);
 
             TradeCallerManager.AddTradeCaller(_adapter);
+            RemoveBrokerAccount(account);
 
             LoginSucceed?.Invoke(_adapter);
             MessageTip.SetSuccees("登录成功", TradeAccountManager.GetBrokerAccountName(account), null);
