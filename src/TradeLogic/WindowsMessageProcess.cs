@@ -26,9 +26,9 @@ namespace Flight.FutureTrader.TradeLogic
         /// </summary>
         internal void MultiAccountWindow(bool? showOrClose)
         {
-            // Dispatcher.Invoke blocks the caller, and ShowDialog does not return until the window
-            // closes.
-            Application.Current.Dispatcher.Invoke(new Action(() =>
+            // Dispatcher.BeginInvoke does not block the caller; ShowDialog does not return until
+            // the window closes.
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 VerificationHelper.VerificationGuest(() =>
                 {
