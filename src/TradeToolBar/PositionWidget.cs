@@ -506,15 +506,16 @@ namespace Flight.FutureTrader.TradeToolBar
             // The in-place update path needs three things: isUpdate is set, the incoming list is
             // no longer than the current one, and at least one symbol is shared. For example, with
             // 3 current rows and 2 incoming that share a symbol, the 2 matching rows are updated
-            // and the third row stays. If the list grows or no symbol is shared, the whole table
-            // is rebuilt.
+            // and the third row stays. If the list grows, no symbol is shared, or an incoming
+            // position has no current match by symbol and side, the whole table is rebuilt.
             if (listPosition?.Count <= ListPositionInfo?.Count && isUpdate)
             {
                 // This path is reached only when both lists are non-null. A null on either side
                 // makes the count comparison false.
                 var listIncome = listPosition.Select(r => r.Symbol);
                 var intersection = ListPositionInfo.Select(r => r.Symbol).Intersect(listIncome);
-                if (intersection != null && intersection.Any())
+                if (intersection != null && intersection.Any()
+                    && listPosition.All(p => p == null || ListPositionInfo.Any(r => r.Symbol == p.Symbol && r.PosSide == p.PosSide)))
                 {
                     foreach (var position in listPosition)
                     {
