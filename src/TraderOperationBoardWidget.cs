@@ -110,15 +110,17 @@ namespace Flight.FutureTrader
 
         void SetProductClass(ProductClass productClass)
         {
-            // Assumes the matching button was created; if SupportOption or SupportArbitrage
-            // returned false, btnOption or btnArbitrage is null here.
+            // The matching button may not exist; if SupportOption or SupportArbitrage
+            // returned false, btnOption or btnArbitrage is null here and is skipped.
             if (productClass == ProductClass.option)
             {
-                btnOption.IsChecked = true;
+                if (btnOption != null)
+                    btnOption.IsChecked = true;
             }
             else if (productClass == ProductClass.arbitrage)
             {
-                btnArbitrage.IsChecked = true;
+                if (btnArbitrage != null)
+                    btnArbitrage.IsChecked = true;
             }
             else
             {
