@@ -60,9 +60,10 @@ namespace Flight.FutureTrader
                     if (info.Contains(arg2.OrderID))
                     {
                         info.Remove(arg2.OrderID);
-                        // Releases only when the count is zero. Releasing while already at the
-                        // maximum of one would throw SemaphoreFullException.
-                        if (_semaphoreSlim.CurrentCount == 0)
+                        // Releases only once every tracked ID is confirmed and the count is zero.
+                        // Releasing while already at the maximum of one would throw
+                        // SemaphoreFullException.
+                        if (info.Count == 0 && _semaphoreSlim.CurrentCount == 0)
                         {
                             LogHelper.Trade.LogInfo($"Twokey _semaphoreSlim Release");
                             _semaphoreSlim.Release();
@@ -124,21 +125,24 @@ namespace Flight.FutureTrader
                             if (!_cancelOrderDic.TryGetValue(account, out var cancelInfoList))
                             {
                                 cancelInfoList = new List<string>();
-                                // Only the first cancelled order's ID is tracked, so a single
-                                // matching cancel confirmation ends the wait.
-                                cancelInfoList.Add(cancelOrders.First().OrderID);
+                                // Every cancelled order's ID is tracked, so the wait ends once
+                                // all of them are confirmed.
+                                cancelInfoList.AddRange(cancelOrders.Select(r => r.OrderID));
                                 _cancelOrderDic.Add(account, cancelInfoList);
                             }
                             else
                             {
-                                cancelInfoList.Add(cancelOrders.First().OrderID);
+                                cancelInfoList.AddRange(cancelOrders.Select(r => r.OrderID));
                             }
 
                             LogHelper.Trade.LogInfo($"Twokey begin wait for semaphoreSlim");
-                            // Blocks the calling thread for up to 3000 ms; the wait result is
-                            // ignored. The new orders are built either after the first
-                            // confirmation or after the timeout.
-                            _semaphoreSlim.Wait(3000);
+                            // Blocks the calling thread for up to 3000 ms. On timeout the IDs are
+                            // no longer tracked. The new orders are built either after all
+                            // confirmations or after the timeout.
+                            if (!_semaphoreSlim.Wait(3000))
+                            {
+                                cancelInfoList.RemoveAll(r => cancelOrders.Any(c => c.OrderID == r));
+                            }
                             LogHelper.Trade.LogInfo($"Twokey end wait for semaphoreSlim");
                         }
                     }
