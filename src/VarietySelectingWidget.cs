@@ -614,7 +614,7 @@ namespace Flight.FutureTrader
 
         private void ContractGridSelectionChanged(object ob, EventArgs e)
         {
-            var index = gridContract.SelectedIndex;
+            var index = gridContract.SelectedItem is DataRowView rowView ? tableContract.Rows.IndexOf(rowView.Row) : -1;
             if (treeMarket.SelectedItem != null)
             {
                 kindName = (treeMarket.SelectedItem as TreeViewItem)?.Header.ToString();
@@ -622,9 +622,8 @@ namespace Flight.FutureTrader
             if (kindName == null) return;
             if (!kindContract.ContainsKey(kindName)) return;
             var list = kindContract[kindName];
-            // The grid row index is used directly as an index into the variety's contract list, so
-            // this only holds while rows stay in list order; sorting a column (CanUserSortColumns
-            // is on) makes the index point at a different contract than the one shown.
+            // The index is the selected row's position in the underlying table, which was filled in
+            // list order, so it stays valid when a column is sorted (CanUserSortColumns is on).
             if (index < 0 || index > list.Count - 1) return;
             var item = list[index];
             if (item == null) return;
