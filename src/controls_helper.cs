@@ -53,6 +53,7 @@ namespace Flight.FutureTrader
             label.HorizontalContentAlignment = hor_type;
             label.VerticalContentAlignment = ver_type;
 
+            label.SetResourceReference(Label.ContentProperty, resource_key);
             return label;
         }
 
