@@ -302,17 +302,20 @@ namespace Flight.FutureTrader
             {
 
                 var sortCol = dataGrid.Columns.FirstOrDefault(x => ((x.Header as DataGridColumnHeader).Tag as ColumnConfig).ID == ID);
-                //设置排序状态箭头
-                if (sortDirectionAscending)
+                if (sortCol != null)
                 {
-                    sortCol.SortDirection = System.ComponentModel.ListSortDirection.Ascending;
-                }
-                else
-                {
-                    sortCol.SortDirection = System.ComponentModel.ListSortDirection.Descending;
-                }
+                    //设置排序状态箭头
+                    if (sortDirectionAscending)
+                    {
+                        sortCol.SortDirection = System.ComponentModel.ListSortDirection.Ascending;
+                    }
+                    else
+                    {
+                        sortCol.SortDirection = System.ComponentModel.ListSortDirection.Descending;
+                    }
 
-                QueryStyle.SortDataTable(dataTable, sortCol, ref sortedColumn, columnConfigs);
+                    QueryStyle.SortDataTable(dataTable, sortCol, ref sortedColumn, columnConfigs);
+                }
             }
             QueryConfigsManager.Instance.AddDataGridInDictionary(widgetConfigKey, dataGrid.Columns);
         }

@@ -181,15 +181,18 @@ namespace Flight.FutureTrader
                 // Columns are matched through the ColumnConfig stored in each header's Tag, not by
                 // header text.
                 var column = this.dataGrid.Columns.FirstOrDefault(x => ((x.Header as System.Windows.Controls.Primitives.DataGridColumnHeader).Tag as ColumnConfig).ID == ID);
-                if (sortDirectionAscending)
+                if (column != null)
                 {
-                    column.SortDirection = ListSortDirection.Ascending;
+                    if (sortDirectionAscending)
+                    {
+                        column.SortDirection = ListSortDirection.Ascending;
+                    }
+                    else
+                    {
+                        column.SortDirection = ListSortDirection.Descending;
+                    }
+                    QueryStyle.SortDataTable(dataTable, column, ref sortedColumn, columnConfigs, false);
                 }
-                else
-                {
-                    column.SortDirection = ListSortDirection.Descending;
-                }
-                QueryStyle.SortDataTable(dataTable, column, ref sortedColumn, columnConfigs, false);
             }
             QueryConfigsManager.Instance.AddDataGridInDictionary(widgetConfigKey, this.dataGrid.Columns);
         }
