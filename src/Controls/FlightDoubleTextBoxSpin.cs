@@ -30,6 +30,7 @@ namespace Flight.FutureTrader.Controls
         private bool _supportNegative;
         private PriceSelectTip _priceSelect;
         private Popup layoutPopup = new Popup() { AllowsTransparency = true, StaysOpen = true };
+        private Window _hostWindow;
 
         #region Public Properties
         public bool EnablePopup { get; set; } = true;
@@ -175,6 +176,7 @@ namespace Flight.FutureTrader.Controls
         private void DoubleTextBoxSpin_Loaded(object sender, RoutedEventArgs e)
         {
             var window = Window.GetWindow(this);
+            _hostWindow = window;
             if (window != null)
             {
                 // These window handlers close the popup on any click or when the window is
@@ -187,7 +189,8 @@ namespace Flight.FutureTrader.Controls
 
         private void DoubleTextBoxSpin_UnLoaded(object sender, RoutedEventArgs e)
         {
-            var window = Window.GetWindow(this);
+            var window = _hostWindow;
+            _hostWindow = null;
             if (window != null)
             {
                 window.PreviewMouseDown -= OnHostWindowPreviewMouseDown;
