@@ -229,7 +229,7 @@ namespace Flight.FutureTrader.Controls
                 return;
             }
             // RequestCodes is not awaited, so the popup opens at once and fills in when the query
-            // finishes; a slower earlier query can still overwrite a later result.
+            // finishes; a reply for text that has since changed is dropped.
             RequestCodes(txtMain.Text);
             searchResult.MaxHeight = 200;
             layout_popup.IsOpen = true;
@@ -309,6 +309,8 @@ namespace Flight.FutureTrader.Controls
 
             //解决输入4节点等合约中大量4开头合约数据前后顺序无法确定的问题
             var stockNames = await SelectFromStockNameTable(text, product);
+            if (text != txtMain.Text)
+                return;
             stockNames.ForEach(x =>
             {
                 if (!resultList.Contains(x))
