@@ -179,8 +179,9 @@ namespace Flight.FutureTrader.CustomControls
         private async Task SetCurrentCodeAsync(Security security)
         {
             var strategyCode = await UpdateUnSupportCover(security);
-            // A bad strategy code leaves both the subscription and the shown code unchanged.
-            if (strategyCode.IsBad)
+            // A bad strategy code, or a security replaced meanwhile, leaves both the subscription
+            // and the shown code unchanged.
+            if (strategyCode.IsBad || security != _security)
                 return;
             // The quotes are subscribed before SetCode hands the code to the order control.
             SubQuote(strategyCode);
