@@ -171,7 +171,7 @@ namespace Flight.FutureTrader
             _quote = quoteInfo;
             // Max lots depend on the last price. They are recomputed only when the price moves,
             // not on every quote tick.
-            if (_lastPrice != quoteInfo.LastPrice.ToDecimal())
+            if (!double.IsNaN(quoteInfo.LastPrice) && _lastPrice != quoteInfo.LastPrice.ToDecimal())
             {
                 _lastPrice = quoteInfo.LastPrice.ToDecimal();
                 this.Dispatcher.InvokeAsync(() =>
@@ -280,8 +280,8 @@ namespace Flight.FutureTrader
                 _available = (int)Math.Round(asset.Available, 2);
                 // If the variety is unknown, _varietyInfo is left null.
                 QuerySupport.VarietyInfos.TryGetValue(_code.GetVarietyCode(), out _varietyInfo);
-                // With no quote yet, _lastPrice keeps its previous value.
-                if (QuoteManager.Instance.GetQuoteInfo(_code.InstrumentId, out _quote))
+                // With no quote or no trade yet, _lastPrice keeps its previous value.
+                if (QuoteManager.Instance.GetQuoteInfo(_code.InstrumentId, out _quote) && !double.IsNaN(_quote.LastPrice))
                 {
                     _lastPrice = _quote.LastPrice.ToDecimal();
                 }
