@@ -159,8 +159,8 @@ namespace Flight.FutureTrader
         }
 
         /// <summary>
-        /// Buy-now: hides the quantity and uses opacity 0.2. Otherwise only the background returns
-        /// to 0.01; the quantity's visibility is left as it was.
+        /// Buy-now: hides the quantity and uses opacity 0.2. Otherwise the background returns to
+        /// 0.01 and the quantity's visibility is restored through SetIsShow.
         /// </summary>
         public void SetBuyOrSellBackColor()
         {
@@ -172,6 +172,8 @@ namespace Flight.FutureTrader
             }
             else
             {
+                SetIsShow();
+
                 string d = Theme.SolidColorBrushes.MakeOpacityBrushKey(BrushKeys.Red6, 0.01);
                 BorderExtension.SetBackgroundKey(this, d);
             }
