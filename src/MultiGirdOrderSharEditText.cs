@@ -149,9 +149,9 @@ namespace Flight.FutureTrader
             var textbox = sender as TextBox;
             if (textbox == null)
                 return;
-            // The check uses the text as it would look after inserting the typed characters at the
-            // caret.
-            var strInput = textbox.Text.Insert(textbox.SelectionStart, e.Text);
+            // The check uses the text as it would look after the typed characters replace the
+            // selection at the caret.
+            var strInput = textbox.Text.Remove(textbox.SelectionStart, textbox.SelectionLength).Insert(textbox.SelectionStart, e.Text);
             double number;
             if (!double.TryParse(strInput, out number))
             {
