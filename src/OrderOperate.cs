@@ -311,7 +311,7 @@ namespace Flight.FutureTrader
                 OrderSide = baseOrder.OrderSide,
                 OrderType = baseOrder.OrderType,
                 Price = price,
-                Quantity = baseOrder.Quantity
+                Quantity = baseOrder.Quantity - baseOrder.Filled
             };//追价委托
             var sendResult = await trader.SendOrder(orderArg);
             if (sendResult.IsError)//委托报错

@@ -437,18 +437,20 @@ namespace Flight.FutureTrader.Tests
         }
 
         [Fact]
-        public async Task Continuous_follow_chases_by_ticks_until_the_counter_fills_the_order()
+        public async Task Continuous_follow_chases_the_unfilled_lots_by_ticks_until_the_counter_fills_them()
         {
             TradeCaller caller = await LogIn("t5-keepfollow");
             Quote("qpr2503", 100.2, 100.2, 100.4);
-            OrderInfo order = await Send(caller, "qpr2503", OrderSide.Buy, 100);
+            OrderInfo order = await Send(caller, "qpr2503", OrderSide.Buy, 100, 3);
+            // The row of the order once one of its lots has filled.
+            order.Filled = 1;
 
             ResultInfo result = await KeepFollow(order, "3");
 
             Assert.Equal(0, result.ErrorNo);
             Assert.Equal(OrderStatus.Canceled, await StatusOf(caller, order));
             OrderInfo chased = (await Orders(caller)).Single(o => o.OrderID != order.OrderID);
-            Assert.Equal((100.4, OrderStatus.AllTraded), (chased.Price, chased.Status));
+            Assert.Equal((100.4, 2, OrderStatus.AllTraded), (chased.Price, chased.Quantity, chased.Status));
         }
 
         [Fact]
