@@ -88,12 +88,12 @@ namespace Flight.FutureTrader
                     }
                     else
                         sendOrders.Add(new Tuple<BrokerAccount, int, PositionInfo>(tradeAccount.BrokerAccount, quantity, null));
+                }
 
-                    if (sendOrders == null || sendOrders.Count == 0)
-                    {
-                        MessageTip.SetError("交易无效", "平仓手数不足！", null);
-                        return;
-                    }
+                if (sendOrders == null || sendOrders.Count == 0)
+                {
+                    MessageTip.SetError("交易无效", "平仓手数不足！", null);
+                    return;
                 }
 
                 // With the confirm setting on (default "true"), any shortfall asks the user first;
