@@ -584,14 +584,15 @@ namespace Flight.FutureTrader
                 return;
             }
 
-            var resp = new Hevo.Api.Quotes.GenericSubscribePushData(dataResponse as DataResponseV2, _subscribeFields);
-            var datalist = resp.FindDataBySecurity(_security);
-            if (datalist == null)
-                return;
-
             this.Dispatcher.InvokeAsync(
             () =>
             {
+                // The fields are read from the item collections, which only the UI thread changes.
+                var resp = new Hevo.Api.Quotes.GenericSubscribePushData(dataResponse as DataResponseV2, _subscribeFields);
+                var datalist = resp.FindDataBySecurity(_security);
+                if (datalist == null)
+                    return;
+
                 UpdateTradeQuotation(datalist, true);
             });
         }
