@@ -398,18 +398,17 @@ namespace Flight.FutureTrader
 		}
 		private void OrderDao_OrderDataChanged(BrokerAccount account, OrderInfo orderInfo)
 		{
-			if (!this.IsVisible)
-			{
-				return;
-			}
-
             // Events for accounts outside the current selection are ignored.
             if (GetAccounts().Contains(account))
             {
-				// The data-change event may be raised off the UI thread, so the DataTable bound to
-				// the grid is updated through the dispatcher.
+				// The data-change event may be raised off the UI thread, so the visibility is read
+				// and the DataTable bound to the grid is updated through the dispatcher.
 				this.Dispatcher.InvokeAsync(() =>
 				{
+					if (!this.IsVisible)
+					{
+						return;
+					}
 				    UpdateItems(DataCenterManger.OrderCenter.Get(account), account);
 				});
 			}

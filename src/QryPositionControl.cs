@@ -425,18 +425,18 @@ namespace Flight.FutureTrader
 
         private void Instance_PositionUpdatedNotify(BrokerAccount account, List<PositionInfo> obj)
         {
-            // Pushes for a hidden panel are dropped. Becoming visible reloads from the position
-            // center instead.
-            if (!IsVisible)
-                return;
-
             var accounts = GetAccounts();
             if (accounts.Contains(account))
             {
-                // Position pushes may arrive off the UI thread, and the table is bound to the
-                // grid, so updates are marshalled to the dispatcher.
+                // Position pushes may arrive off the UI thread, and the visibility and the table
+                // bound to the grid belong to it, so both are handled on the dispatcher.
                 Dispatcher.InvokeAsync(() =>
                 {
+                    // Pushes for a hidden panel are dropped. Becoming visible reloads from the
+                    // position center instead.
+                    if (!IsVisible)
+                        return;
+
                     UpdatePositionView(obj, account);
                 });
             }

@@ -134,17 +134,17 @@ namespace Flight.FutureTrader
         }
         void TradeDao_TradeDataChanged(BrokerAccount account, TransactionInfo tradeInfo)
         {
-            // Updates for a hidden panel are dropped; the next showing reloads from the cache.
-            if (!this.IsVisible)
-            {
-                return;
-            }
             if (GetAccounts().Contains(account))
             {
-                // The event may be raised off the UI thread, so the table is updated through the
-                // dispatcher.
+                // The event may be raised off the UI thread, so the visibility is read and the
+                // table is updated through the dispatcher.
                 this.Dispatcher.InvokeAsync(() =>
                 {
+                    // Updates for a hidden panel are dropped; the next showing reloads from the cache.
+                    if (!this.IsVisible)
+                    {
+                        return;
+                    }
                     UpdateDataTable(DataCenterManger.TradeCenter.Get(account), account);
                 });
             }
