@@ -417,20 +417,20 @@ namespace Flight.FutureTrader.CustomControls
 
             //最终状态
             Visibility newStatus = hasLogin ? Visibility.Collapsed : Visibility.Visible;
-            //未改变之前的状态
-            if (newStatus == borderUnLogined.Visibility)
-            {
-                return;
-            }
 
-            // TraderChanged may be raised off the UI thread, so the overlay is changed through the
-            // dispatcher.
+            // TraderChanged may be raised off the UI thread, so the overlay is read and changed
+            // through the dispatcher.
             this.Dispatcher.InvokeAsync(() =>
             {
+                //未改变之前的状态
+                if (newStatus == borderUnLogined.Visibility)
+                {
+                    return;
+                }
                 borderUnLogined.Visibility = newStatus;
-            });
 
-            SetLastSelectControl(hasLogin);
+                SetLastSelectControl(hasLogin);
+            });
         }
 
         private void SetLastSelectControl(bool hasLogin)
