@@ -126,19 +126,19 @@ namespace Flight.FutureTrader.MultiTrade
         /// </summary>
         private void Login_LoginSucceed(BrokerAccount account, bool connected)
         {
-            ViewLoginFailedModel viewLoginFailedModel = null;
-            foreach (var loginModel in _multiLoginFailedViewModel.LoginFailedModels)
-            {
-                if (TradeCallerManager.Get(loginModel.BrokerAccount) != null && loginModel.BrokerAccount == account)
-                {
-                    viewLoginFailedModel = loginModel;
-                }
-            }
-
-            // The collection is changed on the UI thread because TraderChanged may be raised from
-            // another thread.
+            // The collection is read and changed on the UI thread because TraderChanged may be
+            // raised from another thread.
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
+                ViewLoginFailedModel viewLoginFailedModel = null;
+                foreach (var loginModel in _multiLoginFailedViewModel.LoginFailedModels)
+                {
+                    if (TradeCallerManager.Get(loginModel.BrokerAccount) != null && loginModel.BrokerAccount == account)
+                    {
+                        viewLoginFailedModel = loginModel;
+                    }
+                }
+
                 // viewLoginFailedModel may be null here; Contains then returns false and nothing
                 // is removed.
                 if (_multiLoginFailedViewModel.LoginFailedModels.Contains(viewLoginFailedModel))
