@@ -413,6 +413,11 @@ namespace Flight.FutureTrader
         {
             MenuItem menu = sender as MenuItem;
 
+            // A counter switch also selects that counter's first gateway, so a counter with none
+            // is not switched to.
+            if (!((menu.Tag as Counter).ApiInfos?.Count > 0))
+                return;
+
             RidioCheckMenu(FindMenuItem(MultiTradeOperation.SwitchingSeat), menu);
 
             Counter _item = menu.Tag as Counter;
@@ -421,8 +426,6 @@ namespace Flight.FutureTrader
             // even if the switch fails.
             CounterName = _item.CounterName;
 
-            // A counter switch also selects that counter's first gateway; ApiInfos must therefore
-            // hold at least one entry.
             if (TradeAccountManager.SetAccountCounter(BrokerAccount, _item.CounterID, _item.ApiInfos[0].ApiID).ErrorNo == 0)
             {
                 BrokerAccount.CounterID = _item.CounterID;

@@ -288,9 +288,9 @@ namespace Flight.FutureTrader.MultiTrade
                 viewMultiAddAccount.IsMoni = company.CompanyID.Equals("MoNiSDK");
                 viewMultiAddAccount.CompanyID = company.CompanyID;
                 viewMultiAddAccount.CounterID = counter.CounterID;
-                // The first API entry is the default, so the counter must offer at least one
-                // ApiInfo, otherwise indexing [0] throws.
-                viewMultiAddAccount.ApiID = counter.ApiInfos[0].ApiID;
+                // The first API entry is the default; a counter with none leaves the row's ApiID
+                // as it was.
+                viewMultiAddAccount.ApiID = counter.ApiInfos?.FirstOrDefault()?.ApiID ?? viewMultiAddAccount.ApiID;
                 viewMultiAddAccount.ApiInfos = counter.ApiInfos;
             };
             selectControl.ShowDialog();
