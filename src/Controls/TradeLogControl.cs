@@ -119,9 +119,6 @@ namespace Flight.FutureTrader.Controls
 
         public void ClearLog(int number)
         {
-            // The list is emptied before the filter runs, so the loop below finds nothing and the
-            // box ends up empty whatever number is given.
-            _logMessage.Clear();
             StringBuilder sb = new StringBuilder();
             lock (_objLock)
             {
@@ -129,6 +126,8 @@ namespace Flight.FutureTrader.Controls
                 {
                     sb.Append(GetText(item));
                 }
+                // The list is emptied once the box text has been built from it.
+                _logMessage.Clear();
             }
             txtLogger.Text = sb.ToString();
         }
