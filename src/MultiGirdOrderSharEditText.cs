@@ -110,6 +110,8 @@ namespace Flight.FutureTrader
             if (!int.TryParse(textbox.Text, out number))
             {
                 textbox.Text = "0";
+                // Selected, so that the next digit typed replaces the 0 instead of going before it.
+                textbox.SelectAll();
                 number = 0;
             }
             else
@@ -117,6 +119,7 @@ namespace Flight.FutureTrader
                 if (number == 0)
                 {
                     textbox.Text = "0";
+                    textbox.SelectAll();
                     number = 0;
                 }
             }
